@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Cheats
+{
+	public static bool invincible = false;
+}

@@ -1,0 +1,76 @@
+using UnityEngine;
+
+[System.Serializable]
+public class GameLeaderboards
+{
+	public enum RequestType
+	{
+		GLOBAL_RANGE,
+		GLOBAL_AROUND_PLAYER,
+		FRIENDS
+	}
+	public enum FilterType
+	{
+		GLOBAL,
+		FRIENDS
+	}
+
+	public enum LeaderboardType
+	{
+		NONE					= 0,
+
+		STORY_1_SCORE			= 10,
+		STORY_1_TIME			= 20,
+
+		STORY_2_SCORE			= 110,
+		STORY_2_TIME			= 120,
+
+		STORY_3_SCORE			= 230,
+		STORY_3_TIME			= 240,
+
+		STORY_4_SCORE			= 310,
+		STORY_4_TIME			= 320,
+
+		STORY_5_SCORE			= 410,
+		STORY_5_TIME			= 420,
+
+		STORY_6_SCORE			= 510,
+		STORY_6_TIME			= 520,
+
+		STORY_7_SCORE			= 610,
+		STORY_7_TIME			= 620,
+
+		STORY_8_SCORE			= 710,
+		STORY_8_TIME			= 720,
+
+		SURVIVAL_0_SCORE		= 900,
+		SURVIVAL_0_KILLS		= 901,
+
+		SURVIVAL_1_SCORE		= 1000,
+		SURVIVAL_1_KILLS		= 1001,
+
+		SURVIVAL_2_SCORE		= 1010,
+		SURVIVAL_2_KILLS		= 1011,
+
+		SURVIVAL_3_SCORE		= 1020,
+		SURVIVAL_3_KILLS		= 1021,
+
+		SURVIVAL_4_SCORE		= 1030,
+		SURVIVAL_4_KILLS		= 1031,
+
+		SURVIVAL_5_SCORE		= 1040,
+		SURVIVAL_5_KILLS		= 1041,
+
+		SURVIVAL_6_SCORE		= 1050,
+		SURVIVAL_6_KILLS		= 1051,
+
+		SURVIVAL_7_SCORE		= 1060,
+		SURVIVAL_7_KILLS		= 1061,
+
+		SURVIVAL_8_SCORE		= 1070,
+		SURVIVAL_8_KILLS		= 1071,
+
+		SURVIVAL_9_SCORE		= 1080,
+		SURVIVAL_9_KILLS		= 1081,
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace UnityQuickSheet {
+	public enum TokenType {
+		Comma,
+		Quote,
+		Value
+	}
+
+}

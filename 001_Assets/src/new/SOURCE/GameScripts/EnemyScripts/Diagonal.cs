@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class Diagonal : MonoBehaviour {
+	public float collision_factor = 1.0f;
+}
