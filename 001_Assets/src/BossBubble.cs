@@ -52,7 +52,7 @@ public class BossBubble : MonoBehaviour {
 			return;
 		if (player_hit.IsDashing() || player_hit.IsSlashingGround())
 			return;
-        if(player_hit.is_bot && player_hit.IsInputAvailable())
+        if(player_hit.is_bot && player_hit.IsInputAvailable(true))
         {
             player_hit.Dash(new Vector2((transform.position.x < 0 ? 1 : -1) * player_hit.dash_speed.x, player_hit.dash_speed.y));
         }

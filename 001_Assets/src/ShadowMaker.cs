@@ -50,7 +50,7 @@ public class ShadowMaker : MonoBehaviour {
 		}
 	}
 
-	public void ChangeReflection( bool reflection, Material material ) {
+	public void ChangeReflection( bool reflection, Material material = null ) {
 		shadow_reflection = reflection;
 		if( material != null ) {
 			sprite_renderer.material = material;
@@ -103,6 +103,8 @@ public class ShadowMaker : MonoBehaviour {
 			}
 		} else sprite_renderer.color = new Color(color.r, color.g, color.b, alpha*0.5f);
 	}
+
+	public void Animate( Sprite sprite, float distance, int dir_x ) { Animate( sprite, distance, dir_x, Quaternion.Euler(Vector3.zero), Vector3.one ); }
 
 	public void Animate( Sprite sprite, float distance, int dir_x, Quaternion rotation, Vector3 parent_scale ) {
 

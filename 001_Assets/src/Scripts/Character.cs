@@ -9,12 +9,12 @@ public partial class Character : MonoBehaviour, HasAudioManager
 	{
 		char_fatality.CheckHelmet();
 
-		if (char_name == Name.JEB)
+		if (char_name == Name.SERGEI)
 			char_fatality.CreateHeadWeapon();
 
 		ShakeAndVibrate(CameraShake.ShakeType.FATALITY, Vibration.Type.FATALITY);
 
-		if (char_name == Name.JEB)
+		if (char_name == Name.SERGEI)
 			char_fatality.LaunchEmitBlood(BloodEmitter.EmissionType.FATALITY_HEAD);
 		else if (char_name == Name.IVAN)
 			char_fatality.LaunchEmitBlood(BloodEmitter.EmissionType.FATALITY_HEAD_SMASH);
@@ -61,7 +61,7 @@ public partial class Character : MonoBehaviour, HasAudioManager
 			current_life = 0f;
 			special = -10;
 
-			if (c.char_name == Name.JEB || c.char_name == Name.IVAN)
+			if (c.char_name == Name.SERGEI || c.char_name == Name.IVAN)
 				special = -11;
 			else if (c.char_name == Name.NATASHA)
 				special = -12;

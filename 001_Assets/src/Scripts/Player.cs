@@ -2282,7 +2282,7 @@ public class Player : Character {
 		return base.CanMove() || !started || waiting && waiting_point != Vector2.zero || ended;
     }
 
-	public override bool CanTakeDamage(Character fighter, bool light = false, bool ignore_ground = false, Weapon collider = null, bool ground_attack = false) {
+	public override bool CanTakeDamage(Character fighter = null, bool light = false, bool ignore_ground = false, Weapon collider = null, bool ground_attack = false) {
 		bool _can_take_damage = base.CanTakeDamage(fighter, light, ignore_ground, collider, ground_attack);
 		if (_can_take_damage) {
 			_can_take_damage = !waiting;

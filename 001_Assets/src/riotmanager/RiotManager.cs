@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using AI;
+using static AI;
 
 public class RiotManager : MonoBehaviour
 {

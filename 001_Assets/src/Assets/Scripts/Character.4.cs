@@ -526,7 +526,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 	}
 
 	public bool IsPlayer() {
-		return this.char_name == Character.Name.PLAYER || this.char_name == Character.Name.IVAN || this.char_name == Character.Name.NATASHA || this.char_name == Character.Name.BORIS;
+		return this.char_name == Character.Name.SERGEI || this.char_name == Character.Name.IVAN || this.char_name == Character.Name.NATASHA || this.char_name == Character.Name.BORIS;
 	}
 
 	public bool IsEnemyTag() {

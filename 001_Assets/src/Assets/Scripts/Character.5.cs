@@ -209,7 +209,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 		ExplodeWithWeapon(dir, false);
 	}
 
-	public void ExplodeWithWeapon(int dir, bool create_weapons, bool hard = false) {
+	public void ExplodeWithWeapon(int dir, bool create_weapons = true, bool hard = false) {
 		ResetCombo();
 		current_life = 0;
 		dead = true;

@@ -4,10 +4,10 @@ using System.Collections;
 public partial class Character : MonoBehaviour, HasAudioManager
 {  //Any breakable object
     public enum Humor { NORMAL, HAPPY, NERVOUS, EXCITED };
-    public enum DamageType { DEFAULT, SLICE };
-    public enum Name { SERGEI, IVAN, NATASHA, BORIS, IA_DEFAULT, BOSS, NONE, IA_LIGHT, IA_STRONG };
+    public enum DamageType { DEFAULT, SLICE, GUN = 2, BIG_WEAPON = 4, SLICE_WEAPON = 5 };
+    public enum Name { SERGEI, IVAN, NATASHA, BORIS, IA_DEFAULT, BOSS, NONE, IA_LIGHT, IA_STRONG, ALMA, ALMA1 };
 
-    public void ManagePunchSound(Character char_script, bool last_combo, bool dead_hit)
+    public void ManagePunchSound(Character char_script, bool last_combo = true, bool dead_hit = false)
     {  //Punch or Shoot
         if (IsEnemyTag() && enemy_script != null && GetComponent<Enemy>().ai_type == AI.Type.FREAK)
         {

@@ -92,7 +92,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 									if (!enemy_script.grounded && final && punch == 1)
 										ejection = Vector2.zero;
 
-									enemy_script.LaunchEmitBlood (final ? BloodEmitter.EmissionType.KICK : BloodEmitter.EmissionType.PUNCH);
+									enemy_script.LaunchEmitBlood (final ? BloodEmitter.EmissionType.COMBO : BloodEmitter.EmissionType.PUNCH);
 								}
 
 								FreezeAttack ((weapon != null ? weapon.freeze_duration : Global.big_freeze_cooldown_max) * 0.5f);
@@ -118,7 +118,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 									enemy_script.Look (-dir_x);
 
 								if (Weapon.IsGun (type_weapon)) {
-									ShakeAndVibrate (type_weapon == Weapon.Type.GUN_BIG ? CameraShake.ShakeType.DOUBLE_GUN : CameraShake.ShakeType.GUN, Vibration.Type.GUN);
+									ShakeAndVibrate (type_weapon == Weapon.Type.GUN_BIG ? CameraShake.ShakeType.WEAPON_GUN_BIG : CameraShake.ShakeType.WEAPON_GUN, Vibration.Type.GUN);
 									break;
 								} else if (Weapon.IsBig (type_weapon)) {
 									ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 12 : 11), Vibration.Type.WEAPON_BIG);
@@ -489,7 +489,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 
 				if (!final) {
 					if (weapon != null && weapon.IsGun() && can_punchground_weapon){
-						ShakeAndVibrate(weapon.type == Weapon.Type.GUN_BIG ? CameraShake.ShakeType.DOUBLE_GUN : CameraShake.ShakeType.GUN, Vibration.Type.GUN);
+						ShakeAndVibrate(weapon.type == Weapon.Type.GUN_BIG ? CameraShake.ShakeType.WEAPON_GUN_BIG : CameraShake.ShakeType.WEAPON_GUN, Vibration.Type.GUN);
 					}
 					else {
 						Shake ((CameraShake.ShakeType)(berserk ? 8 : 2));

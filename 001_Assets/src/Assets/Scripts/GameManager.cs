@@ -681,7 +681,7 @@ public class GameManager : MonoBehaviour
         }
         else
         {
-            Toolbox.Instance.LaunchMusic(null);
+            Toolbox.Instance.LaunchMusic(null, music_volume, music_fade_start);
         }
 
         if (fade_in_out != null)
@@ -1665,7 +1665,7 @@ public class GameManager : MonoBehaviour
             Enemy enemy = enemy_object.transform.parent.GetComponentInChildren<Enemy>();
             if (enemy != null)
             {
-                enemy.FindTargets(ignore_no_attack: true);
+                enemy.FindTargets(true);
             }
         }
 
@@ -2744,7 +2744,7 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    public static string GetButtonName(string button, int player, bool only_keyboard = false)
+    public static string GetButtonName(string button, int player = 1, bool only_keyboard = false)
     {
         if (!only_keyboard && rewired_players[player].controllers.joystickCount > 0)
         {

@@ -1751,7 +1751,7 @@ public class Soundbank : MonoBehaviour {
         return mixer_group;
     }
 
-    public void ChangeSnapshot(SnapshotType snapshot)
+    public void ChangeSnapshot(SnapshotType snapshot = SnapshotType.DEFAULT)
     {
         switch(snapshot)
         {

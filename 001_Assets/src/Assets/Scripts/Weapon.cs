@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public class Weapon : MonoBehaviour, HasAudioManager {
-	public enum Type { DEFAULT = 0, BIG = 10, BIG_CUT = 11, BIG_HOLD = 12, GUN = 20, GUN_BIG = 21, GUN_BIG_HOLD = 22, SMALL = 30, SMALL_HOLD = 40, EXPLOSIVE = 50, FLASHBANG = 53, SMOKE = 55, MOLOTOV = 60, ARMOR = 80, NONE = 100 };
+	public enum Type { DEFAULT = 0, BIG = 10, BIG_CUT = 11, BIG_HOLD = 12, GUN = 20, GUN_BIG = 21, GUN_BIG_HOLD = 22, SMALL = 30, SMALL_HOLD = 40, EXPLOSIVE = 50, FLASHBANG = 53, SMOKE = 55, MOLOTOV = 60, ARMOR = 80, NONE = 100, POLE };
 
 	[HideInInspector]
 	public int dir_x = 1;
@@ -589,7 +589,7 @@ public class Weapon : MonoBehaviour, HasAudioManager {
 		Release(true);
 	}
 
-	public void Release(bool drop) {
+	public void Release(bool drop = true) {
 		Vector3 old_rotation = Vector3.zero;
 		if (owner != null && drop && type != Type.SMALL) {
 			old_rotation = owner.action_point.transform.rotation.eulerAngles;

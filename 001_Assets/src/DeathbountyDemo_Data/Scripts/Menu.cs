@@ -11,7 +11,8 @@ public class Menu : MonoBehaviour {
 		STORY,
 		PVP,
 		SURVIVAL,
-		CHALLENGES
+		CHALLENGES,
+		RANDOM
 	}
 	public static Mode current_mode;
 	public static int current_level_index;
@@ -1939,7 +1940,7 @@ public class Menu : MonoBehaviour {
 			entry_go.transform.FindChild("Texts/Desc").GetComponent<Text>().text = Toolbox.RemoveDiacritics(Toolbox.language.GetData("TROPHY_" + type.ToString() + "_DESC").ToUpper());
 
 			bool unlocked = Toolbox.GetAchievement(type);
-			entry_go.transform.FindChild("Image").GetComponent<Image>().sprite = Toolbox.icon_bank.GetIcon(type.ToString(), unlocked ? Iconbank.Category.TROPHY_BRONZE : Iconbank.Category.TROPHY_DISABLED, 1);
+			entry_go.transform.FindChild("Image").GetComponent<Image>().sprite = Toolbox.icon_bank.GetIcon(type.ToString(), unlocked ? Iconbank.Category.TROPHY : Iconbank.Category.TROPHY_BIG_LOCKED, 1);
 			entry_go.GetComponent<CanvasGroup>().alpha = unlocked ? 1f : 0.6f;
 
 			// Jump to next page

@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Soundbank = SoundcreatureLevelHelper.Soundbank;
 using System.Collections.Generic;
 using System;
-using CameraShake = CameraController.CameraShake;
 
 public class PauseMenu : MonoBehaviour
 {

@@ -70,7 +70,7 @@ public class SteamScript : MonoBehaviour
 	{
         if (pCallback.m_bActive != 0) 
         {
-			GameManager.Pause(GameManager.PauseMode.NORMAL);
+			GameManager.Pause(1);
         }
 	}
 

@@ -17,7 +17,7 @@ public class TriggerGround:MonoBehaviour
 		if(character != null)
 		{
 			if(character.little_char && !character.IsDog())
-				character.ChangeFootstep((audio_category == Soundbank.Category.GROUND_METAL)? Soundbank.Category.LITTLE_GROUND_METAL : Soundbank.Category.LITTLE_FOOT);
+				character.ChangeFootstep((audio_category == Soundbank.Category.GROUND_METAL)? Soundbank.Category.GROUND_METAL_SLIMY : Soundbank.Category.GROUND_DIRTY_STONE_SLIMY);
 			else character.ChangeFootstep(audio_category);
 			character.ChangeShadowType(black_to_color);
 			character.ActivateMirror(activate_reflection);

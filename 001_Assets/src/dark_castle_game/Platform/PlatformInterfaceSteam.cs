@@ -122,7 +122,7 @@ public class PlatformInterfaceSteam : PlatformInterface
 	private void OnGameOverlayActivated(GameOverlayActivated_t pCallback)
 	{
 		if (pCallback.m_bActive != 0)
-			GameManager.Pause (GameManager.PauseType.FULL_PAUSE);
+			GameManager.Pause (1);
 	}
 
 	protected override void OnAchievementUnlock(GameAchievements.AchievementType id, int controllerSlot)

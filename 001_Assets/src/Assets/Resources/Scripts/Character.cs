@@ -132,7 +132,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
                 }
 
                 Vector2 ejection_force = last_combo ? ejection_combo_force : Vector2.zero;
-                int damage_type = (int)DamageType.NORMAL;
+                int damage_type = (int)DamageType.DEFAULT;
 
                 if (punch == 2) {
                     ejection_force = ejection_combo2_force;
@@ -250,7 +250,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
                                     weapon.TakeDamage();
                                 }
                             } else {
-                                char_script.LaunchEmitBlood(last_combo ? BloodEmitter.EmissionType.PUNCH_COMBO : BloodEmitter.EmissionType.PUNCH);
+                                char_script.LaunchEmitBlood(last_combo ? BloodEmitter.EmissionType.COMBO : BloodEmitter.EmissionType.PUNCH);
                                 if(punch == 2 && char_script.type != Global.Tags.player && kick2_type == DamageType.SLICE) {
                                     char_script.PlaySound(Soundbank.slice_sound, Soundbank.Category.CHARACTER, Name.NONE, false);
                                 } else if(char_name == Name.BOSS) {
@@ -363,7 +363,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
                                         new_force = new Vector2(ejection_force.x * 1.2f, ejection_force.y * 0.5f);
                                     }
                                     char_script.HurtForce(new_force);
-                                } else if (damage_type == (int)DamageType.NORMAL && !char_script.can_fall && last_combo && char_script.CanSlideBack()) {
+                                } else if (damage_type == (int)DamageType.DEFAULT && !char_script.can_fall && last_combo && char_script.CanSlideBack()) {
                                     char_script.HurtLight(ejection_force);
                                 } else if (damage_type == (int)DamageType.BIG_WEAPON || last_combo) {
                                     char_script.HurtBig(ejection_force);
@@ -431,11 +431,11 @@ public partial class Character : MonoBehaviour, HasAudioManager {
                                     break;
                                 }
                             } else if (Weapon.IsBig(weapon_used)) {
-                                ShakeAndVibrate((berserk ? CameraShake.ShakeType.BERSERK_WEAPON_BIG : CameraShake.ShakeType.WEAPON_BIG), Vibration.Type.WEAPON_BIG);
+                                ShakeAndVibrate((berserk ? CameraShake.ShakeType.WEAPON_BIG_BERSERK : CameraShake.ShakeType.WEAPON_BIG), Vibration.Type.WEAPON_BIG);
                             } else if (Weapon.IsSmall(weapon_used)) {
                                 ShakeAndVibrate((berserk ? CameraShake.ShakeType.BERSERK_PUNCH : CameraShake.ShakeType.PUNCH), Vibration.Type.WEAPON_SMALL);
                             } else if (enemy_killed) {
-                                ShakeAndVibrate((berserk ? CameraShake.ShakeType.BERSERK_KILL : CameraShake.ShakeType.KILL), Vibration.Type.KILL);
+                                ShakeAndVibrate((berserk ? CameraShake.ShakeType.KILL_BERSERK : CameraShake.ShakeType.KILL), Vibration.Type.KILL);
                             } else {
                                 if (last_combo) {
                                     ShakeAndVibrate((berserk ? CameraShake.ShakeType.BERSERK_KICK : CameraShake.ShakeType.KICK), Vibration.Type.KICK);

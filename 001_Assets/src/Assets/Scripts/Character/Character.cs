@@ -492,7 +492,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 							}
 
 							if (weapon != null && combo != 2) {
-								character.LaunchEmitBlood((Weapon.IsBig(current_weapon_type) ? BloodEmitter.EmissionType.SMALL_LOW : BloodEmitter.EmissionType.SMALL));
+								character.LaunchEmitBlood((Weapon.IsBig(current_weapon_type) ? BloodEmitter.EmissionType.WEAPON_BIG : BloodEmitter.EmissionType.WEAPON_SMALL));
 								if (character.IsBoss4()) {
 									character.GetComponent<Boss4>().HurtAirFallFlash();
 								}
@@ -582,7 +582,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 								if (character.char_name == Name.BOSS && combo == 2) {
 									character.HurtLight(ejection_force);
 								} else if (character.IsBoss3()) {
-									character.Hurt(ejection_force);
+									character.HurtReal(ejection_force);
 								} else if (!character.can_fall && character.grounded && !IsBoss7()) {
 									if (!character.IsBoss1() && !character.IsBoss2() && !character.IsBoss4() && !character.IsBoss5() && !character.IsBoss7() && !character.IsNekro()) {
 										character.anim.Play("Hit", -1, 0);

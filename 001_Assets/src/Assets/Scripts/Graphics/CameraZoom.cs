@@ -512,7 +512,7 @@ public class CameraZoom : MonoBehaviour {
 		}
 	}
 
-	public void Pulse(Player player, bool hard = false) {
+	public void Pulse(Player player = null, bool hard = false) {
 		if(GameManager.IsPlayingFatality()) {
 			return;
 		}

@@ -295,7 +295,7 @@ public class FallDetectionZone : MonoBehaviour
 						}
 
 						if (weapon_script.type != Weapon.Type.SMALL && weapon_script.GetThrowDamage () > 0) {
-							el_other.LaunchEmitBlood (el_other.little_char?BloodEmitter.EmissionType.SMALL:BloodEmitter.EmissionType.LARGE);
+							el_other.LaunchEmitBlood (el_other.little_char?BloodEmitter.EmissionType.WEAPON_SMALL:BloodEmitter.EmissionType.WEAPON_BIG);
 						}
 					}
 

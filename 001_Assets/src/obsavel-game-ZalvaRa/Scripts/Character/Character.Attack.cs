@@ -334,14 +334,14 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 
 				ManageScore(PlayerScore.ScoreType.KICK, target);
 				
-				Shake(berserk?CameraShake.ShakeType.STRONG:CameraShake.ShakeType.BASIC);
+				Shake(berserk?CameraShake.ShakeType.STRONG:CameraShake.ShakeType.NORMAL);
 				target.Damage(kick_damage);
 			}
 		}
 		if(destructible==null && target==null) {
 			PlaySound(Soundbank.wiff_kick_sound, Soundbank.Category.CHARACTER);
 		} else if(destructible!=null) {
-			ShakeAndVibrate(berserk?CameraShake.ShakeType.STRONG:CameraShake.ShakeType.BASIC, Vibration.Type.KICK);
+			ShakeAndVibrate(berserk?CameraShake.ShakeType.STRONG:CameraShake.ShakeType.NORMAL, Vibration.Type.KICK);
 			destructible.PlaySound(Soundbank.hit_sound, Soundbank.Category.CHARACTER, Character.Name.SERGEI);
 			destructible.SetDir(dir_x);
 			destructible.TakeDamage(kick_damage, weapon!=null);
@@ -523,11 +523,11 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 				if(weapon!=null) {
 					ManageWeaponSound(target, target.current_life <= damage);
 					ManageScore(PlayerScore.ScoreType.WEAPON, target);
-					Shake(berserk?CameraShake.ShakeType.BIG_WEAPON_BERSERK:CameraShake.ShakeType.BIG_WEAPON);
+					Shake(berserk?CameraShake.ShakeType.WEAPON_BIG_BERSERK:CameraShake.ShakeType.WEAPON_BIG);
 				} else {
 					ManagePunchSound(target, true, target.current_life <= damage);
 					ManageScore(PlayerScore.ScoreType.KICK_2, target);
-					Shake(berserk?CameraShake.ShakeType.STRONG:CameraShake.ShakeType.BASIC);
+					Shake(berserk?CameraShake.ShakeType.STRONG:CameraShake.ShakeType.NORMAL);
 				}
 			}
 			

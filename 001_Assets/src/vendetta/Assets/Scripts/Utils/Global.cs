@@ -67,6 +67,7 @@ public static class Global
     public static int     default_width           = 1920;
     public static int     default_height          = 1080;
     public static int     default_player_width    = 480;
+    public static int     level_start_id          = 0;
 
     // Manette
     public static float joystick_cap = 0.2f;

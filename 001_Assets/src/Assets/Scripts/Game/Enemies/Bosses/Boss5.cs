@@ -534,7 +534,7 @@ public class Boss5 : Enemy
 			EjectEnd();
 		}
 		else
-			Hurt(force);
+			HurtReal(force);
 	}
 
 	public override void HurtReal(Vector2 ejection_force)
