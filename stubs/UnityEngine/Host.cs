@@ -83,6 +83,7 @@ namespace UnityEngine
 			Each("Update");
 			Resume(false);
 			Each("LateUpdate");
+			Visibility();
 			Resume(true);
 			Destroys();
 			SceneLoads();
@@ -108,6 +109,13 @@ namespace UnityEngine
 				var b = behaviours[i];
 				if (!b.destroyed && b.on && b.started) b.Call(method, null, false);
 			}
+		}
+
+		// as the render would: OnBecameVisible / OnBecameInvisible to the object of a renderer whose visibility changed
+		static void Visibility()
+		{
+			foreach (var r in Object.FindObjectsOfType<Renderer>())
+				if (r.isVisible != r.seen) r.gameObject.Message((r.seen = !r.seen) ? "OnBecameVisible" : "OnBecameInvisible", null, false);
 		}
 
 		static void Resume(bool end_of_frame)

@@ -40,6 +40,8 @@ namespace UnityEngine
 			}
 		}
 
+		internal bool seen;	// visible at the last render (Host.Visibility)
+
 		// seen by an enabled camera of a live object
 		public bool isVisible {
 			get {

@@ -1,0 +1,277 @@
+// The host's part: the scenes and the Resources prefabs the game asks for by name on the way from the start into play,
+// built in code from the game's real classes, with the objects, children and fields their code looks up. Art is blank.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Rewired;
+
+public static class Scenes
+{
+	static readonly List<GameObject> roots = new List<GameObject>();
+
+	public static void Register()
+	{
+		Host.RegisterScene("Menu", () => Build(Menu));
+		Host.RegisterScene("Loading", () => Build(Loading));
+		Host.RegisterScene("Tutorial", () => Build(Level));
+		Host.RegisterResource("GlobalObject", GlobalObject);
+		Host.RegisterResource("Soundbank", () => Fill(Prefab("Soundbank").AddComponent<Soundbank>(), 1).gameObject);
+		Host.RegisterResource("PlayerUI", PlayerUI);
+		Host.RegisterResource("BloodEmitter", BloodEmitter);
+	}
+
+	// One frame: the line holds the keys and Rewired actions held during it ("Player1:Punch Player1:Right Return")
+	public static void Step(string line)
+	{
+		foreach (string token in line.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+		{
+			int colon = token.IndexOf(':');
+			if (colon < 0) { Host.Press(Enum.Parse<KeyCode>(token)); continue; }
+			Rewired.Player player = ReInput.players.GetPlayer(token.Substring(0, colon));
+			switch (token.Substring(colon + 1))
+			{
+				case "Left": player.SetAxis("Horizontal", -1f); break;
+				case "Right": player.SetAxis("Horizontal", 1f); break;
+				case "Up": player.SetAxis("Vertical", 1f); break;
+				case "Down": player.SetAxis("Vertical", -1f); break;
+				default: player.Hold(token.Substring(colon + 1)); break;
+			}
+		}
+		Host.Frame();
+		Clips.Frame();
+	}
+
+	// A scene's objects all exist before the first Awake, as in a loaded scene
+	static void Build(Action build)
+	{
+		roots.Clear();
+		build();
+		foreach (GameObject root in roots.ToArray()) root.SetActive(true);
+	}
+
+	// the object at path under parent (made if missing, a new root made inactive until the scene is built), with these components
+	public static GameObject Obj(string path, Transform parent, params Type[] types)
+	{
+		GameObject g = null;
+		foreach (string name in path.Split('/'))
+		{
+			Transform t = parent == null ? null : parent.FindChild(name);
+			if (t != null) { g = t.gameObject; parent = t; continue; }
+			g = new GameObject(name);
+			if (parent == null) { g.SetActive(false); roots.Add(g); }
+			else g.transform.SetParent(parent, false);
+			parent = g.transform;
+		}
+		foreach (Type type in types)
+			if (!g.GetComponents<Component>().Any(c => type.IsInstanceOfType(c))) g.AddComponent(type);
+		return g;
+	}
+	static GameObject Prefab(string name) { return Host.CreatePrefab(name); }
+	static T Add<T>(GameObject g) where T : Component { return g.GetComponent<T>() ?? g.AddComponent<T>(); }
+	static void Add(Type type, params GameObject[] objects) { foreach (GameObject g in objects) Obj(g.name, g.transform.parent, type); }
+
+	// What a scene file gives a component: each null public field of a Component or GameObject type points at a child named
+	// after it (with that component, itself filled), art gets a blank placeholder, strings "", arrays n of them (0 for plain values)
+	public static T Fill<T>(T c, int n = 0, bool objects = true) where T : Component
+	{
+		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(c) != null) continue;
+			Type t = f.FieldType, e = t.IsArray ? t.GetElementType() : null;
+			bool make = objects && !f.IsDefined(typeof(HideInInspector));
+			if (t == typeof(string)) f.SetValue(c, "");
+			else if (e != null)
+			{
+				Array a = Array.CreateInstance(e, make && typeof(UnityEngine.Object).IsAssignableFrom(e) ? n : 0);
+				for (int i = 0; i < a.Length; i++) a.SetValue(Make(c, f.Name + i, e, n), i);
+				f.SetValue(c, a);
+			}
+			else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(t));
+			else if (make && typeof(UnityEngine.Object).IsAssignableFrom(t)) f.SetValue(c, Make(c, f.Name, t, n));
+		}
+		return c;
+	}
+	static UnityEngine.Object Make(Component owner, string name, Type t, int n)
+	{
+		if (t.IsAbstract) return null;
+		if (t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t)) return Resources.Load("Blank/" + name, t);
+		GameObject g = Obj(name, owner.transform, t == typeof(GameObject) || t == typeof(Transform) ? new Type[0] : new[] { t });
+		if (t == typeof(GameObject)) return g;
+		Component made = g.GetComponents<Component>().First(k => t.IsInstanceOfType(k));
+		return made is MonoBehaviour && t.Assembly == typeof(GameManager).Assembly ? Fill(made, n) : made;
+	}
+
+	// the option rows ("..._panel"): their value and switch texts
+	static void Options(Component c)
+	{
+		foreach (FieldInfo f in c.GetType().GetFields())
+			if (f.Name.EndsWith("_panel") && f.GetValue(c) is GameObject g) { Obj("Value", g.transform, typeof(Text)); Obj("Switch", g.transform, typeof(Text)); }
+	}
+
+	// The camera rig of every scene: a parent that follows the players, the main camera that shakes and zooms
+	static void CameraRig()
+	{
+		GameObject cam = Obj("CameraRig/Main Camera", null, typeof(Camera), typeof(CameraShake), typeof(SunshaftEffect),
+			typeof(UnityStandardAssets.ImageEffects.Blur), typeof(FisheyeEffect), typeof(GlitchEffect), typeof(UnityStandardAssets.ImageEffects.ColorCorrectionRamp),
+			typeof(Colorful.Levels), typeof(Colorful.Grayscale), typeof(Colorful.RGBSplit), typeof(Colorful.Wiggle),
+			typeof(Colorful.BrightnessContrastGamma), typeof(Colorful.AnalogTV), typeof(Colorful.LensDistortionBlur), typeof(CameraZoom));
+		cam.tag = "MainCamera";
+		cam.transform.localPosition = new Vector3(0f, 0f, -10f);
+		Add<CameraFollowing>(cam.transform.parent.gameObject);
+		Obj("Temp", cam.transform, typeof(Image));
+	}
+
+	// "_Game": the GameManager of the scene and its fade
+	static GameManager Game()
+	{
+		GameObject game = Obj("_Game", null, typeof(AudioSource), typeof(FadeInOut), typeof(GameManager));
+		Obj("Fade", game.transform, typeof(Image));
+		Fill(game.GetComponent<FadeInOut>());
+		Add<Animator>(game.GetComponent<FadeInOut>().title_canvas_group.gameObject);
+		Add<Image>(game.GetComponent<FadeInOut>().title_canvas_group.gameObject);
+		return Fill(game.GetComponent<GameManager>(), 0, false);
+	}
+
+	static void Menu()
+	{
+		CameraRig();
+		Game();
+		SplashScreen splash = Obj("SplashScreen", null, typeof(RawImage), typeof(AudioSource), typeof(CanvasGroup), typeof(SplashScreen)).GetComponent<SplashScreen>();
+		splash.movies = new[] { Resources.Load<MovieTexture>("Splash") };
+		splash.fades = new[] { 0.5f };
+		splash.transition_speed = new[] { 1f };
+		splash.end_speed = 2f;
+		Fill(splash);
+
+		GameObject m = Obj("Menu", null, typeof(Canvas), typeof(Animator), typeof(AudioSource), typeof(AudioManager), typeof(global::Menu));
+		global::Menu menu = m.GetComponent<global::Menu>();
+		menu.splash_screen = splash.gameObject;
+		menu.game_modes = Enumerable.Range(0, 4).Select(i => Obj("Modes/Mode" + i, m.transform, typeof(RectTransform), typeof(Animator))).ToArray();
+		menu.game_players = Enumerable.Range(0, 4).Select(i => Obj("Players/Player" + i, m.transform, typeof(Animator))).ToArray();
+		foreach (GameObject p in menu.game_players)
+		{
+			foreach (string text in new[] { "PressA/PressAText", "PressY/PressYText", "Number", "Player/Name", "Player/ForceText", "Player/SpeedText",
+				"Player/RangeText", "Player/JumpText", "Syringue/Name", "Syringue/Description", "Ready/Name" })
+				Obj(text, p.transform, typeof(Text));
+			foreach (string image in new[] { "PressA/Image", "Syringue/Sprite", "Ready/Syringue", "HaloOFF" }) Obj(image, p.transform, typeof(Image));
+		}
+		Fill(menu, 12);
+		Obj("Main/Modes/Leaderboards", m.transform, typeof(CanvasGroup));
+		Options(menu);
+		GameObject[] levels = menu.game_levels.Concat(menu.game_levels_versus).Concat(menu.game_levels_survival).Concat(menu.game_levels_challenge).ToArray();
+		Add(typeof(Animator), levels.Concat(new[] { menu.start, menu.left_arrow, menu.right_arrow, menu.levels_left_arrow, menu.levels_right_arrow,
+			menu.ready_panel.gameObject }).ToArray());
+		Add(typeof(Image), levels.Concat(new[] { menu.levels_left_arrow, menu.levels_right_arrow, menu.difficulty_up_arrow, menu.difficulty_down_arrow }).ToArray());
+		Add(typeof(Button), menu.text_leaderboard.gameObject);
+		Add(typeof(CanvasGroup), menu.mode_titles, menu.levels, menu.levels_story, menu.levels_versus, menu.levels_survival, menu.levels_challenge,
+			menu.difficulty_panel, menu.players, menu.challenges, menu.party_selection, menu.options);
+		Clips.Menu(menu);
+	}
+
+	static void Loading()
+	{
+		Obj("LoadingCamera/Effects", null, typeof(Colorful.AnalogTV));
+		Add<Camera>(GameObject.Find("LoadingCamera") ?? roots.Last());
+		GameLoader loader = Obj("_Loader", null, typeof(Animator), typeof(AudioSource), typeof(GameLoader)).GetComponent<GameLoader>();
+		loader.images = Enumerable.Range(1, 10).Select(i => new GameLoader.KeySprite { key = "TIP_" + i }).ToArray();
+		Fill(loader);
+		Add<Animator>(loader.skip_panel.gameObject);
+	}
+
+	static void Level()
+	{
+		CameraRig();
+		GameManager game = Game();
+		game.player_prefabs = new[] { Character("Sergei", typeof(Player), global::Character.Name.SERGEI, "Player"), Character("Ivan", typeof(Player), global::Character.Name.IVAN, "Player"),
+			Character("Natasha", typeof(Player), global::Character.Name.NATASHA, "Player"), Character("Boris", typeof(Player), global::Character.Name.BORIS, "Player") };
+		game.player_spawn_prefabs = new GameObject[4];
+		GameObject checkpoint = Obj("Checkpoints/CameraCheckpoint0", null, typeof(BoxCollider2D), typeof(CameraCheckpoint));
+		checkpoint.transform.position = new Vector3(6f, 0f, 0f);
+		checkpoint.GetComponent<BoxCollider2D>().isTrigger = true;
+		checkpoint.GetComponent<BoxCollider2D>().size = new Vector2(1f, 20f);
+		Fill(checkpoint.GetComponent<CameraCheckpoint>(), 0, false);
+		GameObject wave = Obj("SpawnCheckpoint", checkpoint.transform, typeof(BoxCollider2D), typeof(SpawnCheckpoint));
+		wave.GetComponent<BoxCollider2D>().isTrigger = true;
+		wave.GetComponent<BoxCollider2D>().size = new Vector2(20f, 20f);
+		SpawnPoint spawn = Obj("SpawnPoint", wave.transform, typeof(SpawnPoint)).GetComponent<SpawnPoint>();
+		spawn.transform.position = new Vector3(12f, -2f, 0f);
+		spawn.enemy_prefab = Character("Thug", typeof(Enemy), global::Character.Name.NONE, "Enemy");
+		spawn.ai_type = AI.Type.THUG;
+		spawn.ai_behavior = AI.BehaviorState.OFFENSIVE;
+		spawn.life = 5;
+	}
+
+	// A fighter: the root moves, "GroundHitbox" is its feet on the ground, "Body" the character itself
+	static GameObject Character(string name, Type type, Character.Name char_name, string tag)
+	{
+		GameObject root = Prefab(name);
+		GameObject ground = Obj("GroundHitbox", root.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpringJoint2D));
+		ground.tag = tag;
+		ground.layer = LayerMask.NameToLayer("GroundHitbox");
+		Obj("Collider", ground.transform, typeof(BoxCollider2D));
+		Obj("Shadow", ground.transform, typeof(SpriteRenderer), typeof(ShadowMaker));
+		GameObject body = Obj("Body", root.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(Animator),
+			typeof(AudioSource), typeof(AudioManager), typeof(PlayerHint), typeof(TrailEffect), type);
+		body.GetComponent<Rigidbody2D>().gravityScale = 0f;
+		ground.GetComponent<Rigidbody2D>().gravityScale = 0f;
+		ground.GetComponent<SpringJoint2D>().distance = 0.005f;
+		foreach (string point in new[] { "ActionPoint", "ActionPointBlood", "ActionPointGrab", "Collider" }) Obj(point, body.transform);
+		PlayerHint hint = body.GetComponent<PlayerHint>();
+		hint.bubble = Obj("Hint/Bubble", body.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+		Add<Canvas>(hint.bubble.parent.gameObject);
+		Fill(hint);
+		body.GetComponent<Character>().char_name = char_name;
+		Fill(body.GetComponent<Character>(), 0, false);
+		return root;
+	}
+
+	static GameObject GlobalObject()
+	{
+		GameObject g = Prefab("GlobalObject");
+		foreach (Type type in new[] { typeof(Canvas), typeof(AudioSource), typeof(AudioLowPassFilter) }) g.AddComponent(type);
+		Fill(g.AddComponent<Iconbank>(), 1);
+		Toolbox toolbox = Fill(g.AddComponent<Toolbox>());
+		GameObject pause = toolbox.pause_menu.gameObject;
+		Add(typeof(CanvasGroup), pause, Obj("List", pause.transform, typeof(CanvasGroup)));
+		Add(typeof(Button), toolbox.pause_menu.text_load_last.gameObject);
+		Options(toolbox.pause_menu);
+		toolbox.survival_gauge.sprite = Resources.Load<Sprite>("Blank/Gauge");
+		return g;
+	}
+
+	static GameObject PlayerUI()
+	{
+		GameObject ui = Prefab("PlayerUI");
+		ui.AddComponent<CanvasGroup>();
+		foreach (string text in new[] { "Background/Score/ScoreReal", "Background/Score/ScoreGray" }) Obj(text, ui.transform, typeof(Text));
+		Obj("Background/Life", ui.transform, typeof(RectTransform), typeof(Image));
+		Obj("Background/Avatar", ui.transform, typeof(Animator));
+		Add<RectTransform>(ui.transform.FindChild("Background").gameObject);
+		Obj("Background/Syringue/Mask/GaugesOFF", ui.transform, typeof(RectTransform));
+		Add<RectTransform>(ui.transform.FindChild("Background/Syringue/Mask").gameObject);
+		Add(typeof(Image), ui.transform.FindChild("Background/Syringue").gameObject);
+		Add(typeof(CanvasGroup), ui.transform.FindChild("Background/Syringue").gameObject);
+		Obj("Background/Syringue/Gauges/Gauge", ui.transform, typeof(RectTransform));
+		Obj("Selection", ui.transform);
+		Obj("PressStart", ui.transform);
+		foreach (Type type in new[] { typeof(PlayerGUI), typeof(PlayerScore), typeof(Syringue), typeof(PlayerTaunt), typeof(PlayerInput) })
+			Fill(ui.AddComponent(type), 2);
+		return ui;
+	}
+
+	static GameObject BloodEmitter()
+	{
+		GameObject blood = Prefab("BloodEmitter");
+		foreach (string name in new[] { "Horizontal", "HorizontalStay", "HorizontalBig", "HorizontalBigStay", "HorizontalCut", "HorizontalCutStay", "HorizontalGreen",
+			"HorizontalGreenStay", "Up", "UpStay", "UpCut", "Circle", "Vomit", "VomitBlood", "Bullet", "BloodExplosionAir", "BloodExplosionGround", "GobOfSpitLeft", "GobOfSpitRight" })
+			Obj(name, blood.transform, typeof(ParticleSystem), typeof(Renderer));
+		foreach (string name in new[] { "BloodImpact1", "BloodImpact2", "BloodImpact3", "BloodImpact4", "Helmet", "HelmetLight", "Blood1", "Blood2", "Blood3", "Blood4", "DashNinja" })
+			Obj(name + "Effects/Effect", blood.transform, typeof(SpriteRenderer), typeof(AnimatedSprite));
+		Fill(blood.AddComponent<global::BloodEmitter>(), 1);
+		return blood;
+	}
+}
