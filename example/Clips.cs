@@ -29,16 +29,8 @@ public static class Clips
 	}
 
 	// after each frame, as the animators' update would
-	static string last;
 	public static void Frame()
 	{
-		{ var mm = UnityEngine.Object.FindObjectsOfType<Menu>(); string d = "";
-		  if (mm.Length > 0) { var st = mm[0].GetComponent<Animator>().GetCurrentAnimatorStateInfo(0); foreach (var n in new[]{"Start","Main","Modes","ModeSelected","LevelSelection","LevelSelected","PlayerSelection"}) if (st.IsName(n)) d += n; d += " sel=" + mm[0].event_system.currentSelectedGameObject?.name + " splash=" + SplashScreen.done; }
-		  d += " scene=" + GameManager.current_scene + " ready=" + FadeInOut.is_ready;
-		  if (GameManager.current_game_manager != null && GameManager.GetFirstPlayer() != null) { var p = GameManager.GetFirstPlayer(); d += " player=" + p.ground_box.transform.position.x.ToString("0") + " started=" + p.HasStarted() + " anim=" + p.anim_info.IsName("Idle") + p.anim_info.IsName("Walk") + p.anim_info.IsName("Run") + " move=" + p.move + " grounded=" + p.grounded + " run=" + p.run + " dead=" + p.dead + " gui=" + (p.player_gui != null) + " life=" + p.current_life + " st=" + GameManager.IsStartAnimation() + " t=" + GameManager.scene_time.ToString("0"); }
-		  foreach (var e in UnityEngine.Object.FindObjectsOfType<Enemy>()) d += " enemy=" + e.ground_box.transform.position.x.ToString("0") + " " + (e.ai == null ? "-" : e.ai.GetAction().ToString());
-		  d += " cam=" + (Camera.main == null ? "-" : Camera.main.transform.position.x.ToString("0")) + " locked=" + CameraFollowing.locked;
-		  if (d != last) { Debug.Log("TRACE " + Time.realtimeSinceStartup + " " + d); last = d; } }
 		foreach (Menu menu in UnityEngine.Object.FindObjectsOfType<Menu>())
 		{
 			Animator animator = menu.GetComponent<Animator>();

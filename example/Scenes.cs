@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Rewired;
 
@@ -46,7 +45,7 @@ public static class Scenes
 	}
 
 	// A scene's objects all exist before the first Awake, as in a loaded scene
-	static void Build(Action build)
+	public static void Build(Action build)
 	{
 		roots.Clear();
 		build();
@@ -136,7 +135,7 @@ public static class Scenes
 		return Fill(game.GetComponent<GameManager>(), 0, false);
 	}
 
-	static void Menu()
+	public static void Menu()
 	{
 		CameraRig();
 		Game();
@@ -147,7 +146,7 @@ public static class Scenes
 		splash.end_speed = 2f;
 		Fill(splash);
 
-		GameObject m = Obj("Menu", null, typeof(Canvas), typeof(Animator), typeof(AudioSource), typeof(AudioManager), typeof(global::Menu));
+		GameObject m = Obj("Menu", null, typeof(Canvas), typeof(Animator), typeof(AudioManager), typeof(global::Menu));
 		global::Menu menu = m.GetComponent<global::Menu>();
 		menu.splash_screen = splash.gameObject;
 		menu.game_modes = Enumerable.Range(0, 4).Select(i => Obj("Modes/Mode" + i, m.transform, typeof(RectTransform), typeof(Animator))).ToArray();
@@ -172,17 +171,16 @@ public static class Scenes
 		Clips.Menu(menu);
 	}
 
-	static void Loading()
+	public static void Loading()
 	{
-		Obj("LoadingCamera/Effects", null, typeof(Colorful.AnalogTV));
-		Add<Camera>(GameObject.Find("LoadingCamera") ?? roots.Last());
+		Obj("Effects", Obj("LoadingCamera", null, typeof(Camera)).transform, typeof(Colorful.AnalogTV));
 		GameLoader loader = Obj("_Loader", null, typeof(Animator), typeof(AudioSource), typeof(GameLoader)).GetComponent<GameLoader>();
 		loader.images = Enumerable.Range(1, 10).Select(i => new GameLoader.KeySprite { key = "TIP_" + i }).ToArray();
 		Fill(loader);
 		Add<Animator>(loader.skip_panel.gameObject);
 	}
 
-	static void Level()
+	public static void Level()
 	{
 		CameraRig();
 		GameManager game = Game();
@@ -232,7 +230,7 @@ public static class Scenes
 	static GameObject GlobalObject()
 	{
 		GameObject g = Prefab("GlobalObject");
-		foreach (Type type in new[] { typeof(Canvas), typeof(AudioSource), typeof(AudioLowPassFilter) }) g.AddComponent(type);
+		foreach (Type type in new[] { typeof(AudioSource), typeof(AudioLowPassFilter) }) g.AddComponent(type);
 		Fill(g.AddComponent<Iconbank>(), 1);
 		Toolbox toolbox = Fill(g.AddComponent<Toolbox>());
 		GameObject pause = toolbox.pause_menu.gameObject;

@@ -1,27 +1,148 @@
-using System;
 using System.Linq;
-using Rewired;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
+// Player actions in the Tutorial level built by example/Scenes: Rewired buttons pressed, anim events sent as the clips would
 public class PlayerActionTests
 {
-	readonly ITestOutputHelper o;
-	public PlayerActionTests(ITestOutputHelper o) { this.o = o; }
-
-	[Fact]
-	public void Explore()
+	// The Tutorial level as the game loads it (under another level name where the tutorial locks syringes), Sergei in play; walks right until the wave's enemy stands in front of him
+	static (Player, Enemy) Level(string level = "")
 	{
 		Host.Reset();
 		Scenes.Register();
-		GameLoader.next_level = "";
+		GameLoader.next_level = level;
 		PlayerPrefs.SetInt("Player1", 1);
 		SceneManager.LoadScene("Tutorial");
-		for (int i = 0; i < 300; i++) Scenes.Step(i > 100 ? "Player1:Right" : "");
-		var p = GameManager.GetFirstPlayer();
-		o.WriteLine($"player {p} {p?.ground_box.transform.position} started={p?.HasStarted()} scene={GameManager.current_scene}");
-		foreach (var e in UnityEngine.Object.FindObjectsOfType<Enemy>()) o.WriteLine($"enemy {e.ground_box.transform.position} life={e.current_life}");
+		Enemy enemy = null;
+		for (int i = 0; i < 400 && (enemy == null || enemy.ai == null || CameraFollowing.locked); i++) { Scenes.Step(i > 100 ? "Player1:Right" : ""); enemy = UnityEngine.Object.FindObjectsOfType<Enemy>().FirstOrDefault(); }
+		Player player = GameManager.GetFirstPlayer();
+		return (player, enemy);
+	}
+	// stands the enemy at dx in front of the player's feet (its whole tree moves)
+	static void Face(Player p, Enemy e, float dx = 1f) { e.transform.parent.position += p.ground_box.transform.position + new Vector3(dx * p.dir_x, 0f) - e.ground_box.transform.position; }
+
+	static void Run(int n, string line = "") { for (int i = 0; i < n; i++) Scenes.Step(line); }
+	static float X(Character c) => c.ground_box.transform.position.x;
+
+	[Fact]
+	public void WalkDashAndJumpMoveThePlayer()
+	{
+		var (p, e) = Level();
+		e.transform.parent.position += new Vector3(30f, 0f);
+		float x = X(p);
+		Run(20, "Player1:Right");
+		Assert.True(X(p) > x + 0.5f, "walk");
+		Run(10);
+		x = X(p);
+		Scenes.Step("Player1:Dash");
+		Run(10);
+		Assert.True(X(p) > x + 0.5f, "dash");
+		Run(30);
+		Scenes.Step("Player1:Jump");
+		p.SendMessage("Jump");
+		Run(2);
+		Assert.False(p.grounded);
+		Assert.True(p.transform.position.y > p.ground_box.transform.position.y + 0.5f, "jump");
+	}
+
+	[Fact]
+	public void PunchComboHitsEnemy()
+	{
+		var (p, e) = Level();
+		float life = e.current_life;
+		Face(p, e);
+		Scenes.Step("Player1:Punch");
+		Face(p, e);
+		p.SendMessage("Punch");
+		Run(2);
+		Assert.True(e.current_life < life);
+	}
+
+	[Fact]
+	public void ChargedFocusHitsHarder()
+	{
+		var (p, e) = Level();
+		float life = e.current_life;
+		Face(p, e, 8f);
+		Scenes.Step("Player1:Punch");
+		p.SendMessage("ResetPunch");
+		Run(90, "Player1:Punch");
+		p.SendMessage("ChargeFocus");
+		Assert.True(p.focus_charged);
+		Face(p, e);
+		p.SendMessage("Focus");
+		Run(2);
+		Assert.True(e.current_life < life);
+	}
+
+
+	[Fact]
+	public void GrabHoldsEnemyAndThrowsIt()
+	{
+		var (p, e) = Level();
+		Face(p, e, 0.8f);
+		Scenes.Step("Player1:Grab");
+		Assert.True(p.grab);
+		p.SendMessage("Grab");
+		Run(2);
+		Assert.True(e.catched);
+		float life = e.current_life;
+		Scenes.Step("Player1:Grab Player1:Right");
+		Run(5);
+		p.SendMessage("Throw");
+		Run(60);
+		Assert.False(e.catched);
+		Assert.True(e.current_life < life || e.ejected);
+	}
+
+	[Fact]
+	public void BerserkInjectionActivatesBerserk()
+	{
+		var (p, e) = Level("Level 2-1");
+		e.transform.parent.position += new Vector3(30f, 0f);
+		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		float drug = p.syringue.drug_quantity;
+		Scenes.Step("Player1:Berserk");
+		p.SendMessage("Inject");
+		p.SendMessage("EndInject");
+		Run(2);
+		Assert.True(p.berserk);
+		Assert.True(p.syringue.drug_quantity < drug);
+	}
+
+	[Fact]
+	public void LifeInjectionHeals()
+	{
+		var (p, e) = Level("Level 2-1");
+		e.transform.parent.position += new Vector3(30f, 0f);
+		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		p.current_life = p.life / 2;
+		Scenes.Step("Player1:Life");
+		p.SendMessage("Inject");
+		p.SendMessage("EndInject");
+		Run(30);
+		Assert.True(p.current_life > p.life / 2);
+	}
+
+	[Fact]
+	public void DamageHurtsAndKillsEnemy()
+	{
+		var (p, e) = Level();
+		e.Damage(new Vector2(1f, 0f));
+		Assert.Equal(4f, e.current_life);
+		e.Damage(new Vector2(10f, 0f));
+		Run(60);
+		Assert.True(e.dead || e.current_life <= 0);
+	}
+
+	[Fact]
+	public void PoisonTicksLife()
+	{
+		var (p, e) = Level();
+		e.transform.parent.position += new Vector3(30f, 0f);
+		e.DamagePoison(new Vector2(2f, 0.5f));
+		Run(120);
+		Assert.True(e.current_life < 4.5f);
 	}
 }
