@@ -10,7 +10,7 @@ public class EnemyTests
 	// the level loaded as a new game would, run until its first player stands in it
 	static Player Level()
 	{
-		Host.Reset();
+		Fresh.Start();
 		Host.persistentDataPath = Directory.CreateTempSubdirectory("enemy").FullName;
 		GameLoader.activated = false; GameLoader.next_level = string.Empty;
 		GameManager.ResetVariables();

@@ -7,7 +7,7 @@ public class LoopTests
 	[Fact]
 	public void DangerLightGrowsItsRangeOverFrames()
 	{
-		Host.Reset();
+		Fresh.Start();
 		GameManager.delta = 1f / 60f; // as the level's GameManager sets it each frame
 		var go = new GameObject("Light");
 		var light = go.AddComponent<Light>();

@@ -22,7 +22,7 @@ public class MenuTests : IDisposable
 	// the game's start: "Menu" loaded fresh, the splash run out, then "press start" up to the modes carousel
 	static Menu Open()
 	{
-		Host.Reset();
+		Fresh.Start();
 		Toolbox.language = null;
 		typeof(Toolbox).GetField("data", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		SplashScreen.done = false;
@@ -51,7 +51,7 @@ public class MenuTests : IDisposable
 	[Fact]
 	public void SplashEndsAfterItsMoviesOrAtOnceWithout()
 	{
-		Host.Reset();
+		Fresh.Start();
 		SplashScreen Splash(params MovieTexture[] movies)
 		{
 			SplashScreen.done = false;

@@ -25,7 +25,7 @@ public class PlatformDataTests : IDisposable
 	// what GlobalObject and the Soundbank prefab hold, as the game's start finds them; then Toolbox.Launch loads the save
 	static Toolbox Global(string scene = "Menu")
 	{
-		Host.Reset();
+		Fresh.Start();
 		GameManager.delta = 1f / 60f;
 		GameManager.current_scene = scene;
 		Toolbox.language = null;
@@ -323,7 +323,7 @@ public class PlatformDataTests : IDisposable
 	[Fact]
 	public void AtmosphereLightBlinksSpriteFadesAndBackgroundScrolls()
 	{
-		Host.Reset();
+		Fresh.Start();
 		GameManager.delta = 1f / 60f;
 		var bl = Add<Light>("Neon").gameObject.AddComponent<BlinkingLight>();
 		bl.intensity_interval = new Vector2(0.2f, 1f);

@@ -26,7 +26,7 @@ public class StartTests
 		Console.SetOut(log);
 		try
 		{
-			Host.Reset();
+			Fresh.Start();
 			Host.persistentDataPath = Directory.CreateTempSubdirectory("start").FullName;
 			Menu.first_launch = true;
 			SplashScreen.done = false;

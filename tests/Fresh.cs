@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+// Each test is a new run of the program: the engine stand-in reset, and every static of the game's code back to its start value
+public static class Fresh
+{
+	static List<(FieldInfo field, object value)> start;
+
+	public static void Start()
+	{
+		Host.Reset();
+		if (start == null)
+		{
+			start = new List<(FieldInfo, object)>();
+			foreach (Type type in typeof(GameManager).Assembly.GetTypes())
+				if (!type.ContainsGenericParameters)
+					foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (!f.IsLiteral && !f.IsInitOnly) start.Add((f, Copy(f.GetValue(null))));
+			return;
+		}
+		foreach (var (field, value) in start) field.SetValue(null, Copy(value));
+	}
+
+	// arrays and collections are copied, so that what a test puts in them is gone in the next
+	static object Copy(object value)
+	{
+		if (value is Array array) return array.Clone();
+		if (value == null || value is string || value.GetType().IsValueType || !(value is System.Collections.IEnumerable)) return value;
+		return Activator.CreateInstance(value.GetType(), value);
+	}
+}

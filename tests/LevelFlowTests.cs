@@ -1,0 +1,171 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Rewired;
+using Xunit;
+
+// The level's flow: spawning, joining, controllers, pause, checkpoints, end, death, score screen and the modes
+public class LevelFlowTests
+{
+	static void Run(int frames, string line = "") { for (int i = 0; i < frames; i++) Scenes.Step(line); }
+
+	// the example's level under this scene name, loaded as a new game would (party prefs set first), run until its first player plays
+	static Player Level(string scene = "Tutorial", int checkpoint = -1, params (string key, int value)[] prefs)
+	{
+		Fresh.Start();
+		Host.persistentDataPath = Directory.CreateTempSubdirectory("levelflow").FullName;
+		GameLoader.activated = true; GameLoader.next_level = string.Empty;
+		GameManager.ResetVariables();
+		Tutorial.state = 0;
+		GameManager.current_checkpoint = checkpoint;
+		foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
+		Scenes.Register();
+		// the example's PlayerUI score text lacks the Animator PlayerScore takes from it (SetDeath needs it)
+		Resources.Load<GameObject>("PlayerUI").transform.FindChild("Background/Score/ScoreReal").gameObject.AddComponent<Animator>();
+		Host.RegisterScene(scene, () => Scenes.Build(Scenes.Level));
+		SceneManager.LoadScene(scene);
+		Scenes.Step("");
+		// the example's level has no player_spawn_prefabs: a spawn prefab each, as a level has; then InitStart, as the loader does
+		typeof(GameManager).GetField("current_player_spawn_prefabs", BindingFlags.NonPublic | BindingFlags.Static)
+			.SetValue(null, Enumerable.Range(0, 4).Select(i => Host.CreatePrefab("PlayerSpawn" + i)).ToArray());
+		GameManager.current_game_manager.InitStart();
+		for (int i = 0; i < 600 && (GameManager.GetFirstPlayer() == null || !GameManager.GetFirstPlayer().HasStarted() || GameManager.scene_time < 2.1f); i++) Scenes.Step("");
+		return GameManager.GetFirstPlayer();
+	}
+
+	[Fact]
+	public void PartyPrefsChooseWhichPlayersSpawn()
+	{
+		Player first = Level("Tutorial", -1, ("Player1", 3), ("Player2", 2));
+		Run(240);
+		Assert.Equal(Character.Name.NATASHA, first.char_name);
+		Assert.Equal(Character.Name.IVAN, GameManager.GetPlayers()[1].char_name);
+		Assert.Equal(2, GameManager.GetNbPlayers());
+	}
+
+	[Fact]
+	public void StartOnAFreeSlotLetsASecondPlayerChooseAndJoin()
+	{
+		Level();
+		Transform selection = GameObject.Find("GUI/Player2UI/Selection").transform;
+		foreach (string path in new[] { "Player", "Syringue", "Confirm/Syringue" }) Scenes.Obj(path, selection, typeof(Image));
+		foreach (string path in new[] { "Syringue/SyringueText", "Confirm/Name", "Confirm/ConfirmText" }) Scenes.Obj(path, selection, typeof(Text));
+		Scenes.Obj("Confirm/Avatar", selection, typeof(Animator));
+		Scenes.Fill((PlayerSelection)Scenes.Obj("Selection", selection.parent, typeof(RectTransform), typeof(CanvasGroup), typeof(PlayerSelection)).GetComponent<PlayerSelection>(), 12);
+		foreach (string button in new[] { "Start", "Punch", "Punch", "Start" }) { Run(1, "Player2:" + button); Run(2); }
+		Run(300);
+		Assert.Equal(2, GameManager.GetNbPlayers());
+		Assert.NotNull(GameManager.GetPlayers()[1]);
+		Assert.True(GameManager.GetPlayers()[1].HasStarted());
+	}
+
+	[Fact]
+	public void PauseStopsTimeCyclesShakeAndResumes()
+	{
+		Level();
+		Run(1, "Player1:Start");
+		Assert.Equal(0f, Time.timeScale);
+		PauseMenu menu = Toolbox.Instance.pause_menu;
+		Toolbox.shake_force = CameraShake.ShakeForce.DEFAULT;
+		menu.event_system.SetSelectedGameObject(menu.shake);
+		Run(30, "Player1:Left");
+		Assert.Equal(CameraShake.ShakeForce.LOW, Toolbox.shake_force);
+		Run(1, "Player1:Start");
+		Run(3);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void CheckpointLocksTheCameraUntilItsWaveIsKilled()
+	{
+		Player first = Level();
+		CameraCheckpoint checkpoint = Object.FindObjectsOfType<CameraCheckpoint>()[0];
+		checkpoint.save_checkpoint = true;
+		for (int i = 0; i < 600 && GameManager.current_checkpoint != 0; i++) Run(1, "Player1:Right");
+		Assert.Equal(0, GameManager.current_checkpoint);
+		Run(240, "Player1:Right");
+		Enemy enemy = Object.FindObjectsOfType<Enemy>().Single();
+		float locked_x = Camera.main.transform.parent.position.x;
+		Assert.InRange(locked_x, 5.9f, 6.1f);
+		enemy.Kill(100f);
+		Run(300, "Player1:Right");
+		Assert.False(checkpoint);
+		Assert.True(Camera.main.transform.parent.position.x > 7f);
+	}
+
+	[Fact]
+	public void AllPlayersDeadReloadsTheLevelWithAScoreMalus()
+	{
+		Player first = Level("Level 3-1");
+		PlayerPrefs.SetInt("PlayerScore_score1", 1000);
+		first.player_score.LoadLastStats(1);
+		// the example's bodies have gravity 0 (no spring joint holds them here): the player's as a prefab body gives it, or no ejected body lands
+		typeof(Character).GetField("initial_gravity", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(first, 10f);
+		GameManager before = GameManager.current_game_manager;
+		first.Kill(1000f);
+		for (int i = 0; i < 600 && !first.dead; i++) Run(1);
+		first.GetComponent<Animator>().Play("Dead"); // the death clip ends in the controller's "Dead" state
+		for (int i = 0; i < 600 && GameManager.current_game_manager == before; i++) Run(1);
+		Assert.NotEqual(before, GameManager.current_game_manager);
+		Assert.Equal("Level 3-1", GameManager.current_scene);
+		Assert.Equal(900, PlayerPrefs.GetInt("PlayerScore_score1"));
+	}
+
+	[Fact]
+	public void BotFollowsTheHumanAndAThirdPadPluggedOrUnpluggedTakesOverOrLeavesIt()
+	{
+		Level("Tutorial", -1, ("Player1", 0), ("Player2", 1), ("Player3", 2), ("Bot3", 1));
+		Player bot = GameManager.GetPlayers()[2]; float x0 = bot.ground_box.transform.position.x;
+		Run(300, "Player1:Right");
+		Assert.True(bot.is_bot);
+		Assert.True(bot.ground_box.transform.position.x > x0 + 3f, "the bot follows");
+		int[] pads = { ReInput.ConnectJoystick(), ReInput.ConnectJoystick(), ReInput.ConnectJoystick() };
+		Assert.False(bot.is_bot);
+		ReInput.DisconnectJoystick(pads[2]);
+		Assert.True(bot.is_bot);
+		foreach (int pad in pads) ReInput.DisconnectJoystick(pad);
+	}
+
+	[Fact]
+	public void CinematicEndSavesThePlayersAndLoadsTheNextLevel()
+	{
+		Player first = Level("Level 3-1");
+		GameManager.current_game_manager.next_level = "Level 3-2";
+		GameObject end = Scenes.Obj("CinematicEnd", null);
+		end.transform.position = new Vector3(first.ground_box.transform.position.x + 2f, 0f, 0f);
+		BoxCollider2D box = end.AddComponent<BoxCollider2D>();
+		box.isTrigger = true; box.size = new Vector2(1f, 20f);
+		end.AddComponent<CinematicEnd>();
+		end.SetActive(true);
+		for (int i = 0; i < 600 && GameLoader.next_level != "Level 3-2"; i++) Run(1, "Player1:Right");
+		Assert.Equal("Level 3-2", GameLoader.next_level);
+		Assert.Equal(10f, PlayerPrefs.GetFloat("Life1"));
+		Assert.NotEqual(-1f, PlayerPrefs.GetFloat("Drug1", -1f));
+	}
+
+	[Fact]
+	public void ScoreScreenAddsKillsCombosAndTimeAndSavesTheBest()
+	{
+		Player first = Level("Level 3-1");
+		PlayerPrefs.SetInt("PlayerScore_score1", 1000); PlayerPrefs.SetInt("PlayerScore_kill1", 3); PlayerPrefs.SetInt("PlayerScore_combo1", 4);
+		first.player_score.LoadLastStats(1);
+		Menu.current_mode = Menu.Mode.STORY;
+		GameObject screen = Scenes.Obj("EndScore", null, typeof(Canvas));
+		GameScore score = Scenes.Fill(screen.AddComponent<GameScore>(), 4);
+		Scenes.Obj("canvas_group", screen.transform, typeof(Canvas));
+		foreach (CanvasGroup group in score.player_groups)
+		{
+			foreach (string path in new[] { "Name", "Num", "1_Kills/Label", "1_Kills/Value", "2_Combo/Label", "2_Combo/Value", "3_Time/Label", "3_Time/Value", "4_Score/Label", "4_Score/Value", "5_Total/Label", "5_Total/Value" })
+				Scenes.Obj(path, group.transform, typeof(Text));
+			Scenes.Obj("Character", group.transform, typeof(Animator));
+			Scenes.Obj("Medal", group.transform, typeof(Image), typeof(CanvasGroup));
+			Scenes.Obj("Spot", group.transform, typeof(Image));
+		}
+		screen.SetActive(true);
+		Run(10);
+		Assert.Equal(1000 + 3 * 50 + 4 * 10 + 2000, PlayerPrefs.GetInt("BestScoreSTORY_" + GameManager.current_level));
+	}
+}
