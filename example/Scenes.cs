@@ -211,12 +211,13 @@ public static class Scenes
 		ground.tag = tag;
 		ground.layer = LayerMask.NameToLayer("GroundHitbox");
 		Obj("Collider", ground.transform, typeof(BoxCollider2D));
+		Obj("SampleHitbox", ground.transform, typeof(BoxCollider2D)).layer = LayerMask.NameToLayer("SampleHitbox");
 		Obj("Shadow", ground.transform, typeof(SpriteRenderer), typeof(ShadowMaker));
 		GameObject body = Obj("Body", root.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(Animator),
 			typeof(AudioSource), typeof(AudioManager), typeof(PlayerHint), typeof(TrailEffect), type);
-		body.GetComponent<Rigidbody2D>().gravityScale = 0f;
 		ground.GetComponent<Rigidbody2D>().gravityScale = 0f;
 		ground.GetComponent<SpringJoint2D>().distance = 0.005f;
+		ground.GetComponent<SpringJoint2D>().connectedBody = body.GetComponent<Rigidbody2D>();
 		foreach (string point in new[] { "ActionPoint", "ActionPointBlood", "ActionPointGrab", "Collider" }) Obj(point, body.transform);
 		PlayerHint hint = body.GetComponent<PlayerHint>();
 		hint.bubble = Obj("Hint/Bubble", body.transform, typeof(RectTransform)).GetComponent<RectTransform>();

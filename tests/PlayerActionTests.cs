@@ -9,7 +9,7 @@ public class PlayerActionTests
 	// The Tutorial level as the game loads it (under another level name where the tutorial locks syringes), Sergei in play; walks right until the wave's enemy stands in front of him
 	static (Player, Enemy) Level(string level = "")
 	{
-		Host.Reset();
+		Fresh.Start();
 		Scenes.Register();
 		GameLoader.next_level = level;
 		PlayerPrefs.SetInt("Player1", 1);
@@ -144,5 +144,62 @@ public class PlayerActionTests
 		e.DamagePoison(new Vector2(2f, 0.5f));
 		Run(120);
 		Assert.True(e.current_life < 4.5f);
+	}
+	[Fact]
+	public void DashTackleKnocksDownAndHurtsEnemy()
+	{
+		var (p, e) = Level();
+		float life = e.current_life;
+		Face(p, e, 3f);
+		Scenes.Step("Player1:Dash");
+		p.GetComponent<Animator>().Play("DashForward"); // as the controller would
+		Scenes.Step("Player1:Grab");
+		Assert.True(p.grab);
+		Face(p, e);
+		p.SendMessage("TackleHit");
+		Run(40);
+		Assert.True(e.punched && e.grounded, "knocked down");
+		p.SendMessage("PunchGround"); // the ground punch clip the tackle leads to
+		Run(2);
+		Assert.True(e.current_life < life);
+	}
+
+	[Fact]
+	public void BerserkGrabPlaysFatalityAndKills()
+	{
+		var (p, e) = Level("Level 2-1");
+		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		Scenes.Step("Player1:Berserk");
+		p.SendMessage("Inject");
+		p.SendMessage("EndInject");
+		Run(2);
+		Assert.True(p.berserk);
+		Face(p, e, 0.8f);
+		Scenes.Step("Player1:Grab");
+		p.SendMessage("Grab");
+		Run(3);
+		Assert.True(p.anim_info.IsName("Fatality"));
+		Assert.NotEqual(0f, GameManager.camera_zoom.zoom);
+		p.SendMessage("Fatality");
+		p.SendMessage("EndFatality");
+		Run(30);
+		Assert.Equal(0f, e.current_life);
+		Assert.Equal(1, p.player_score.stats[PlayerScore.ScoreType.FATALITY]);
+	}
+
+	[Fact]
+	public void SamplingDeadEnemyFillsSyringe()
+	{
+		var (p, e) = Level("Level 2-1");
+		e.force_vomit = true; // a body that always gives drug (else one dead in 2 to 4)
+		e.Damage(new Vector2(10f, 0f));
+		Run(120);
+		Face(p, e);
+		p.syringue.drug_quantity = 0f;
+		Scenes.Step("Player1:Sample");
+		p.SendMessage("Sample");
+		Run(20, "Player1:Sample");
+		p.SendMessage("CheckEndSample");
+		Assert.True(p.syringue.drug_quantity > 0f);
 	}
 }

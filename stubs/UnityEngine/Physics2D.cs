@@ -78,6 +78,7 @@ namespace UnityEngine
 	public class SpringJoint2D : Behaviour
 	{
 		public float distance = 1f;
+		public Rigidbody2D connectedBody; // scene data: the body the joint holds
 	}
 
 	public static class Physics2D
@@ -170,6 +171,13 @@ namespace UnityEngine
 				if (rb.velocity.x != 0f || rb.velocity.y != 0f) rb.transform.position += (Vector3)(rb.velocity * dt);
 				if (rb.angularVelocity != 0f) rb.transform.Rotate(Vector3.forward * (rb.angularVelocity * dt));
 			}
+			// an enabled joint holds its connected body at its distance above it (a stiff spring, no solver)
+			foreach (SpringJoint2D j in Object.FindObjectsOfType<SpringJoint2D>())
+				if (j.isActiveAndEnabled && j.connectedBody != null && !j.connectedBody.isKinematic) {
+					Transform t = j.connectedBody.transform;
+					t.position = new Vector3(t.position.x, j.transform.position.y + j.distance, t.position.z);
+					j.connectedBody.velocity.y = 0f;
+				}
 			Collider2D[] all = Colliders(-1).ToArray();
 			Rigidbody2D[] body = all.Select(c => c.Body()).ToArray();
 			Bounds[] box = all.Select(c => c.bounds).ToArray();
