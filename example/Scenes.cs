@@ -186,6 +186,8 @@ public static class Scenes
 		GameManager game = Game();
 		game.player_prefabs = new[] { Character("Sergei", typeof(Player), global::Character.Name.SERGEI, "Player"), Character("Ivan", typeof(Player), global::Character.Name.IVAN, "Player"),
 			Character("Natasha", typeof(Player), global::Character.Name.NATASHA, "Player"), Character("Boris", typeof(Player), global::Character.Name.BORIS, "Player") };
+		GameObject pipe = Weapon("Pipe");
+		foreach (GameObject p in game.player_prefabs) p.GetComponentInChildren<Player>().taunt_object = pipe;
 		game.player_spawn_prefabs = new GameObject[4];
 		GameObject checkpoint = Obj("Checkpoints/CameraCheckpoint0", null, typeof(BoxCollider2D), typeof(CameraCheckpoint));
 		checkpoint.transform.position = new Vector3(6f, 0f, 0f);
@@ -225,6 +227,24 @@ public static class Scenes
 		Fill(hint);
 		body.GetComponent<Character>().char_name = char_name;
 		Fill(body.GetComponent<Character>(), 0, false);
+		return root;
+	}
+
+	// A weapon lying on the ground: "GroundHitbox" on the Collectible layer, "Body" the weapon held at a hand's ActionPoint
+	static GameObject Weapon(string name)
+	{
+		GameObject root = Prefab(name);
+		GameObject ground = Obj("GroundHitbox", root.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpringJoint2D));
+		ground.tag = "Weapon";
+		ground.layer = LayerMask.NameToLayer("Collectible");
+		GameObject body = Obj("Body", root.transform, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(AudioSource), typeof(AudioManager), typeof(global::Weapon));
+		Obj("ActionPoint", body.transform);
+		ground.GetComponent<Rigidbody2D>().gravityScale = 0f;
+		ground.GetComponent<SpringJoint2D>().connectedBody = body.GetComponent<Rigidbody2D>();
+		global::Weapon w = Fill(body.GetComponent<global::Weapon>(), 0, false);
+		w.default_sprite = w.taken_sprite = body.GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("Blank/" + name);
+		w.throw_speed = new Vector2(12f, 4f);
+		w.life = 3f;
 		return root;
 	}
 

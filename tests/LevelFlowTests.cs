@@ -13,6 +13,8 @@ public class LevelFlowTests
 	static void Run(int frames, string line = "") { for (int i = 0; i < frames; i++) Scenes.Step(line); }
 
 	// the example's level under this scene name, loaded as a new game would (party prefs set first), run until its first player plays
+	static System.Action<GameManager> mode; // the scene's mode: set before Level, applied once its objects awoke, before players spawn
+
 	static Player Level(string scene = "Tutorial", int checkpoint = -1, params (string key, int value)[] prefs)
 	{
 		Fresh.Start();
@@ -28,6 +30,7 @@ public class LevelFlowTests
 		Host.RegisterScene(scene, () => Scenes.Build(Scenes.Level));
 		SceneManager.LoadScene(scene);
 		Scenes.Step("");
+		mode?.Invoke(GameManager.current_game_manager); mode = null;
 		// the example's level has no player_spawn_prefabs: a spawn prefab each, as a level has; then InitStart, as the loader does
 		typeof(GameManager).GetField("current_player_spawn_prefabs", BindingFlags.NonPublic | BindingFlags.Static)
 			.SetValue(null, Enumerable.Range(0, 4).Select(i => Host.CreatePrefab("PlayerSpawn" + i)).ToArray());
@@ -167,5 +170,106 @@ public class LevelFlowTests
 		screen.SetActive(true);
 		Run(10);
 		Assert.Equal(1000 + 3 * 50 + 4 * 10 + 2000, PlayerPrefs.GetInt("BestScoreSTORY_" + GameManager.current_level));
+	}
+
+	[Fact]
+	public void TutorialStepIsValidatedByItsMoveInTheTutoStats()
+	{
+		Player first = Level();
+		Tutorial tutorial = Scenes.Obj("Tutorial", null, typeof(AudioSource), typeof(Tutorial)).GetComponent<Tutorial>();
+		tutorial.light_parent = Scenes.Obj("Lights", tutorial.transform).transform;
+		SpriteRenderer[] lights = { Scenes.Obj("Light0", tutorial.light_parent, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>(), Scenes.Obj("Light1", tutorial.light_parent, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>() };
+		lights[1].enabled = false;
+		tutorial.gameObject.SetActive(true);
+		Run(2);
+		tutorial.SendMessage("Activate");
+		Assert.Equal(1, Tutorial.state);
+		first.player_score.AddScore(PlayerScore.ScoreType.KICK);
+		Run(2);
+		Assert.False(lights[1].enabled);
+		first.player_score.AddScore(PlayerScore.ScoreType.PUNCH);
+		Run(2);
+		Assert.True(lights[1].enabled);
+		tutorial.SendMessage("Activate");
+		Assert.Equal(2, Tutorial.state);
+	}
+
+	[Fact]
+	public void Level1IntroClockRunsItsAnimEventsStopTimeAndStartSkipsToTheNextLevel()
+	{
+		Level("Level 1-0");
+		GameManager.current_game_manager.next_level = "Level 1-1";
+		Camera.main.gameObject.AddComponent<Colorful.Glitch>();
+		Level1Intro intro = Scenes.Fill(Scenes.Obj("Intro", null, typeof(Animator), typeof(Level1Intro)).GetComponent<Level1Intro>(), 4);
+		intro.start_canvas.alpha = 0f; intro.animation_speed = 10f;
+		intro.gameObject.SetActive(true);
+		Run(2);
+		string clock = intro.time_text.text;
+		Run(30);
+		Assert.Matches(@"^0\d:\d\d$", intro.time_text.text);
+		Assert.NotEqual(clock, intro.time_text.text);
+		intro.SendMessage("TakeSyringue", 1);
+		Assert.False(intro.player_syringues[0].activeSelf);
+		intro.SendMessage("ReleaseSyringue", 1);
+		Assert.True(intro.player_syringues[0].activeSelf);
+		intro.SendMessage("CheckCycle");
+		Run(200);
+		Assert.EndsWith(":58", intro.time_text.text);
+		Run(1, "Player1:Start");
+		for (int i = 0; i < 600 && GameLoader.next_level != "Level 1-1"; i++) Run(1);
+		Assert.Equal("Level 1-1", GameLoader.next_level);
+	}
+
+	[Fact]
+	public void SurvivalSpawnsAWaveCountsItsDeathsAndLaunchesTheNext()
+	{
+		mode = game => game.survival_mode = GameManager.survival = true;
+		Level("Survival 1");
+		Survival survival = Scenes.Fill(Scenes.Obj("Survival", null, typeof(Survival)).GetComponent<Survival>(), 0, false);
+		SurvivalSpawnPoint spawn = Scenes.Obj("Thugs", survival.transform, typeof(SurvivalSpawnPoint)).GetComponent<SurvivalSpawnPoint>();
+		spawn.enemy_prefab = Object.FindObjectsOfType<CameraCheckpoint>()[0].GetComponentInChildren<SpawnPoint>(true).enemy_prefab; spawn.ai_type = AI.Type.THUG; spawn.life = 5;
+		survival.enemies_weak = new[] { spawn };
+		survival.nb_enemies_per_stage = new[] { 1, 2 }; survival.stages_random = new[] { new Vector2(1f, 1f) };
+		survival.left_pos = survival.right_pos = new Vector2(8f, -2f);
+		survival.time_before_next_wave = 1;
+		survival.gameObject.SetActive(true);
+		for (int i = 0; i < 600 && GameManager.GetEnemies().Count == 0; i++) Run(1);
+		GameManager.GetEnemies().Single().Kill(100f);
+		for (int i = 0; i < 600 && Toolbox.Instance.survival_mask.sizeDelta.x == 0f; i++) Run(1);
+		Assert.Equal(1, Survival.current_stage);
+		Assert.True(Toolbox.Instance.survival_mask.sizeDelta.x > 0f);
+		for (int i = 0; i < 900 && Survival.current_stage == 1; i++) Run(1);
+		Assert.Equal(2, Survival.current_stage);
+		Assert.EndsWith(" 2", Toolbox.Instance.survival_wave.text);
+	}
+
+	[Fact]
+	public void VersusLastTeamStandingWinsAndEndsTheLevel()
+	{
+		mode = game =>
+		{
+			game.versus_mode = GameManager.versus = true;
+			Versus versus = Scenes.Fill(Scenes.Obj("Versus", null, typeof(Versus)).GetComponent<Versus>(), 4);
+			for (int i = 0; i < 4; i++) versus.spawns[i].transform.position = new Vector3(i * 2f, -2f, 0f);
+			versus.gameObject.SetActive(true);
+		};
+		Level("Versus 1", -1, ("Player1", 1), ("Player2", 2));
+		Player[] players = GameManager.GetPlayers();
+		Assert.Equal((1, 2), (players[0].team, players[1].team));
+		players[1].Kill(1000f);
+		for (int i = 0; i < 600 && !GameManager.scene_transition; i++) Run(1);
+		Assert.Equal((1, 0, 1), (Versus.wins[0], Versus.wins[1], Versus.loses[1]));
+		Assert.True(GameManager.scene_transition);
+	}
+
+	[Fact]
+	public void ChallengeModeSpawnsPlayersUnderTheCameraAndLetsNoneJoinLater()
+	{
+		mode = game => game.challenge_mode = GameManager.challenge = true;
+		Player first = Level("Challenge1");
+		Assert.True(false, first.ground_box.transform.position + " " + Camera.main.transform.position);
+		Run(1, "Player2:Start");
+		Run(120);
+		Assert.Equal(1, GameManager.GetNbPlayers());
 	}
 }

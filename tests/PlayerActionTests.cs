@@ -7,7 +7,7 @@ using Xunit;
 public class PlayerActionTests
 {
 	// The Tutorial level as the game loads it (under another level name where the tutorial locks syringes), Sergei in play; walks right until the wave's enemy stands in front of him
-	static (Player, Enemy) Level(string level = "")
+	internal static (Player, Enemy) Level(string level = "")
 	{
 		Fresh.Start();
 		Scenes.Register();
@@ -20,9 +20,9 @@ public class PlayerActionTests
 		return (player, enemy);
 	}
 	// stands the enemy at dx in front of the player's feet (its whole tree moves)
-	static void Face(Player p, Enemy e, float dx = 1f) { e.transform.parent.position += p.ground_box.transform.position + new Vector3(dx * p.dir_x, 0f) - e.ground_box.transform.position; }
+	internal static void Face(Player p, Enemy e, float dx = 1f) { e.transform.parent.position += p.ground_box.transform.position + new Vector3(dx * p.dir_x, 0f) - e.ground_box.transform.position; }
 
-	static void Run(int n, string line = "") { for (int i = 0; i < n; i++) Scenes.Step(line); }
+	internal static void Run(int n, string line = "") { for (int i = 0; i < n; i++) Scenes.Step(line); }
 	static float X(Character c) => c.ground_box.transform.position.x;
 
 	[Fact]
@@ -201,5 +201,52 @@ public class PlayerActionTests
 		Run(20, "Player1:Sample");
 		p.SendMessage("CheckEndSample");
 		Assert.True(p.syringue.drug_quantity > 0f);
+	}
+
+	[Fact]
+	public void WeaponPickedStrikesEnemyAndIsThrown()
+	{
+		var (p, e) = Level();
+		e.transform.parent.position += new Vector3(30f, 0f);
+		Weapon w = Object.Instantiate(p.taunt_object).GetComponentInChildren<Weapon>(); // a pipe lying at his feet
+		w.transform.parent.position = p.ground_box.transform.position;
+		Run(2);
+		Scenes.Step("Player1:Grab");
+		Assert.Same(w, p.weapon);
+		p.SendMessage("TakeWeapon");
+		p.SendMessage("EndPick");
+		Assert.Same(p, w.GetOwner());
+		float life = e.current_life;
+		Face(p, e);
+		Scenes.Step("Player1:Punch");
+		Face(p, e);
+		p.SendMessage("Punch");
+		Run(2);
+		Assert.True(e.current_life < life, "strike");
+		e.transform.parent.position += new Vector3(30f, 0f);
+		Run(60);
+		Scenes.Step("Player1:Grab");
+		p.SendMessage("ThrowWeapon");
+		Run(2);
+		Assert.Null(p.weapon);
+		Assert.Null(w.GetOwner());
+		Assert.True(w.ejected && w.GetVelocity().x != 0f, "thrown");
+	}
+
+	[Fact]
+	public void TauntThrowsTauntObject()
+	{
+		var (p, e) = Level();
+		e.transform.parent.position += new Vector3(30f, 0f);
+		Run(30);
+		Scenes.Step("Player1:Select");
+		Assert.True(p.anim_info.IsName("Taunt"));
+		p.SendMessage("CreateWeapon");
+		Run(2);
+		Weapon w = Object.FindObjectsOfType<Weapon>().Single();
+		Assert.Null(p.weapon);
+		Assert.True(w.ejected && w.GetLastOwner() == p);
+		p.SendMessage("EndTauntAnimation");
+		Assert.True(p.controls_activated);
 	}
 }

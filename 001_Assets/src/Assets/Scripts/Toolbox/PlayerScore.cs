@@ -152,6 +152,7 @@ public class PlayerScore : MonoBehaviour
 			foreach (ScoreType pair in scores.Keys)
             {
 				stats.Add (pair, 0);
+				stats_tuto.Add (pair, 0);
 			}
 		}
 
