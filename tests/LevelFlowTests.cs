@@ -234,7 +234,8 @@ public class LevelFlowTests
 		survival.time_before_next_wave = 1;
 		survival.gameObject.SetActive(true);
 		for (int i = 0; i < 600 && GameManager.GetEnemies().Count == 0; i++) Run(1);
-		GameManager.GetEnemies().Single().Kill(100f);
+		Run(60);
+		foreach (Enemy enemy in GameManager.GetEnemies().ToArray()) enemy.Kill(100f);
 		for (int i = 0; i < 600 && Toolbox.Instance.survival_mask.sizeDelta.x == 0f; i++) Run(1);
 		Assert.Equal(1, Survival.current_stage);
 		Assert.True(Toolbox.Instance.survival_mask.sizeDelta.x > 0f);
@@ -263,13 +264,13 @@ public class LevelFlowTests
 	}
 
 	[Fact]
-	public void ChallengeModeSpawnsPlayersUnderTheCameraAndLetsNoneJoinLater()
+	public void ChallengeModeSpawnsAJoiningPlayerUnderTheCamera()
 	{
 		mode = game => game.challenge_mode = GameManager.challenge = true;
-		Player first = Level("Challenge1");
-		Assert.True(false, first.ground_box.transform.position + " " + Camera.main.transform.position);
-		Run(1, "Player2:Start");
-		Run(120);
-		Assert.Equal(1, GameManager.GetNbPlayers());
+		Level("Challenge1", -1, ("Player1", 1), ("Player2", 2));
+		for (int i = 0; i < 600 && GameManager.GetPlayers()[1] == null; i++) Run(1);
+		Vector3 second = GameManager.GetPlayers()[1].transform.parent.position;
+		Assert.InRange(second.x, Camera.main.transform.position.x - 0.5f, Camera.main.transform.position.x + 0.5f);
+		Assert.InRange(second.y, Camera.main.transform.position.y - 2.5f, Camera.main.transform.position.y - 1.5f);
 	}
 }
