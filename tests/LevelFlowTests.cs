@@ -10,12 +10,12 @@ using Xunit;
 // The level's flow: spawning, joining, controllers, pause, checkpoints, end, death, score screen and the modes
 public class LevelFlowTests
 {
-	static void Run(int frames, string line = "") { for (int i = 0; i < frames; i++) Scenes.Step(line); }
+	internal static void Run(int frames, string line = "") { for (int i = 0; i < frames; i++) Scenes.Step(line); }
 
 	// the example's level under this scene name, loaded as a new game would (party prefs set first), run until its first player plays
-	static System.Action<GameManager> mode; // the scene's mode: set before Level, applied once its objects awoke, before players spawn
+	internal static System.Action<GameManager> mode; // the scene's mode: set before Level, applied once its objects awoke, before players spawn
 
-	static Player Level(string scene = "Tutorial", int checkpoint = -1, params (string key, int value)[] prefs)
+	internal static Player Level(string scene = "Tutorial", int checkpoint = -1, params (string key, int value)[] prefs)
 	{
 		Fresh.Start();
 		Host.persistentDataPath = Directory.CreateTempSubdirectory("levelflow").FullName;
