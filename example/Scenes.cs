@@ -188,7 +188,7 @@ public static class Scenes
 			Character("Natasha", typeof(Player), global::Character.Name.NATASHA, "Player"), Character("Boris", typeof(Player), global::Character.Name.BORIS, "Player") };
 		GameObject pipe = Weapon("Pipe");
 		foreach (GameObject p in game.player_prefabs) p.GetComponentInChildren<Player>().taunt_object = pipe;
-		game.player_spawn_prefabs = new GameObject[4];
+		game.player_spawn_prefabs = Enumerable.Range(1, 4).Select(n => Prefab("PlayerSpawn" + n)).ToArray();
 		GameObject checkpoint = Obj("Checkpoints/CameraCheckpoint0", null, typeof(BoxCollider2D), typeof(CameraCheckpoint));
 		checkpoint.transform.position = new Vector3(6f, 0f, 0f);
 		checkpoint.GetComponent<BoxCollider2D>().isTrigger = true;
@@ -206,7 +206,7 @@ public static class Scenes
 	}
 
 	// A fighter: the root moves, "GroundHitbox" is its feet on the ground, "Body" the character itself
-	static GameObject Character(string name, Type type, Character.Name char_name, string tag)
+	public static GameObject Character(string name, Type type, Character.Name char_name, string tag)
 	{
 		GameObject root = Prefab(name);
 		GameObject ground = Obj("GroundHitbox", root.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpringJoint2D));
@@ -266,7 +266,7 @@ public static class Scenes
 	{
 		GameObject ui = Prefab("PlayerUI");
 		ui.AddComponent<CanvasGroup>();
-		foreach (string text in new[] { "Background/Score/ScoreReal", "Background/Score/ScoreGray" }) Obj(text, ui.transform, typeof(Text));
+		foreach (string text in new[] { "Background/Score/ScoreReal", "Background/Score/ScoreGray" }) Obj(text, ui.transform, typeof(Text), typeof(Animator));
 		Obj("Background/Life", ui.transform, typeof(RectTransform), typeof(Image));
 		Obj("Background/Avatar", ui.transform, typeof(Animator));
 		Add<RectTransform>(ui.transform.FindChild("Background").gameObject);
@@ -274,6 +274,7 @@ public static class Scenes
 		Add<RectTransform>(ui.transform.FindChild("Background/Syringue/Mask").gameObject);
 		Add(typeof(Image), ui.transform.FindChild("Background/Syringue").gameObject);
 		Add(typeof(CanvasGroup), ui.transform.FindChild("Background/Syringue").gameObject);
+		Add(typeof(Animator), ui.transform.FindChild("Background/Syringue").gameObject);
 		Obj("Background/Syringue/Gauges/Gauge", ui.transform, typeof(RectTransform));
 		Obj("Selection", ui.transform);
 		Obj("PressStart", ui.transform);

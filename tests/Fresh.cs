@@ -31,3 +31,11 @@ public static class Fresh
 		return Activator.CreateInstance(value.GetType(), value);
 	}
 }
+
+// A test class whose tests each run in a folder of their own: the current directory (the save file) and PlayerPrefs'
+public abstract class InOwnFolder : IDisposable
+{
+	readonly string cwd = System.IO.Directory.GetCurrentDirectory(), prefs = Host.persistentDataPath, dir = System.IO.Directory.CreateTempSubdirectory("nekro").FullName;
+	protected InOwnFolder() { System.IO.Directory.SetCurrentDirectory(Host.persistentDataPath = dir); }
+	public void Dispose() { System.IO.Directory.SetCurrentDirectory(cwd); Host.persistentDataPath = prefs; System.IO.Directory.Delete(dir, true); }
+}

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -19,21 +18,15 @@ public class LevelFlowTests
 	{
 		Fresh.Start();
 		Host.persistentDataPath = Directory.CreateTempSubdirectory("levelflow").FullName;
-		GameLoader.activated = true; GameLoader.next_level = string.Empty;
-		GameManager.ResetVariables();
-		Tutorial.state = 0;
+		GameLoader.activated = true;
 		GameManager.current_checkpoint = checkpoint;
 		foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
 		Scenes.Register();
-		// the example's PlayerUI score text lacks the Animator PlayerScore takes from it (SetDeath needs it)
-		Resources.Load<GameObject>("PlayerUI").transform.FindChild("Background/Score/ScoreReal").gameObject.AddComponent<Animator>();
 		Host.RegisterScene(scene, () => Scenes.Build(Scenes.Level));
 		SceneManager.LoadScene(scene);
 		Scenes.Step("");
 		mode?.Invoke(GameManager.current_game_manager); mode = null;
-		// the example's level has no player_spawn_prefabs: a spawn prefab each, as a level has; then InitStart, as the loader does
-		typeof(GameManager).GetField("current_player_spawn_prefabs", BindingFlags.NonPublic | BindingFlags.Static)
-			.SetValue(null, Enumerable.Range(0, 4).Select(i => Host.CreatePrefab("PlayerSpawn" + i)).ToArray());
+		// InitStart, as the loader does
 		GameManager.current_game_manager.InitStart();
 		for (int i = 0; i < 600 && (GameManager.GetFirstPlayer() == null || !GameManager.GetFirstPlayer().HasStarted() || GameManager.scene_time < 2.1f); i++) Scenes.Step("");
 		return GameManager.GetFirstPlayer();
@@ -105,8 +98,6 @@ public class LevelFlowTests
 		Player first = Level("Level 3-1");
 		PlayerPrefs.SetInt("PlayerScore_score1", 1000);
 		first.player_score.LoadLastStats(1);
-		// the example's bodies have gravity 0 (no spring joint holds them here): the player's as a prefab body gives it, or no ejected body lands
-		typeof(Character).GetField("initial_gravity", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(first, 10f);
 		GameManager before = GameManager.current_game_manager;
 		first.Kill(1000f);
 		for (int i = 0; i < 600 && !first.dead; i++) Run(1);

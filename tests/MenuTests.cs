@@ -10,11 +10,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // The example's "Menu" scene driven by keys and Rewired buttons as a player would; each test in its own folder (save, prefs)
-public class MenuTests : IDisposable
+public class MenuTests : InOwnFolder
 {
-	readonly string cwd = Directory.GetCurrentDirectory(), prefs = Host.persistentDataPath, dir = Directory.CreateTempSubdirectory("menu").FullName;
-	public MenuTests() { Directory.SetCurrentDirectory(Host.persistentDataPath = dir); }
-	public void Dispose() { Directory.SetCurrentDirectory(cwd); Host.persistentDataPath = prefs; Directory.Delete(dir, true); }
 
 	static void Steps(int n, string line = "") { for (int i = 0; i < n; i++) Scenes.Step(line); }
 	static GameObject Selected(Menu menu) => menu.event_system.currentSelectedGameObject;
@@ -23,11 +20,6 @@ public class MenuTests : IDisposable
 	static Menu Open()
 	{
 		Fresh.Start();
-		Toolbox.language = null;
-		typeof(Toolbox).GetField("data", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		SplashScreen.done = false;
-		Menu.first_launch = true;
-		GameLoader.next_level = string.Empty;
 		Scenes.Register();
 		SceneManager.LoadScene("Menu");
 		Steps(180);

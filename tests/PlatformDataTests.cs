@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Reflection;
 using Steamworks;
@@ -9,11 +8,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // Score, stats, Steam, save, language, sound, camera, blood, hints, cheats: each test runs in its own current directory (Savegame.nekro)
-public class PlatformDataTests : IDisposable
+public class PlatformDataTests : InOwnFolder
 {
-	readonly string cwd = Directory.GetCurrentDirectory(), prefs = Host.persistentDataPath, dir = Directory.CreateTempSubdirectory("nekro").FullName;
-	public PlatformDataTests() { Directory.SetCurrentDirectory(Host.persistentDataPath = dir); }
-	public void Dispose() { Directory.SetCurrentDirectory(cwd); Host.persistentDataPath = prefs; Directory.Delete(dir, true); }
 
 	static T Add<T>(string name, Transform parent = null) where T : Component
 	{
@@ -28,11 +24,6 @@ public class PlatformDataTests : IDisposable
 		Fresh.Start();
 		GameManager.delta = 1f / 60f;
 		GameManager.current_scene = scene;
-		Toolbox.language = null;
-		const BindingFlags st = BindingFlags.NonPublic | BindingFlags.Static;
-		typeof(Toolbox).GetField("data", st).SetValue(null, null);
-		((IList)typeof(Toolbox).GetField("achievements_queue", st).GetValue(null)).Clear();
-		typeof(Toolbox).GetField("achievement_displayed", st).SetValue(null, false);
 		var sb = Add<Soundbank>("_Soundbank");
 		sb.master = new AudioMixer();
 		foreach (var f in typeof(Soundbank).GetFields())
