@@ -92,6 +92,33 @@ public class LevelFlowTests
 		Assert.True(Camera.main.transform.parent.position.x > 7f);
 	}
 
+	// trigger zones ahead of the player: one hurts a player still at full life, one activates its objects once he walks in
+	[Fact]
+	public void TriggerZonesHurtAndActivateWhenThePlayerWalksIn()
+	{
+		Player first = Level("Level 3-1");
+		first.transform.Find("Collider").gameObject.AddComponent<BoxCollider2D>(); // the body's hit collider, as the prefab has
+		GameObject Zone(string name, float x) {
+			GameObject zone = new GameObject(name);
+			zone.transform.position = new Vector3(x, 0f, 0f);
+			BoxCollider2D box = zone.AddComponent<BoxCollider2D>();
+			box.isTrigger = true;
+			box.size = new Vector2(0.5f, 20f);
+			return zone;
+		}
+		Zone("Damage", 2f).AddComponent<TriggerDamageCollider>();
+		GameObject door = new GameObject("Door");
+		door.SetActive(false);
+		TriggerCollider trigger = Zone("Trigger", 1f).AddComponent<TriggerCollider>();
+		trigger.activate_objects = new[] { door };
+		trigger.foreground_objects = trigger.deactivate_objects = trigger.destroy_objects = new GameObject[0];
+		float life = first.current_life;
+		for (int i = 0; i < 300 && first.current_life == life; i++) Run(1, "Player1:Right");
+		Assert.Equal(life - 10f, first.current_life);
+		Assert.True(door.activeSelf);
+		Assert.False(trigger);
+	}
+
 	[Fact]
 	public void AllPlayersDeadReloadsTheLevelWithAScoreMalus()
 	{

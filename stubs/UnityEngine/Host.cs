@@ -45,6 +45,7 @@ namespace UnityEngine
 			PlayerPrefs.values = null;
 			Screen.SetResolution(1920, 1080, true);
 			Cursor.visible = true;
+			AudioListener.pause = false; AudioListener.volume = 1f;
 			loaded.Clear();
 			ddol = new Scene(-1, "DontDestroyOnLoad");
 			active = new Scene(++scene_handles, "");
