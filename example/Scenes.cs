@@ -231,7 +231,7 @@ public static class Scenes
 	}
 
 	// A weapon lying on the ground: "GroundHitbox" on the Collectible layer, "Body" the weapon held at a hand's ActionPoint
-	static GameObject Weapon(string name)
+	public static GameObject Weapon(string name)
 	{
 		GameObject root = Prefab(name);
 		GameObject ground = Obj("GroundHitbox", root.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpringJoint2D));

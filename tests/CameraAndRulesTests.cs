@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // The camera shake, a checkpoint's dialog, the player's GUI, and the rules mended where the files didn't meet
-public class CameraAndRulesTests
+public class CameraAndRulesTests : InOwnFolder
 {
 	[Fact]
 	public void HitShakesTheCameraButNotWithShakeOff()

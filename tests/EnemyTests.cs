@@ -5,13 +5,12 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // Enemies, bosses and level set-pieces (J37–J42), in the level "Tutorial" the example builds
-public class EnemyTests
+public class EnemyTests : InOwnFolder // the save file (stats) of its own
 {
 	// the level loaded as a new game would, run until its first player stands in it
 	static Player Level()
 	{
 		Fresh.Start();
-		Host.persistentDataPath = Directory.CreateTempSubdirectory("enemy").FullName;
 		GameLoader.activated = false; GameLoader.next_level = string.Empty;
 		GameManager.ResetVariables();
 		Scenes.Register();
@@ -20,11 +19,12 @@ public class EnemyTests
 		return GameManager.GetFirstPlayer();
 	}
 
+	static SpawnPoint Wave() => GameObject.Find("CameraCheckpoint0").transform.Find("SpawnCheckpoint/SpawnPoint").GetComponent<SpawnPoint>();
+
 	// the level's wave enemy, spawned by a copy of its SpawnPoint at dx from the player with this behaviour
 	static Enemy Spawn(Player p, float dx, AI.BehaviorState behavior)
 	{
-		GameObject wave = GameObject.Find("CameraCheckpoint0").transform.Find("SpawnCheckpoint/SpawnPoint").gameObject;
-		SpawnPoint point = Object.Instantiate(wave).GetComponent<SpawnPoint>();
+		SpawnPoint point = Object.Instantiate(Wave().gameObject).GetComponent<SpawnPoint>();
 		point.transform.position = p.ground_box.transform.position + new Vector3(dx, 0f, 0f);
 		point.ai_behavior = behavior;
 		point.Spawn();
@@ -170,5 +170,162 @@ public class EnemyTests
 		float x = float.NaN;
 		for (int i = 0; i < 600 && train.transform.position.x != x; i++) { x = train.transform.position.x; Host.Frame(); }
 		Assert.True(x >= 12f && stop.isPlaying);
+	}
+
+	[Fact]
+	public void StrikerDecorKnocksDownWhoWalksIntoIt()
+	{
+		Enemy e = Spawn(Level(), 4f, AI.BehaviorState.PASSIVE);
+		float life = e.current_life;
+		GameObject girder = new GameObject("Girder");
+		girder.AddComponent<BoxCollider2D>().isTrigger = true;
+		girder.AddComponent<StrikerDecor>();
+		girder.transform.position = e.ground_box.transform.position;
+		Host.Frames(3);
+		Assert.True(e.punched && e.current_life < life);
+	}
+
+	[Fact]
+	public void MovableDecorDrivesToItsPointAndBack()
+	{
+		Level();
+		GameObject van = new GameObject("Van");
+		Scenes.Obj("Point", van.transform).transform.position = new Vector3(4f, 0f, 0f);
+		MovableDecor decor = van.AddComponent<MovableDecor>();
+		decor.move_at_start = true; decor.move_automatic_time = 1f;
+		Host.Frames(100); // 4 units at 3 a second
+		Assert.Equal(new Vector3(4f, 0f, 0f), van.transform.position);
+		Host.Frames(180);
+		Assert.Equal(Vector3.zero, van.transform.position);
+	}
+
+	[Fact]
+	public void BackgroundTrainPassesThenComesBackWithItsGrenadierThrowingAndLeaves()
+	{
+		Level();
+		GameObject train = new GameObject("BackgroundTrain");
+		train.transform.position = new Vector3(Camera.main.transform.position.x - 12f, Camera.main.transform.position.y, 0f);
+		TrainBackground tb = train.AddComponent<TrainBackground>();
+		tb.train = Scenes.Obj("Wagon", train.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+		tb.left_to_right_speed = 20f; tb.right_to_left_speed = 6f; tb.time_before_coming_back = 1f;
+		Grenadier g = Scenes.Obj("Grenadier", train.transform, typeof(SpriteRenderer), typeof(Animator), typeof(Grenadier)).GetComponent<Grenadier>();
+		g.grenade_prefab = Scenes.Weapon("Grenade"); g.throw_delay = 0.5f; g.throw_force = new Vector2(-2f, 6f);
+		train.SendMessage("Activate");
+		for (int i = 0; i < 300 && tb.moving != 0; i++) Host.Frame();
+		Assert.True(train.transform.position.x > Camera.main.transform.position.x);
+		for (int i = 0; i < 300 && !g.GetComponent<Animator>().GetBool("Throw"); i++) Host.Frame();
+		Assert.Equal(-1, tb.moving);
+		g.SendMessage("Throw"); // the event of the "Throw" clip
+		Weapon grenade = Object.FindObjectsOfType<Weapon>().Single();
+		Assert.True(grenade.ejected && grenade.GetVelocity().y > 0f);
+		Host.Frames(300);
+		Assert.True(train == null);
+	}
+
+	[Fact]
+	public void TwilightLandscapeSlowsToAStopAndShowsTheEndCinematic()
+	{
+		LevelFlowTests.Level("Level 4-2");
+		GameObject landscape = new GameObject("Twilight");
+		Twilight twilight = landscape.AddComponent<Twilight>();
+		twilight.layer1 = Scenes.Obj("Layer1", landscape.transform).transform;
+		Transform tree = Scenes.Obj("Layer2/Tree", landscape.transform, typeof(SpriteRenderer)).transform;
+		twilight.layer2 = tree.parent;
+		twilight.layer2_speed = new Vector2(4f, 4f); twilight.speed_end_deceleration = 1f; twilight.deceleration_end_duration = 1f;
+		twilight.end_cinematic = new GameObject("EndCinematic");
+		twilight.end_cinematic.SetActive(false);
+		Host.Frames(30);
+		Assert.True(tree.position.x < 0f);
+		landscape.SendMessage("Activate");
+		Host.Frames(120);
+		float x = tree.position.x;
+		Host.Frames(10);
+		Assert.True(tree.position.x == x && twilight.end_cinematic.activeSelf && twilight.layer1 == null);
+	}
+
+	[Fact]
+	public void BodyThrownOntoAnEnemyKnocksItDown()
+	{
+		Player p = Level();
+		// the thug as a level's prefab has it: its root tagged, its feet carrying the zone that hurts who its flying body falls on
+		GameObject thug = Wave().enemy_prefab;
+		thug.tag = "Character";
+		Scenes.Obj("GroundHitbox/FallDetection", thug.transform, typeof(BoxCollider2D), typeof(FallDetectionZone)).GetComponent<BoxCollider2D>().isTrigger = true;
+		Enemy thrown = Spawn(p, 0.8f, AI.BehaviorState.PASSIVE), hit = Spawn(p, 11f, AI.BehaviorState.PASSIVE);
+		float life = hit.current_life;
+		Scenes.Step("Player1:Grab");
+		p.SendMessage("Grab");
+		LevelFlowTests.Run(2);
+		Assert.True(thrown.catched);
+		Scenes.Step("Player1:Grab Player1:Right");
+		LevelFlowTests.Run(5);
+		p.SendMessage("Throw");
+		LevelFlowTests.Run(90);
+		Assert.True(hit.current_life < life && hit.punched);
+	}
+
+	[Fact]
+	public void MotorbikeRunsDownWhoStandsInItsWay()
+	{
+		Player p = Level();
+		GameObject bike = new GameObject("Moto");
+		foreach (var t in new[] { typeof(SpriteRenderer), typeof(AudioSource), typeof(AudioManager) }) bike.AddComponent(t);
+		bike.AddComponent<BoxCollider2D>().isTrigger = true;
+		bike.transform.position = p.ground_box.transform.position - new Vector3(5f, 0f, 0f);
+		Moto moto = Scenes.Fill(bike.AddComponent<Moto>());
+		moto.start_dir = 1; moto.speed = 10f; moto.start_x_decal = 12f; moto.ejection = new Vector2(6f, 4f);
+		Host.Frames(60);
+		Assert.True(p.punched && GameAchievements.player_hited_by_motorbike); // no damage in the tutorial
+	}
+
+	[Fact]
+	public void EnemyFetchesTheMissionTalkieAndCallsReinforcements()
+	{
+		Player p = Level();
+		Enemy e = Spawn(p, 6f, AI.BehaviorState.OFFENSIVE);
+		e.can_take_weapon = e.can_take_default_weapon = true; e.char_name = Character.Name.IA_DEFAULT; // as the mission's soldiers are
+		Weapon talkie = Object.Instantiate(Scenes.Weapon("Talkie")).GetComponentInChildren<Weapon>();
+		talkie.transform.parent.position = e.ground_box.transform.position + new Vector3(2f, 0f, 0f);
+		GameObject mission = new GameObject("MissionTalkie");
+		MissionTalkie m = mission.AddComponent<MissionTalkie>();
+		m.talkie_script = talkie;
+		m.cinematic = new GameObject("Dialog").AddComponent<CinematicDialog>();
+		m.cinematic.gameObject.SetActive(false);
+		for (int i = 0; i < 600 && e.weapon != talkie; i++) Scenes.Step("");
+		e.SendMessage("TakeWeapon"); // the events of the pick clip
+		e.SendMessage("EndPick");
+		Assert.Same(e, talkie.GetOwner());
+		LevelFlowTests.Run(150);
+		Assert.True(mission == null && GameAchievements.reinforcement_called && m.cinematic.IsActive() && p.IsWaiting());
+	}
+
+	[Fact]
+	public void RiotWallOfCrsBrokenThroughStopsTheScrollingAndCountsTheCleaner()
+	{
+		Player p = Level();
+		RiotManager riot = new GameObject("RiotManager").AddComponent<RiotManager>();
+		riot.crs_prefab = Wave().enemy_prefab;
+		riot.camera_following = Camera.main.transform.parent.GetComponent<CameraFollowing>();
+		riot.crs_min_x = Camera.main.transform.position.x - 20f; riot.crs_to_kill = 1; riot.crs_wall_speed = -1f; riot.weapon_throw_delay = 100f;
+		riot.camera_checkpoint_end_crs_wall = new GameObject("EndWall");
+		riot.camera_checkpoint_end_crs_wall.SetActive(false);
+		riot.camera_checkpoint_end_crs_charge = new GameObject("EndCharge");
+		riot.leader_mid = new GameObject("Leader").transform;
+		riot.smoke_background = new GameObject("Smoke").AddComponent<SpriteRenderer>();
+		Enemy[] wall = new Enemy[2];
+		for (int i = 0; i < 2; i++)
+		{
+			wall[i] = Spawn(p, 6f + i, AI.BehaviorState.PASSIVE);
+			wall[i].transform.parent.SetParent(new GameObject("Column" + i).transform);
+		}
+		riot.first_column_start = wall[0].transform.parent.parent.gameObject;
+		riot.second_column_start = wall[1].transform.parent.parent.gameObject;
+		riot.SendMessage("Activate");
+		LevelFlowTests.Run(10);
+		Assert.Equal(-1f, riot.camera_following.forced_scrolling_speed);
+		wall[0].Damage(new Vector2(99f, 0f));
+		LevelFlowTests.Run(10);
+		Assert.True(riot.camera_following.forced_scrolling_speed == 0f && riot.camera_checkpoint_end_crs_wall.activeSelf);
+		Assert.Equal(1, Toolbox.GetStat(GameStats.StatType.CRS_WALL_DESTROYED));
 	}
 }

@@ -7,7 +7,7 @@ using Rewired;
 using Xunit;
 
 // The level's flow: spawning, joining, controllers, pause, checkpoints, end, death, score screen and the modes
-public class LevelFlowTests
+public class LevelFlowTests : InOwnFolder
 {
 	internal static void Run(int frames, string line = "") { for (int i = 0; i < frames; i++) Scenes.Step(line); }
 
@@ -17,7 +17,6 @@ public class LevelFlowTests
 	internal static Player Level(string scene = "Tutorial", int checkpoint = -1, params (string key, int value)[] prefs)
 	{
 		Fresh.Start();
-		Host.persistentDataPath = Directory.CreateTempSubdirectory("levelflow").FullName;
 		GameLoader.activated = true;
 		GameManager.current_checkpoint = checkpoint;
 		foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);

@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // Player actions in the Tutorial level built by example/Scenes: Rewired buttons pressed, anim events sent as the clips would
-public class PlayerActionTests
+public class PlayerActionTests : InOwnFolder
 {
 	// The Tutorial level as the game loads it (under another level name where the tutorial locks syringes), Sergei in play; walks right until the wave's enemy stands in front of him
 	internal static (Player, Enemy) Level(string level = "")
@@ -162,6 +162,35 @@ public class PlayerActionTests
 		p.SendMessage("PunchGround"); // the ground punch clip the tackle leads to
 		Run(2);
 		Assert.True(e.current_life < life);
+	}
+
+	[Fact]
+	public void DashSlashHitsEnemyAndBlackWidowDashKillsIt()
+	{
+		var (p, e) = Level();
+		float life = e.current_life;
+		Face(p, e, 3f);
+		Scenes.Step("Player1:Dash");
+		p.GetComponent<Animator>().Play("DashForward"); // as the controller would
+		Scenes.Step("Player1:Punch");
+		Run(2);
+		Face(p, e);
+		p.SendMessage("StartSlash"); // the events of the "Slash" clip
+		p.SendMessage("Slash");
+		Run(2);
+		Assert.True(e.current_life < life, "slash");
+
+		(p, e) = Level("Level 2-1");
+		p.syringue.type = Syringue.Type.BLACK_WIDOW;
+		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		Scenes.Step("Player1:Berserk");
+		p.SendMessage("Inject");
+		p.SendMessage("EndInject");
+		Run(2);
+		Face(p, e, 1.5f);
+		Scenes.Step("Player1:Dash");
+		Run(10);
+		Assert.Equal(0f, e.current_life);
 	}
 
 	[Fact]

@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // The start (issue 8): through the example's scene builders, from the menu into the level, as example/walk.txt does
-public class StartTests
+public class StartTests : InOwnFolder
 {
 	// runs frames holding the line until done, at most max of them
 	static void Until(Func<bool> done, string line = "", int max = 600)
@@ -27,9 +27,6 @@ public class StartTests
 		try
 		{
 			Fresh.Start();
-			Host.persistentDataPath = Directory.CreateTempSubdirectory("start").FullName;
-			Menu.first_launch = true;
-			SplashScreen.done = false;
 			Scenes.Register();
 			SceneManager.LoadScene("Menu");
 

@@ -1,0 +1,95 @@
+using UnityEngine;
+using Xunit;
+
+// The bosses of levels 2 to 4 with their set-pieces: each fights, dies, and its death ends the level
+public class BossTests : InOwnFolder
+{
+	// the boss put in the level beside the player, with its end cinematic (an object its death shows)
+	static T Boss<T>(Player first, Vector3 offset, out GameObject end) where T : Enemy
+	{
+		T boss = Object.Instantiate(Scenes.Character(typeof(T).Name, typeof(T), Character.Name.BOSS, "Enemy"), first.ground_box.transform.position + offset, Quaternion.Euler(Vector3.zero)).GetComponentInChildren<T>();
+		end = Scenes.Obj("EndCinematic", null);
+		typeof(T).GetField("end_cinematic").SetValue(boss, end);
+		return boss;
+	}
+
+	[Fact]
+	public void Boss2SnipersShootThePlayerAndItsDeathEndsTheLevel()
+	{
+		Player first = LevelFlowTests.Level("Level 2-4");
+		first.action_point_blood.transform.localPosition = Vector3.up * 2.5f; // the head, where the sniper aims
+		Boss2 boss = Boss<Boss2>(first, new Vector3(4f, 0f, 0f), out GameObject end);
+		boss.sniper_prefab = Host.CreatePrefab("Sniper");
+		foreach (System.Type type in new[] { typeof(TrailRenderer), typeof(LineRenderer), typeof(AudioSource), typeof(AudioManager), typeof(Sniper) }) boss.sniper_prefab.AddComponent(type);
+		boss.sniper_prefab.GetComponent<Sniper>().shot_time = 0.5f;
+		LevelFlowTests.Run(2);
+		boss.SendMessage("Activate");
+		float life = first.GetLife();
+		for (int i = 0; i < 600 && first.GetLife() == life; i++) LevelFlowTests.Run(1);
+		Assert.True(first.GetLife() < life, "sniped");
+		boss.Kill(1000f);
+		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
+		Assert.Equal(new Vector2(boss.mid_pos, -3f), GameManager.level_ended);
+		Assert.True(end.activeSelf);
+		Assert.Empty(Object.FindObjectsOfType<Sniper>());
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.HAND_JOB));
+		Assert.False(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
+	}
+
+	[Fact]
+	public void Boss3IsGroundByTheMachineWhichStopsAndEndsTheLevel()
+	{
+		Player first = LevelFlowTests.Level("Level 3-4");
+		Boss3 boss = Boss<Boss3>(first, new Vector3(5f, 0f, 0f), out GameObject end);
+		Machine machine = Scenes.Fill(Scenes.Obj("Machine", null, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 1);
+		machine.GetComponent<PolygonCollider2D>().isTrigger = true;
+		machine.transform.position = boss.ground_box.transform.position - new Vector3(1.5f, 0f, 0f);
+		machine.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -5f), new Vector2(1f, 5f) };
+		machine.helix_list[0].transform.position = boss.ground_box.transform.position + Vector3.up;
+		machine.helix_list[0].gameObject.AddComponent<SpriteRenderer>();
+		foreach (GameObject blood in new[] { machine.blood_air, machine.blood_ground }) blood.AddComponent<ParticleSystem>();
+		machine.smoke_group.SetActive(false);
+		machine.boss_damage = 100f; machine.speed = 5f; // more than a hit (50) wounds this boss; faster than he runs
+		boss.life = 100;
+		boss.machine = machine.gameObject; boss.rope = Scenes.Obj("Rope", null);
+		machine.gameObject.SetActive(true);
+		LevelFlowTests.Run(2);
+		machine.SendMessage("Activate");
+		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
+		Assert.True(boss.GetLife() <= 0f);
+		Assert.NotEqual(Vector2.zero, GameManager.level_ended);
+		Assert.True(end.activeSelf);
+		Assert.Equal(machine.transform.position.x + 1f, end.transform.position.x, 3);
+		Assert.Equal(machine.helix_end_sprite, machine.helix_list[0].GetComponent<SpriteRenderer>().sprite);
+		float x = machine.transform.position.x;
+		LevelFlowTests.Run(150);
+		Assert.Equal(x, machine.transform.position.x);
+		Assert.True(machine.smoke_group.activeSelf);
+		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
+	}
+
+	[Fact]
+	public void Boss4IsRunOverByTheTrainOnItsRailAndItsDeathEndsTheLevel()
+	{
+		Player first = LevelFlowTests.Level("Level 4-4");
+		Boss4 boss = Boss<Boss4>(first, new Vector3(4f, 3f, 0f), out GameObject end); // on a rail above the player's
+		Vector3 at = boss.ground_box.transform.position;
+		Train train = Scenes.Obj("Train", null, typeof(AudioSource), typeof(BoxCollider2D), typeof(Train)).GetComponent<Train>();
+		train.gameObject.AddComponent<AudioSource>(); // its right and left sounds
+		train.GetComponent<BoxCollider2D>().isTrigger = true; train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 3f);
+		train.rails = new[] { Scenes.Obj("Rail", null, typeof(AudioSource)) };
+		train.rails[0].transform.position = at - new Vector3(0f, 0.38f, 0f);
+		train.limits_x_start = new Vector2(at.x - 15f, at.x + 15f); train.limits_x_end = new Vector2(at.x - 20f, at.x + 20f);
+		train.transform.position = new Vector3(at.x - 20f, at.y, 0f); // out of sight until it comes
+		train.random_before_vibration = train.random_vibration_time = new Vector2(0.2f, 0.2f);
+		train.train_speed = 40f; train.train_damage_to_boss = 1000f;
+		boss.train = train;
+		foreach (GameObject g in new[] { train.gameObject, train.rails[0] }) g.SetActive(true);
+		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
+		Assert.True(boss.GetLife() <= 0f);
+		Assert.Equal(new Vector2(boss.mid_pos, -2f), GameManager.level_ended);
+		Assert.True(end.activeSelf);
+		Assert.False(GameAchievements.player_hited_by_train);
+	}
+}

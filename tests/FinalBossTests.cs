@@ -1,0 +1,193 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The last bosses (J41): Boss8 and its helicopter, Nekro, the mouth, the legs, the leader throwing weapons; each fights, dies and ends its level
+public class FinalBossTests : InOwnFolder
+{
+	static void Run(int frames) => LevelFlowTests.Run(frames);
+
+	[Fact]
+	public void BossLegSmashesThePlayerAndLastLegDestroyedOpensTheEndCheckpoint()
+	{
+		GameObject end = null; BossLeg leg = null;
+		LevelFlowTests.mode = game =>
+		{
+			end = Scenes.Obj("EndCheckpoint", null); end.SetActive(false);
+			BossLegs legs = Scenes.Obj("BossLegs", null, typeof(BossLegs)).GetComponent<BossLegs>();
+			legs.time_between_legs = 1f; legs.leech_groups_to_activate = new GameObject[0]; legs.end_checkpoint = end;
+			GameObject g = Scenes.Obj("Leg", legs.transform, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Animator), typeof(AudioManager));
+			Scenes.Obj("Death", g.transform, typeof(ParticleSystem));
+			leg = Scenes.Fill(g.AddComponent<BossLeg>(), 0, false);
+			leg.target_animation = Scenes.Obj("Target", null, typeof(SpriteRenderer), typeof(AnimatedSprite)).GetComponent<AnimatedSprite>();
+			leg.life = 2f; leg.fall_speed = 20f; leg.smash_damage = 3f; leg.stay_time = 2f; leg.smash_collider = new Vector2(2f, 2f);
+			legs.gameObject.SetActive(true); leg.target_animation.gameObject.SetActive(true);
+		};
+		Player p = LevelFlowTests.Level("Level 8-4");
+		for (int i = 0; i < 300 && !leg.grounded; i++) Run(1);
+		Assert.True(p.GetLife() < p.life && p.boss_leg_attacker == leg);
+		leg.TakeDamage(5f);
+		for (int i = 0; i < 600 && !end.activeSelf; i++) Run(1);
+		Assert.True(end.activeSelf);
+		Assert.Empty(Object.FindObjectsOfType<BossLegs>());
+	}
+
+	[Fact]
+	public void BossMouthSucksInItsNpcDiesAndTheEnemiesDieWhenItLeaves()
+	{
+		LevelFlowTests.Level("Level 8-5");
+		GameObject g = Scenes.Obj("BossMouth", null, typeof(SpriteRenderer), typeof(Animator), typeof(AudioManager), typeof(PolygonCollider2D));
+		g.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-2f, 0f), new Vector2(2f, 0f), new Vector2(2f, 5f), new Vector2(-2f, 5f) };
+		BossMouth mouth = Scenes.Fill(g.AddComponent<BossMouth>(), 0, false);
+		mouth.life = 1f; mouth.npc_ejected_damage = 1f; mouth.nb_npc_per_player = 1;
+		mouth.suction_pause_time = 0.5f; mouth.suction_time = 6f; mouth.suction_appearance_speed = mouth.suction_disappearance_speed = 20f; mouth.suction_center_distance_stop = 6f;
+		mouth.characters_max_speed = 10f; mouth.characters_acceleration_speed = mouth.characters_ground_friction = 1f;
+		mouth.npc_sergei_prefab = Scenes.Character("NpcSergei", typeof(Enemy), Character.Name.IA_DEFAULT, "Enemy");
+		g.SetActive(true);
+		Run(60);
+		Enemy npc = GameManager.GetEnemies().Single();
+		for (int i = 0; i < 900 && mouth.GetLife() > 0; i++) Run(1);
+		Assert.True(mouth.GetLife() == 0f && npc.GetLife() == 0f, "the npc sucked in hurts the mouth");
+		Object.FindObjectsOfType<CameraCheckpoint>()[0].GetComponentInChildren<SpawnPoint>(true).Spawn(); // a wave enemy still standing
+		Run(1);
+		Enemy[] standing = Object.FindObjectsOfType<Enemy>().Where(e => e.GetLife() > 0).ToArray();
+		for (int i = 0; i < 600 && standing.Any(e => e.GetLife() > 0); i++) Run(1);
+		Assert.True(standing.Length > 0 && standing.All(e => e.GetLife() == 0f) && !mouth.GetComponent<SpriteRenderer>().isVisible);
+	}
+
+	[Fact]
+	public void LeaderThrowsWeaponsToThePlayersUntilTheBossIsDead()
+	{
+		Player first = LevelFlowTests.Level("Level 4-4");
+		Vector3 at = first.ground_box.transform.position;
+		Boss4 boss = Object.Instantiate(Scenes.Character("Boss4", typeof(Boss4), Character.Name.BOSS, "Enemy"), at + new Vector3(4f, 0f, 0f), Quaternion.Euler(Vector3.zero)).GetComponentInChildren<Boss4>();
+		boss.train = Scenes.Obj("Train", null, typeof(Train)).GetComponent<Train>(); // its train (BossTests' part) not running
+		LeaderBoss leader = Scenes.Obj("Leader", null, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
+		Scenes.Obj("ActionPoint", leader.transform);
+		leader.transform.position = at + new Vector3(10f, 3f, 0f);
+		leader.boss_script = boss; leader.flash_prefab = first.taunt_object; // the level's pipe
+		leader.gameObject.SetActive(true);
+		Animator anim = leader.GetComponent<Animator>();
+		for (int i = 0; i < 300 && !anim.GetBool("Throw"); i++) Run(1);
+		Assert.True(anim.GetBool("Throw"), "no weapon in the players' hands");
+		anim.ResetTrigger("Throw");
+		leader.SendMessage("Throw"); // the event of the "Throw" clip
+		Weapon pipe = Object.FindObjectsOfType<Weapon>().Last();
+		Run(120);
+		Assert.InRange(pipe.ground_box.transform.position.x, at.x - 1f, leader.transform.position.x - 1f);
+		boss.Kill(1000f);
+		Run(660); // past its forced check every 10 s
+		Assert.False(anim.GetBool("Throw"));
+	}
+
+	[Fact]
+	public void Boss8CallsComesDownHisLadderAndHitInTheAirTheLastTimeEndsTheLevel()
+	{
+		Player first = LevelFlowTests.Level("Level 8-4");
+		Vector3 at = first.ground_box.transform.position;
+		GameObject prefab = Scenes.Character("Boss8", typeof(Boss8), Character.Name.BOSS, "Enemy");
+		Boss8 boss = prefab.GetComponentInChildren<Boss8>();
+		GameObject ladder = Scenes.Obj("Ladder", null, typeof(SpriteRenderer), typeof(AnimatedSprite)), helicopter = Scenes.Obj("Helicopter", null, typeof(SpriteRenderer), typeof(AudioManager), typeof(AnimatedSprite));
+		ladder.transform.position = at + new Vector3(4f, 2f, 0f);
+		boss.ladder_sprite = ladder.GetComponent<AnimatedSprite>(); boss.helicopter = helicopter.GetComponent<AnimatedSprite>();
+		boss.ladder_height = 2f; boss.ladder_min_x = 1f; boss.ladder_max_x = 1.5f; boss.ladder_down_speed = boss.ladder_up_speed = 20f; boss.time_before_escape = 100f;
+		boss.wait_before_call = boss.wait_before_ladder = boss.wait_before_move = new Vector2(0.1f, 0.1f);
+		boss.table_position = at + new Vector3(4f, 3f, 0f); boss.table_front_position = at + new Vector3(4f, 0f, 0f);
+		boss.dialogs = new[] { Scenes.Obj("Call", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>() };
+		boss.dialogs[0].duration = 10f; boss.dialogs[0].wait_players = false;
+		boss.end_cinematic = Scenes.Obj("EndCinematic", null);
+		boss = Object.Instantiate(prefab, boss.table_position, Quaternion.Euler(Vector3.zero)).GetComponentInChildren<Boss8>();
+		Run(2);
+		boss.Activate();
+		boss.SendMessage("EndCrouch"); // the end of the crouching clip
+		for (int i = 0; i < 300 && boss.special != 2; i++) Run(1);
+		Assert.True(boss.special == 2 && boss.dialogs[0].IsActive(), "called on the phone, then came down the ladder");
+		boss.SendMessage("StartMove"); // the jump down clip
+		for (int i = 0; i < 300 && boss.special != 4; i++) Run(1);
+		Assert.False(boss.CanTakeDamage(first), "hit only from the air");
+		Scenes.Step("Player1:Jump");
+		first.SendMessage("Jump");
+		Run(5);
+		Assert.True(boss.CanTakeDamage(first));
+		boss.Damage(new Vector2(1f, 0f)); // the jump kick's hit
+		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) Run(1);
+		Assert.Equal(new Vector2(boss.mid_pos, -2f), GameManager.level_ended);
+		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
+	}
+
+	[Fact]
+	public void NekroBlowsHisWindAndBubblesThenBreathlessDiesToAPunchAndEndsTheGame()
+	{
+		Player first = LevelFlowTests.Level("Level 8-6");
+		Vector3 at = first.ground_box.transform.position;
+		GameObject prefab = Scenes.Character("Nekro", typeof(BossNekro), Character.Name.BOSS, "Enemy");
+		BossNekro boss = prefab.GetComponentInChildren<BossNekro>();
+		boss.life = 1; boss.wait_before_teleport = true; boss.attacks_random = new Vector3(0f, 0f, -1f); // the force field first
+		boss.force_field_duration = 0.5f; boss.force_field_wind_force = 1f;
+		boss.teleport_x_interval = new Vector2(at.x + 2f, at.x + 6f); boss.teleport_y_interval = new Vector2(at.y, at.y + 1f);
+		boss.wave_bubble = Host.CreatePrefab("Bubble");
+		foreach (System.Type type in new[] { typeof(SpriteRenderer), typeof(BossBubble) }) boss.wave_bubble.AddComponent(type);
+		Scenes.Obj("Shadow", boss.wave_bubble.transform);
+		boss.wave_bubble.AddComponent<BoxCollider2D>().isTrigger = true;
+		boss.end_bad_cinematic = Scenes.Obj("BadEnd", null);
+		CinematicDialog end = Scenes.Obj("GoodEnd", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>();
+		boss.end_good_cinematic = end.gameObject;
+		end.gameObject.SetActive(true);
+		BossNPCSpawner spawner = boss.spawner = Scenes.Obj("Spawner", null, typeof(BossNPCSpawner)).GetComponent<BossNPCSpawner>();
+		spawner.start_spawn_timer = 0.1f; spawner.spawn_delay_player_1 = 100f; spawner.scene_zone_x = new Vector2(at.x - 3f, at.x - 3f); spawner.scene_zone_y = new Vector2(at.y, at.y);
+		spawner.sergei_spawn = spawner.ivan_spawn = spawner.natasha_spawn = spawner.boris_spawn = Host.CreatePrefab("Ghost");
+		spawner.sergei_spawn.AddComponent<GhostSpawn>();
+		spawner.sergei_prefab = spawner.ivan_prefab = spawner.natasha_prefab = spawner.boris_prefab = Scenes.Character("Ghost" + first.char_name, typeof(Enemy), Character.Name.IA_DEFAULT, "Enemy");
+		spawner.gameObject.SetActive(true);
+		boss = Object.Instantiate(prefab, at + new Vector3(4f, 0f, 0f), Quaternion.Euler(Vector3.zero)).GetComponentInChildren<BossNekro>();
+		Run(60);
+		Assert.Equal(1, boss.special); // teleporting
+		Enemy ghost = Object.FindObjectsOfType<Enemy>().Single(e => e.char_name == Character.Name.IA_DEFAULT); // the player's ghost, out of its apparition
+		boss.SendMessage("Teleport"); // the events of the teleport and force field clips
+		boss.SendMessage("EndTeleport");
+		boss.SendMessage("EmitBubbles");
+		Run(60);
+		Assert.True(first.ground_box.transform.position.x < at.x - 1f, "blown away");
+		Assert.NotEmpty(Object.FindObjectsOfType<BossBubble>());
+		boss.SendMessage("CheckWaveDuration");
+		Assert.True(BossNekro.is_breathless);
+		first.transform.parent.position += boss.ground_box.transform.position - new Vector3(1f, 0f, 0f) - first.ground_box.transform.position;
+		Scenes.Step("Player1:Punch");
+		first.SendMessage("Punch"); // the punch clip's hit
+		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) Run(1);
+		Assert.Equal(new Vector2(0f, -2f), GameManager.level_ended);
+		Assert.True(end.IsActive(), "the good ending");
+		Run(10);
+		Assert.True(spawner == null && ghost == null, "no more ghosts: faded away");
+	}
+
+	[Fact]
+	public void HelicopterShootsTheWindowWithThePlayersAndLeavesWhenActivated()
+	{
+		Player first = LevelFlowTests.Level("Level 8-2");
+		Vector3 at = first.ground_box.transform.position;
+		HelicopterDetector window = Scenes.Fill(Scenes.Obj("Window", null, typeof(SpriteRenderer), typeof(AudioSource), typeof(BoxCollider2D), typeof(HelicopterDetector)).GetComponent<HelicopterDetector>());
+		window.GetComponent<BoxCollider2D>().isTrigger = true; window.GetComponent<BoxCollider2D>().size = new Vector2(4f, 4f);
+		window.transform.position = at + new Vector3(2f, 0f, 0f); window.ground_life = 1;
+		GameObject g = Scenes.Obj("Helicopter", null, typeof(Animator), typeof(AudioSource), typeof(AudioManager), typeof(Rigidbody2D));
+		g.GetComponent<Rigidbody2D>().gravityScale = 0f;
+		Helicopter helicopter = g.AddComponent<Helicopter>();
+		helicopter.first_point = Scenes.Obj("FirstPoint", null);
+		Scenes.Fill(helicopter);
+		helicopter.loop_clip.gameObject.AddComponent<AudioSource>();
+		helicopter.shoot_points = new[] { window };
+		helicopter.first_point.transform.position = at + new Vector3(-2f, 2f, 0f);
+		g.transform.position = at;
+		helicopter.speed = 20f; helicopter.shoot_time = helicopter.shoot_duration = 1f; helicopter.damage = 2f;
+		foreach (GameObject o in new[] { window.gameObject, g }) o.SetActive(true);
+		Animator anim = g.GetComponent<Animator>();
+		for (int i = 0; i < 600 && !anim.GetCurrentAnimatorStateInfo(0).IsName("LaunchShoot"); i++) Run(1);
+		Assert.InRange(g.transform.position.x, window.transform.position.x - 0.2f, window.transform.position.x + 0.2f);
+		g.SendMessage("Shoot"); // the event of the shooting clip
+		Assert.True(first.GetLife() < first.life && GameAchievements.player_hited_by_chopper);
+		Assert.False(window.GetComponent<SpriteRenderer>().enabled);
+		g.SendMessage("Activate");
+		for (int i = 0; i < 600 && g != null; i++) Run(1);
+		Assert.True(g == null, "flown away");
+	}
+}
