@@ -1,23 +1,12 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // Enemies, bosses and level set-pieces (J37–J42), in the level "Tutorial" the example builds
 public class EnemyTests : InOwnFolder // the save file (stats) of its own
 {
 	// the level loaded as a new game would, run until its first player stands in it
-	static Player Level()
-	{
-		Fresh.Start();
-		GameLoader.activated = false; GameLoader.next_level = string.Empty;
-		GameManager.ResetVariables();
-		Scenes.Register();
-		SceneManager.LoadScene("Tutorial");
-		for (int i = 0; i < 300 && (GameManager.GetFirstPlayer() == null || !GameManager.GetFirstPlayer().HasStarted()); i++) Scenes.Step("");
-		return GameManager.GetFirstPlayer();
-	}
+	static Player Level() => LevelFlowTests.Level();
 
 	static SpawnPoint Wave() => GameObject.Find("CameraCheckpoint0").transform.Find("SpawnCheckpoint/SpawnPoint").GetComponent<SpawnPoint>();
 

@@ -1,22 +1,16 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // Player actions in the Tutorial level built by example/Scenes: Rewired buttons pressed, anim events sent as the clips would
 public class PlayerActionTests : InOwnFolder
 {
-	// The Tutorial level as the game loads it (under another level name where the tutorial locks syringes), Sergei in play; walks right until the wave's enemy stands in front of him
-	internal static (Player, Enemy) Level(string level = "")
+	// The example's level as the game loads it under this name (the tutorial locks syringes), Sergei in play; walks right until the wave's enemy stands in front of him
+	internal static (Player, Enemy) Level(string level = "Tutorial")
 	{
-		Fresh.Start();
-		Scenes.Register();
-		GameLoader.next_level = level;
-		PlayerPrefs.SetInt("Player1", 1);
-		SceneManager.LoadScene("Tutorial");
+		Player player = LevelFlowTests.Level(level, -1, ("Player1", 1));
 		Enemy enemy = null;
-		for (int i = 0; i < 400 && (enemy == null || enemy.ai == null || CameraFollowing.locked); i++) { Scenes.Step(i > 100 ? "Player1:Right" : ""); enemy = UnityEngine.Object.FindObjectsOfType<Enemy>().FirstOrDefault(); }
-		Player player = GameManager.GetFirstPlayer();
+		for (int i = 0; i < 400 && (enemy == null || enemy.ai == null || CameraFollowing.locked); i++) { Scenes.Step("Player1:Right"); enemy = UnityEngine.Object.FindObjectsOfType<Enemy>().FirstOrDefault(); }
 		return (player, enemy);
 	}
 	// stands the enemy at dx in front of the player's feet (its whole tree moves)
