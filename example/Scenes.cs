@@ -220,13 +220,17 @@ public static class Scenes
 		ground.GetComponent<Rigidbody2D>().gravityScale = 0f;
 		ground.GetComponent<SpringJoint2D>().distance = 0.005f;
 		ground.GetComponent<SpringJoint2D>().connectedBody = body.GetComponent<Rigidbody2D>();
-		foreach (string point in new[] { "ActionPoint", "ActionPointBlood", "ActionPointGrab", "Collider" }) Obj(point, body.transform);
+		foreach (string point in new[] { "ActionPoint", "ActionPointBlood", "ActionPointGrab" }) Obj(point, body.transform);
+		Obj("Collider", body.transform, typeof(BoxCollider2D));
 		PlayerHint hint = body.GetComponent<PlayerHint>();
-		hint.bubble = Obj("Hint/Bubble", body.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+		hint.bubble = Obj("Hint/Bubble", body.transform, typeof(RectTransform), typeof(CanvasGroup), typeof(Animator)).GetComponent<RectTransform>();
 		Add<Canvas>(hint.bubble.parent.gameObject);
 		Fill(hint);
-		body.GetComponent<Character>().char_name = char_name;
-		Fill(body.GetComponent<Character>(), 0, false);
+		Add(typeof(Animator), hint.icon_left.gameObject, hint.icon_right.gameObject);
+		Character fighter = Fill(body.GetComponent<Character>(), 0, false);
+		fighter.char_name = char_name;
+		fighter.jump_force = 8f; // a jump as high as a throw flies
+		fighter.grab_punch_max = type == typeof(Player) || type == typeof(Enemy) ? 3 : 0; // blows while holding: the players and the thug
 		return root;
 	}
 

@@ -6,7 +6,7 @@ using Xunit;
 public class MiddleBossTests : InOwnFolder
 {
 	// a boss of this class made by the example's fighter builder, stood at dx from the player, alive in the level
-	static T Boss<T>(Player p, float dx, AI.Type type, System.Action<T> set) where T : Enemy
+	internal static T Boss<T>(Player p, float dx, AI.Type type, System.Action<T> set) where T : Enemy
 	{
 		GameObject prefab = Scenes.Character(typeof(T).Name, typeof(T), Character.Name.BOSS, "Enemy");
 		T boss = prefab.GetComponentInChildren<T>(true);

@@ -35,7 +35,7 @@ public class PlayerActionTests : InOwnFolder
 		Run(30);
 		Scenes.Step("Player1:Jump");
 		p.SendMessage("Jump");
-		Run(2);
+		Run(10);
 		Assert.False(p.grounded);
 		Assert.True(p.transform.position.y > p.ground_box.transform.position.y + 0.5f, "jump");
 	}
