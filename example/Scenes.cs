@@ -29,8 +29,9 @@ public static class Scenes
 		foreach (string token in line.Split(' ', StringSplitOptions.RemoveEmptyEntries))
 		{
 			int colon = token.IndexOf(':');
-			if (colon < 0) { Host.Press(Enum.Parse<KeyCode>(token)); continue; }
-			Rewired.Player player = ReInput.players.GetPlayer(token.Substring(0, colon));
+			Rewired.Player player = colon < 0 ? null : ReInput.players.GetPlayer(token.Substring(0, colon));
+			if (colon < 0 && Enum.TryParse(token, out KeyCode key) && Enum.IsDefined(key)) { Host.Press(key); continue; }
+			if (player == null) { Console.WriteLine("Unknown word, ignored: " + token); continue; }
 			switch (token.Substring(colon + 1))
 			{
 				case "Left": player.SetAxis("Horizontal", -1f); break;

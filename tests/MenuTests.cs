@@ -175,6 +175,12 @@ public class MenuTests : InOwnFolder
 		Assert.Equal("N", menu.text_input_punch.text);
 		Assert.Equal("N", GameManager.GetButtonName("Punch", 1, true));
 		Remapping.ResetKeyboardMapping(false); // a new run: the layouts in memory are the defaults again
+		Player player = LevelFlowTests.Level("Tutorial", -1, ("Player1", 1));
+		Scenes.Step("X"); Steps(2);
+		Assert.Equal(0, player.punch);
+		Scenes.Step("N"); Steps(2);
+		Assert.NotEqual(0, player.punch);
+		Remapping.ResetKeyboardMapping(false);
 		menu = Open();
 		menu.row_image.gameObject.AddComponent<Image>();
 		menu.FillControlPanel();

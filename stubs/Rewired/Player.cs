@@ -1,6 +1,7 @@
-// Stands in for Rewired.Player: one player's buttons and axes by action name, its controllers and its controller maps.
+// Stands in for Rewired.Player: one player's buttons and axes by action name (from the host and the keys held, through its keyboard maps), its controllers and its controller maps.
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 
 namespace Rewired
 {
@@ -11,6 +12,9 @@ namespace Rewired
 			new[] { "Return", "Up Arrow", "Down Arrow", "Left Arrow", "Right Arrow", "Z", "X", "C", "V", "B", "A", "S", "D", "Escape" },
 			new[] { "T", "I", "K", "J", "L", "G", "H", "N", "M", "U", "Y", "O", "P", "R" },
 		};
+
+		// The axes the keyboard drives: the action on its positive side, the action on its negative side.
+		static readonly (string axis, string positive, string negative)[] key_axes = { ("Horizontal", "Right", "Left"), ("Vertical", "Up", "Down") };
 
 		internal readonly int id;
 		internal readonly string name;
@@ -54,6 +58,18 @@ namespace Rewired
 			if (active)
 				controllers.last_active = controllers.joystick_list.Count > 0 ? controllers.joystick_list[0] : ReInput.controllers.Keyboard;
 			active = false;
+			// the keys held this frame, through the player's enabled keyboard maps (element names are KeyCode names in words)
+			HashSet<string> keyed = new HashSet<string>();
+			foreach (ControllerMap map in controllers.maps.GetMaps(ControllerType.Keyboard, 0).Where(m => m.enabled))
+				foreach (ActionElementMap element in map.AllMaps)
+					if (System.Enum.TryParse(element.elementIdentifierName.Replace(" ", ""), out KeyCode key) && Input.GetKey(key))
+						keyed.Add(ReInput.mapping.GetAction(element.actionId).name);
+			current.UnionWith(keyed);
+			foreach (var (axis, positive, negative) in key_axes)
+				if (!axes.ContainsKey(axis) && keyed.Contains(positive) != keyed.Contains(negative))
+					axes[axis] = keyed.Contains(positive) ? 1f : -1f;
+			if (keyed.Count > 0)
+				controllers.last_active = ReInput.controllers.Keyboard;
 		}
 
 		public sealed class ControllerHelper

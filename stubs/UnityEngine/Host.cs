@@ -64,10 +64,10 @@ namespace UnityEngine
 		public static void Frames(int n, float dt = 1f / 60f) { for (int i = 0; i < n; i++) Frame(dt); }
 		public static void Frame(float dt = 1f / 60f)
 		{
+			held_before = held; held = pressed; pressed = new HashSet<KeyCode>();
 			FrameStarting?.Invoke();
 			frame++;
 			Time.Advance(dt);
-			held_before = held; held = pressed; pressed = new HashSet<KeyCode>();
 			SceneLoads();
 			Starts();
 			fixed_time += Time.deltaTime;

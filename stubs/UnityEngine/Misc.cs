@@ -68,7 +68,8 @@ namespace UnityEngine
 	public enum KeyCode
 	{
 		None = 0, Return = 13, Escape = 27, Space = 32,
-		B = 98, C = 99, G = 103, H = 104, N = 110, T = 116, V = 118, X = 120, Y = 121,
+		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
 		Keypad0 = 256, Keypad4 = 260, Keypad5 = 261, Keypad6 = 262,
 		UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
 		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
