@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.UI;
 using Rewired;
 
@@ -18,7 +19,7 @@ public static class Scenes
 		Host.RegisterScene("Loading", () => Build(Loading));
 		Host.RegisterScene("Tutorial", () => Build(Level));
 		Host.RegisterResource("GlobalObject", GlobalObject);
-		Host.RegisterResource("Soundbank", () => Fill(Prefab("Soundbank").AddComponent<Soundbank>(), 1).gameObject);
+		Host.RegisterResource("Soundbank", Soundbank);
 		Host.RegisterResource("PlayerUI", PlayerUI);
 		Host.RegisterResource("BloodEmitter", BloodEmitter);
 	}
@@ -111,6 +112,17 @@ public static class Scenes
 			if (f.Name.EndsWith("_panel") && f.GetValue(c) is GameObject g) { Obj("Value", g.transform, typeof(Text)); Obj("Switch", g.transform, typeof(Text)); }
 	}
 
+	// the Soundbank prefab: its mixer groups and snapshots are those of its master mixer
+	static GameObject Soundbank()
+	{
+		global::Soundbank bank = Prefab("Soundbank").AddComponent<global::Soundbank>();
+		bank.master = new AudioMixer();
+		foreach (FieldInfo f in typeof(global::Soundbank).GetFields())
+			if (f.FieldType == typeof(AudioMixerGroup)) f.SetValue(bank, new AudioMixerGroup(bank.master));
+			else if (f.FieldType == typeof(AudioMixerSnapshot)) f.SetValue(bank, new AudioMixerSnapshot(bank.master));
+		return Fill(bank, 1).gameObject;
+	}
+
 	// The camera rig of every scene: a parent that follows the players, the main camera that shakes and zooms
 	static void CameraRig()
 	{
@@ -158,16 +170,31 @@ public static class Scenes
 				Obj(text, p.transform, typeof(Text));
 			foreach (string image in new[] { "PressA/Image", "Syringue/Sprite", "Ready/Syringue", "HaloOFF" }) Obj(image, p.transform, typeof(Image));
 		}
+		m.GetComponent<AudioManager>().category = global::Soundbank.Category.MENU;
+		GameObject boards = Obj("Main/Modes/Leaderboards", m.transform, typeof(CanvasGroup));
+		menu.text_leaderboard_story = Obj("Story", boards.transform, typeof(Text)).GetComponent<Text>();
+		menu.text_leaderboard_survival = Obj("Survival", boards.transform, typeof(Text)).GetComponent<Text>();
+		menu.credits = Obj("Credits", m.transform, typeof(Canvas), typeof(Animator), typeof(AudioSource), typeof(CanvasGroup), typeof(global::Credits));
+		foreach (GameObject g in Fill(menu.credits.GetComponent<global::Credits>(), 3).groups)
+			foreach (string text in new[] { "Main", "Desc/Text1", "Desc/Text2" }) Obj(text, g.transform, typeof(Text));
+		menu.achievement_positions = Enumerable.Range(0, 6).Select(i => new Vector2(600f * (i % 3 - 1), i < 3 ? 150f : -150f)).ToArray();
 		Fill(menu, 12);
-		Obj("Main/Modes/Leaderboards", m.transform, typeof(CanvasGroup));
 		Options(menu);
+		// the achievements' list; an entry of each list
+		Obj("List", menu.achievements.transform, typeof(RectTransform));
+		foreach (string text in new[] { "Texts/Title", "Texts/Desc" }) Obj(text, menu.achievement_prefab.transform, typeof(Text));
+		Obj("Image", menu.achievement_prefab.transform, typeof(Image));
+		foreach (string text in new[] { "1Rank", "2Name", "3Score" }) Obj(text, menu.leaderboard_prefab.transform, typeof(Text));
+		Obj("Background", menu.leaderboard_prefab.transform, typeof(Image));
+		Add(typeof(RectTransform), menu.achievement_prefab, menu.leaderboard_prefab);
+		GameObject[] page_arrows = { menu.leaderboards_left_arrow, menu.leaderboards_right_arrow, menu.leaderboards_top_arrow, menu.leaderboards_bottom_arrow,
+			menu.achievements_left_arrow, menu.achievements_right_arrow };
 		GameObject[] levels = menu.game_levels.Concat(menu.game_levels_versus).Concat(menu.game_levels_survival).Concat(menu.game_levels_challenge).ToArray();
-		Add(typeof(Animator), levels.Concat(new[] { menu.start, menu.left_arrow, menu.right_arrow, menu.levels_left_arrow, menu.levels_right_arrow,
+		Add(typeof(Animator), levels.Concat(page_arrows).Concat(new[] { menu.start, menu.left_arrow, menu.right_arrow, menu.levels_left_arrow, menu.levels_right_arrow,
 			menu.ready_panel.gameObject }).ToArray());
 		Add(typeof(Image), levels.Concat(new[] { menu.levels_left_arrow, menu.levels_right_arrow, menu.difficulty_up_arrow, menu.difficulty_down_arrow }).ToArray());
-		Add(typeof(Button), menu.text_leaderboard.gameObject);
-		Add(typeof(CanvasGroup), menu.mode_titles, menu.levels, menu.levels_story, menu.levels_versus, menu.levels_survival, menu.levels_challenge,
-			menu.difficulty_panel, menu.players, menu.challenges, menu.party_selection, menu.options);
+		Add(typeof(CanvasGroup), page_arrows.Concat(new[] { menu.achievement_prefab, menu.mode_titles, menu.levels, menu.levels_story, menu.levels_versus, menu.levels_survival,
+			menu.levels_challenge, menu.difficulty_panel, menu.players, menu.challenges, menu.party_selection, menu.options }).ToArray());
 		Clips.Menu(menu);
 	}
 

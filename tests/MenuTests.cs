@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Steamworks;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -30,15 +29,11 @@ public class MenuTests : InOwnFolder
 		return menu;
 	}
 
-	// the page arrows of the boards: what the scene gives them beside the example's menu
-	static void Arrows(params GameObject[] arrows) { foreach (GameObject a in arrows) { a.AddComponent<CanvasGroup>(); a.AddComponent<Animator>(); } }
+	// a key pressed, then frames for the menu to move on
+	static void Press(string key, int frames) { Scenes.Step(key); Steps(frames); }
 
-	// a cancel the scene wires on a panel (an EventTrigger in Unity)
-	class Cancel : MonoBehaviour, ICancelHandler
-	{
-		public Action action;
-		public void OnCancel(BaseEventData data) { action(); }
-	}
+	// the main menu's row n under the modes (1 leaderboards, 2 achievements, 3 options, 4 credits, 5 quit), reached with the Down key
+	static void Row(int n) { for (int i = 0; i < n; i++) Press("DownArrow", 15); }
 
 	[Fact]
 	public void SplashEndsAfterItsMoviesOrAtOnceWithout()
@@ -75,14 +70,15 @@ public class MenuTests : InOwnFolder
 	public void StartOpensModesCarouselPicksSurvivalAndCancelGoesBack()
 	{
 		Menu menu = Open();
-		Scenes.Step("RightArrow"); Steps(20);
+		Press("RightArrow", 20);
 		Assert.Equal(Toolbox.language.GetData("MENU_SURVIVAL").ToUpper(), menu.mode_title.text);
-		Scenes.Step("Return"); Steps(90);
+		Assert.Contains(menu.GetComponents<AudioSource>(), s => s.isPlaying && s.clip.name == Soundbank.navigate_sound);
+		Press("Return", 90);
 		Assert.Equal(menu.levels, Selected(menu));
 		Assert.Equal(1f, menu.levels_survival.GetComponent<CanvasGroup>().alpha);
-		menu.levels.AddComponent<Cancel>().action = menu.Back;
-		Scenes.Step("Escape"); Steps(2);
-		Assert.Null(Selected(menu));
+		Press("Escape", 90);
+		Assert.Equal(menu.modes, Selected(menu));
+		Assert.Equal(0f, menu.levels.GetComponent<CanvasGroup>().alpha);
 	}
 
 	[Fact]
@@ -137,12 +133,18 @@ public class MenuTests : InOwnFolder
 		string language = Toolbox.language.current.key;
 		bool hints = Toolbox.show_hints, crt = Toolbox.display_crt;
 		int gamma = Toolbox.gamma;
-		foreach (var (option, key) in new[] { (menu.language, "RightArrow"), (menu.sfx, "LeftArrow"), (menu.music, "LeftArrow"), (menu.music, "LeftArrow"),
-			(menu.fullscreen, "RightArrow"), (menu.gamma, "RightArrow"), (menu.hints, "RightArrow"), (menu.display, "RightArrow") })
+		Row(3);
+		Press("Return", 15);
+		Assert.Equal(menu.controls, Selected(menu));
+		// down the rows language, sound effects, music, fullscreen, resolution, gamma, hints, display; each one's keys
+		foreach (string keys in new[] { "RightArrow", "LeftArrow", "LeftArrow LeftArrow", "RightArrow", "", "RightArrow", "RightArrow", "RightArrow" })
 		{
-			menu.event_system.SetSelectedGameObject(option);
-			Scenes.Step(key); Steps(30);
+			Press("DownArrow", 15);
+			foreach (string key in keys.Split(' ', StringSplitOptions.RemoveEmptyEntries)) Press(key, 30);
 		}
+		Assert.Equal(menu.display, Selected(menu));
+		Press("Escape", 15);
+		Assert.Equal(menu.text_options.gameObject, Selected(menu));
 		Assert.NotEqual(language, Toolbox.language.current.key);
 		Assert.Equal(0.9f, Toolbox.sound_volume, 3);
 		Assert.Equal(0.8f, Toolbox.music_volume, 3);
@@ -154,9 +156,6 @@ public class MenuTests : InOwnFolder
 		Assert.Equal(gamma + 1, Toolbox.gamma);
 		Assert.NotEqual(hints, Toolbox.show_hints);
 		Assert.NotEqual(crt, Toolbox.display_crt);
-		menu.SaveOptions();
-		Toolbox.sound_volume = 1f;
-		Toolbox.gamma = 100;
 		Open();
 		Assert.Equal(0.9f, Toolbox.sound_volume, 3);
 		Assert.Equal(gamma + 1, Toolbox.gamma);
@@ -187,9 +186,10 @@ public class MenuTests : InOwnFolder
 	public void LeaderboardsShowEntriesOnlineAndNotAvailableOffline()
 	{
 		Menu menu = Open();
-		menu.event_system.SetSelectedGameObject(menu.text_leaderboard.gameObject);
-		menu.SelectLeaderboard();
+		Row(1);
 		Assert.Contains(Toolbox.language.GetData("NOT_AVAILABLE"), menu.text_leaderboard.text);
+		Press("Return", 30);
+		Assert.Equal(menu.text_leaderboard.gameObject, Selected(menu));
 		File.WriteAllText("libsteam_api.so", "");
 		var other = SteamApps.GetAppOwner();
 		SteamApps.TestSetOwner(SteamUser.GetSteamID());
@@ -203,16 +203,11 @@ public class MenuTests : InOwnFolder
 			Steps(10);
 			Toolbox.Instance.GetLeaderboardEntryForPlayer("STORY_2_SCORE"); // and reads back the player's rank
 			Steps(10);
-			GameObject row = menu.leaderboard_prefab;
-			row.AddComponent<RectTransform>();
-			foreach (string text in new[] { "1Rank", "2Name", "3Score" }) Scenes.Obj(text, row.transform, typeof(Text));
-			Scenes.Obj("Background", row.transform, typeof(Image));
-			Arrows(menu.leaderboards_left_arrow, menu.leaderboards_right_arrow, menu.leaderboards_top_arrow, menu.leaderboards_bottom_arrow);
-			menu.SetLeaderboardMode(0);
-			menu.DisplayLeaderbards();
-			menu.EndDisplayLeaderbards();
-			Steps(10);
-			Scenes.Step("RightArrow"); Steps(30);
+			Row(1);
+			Press("Return", 15); // the boards: story
+			Press("Return", 90);
+			Assert.Equal(menu.leaderboards, Selected(menu));
+			Press("RightArrow", 30); // the second level's
 			Transform entry = menu.leaderboard_content.transform.Cast<Transform>().Single();
 			Assert.Equal("500", entry.FindChild("3Score").GetComponent<Text>().text);
 			Assert.Equal(SteamFriends.GetPersonaName(), entry.FindChild("2Name").GetComponent<Text>().text);
@@ -221,59 +216,53 @@ public class MenuTests : InOwnFolder
 	}
 
 	[Fact]
-	public void AchievementsListShowsEveryTrophyUnlockedOnesBright()
+	public void AchievementsListShowsEveryTrophyUnlockedOnesBrightAndTurnsPages()
 	{
 		Menu menu = Open();
 		Toolbox.SetAchievement(GameAchievements.AchievementType.TRUE_WARRIOR);
-		menu.achievement_positions = Enumerable.Range(0, 6).Select(i => new Vector2(i * 100, 0)).ToArray();
-		Scenes.Obj("List", menu.achievements.transform, typeof(RectTransform));
-		GameObject row = menu.achievement_prefab;
-		row.AddComponent<RectTransform>();
-		row.AddComponent<CanvasGroup>();
-		foreach (string text in new[] { "Texts/Title", "Texts/Desc" }) Scenes.Obj(text, row.transform, typeof(Text));
-		Scenes.Obj("Image", row.transform, typeof(Image));
-		Arrows(menu.achievements_left_arrow, menu.achievements_right_arrow);
-		menu.SelectAchievements();
-		menu.SendMessage("DisplayAchievements");
-		Transform[] entries = menu.achievements.transform.FindChild("List").Cast<Transform>().ToArray();
+		Row(2);
+		Press("Return", 90);
+		Assert.Equal(menu.achievements, Selected(menu));
+		Transform list = menu.achievements.transform.FindChild("List");
+		Transform[] entries = list.Cast<Transform>().ToArray();
 		Assert.Equal(33, entries.Length);
 		Assert.Equal(Toolbox.RemoveDiacritics(Toolbox.language.GetData("TROPHY_" + (GameAchievements.AchievementType)170).ToUpper()), entries[0].FindChild("Texts/Title").GetComponent<Text>().text);
 		Transform warrior = entries.Single(e => e.FindChild("Texts/Title").GetComponent<Text>().text == Toolbox.RemoveDiacritics(Toolbox.language.GetData("TROPHY_TRUE_WARRIOR").ToUpper()));
 		Assert.Equal(1f, warrior.GetComponent<CanvasGroup>().alpha);
 		Assert.Equal(0.6f, entries[0].GetComponent<CanvasGroup>().alpha);
+		Press("RightArrow", 30);
+		Assert.Equal(-1920f, list.GetComponent<RectTransform>().anchoredPosition.x);
+		Press("Escape", 90);
+		Assert.Equal(menu.text_achievements.gameObject, Selected(menu));
 	}
 
 	[Fact]
 	public void CreditsRollPagesAndEndBackToMenu()
 	{
 		Menu menu = Open();
-		GameObject go = new GameObject("Credits");
-		foreach (Type t in new[] { typeof(Canvas), typeof(Animator), typeof(AudioSource), typeof(CanvasGroup) }) go.AddComponent(t);
-		Credits credits = go.AddComponent<Credits>();
-		credits.text_title = Scenes.Obj("Title", go.transform, typeof(Text)).GetComponent<Text>();
-		credits.groups = Enumerable.Range(1, 3).Select(i => Scenes.Obj("Group" + i, go.transform)).ToArray();
-		foreach (GameObject g in credits.groups) foreach (string t in new[] { "Main", "Desc/Text1", "Desc/Text2" }) Scenes.Obj(t, g.transform, typeof(Text));
-		menu.credits = go;
-		menu.SelectCredits();
-		menu.DisplayCredits();
-		go.SendMessage("DisplayTexts");
+		Credits credits = menu.credits.GetComponent<Credits>();
+		Row(4);
+		Press("Return", 70);
+		Assert.Equal(menu.credits, Selected(menu));
 		Assert.Equal(Toolbox.language.GetData("CREDITS_PAGE1_TITLE"), credits.text_title.text);
 		Assert.NotEqual(string.Empty, credits.text_title.text);
-		for (int i = 0; i < 14; i++) go.SendMessage("DisplayTexts");
+		for (int i = 0; !credits.has_ended; i++)
+		{
+			Assert.True(i < 1500, "the credits did not end");
+			Scenes.Step(i % 10 == 0 ? "Return" : ""); // skipping to the next page
+		}
 		Assert.Equal(string.Empty, credits.text_title.text);
-		go.SendMessage("End");
-		menu.EndDisplayCredits();
-		Assert.True(credits.has_ended);
-		Steps(2);
+		Steps(90);
 		Assert.False(credits.has_ended);
-		Assert.True(menu.GetComponent<Animator>().GetBool("Back"));
+		Assert.Equal(menu.text_credits.gameObject, Selected(menu));
 	}
 
 	[Fact]
 	public void QuitEndsTheProgram()
 	{
-		Menu menu = Open();
-		menu.Quit();
+		Open();
+		Row(5);
+		Scenes.Step("Return");
 		Assert.True(Host.quit);
 	}
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using Steamworks;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
 
@@ -18,18 +17,13 @@ public class PlatformDataTests : InOwnFolder
 		return go.GetComponent<T>() ?? go.AddComponent<T>();
 	}
 
-	// what GlobalObject and the Soundbank prefab hold, as the game's start finds them; then Toolbox.Launch loads the save
+	// what GlobalObject holds, as the game's start finds it (Toolbox makes the start's Soundbank prefab); then Toolbox.Launch loads the save
 	static Toolbox Global(string scene = "Menu")
 	{
 		Fresh.Start();
+		Scenes.Register();
 		GameManager.delta = 1f / 60f;
 		GameManager.current_scene = scene;
-		var sb = Add<Soundbank>("_Soundbank");
-		sb.master = new AudioMixer();
-		foreach (var f in typeof(Soundbank).GetFields())
-			if (f.FieldType == typeof(AudioMixerGroup)) f.SetValue(sb, new AudioMixerGroup(sb.master));
-			else if (f.FieldType == typeof(AudioMixerSnapshot)) f.SetValue(sb, new AudioMixerSnapshot(sb.master));
-			else if (f.FieldType == typeof(AudioClip[])) f.SetValue(sb, new[] { Resources.Load<AudioClip>(f.Name) });
 		var go = new GameObject("_Global");
 		go.AddComponent<AudioSource>();
 		go.AddComponent<Iconbank>().keyboard_A = Resources.Load<Sprite>("keyboard_A");

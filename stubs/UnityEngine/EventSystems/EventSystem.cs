@@ -1,4 +1,5 @@
-// Stand-in for Unity's EventSystem, event data and ExecuteEvents for submit and cancel: plain, the selection and the handlers only.
+// Stand-in for Unity's EventSystem, event data and ExecuteEvents for submit and cancel: plain, the selection and the handlers only
+// (a change of selection is told to the host, which stands in for the scene's select/deselect triggers).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -16,7 +17,14 @@ namespace UnityEngine.EventSystems
 		public GameObject currentSelectedGameObject { get; private set; }
 		public bool sendNavigationEvents = true;
 
-		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+		// host-facing, not Unity API: told (deselected, selected) where Unity sends OnDeselect and OnSelect (a scene's EventTriggers)
+		public event System.Action<GameObject, GameObject> selectionChanged;
+
+		public void SetSelectedGameObject(GameObject selected) {
+			GameObject deselected = currentSelectedGameObject;
+			currentSelectedGameObject = selected;
+			if (deselected != selected) selectionChanged?.Invoke(deselected, selected);
+		}
 
 		internal override void OnSwitch(bool enabled) {
 			enabled_systems.Remove(this);
