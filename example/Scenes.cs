@@ -22,6 +22,9 @@ public static class Scenes
 		Host.RegisterResource("Soundbank", Soundbank);
 		Host.RegisterResource("PlayerUI", PlayerUI);
 		Host.RegisterResource("BloodEmitter", BloodEmitter);
+		// the limbs and trunk an explosion scatters, and the dust of a body smashed on the ground
+		foreach (string part in new[] { "Hand", "Leg", "Body" }) Host.RegisterResource("Bodies/" + part + "Prefab", () => Weapon(part, global::Soundbank.Category.BODY_PART));
+		Host.RegisterResource("GroundImpact", () => { GameObject dust = Prefab("GroundImpact"); dust.AddComponent<SpriteRenderer>(); dust.AddComponent<TempSprite>(); return dust; });
 	}
 
 	// One frame: the line holds the keys and Rewired actions held during it ("Player1:Punch Player1:Right Return")
@@ -145,6 +148,7 @@ public static class Scenes
 		Fill(game.GetComponent<FadeInOut>());
 		Add<Animator>(game.GetComponent<FadeInOut>().title_canvas_group.gameObject);
 		Add<Image>(game.GetComponent<FadeInOut>().title_canvas_group.gameObject);
+		Add<Animator>(game.GetComponent<FadeInOut>().survival_canvas_group.gameObject);
 		return Fill(game.GetComponent<GameManager>(), 0, false);
 	}
 
@@ -263,7 +267,7 @@ public static class Scenes
 	}
 
 	// A weapon lying on the ground: "GroundHitbox" on the Collectible layer, "Body" the weapon held at a hand's ActionPoint
-	public static GameObject Weapon(string name)
+	public static GameObject Weapon(string name, global::Soundbank.Category sounds = global::Soundbank.Category.CROWBAR)
 	{
 		GameObject root = Prefab(name);
 		GameObject ground = Obj("GroundHitbox", root.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpringJoint2D));
@@ -273,6 +277,7 @@ public static class Scenes
 		Obj("ActionPoint", body.transform);
 		ground.GetComponent<Rigidbody2D>().gravityScale = 0f;
 		ground.GetComponent<SpringJoint2D>().connectedBody = body.GetComponent<Rigidbody2D>();
+		body.GetComponent<AudioManager>().category = sounds;
 		global::Weapon w = Fill(body.GetComponent<global::Weapon>(), 0, false);
 		w.default_sprite = w.taken_sprite = body.GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("Blank/" + name);
 		w.throw_speed = new Vector2(12f, 4f);
@@ -287,6 +292,8 @@ public static class Scenes
 		Fill(g.AddComponent<Iconbank>(), 1);
 		Toolbox toolbox = Fill(g.AddComponent<Toolbox>());
 		GameObject pause = toolbox.pause_menu.gameObject;
+		Add<AudioSource>(pause);
+		Add<AudioManager>(pause).category = global::Soundbank.Category.MENU;
 		Add(typeof(CanvasGroup), pause, Obj("List", pause.transform, typeof(CanvasGroup)));
 		Add(typeof(Button), toolbox.pause_menu.text_load_last.gameObject);
 		Options(toolbox.pause_menu);
@@ -302,13 +309,24 @@ public static class Scenes
 		Obj("Background/Life", ui.transform, typeof(RectTransform), typeof(Image));
 		Obj("Background/Avatar", ui.transform, typeof(Animator));
 		Add<RectTransform>(ui.transform.FindChild("Background").gameObject);
-		Obj("Background/Syringue/Mask/GaugesOFF", ui.transform, typeof(RectTransform));
-		Add<RectTransform>(ui.transform.FindChild("Background/Syringue/Mask").gameObject);
-		Add(typeof(Image), ui.transform.FindChild("Background/Syringue").gameObject);
-		Add(typeof(CanvasGroup), ui.transform.FindChild("Background/Syringue").gameObject);
-		Add(typeof(Animator), ui.transform.FindChild("Background/Syringue").gameObject);
-		Obj("Background/Syringue/Gauges/Gauge", ui.transform, typeof(RectTransform));
-		Obj("Selection", ui.transform);
+		// the default syringe's gauge, and one of each other type ("Syringue_Purple_Rain"), hidden until chosen
+		foreach (Syringue.Type type in Enum.GetValues(typeof(Syringue.Type)))
+		{
+			string name = type == Syringue.Type.KREMLIN_COLONEL ? "Syringue" : "Syringue_" + string.Join("_", type.ToString().Split('_').Select(w => w[0] + w.Substring(1).ToLower()));
+			GameObject syringe = Obj("Background/" + name, ui.transform, typeof(RectTransform), typeof(Image), typeof(CanvasGroup), typeof(Animator));
+			Obj("Mask/GaugesOFF", syringe.transform, typeof(RectTransform));
+			Add<RectTransform>(syringe.transform.FindChild("Mask").gameObject);
+			foreach (string gauge in name == "Syringue" ? new[] { "Gauge" } : new[] { "Gauge1", "Gauge2", "Gauge3" }) Obj("Gauges/" + gauge, syringe.transform, typeof(RectTransform));
+			syringe.SetActive(name == "Syringue");
+		}
+		// the panel of a player who joins: the fighter, then the syringe, then the confirmation
+		GameObject selection = Obj("Selection", ui.transform, typeof(RectTransform), typeof(CanvasGroup));
+		foreach (string image in new[] { "Player", "Syringue", "Confirm/Syringue" }) Obj(image, selection.transform, typeof(Image));
+		foreach (string text in new[] { "Syringue/SyringueText", "Confirm/Name", "Confirm/ConfirmText" }) Obj(text, selection.transform, typeof(Text));
+		Obj("Confirm/Avatar", selection.transform, typeof(Animator));
+		selection.transform.FindChild("Confirm").gameObject.SetActive(false);
+		Fill(selection.AddComponent<PlayerSelection>(), Enum.GetValues(typeof(Syringue.Type)).Length);
+		selection.SetActive(false);
 		Obj("PressStart", ui.transform);
 		foreach (Type type in new[] { typeof(PlayerGUI), typeof(PlayerScore), typeof(Syringue), typeof(PlayerTaunt), typeof(PlayerInput) })
 			Fill(ui.AddComponent(type), 2);

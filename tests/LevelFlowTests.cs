@@ -45,11 +45,6 @@ public class LevelFlowTests : InOwnFolder
 	public void StartOnAFreeSlotLetsASecondPlayerChooseAndJoin()
 	{
 		Level();
-		Transform selection = GameObject.Find("GUI/Player2UI/Selection").transform;
-		foreach (string path in new[] { "Player", "Syringue", "Confirm/Syringue" }) Scenes.Obj(path, selection, typeof(Image));
-		foreach (string path in new[] { "Syringue/SyringueText", "Confirm/Name", "Confirm/ConfirmText" }) Scenes.Obj(path, selection, typeof(Text));
-		Scenes.Obj("Confirm/Avatar", selection, typeof(Animator));
-		Scenes.Fill((PlayerSelection)Scenes.Obj("Selection", selection.parent, typeof(RectTransform), typeof(CanvasGroup), typeof(PlayerSelection)).GetComponent<PlayerSelection>(), 12);
 		foreach (string button in new[] { "Start", "Punch", "Punch", "Start" }) { Run(1, "Player2:" + button); Run(2); }
 		Run(300);
 		Assert.Equal(2, GameManager.GetNbPlayers());
