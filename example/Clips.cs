@@ -2,7 +2,11 @@
 // stand-in makes no transitions and fires no animation events. What the menu's controller and clips do on the way into play
 // is done here as they would do it: a trigger the game sets takes the controller from a state to the next one, whose clip
 // sends its animation events (SendMessage) as it starts and as it ends. The buttons' onClick listeners (scene data) are here too.
+// Below them, the characters' controllers (Player, Enemy, their Character) and the leeches' and the Level 1 intro's, in tables.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -50,6 +54,7 @@ public static class Clips
 				}
 			}
 		}
+		Controllers();
 	}
 
 	// a Button's onClick: what the scene file wires to its submit
@@ -58,5 +63,282 @@ public static class Clips
 		Action action;
 		public static void Add(GameObject button, Action action) { button.AddComponent<OnClick>().action = action; }
 		public void OnSubmit(BaseEventData data) { action(); }
+	}
+
+	// ---- The characters' controllers, and those of the other objects whose Animator plays states of their own ----
+	// One controller a class, found from the class of a component beside the Animator, then up its base classes (Player, then
+	// Character): a class's own table comes before its base's; a class with no table of its own gets none.
+	// Its transitions, in order, the first that holds is taken: from the states listed ("*" any, "-Name" but that one, "Combo*" a
+	// family), when the parameters the game sets say so ("Catched Punch=2": Catched is on and Punch is 2; "!Grab": Grab is off;
+	// <, > too), to a state ("Combo{Combo}": the value of Combo in the name); one whose condition comes back while the state it
+	// started still plays starts it again (a second blow of the same combo step).
+	// Its clips: the state, the animation events it sends as its normalizedTime crosses their fraction ("Punch@0.3",
+	// "TakeSyringue(1)@0.1" with an int), and the state it goes to when it ends (null: it holds, or loops, until a transition or
+	// the game's code leaves it).
+	class Controller
+	{
+		public string start;	// the default state, played when the Animator has none
+		public string[] triggers = new string[0];	// trigger parameters: the transition that reads one consumes it
+		public (string from, string when, string to)[] transitions = new (string, string, string)[0];
+		public (string state, string events, string then)[] clips = new (string, string, string)[0];
+	}
+
+	const string Rest = "Idle Walk Run Waiting IdleSpeak", Act = Rest + " Combo* PunchWeapon PunchGround*",
+		Dead = "Dying Dead DeadStab DeadSlice TakeFatality*", Down = "LayDown HitGrounded BlockGroundPunch EscapeGround " + Dead;
+	static string AnyBut(string states) => "* -" + states.Replace(" ", " -");
+
+	static readonly Dictionary<Type, Controller> controllers = new Dictionary<Type, Controller> {
+		// Player and Enemy: the states the Character's code plays, reads (anim_info.IsName) and waits for, and its clips' events
+		[typeof(Character)] = new Controller {
+			start = "Idle",
+			transitions = new[] {
+				// what happens to him, from any state: a fatality, a death, a hold and his struggle, a fall, a knock-down, a hit
+				("*", "Special=-11", "TakeFatalityHead"), ("*", "Special=-12", "TakeFatalityThroat"), ("*", "Special=-13", "TakeFatalityThrow"),
+				("*", "Special=-3 Life=0", "DeadStab"), ("*", "Special=-4", "DeadSlice"),
+				(AnyBut(Dead), "Life=0 Punched Grounded !Catched", "Dying"),
+				("Dying Dead", "Life>0", "LayDown"),
+				("*", "Catched Punch=2", "EscapeCatched"), ("*", "Catched Punch=1", "BlockCatched"), ("*", "Catched Hited", "HitCatched"),
+				("*", "Catched CatchedUp", "CatchedUp"), ("*", "Catched CatchedBack", "CatchedBack"), ("*", "Catched", "Catched"),
+				(AnyBut(Down + " Ejected"), "Punched !Grounded Ejected", "Ejected"),
+				(AnyBut(Down + " Ejected FallUp FallDown"), "Punched !Grounded", "FallUp"),
+				("LayDown HitGrounded BlockGroundPunch", "Punched Grounded Punch=2", "EscapeGround"),
+				("LayDown HitGrounded", "Punched Grounded Punch=1", "BlockGroundPunch"),
+				(AnyBut(Down), "Punched Grounded Struck", "HitGrounded"),
+				(AnyBut(Down), "Punched Grounded", "LayDown"),
+				(AnyBut("Hit HitBalls Vomit " + Down), "Hited !Punched", "Hit"), (AnyBut("Hit HitBalls Vomit " + Down), "Struck !Punched", "Hit"),
+				// the focus: charged, released (ValidateFocus: Punch 2), on the ground, holding; the slash after a dash or a run
+				("FocusGroundCharge FocusGroundCharged", "Focus Punch=2", "FocusGroundPunch"),
+				("FocusCharge FocusCharged", "Focus Punch=2", "FocusPunch"),
+				("GrabChargeFocus GrabChargedFocus", "Punch=2", "GrabFocus"),
+				("FocusCharge FocusCharged FocusGroundCharge FocusGroundCharged GrabChargeFocus GrabChargedFocus", "!Focus", "Idle"),
+				("DashForward Run Slash*", "Focus Dash=0 Combo=2", "SlashKick"),
+				("DashForward Run Slash*", "Focus Dash=0 Combo=-1", "SlashWeapon"),
+				("DashForward Run Slash*", "Focus Dash=0 Combo=1", "Slash"),
+				(Act, "Focus Punch<0", "FocusGroundCharge"),
+				("GrabHold", "Focus Grab", "GrabChargeFocus"),
+				(Act, "Focus Punch=0 Dash=0", "FocusCharge"),
+				// holding: blows, throws (Throw 1, 2 aside, 3 up, 4 down); the grab, the tackle, a weapon picked up or thrown
+				("GrabHold", "Throw=4", "ThrowDown"), ("GrabHold", "Throw=3", "ThrowUp"), ("GrabHold", "Throw>0", "Throw"),
+				("GrabHold", "Punch=1", "GrabPunch"),
+				("Grab", "Grab Pick", "GrabHold"),
+				("GrabHold", "!Pick", "Idle"),
+				("DashForward Run", "Dash=1 Grab", "Tackle"),
+				("Jump", "Grab !Grounded", "AirGrab"),
+				(Act, "Grab !Pick Dash=0", "Grab"),
+				(Act, "Throw<0", "ThrowWeapon"),
+				(Act, "Pick Special=0 !Grab", "Pick"),
+				// moves: dash, jump, charge; blows: in the air, on the ground, with a weapon, the combo's punches and kicks
+				(Act + " Hit LayDown GrabHold", "Dash=1", "DashForward"), (Act, "Dash=-1", "DashForward"),
+				(Act, "Jump", "Jump"),
+				(Act, "Charge=1", "Charge"),
+				("Jump", "Punch=1 !Grounded", "AirCombo"),
+				(Act, "Punch=-1 WeaponNone", "PunchGround"), (Act, "Punch=-1", "PunchGroundWeapon"),
+				(Act, "Punch=1 Combo=-1", "PunchWeapon"),
+				(Act, "Punch=1 Grounded", "Combo{Combo}"),
+				(Act, "Punch>1 Grounded", "Combo{Combo}-{Punch}"),
+				// back to rest when what held him there is over; walking and running
+				("PunchGround PunchGroundWeapon", "Punch=0", "Idle"),
+				("Jump", "Grounded !Jump", "Idle"), ("Fall", "Grounded", "Idle"),
+				("Catched CatchedUp CatchedBack BlockCatched HitCatched", "!Catched", "Idle"),
+				("Ejected FallUp FallDown", "Grounded !Punched", "Idle"),
+				(Rest, "Run Speed>0", "Run"), (Rest, "Speed>0", "Walk"), ("Walk Run", "Speed=0", "Idle"),
+			},
+			clips = new[] {
+				("ComboBerserk", "EndFocus@1", "Idle"),
+				("Combo*-3", "ComboJump@0.05 Punch@0.15 ResetPunch@1", "Idle"),	// the jumping kick
+				("Combo*", "Punch@0.1 ResetPunch@1", "Idle"),
+				("PunchWeapon", "Punch@0.1 ResetPunch@1", "Idle"),
+				("AirCombo", "StartPunchAir@0.2", "Jump"),
+				("PunchGround*", "PunchGround@0.3", null),
+				("FocusCharge", "ChargeFocus@1", "FocusCharged"),
+				("FocusPunch", "Focus@0.3 EndFocus@1", "Idle"),
+				("FocusGroundCharge", "ChargeFocus@1", "FocusGroundCharged"),
+				("FocusGroundPunch", "FocusGround@0.3 EndFocusGround@1", "Idle"),
+				("GrabChargeFocus", "ChargeFocus@1", "GrabChargedFocus"),
+				("GrabFocus", "FocusGrab@0.3 EndPunchGrab@1 EndFocus@1", "GrabHold"),
+				("Slash*", "StartSlash@0.1 Slash@0.3 EndFocus@1", "Idle"),
+				("Tackle", "TackleHit@0.2 DoEndDash@1 EndGrab@1", "Idle"),
+				("DashForward", "DoEndDash@1", "Idle"),
+				("Jump", "Jump@0.1", null),
+				("Land", "EndLand@1", "Idle"),
+				("Fall", "Fall@0", null),
+				("AirGrab", "GrabAir@0.2", "Jump"),
+				("Grab", "Grab@0.3 EndGrab@1", "Idle"),
+				("GrabPunch", "PunchGrab@0.3 EndPunchGrab@1", "GrabHold"),
+				("ThrowWeapon", "ThrowWeapon@0.3 EndThrowWeapon@1", "Idle"),
+				("ThrowDown", "ThrowDown@0.4 EndThrow@1", "Idle"),
+				("Throw", "Throw@0.5 EndThrow@1", "Idle"), ("ThrowUp", "Throw@0.5 EndThrow@1", "Idle"),
+				("Pick", "TakeWeapon@0.3 EndPick@1", "Idle"),
+				("Charge", "ChargeTarget@0.5 EndCharge@1", "Idle"),
+				("Fatality", "Fatality@0.5 EndFatality@1", "Idle"),
+				("Hit", "EndHited@1 EndStruck@1", "Idle"),
+				("HitBalls", "EndHurtBalls@1", "Idle"),
+				("HitCatched", "EndHited@1 EndStruck@1", "Catched"),
+				("BlockCatched", "ResetPunch@1", "Catched"),
+				("EscapeCatched", "ReleaseCatched@0.1 EndReleaseCatched@1", "Idle"),
+				("FallUp", "", "FallDown"),
+				("LayDown", "EndPunched@1", "Idle"),
+				("HitGrounded", "EndHitedGround@1", "LayDown"),
+				("BlockGroundPunch", "TryReleaseGround@1", "LayDown"),
+				("EscapeGround", "ReleaseGround@0.4", "LayDown"),
+				("Dying", "", "Dead"),
+				("Waiting", "", "Idle"),
+			},
+		},
+		// the players' own: sampling (Pick, Special 1: a body; Special 2: a mate), the injection (Special 2), the taunt, vomiting
+		[typeof(Player)] = new Controller {
+			transitions = new[] {
+				(Act, "Pick Special=1", "Sample"), (Act, "Pick Special=2", "SampleUp"), (Act, "!Pick Special=2", "Inject"),
+				("Sample SampleUp", "Special=0", "Idle"),
+			},
+			clips = new[] {
+				("Sample", "Sample@0.3 CheckEndSample@1", null),
+				("SampleUp", "SampleUp@0.3", null),
+				("Inject", "Inject@0.4 EndInject@1", "Idle"),
+				("Taunt", "CreateWeapon@0.4 EndTaunt@0.7 EndTauntAnimation@1", "Idle"),
+				("Vomit", "LaunchVomit@0.3 EndHurtBalls@1", "Idle"),
+			},
+		},
+		// the enemies' own: the dash of a charge ends the charge's slash; the mock
+		[typeof(Enemy)] = new Controller {
+			clips = new[] {
+				("DashForward", "DashTarget@0.1 EndDashEnemy@1 EndFocus@1", "Idle"),
+				("Mock", "Mock@0.5", "Idle"),
+			},
+		},
+		// a leech: it runs, jumps on whom it meets (the jump's clip launches it and starts checking for a body to bite), bites, lands
+		[typeof(Leech)] = new Controller {
+			start = "Run", triggers = new[] { "Jump", "Land", "Attack" },
+			transitions = new[] { ("*", "Jump", "Jump"), ("*", "Land", "Land"), ("*", "Attack", "Attack") },
+			clips = new[] { ("Jump", "Jump@0.1 StartAttack@0.3", null), ("Land", "", "Run") },
+		},
+		// the Level 1 intro: the scientist's round takes the players' syringes and gives them back, then counts a cycle; again on
+		// "Reset" (each hour of the clock), until "End"
+		[typeof(Level1Intro)] = new Controller {
+			start = "Cycle",
+			transitions = new[] { ("Wait", "End", "End"), ("Wait", "Reset", "Cycle") },
+			clips = new[] { ("Cycle", "TakeSyringue(1)@0.1 TakeSyringue(2)@0.2 TakeSyringue(3)@0.3 TakeSyringue(4)@0.4 " +
+				"ReleaseSyringue(1)@0.6 ReleaseSyringue(2)@0.7 ReleaseSyringue(3)@0.8 ReleaseSyringue(4)@0.9 CheckCycle@1", "Wait") },
+		},
+	};
+
+	// what an Animator plays: its state, the normalizedTime it started at and had at the last frame, the events sent in this play,
+	// the transition that started it (-1: the game's code or the end of a clip), and which transitions' conditions held at the last frame
+	class Playing { public string state; public float start, time; public int by = -1; public HashSet<int> sent = new HashSet<int>(); public bool[] held; }
+	static readonly Dictionary<Animator, Playing> playing = new Dictionary<Animator, Playing>();
+
+	// after each frame, as the animators' update would: every live Animator with a controller
+	static void Controllers()
+	{
+		var seen = new HashSet<Animator>();
+		foreach (Animator animator in UnityEngine.Object.FindObjectsOfType<Animator>())
+		{
+			Controller[] chain = animator.enabled ? Chain(animator) : null;
+			if (chain == null) continue;
+			seen.Add(animator);
+			Update(animator, chain);
+		}
+		foreach (Animator gone in playing.Keys.Where(a => !seen.Contains(a)).ToList()) playing.Remove(gone);
+	}
+
+	static Controller[] Chain(Animator animator)
+	{
+		foreach (MonoBehaviour c in animator.GetComponents<MonoBehaviour>())
+		{
+			if (!controllers.ContainsKey(c.GetType())) continue;	// a class with no table of its own plays states of its own (the bosses)
+			var chain = new List<Controller>();
+			for (Type t = c.GetType(); t != null; t = t.BaseType)
+				if (controllers.TryGetValue(t, out Controller controller)) chain.Add(controller);
+			if (chain.Count > 0) return chain.ToArray();
+		}
+		return null;
+	}
+
+	static void Update(Animator animator, Controller[] chain)
+	{
+		string state = Host.State(animator);
+		if (!playing.TryGetValue(animator, out Playing p)) playing[animator] = p = new Playing();
+		if (state == null)
+		{
+			string start = chain.Select(c => c.start).FirstOrDefault(s => s != null);
+			if (start != null) Enter(animator, start);
+			return;
+		}
+		float t = animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+		if (p.state != state || t < p.time) { p.state = state; p.start = t; p.by = -1; p.sent.Clear(); }	// a new play of a state
+		p.time = t;
+
+		var clip = chain.SelectMany(c => c.clips).FirstOrDefault(c => Like(state, c.state));
+		if (clip.state != null)
+		{
+			var events = Events(clip.events);
+			for (int i = 0; i < events.Length; i++)
+			{
+				if (p.sent.Contains(i) || events[i].at < p.start || events[i].at > t) continue;
+				p.sent.Add(i);
+				if (events[i].arg == null) animator.SendMessage(events[i].name);
+				else animator.SendMessage(events[i].name, events[i].arg.Value);
+				if (animator == null || Host.State(animator) != state || animator.GetCurrentAnimatorStateInfo(0).normalizedTime < t) return;	// it played another
+			}
+			if (clip.then != null && t >= 1f) { Enter(animator, clip.then); return; }
+		}
+
+		var transitions = chain.SelectMany(c => c.transitions).ToArray();
+		p.held ??= new bool[transitions.Length];
+		int by = -1;
+		string to = null;
+		for (int i = 0; i < transitions.Length; i++)
+		{
+			bool now = When(animator, transitions[i].when), again = now && !p.held[i];
+			p.held[i] = now;
+			if (to != null || !now || !From(state, transitions[i].from)) continue;
+			to = Regex.Replace(transitions[i].to, @"\{(\w+)\}", m => ((int)Host.Parameter(animator, m.Groups[1].Value)).ToString());
+			if (to != state || again && p.by == i) by = i;
+		}
+		if (by < 0) return;
+		foreach (string trigger in chain.SelectMany(c => c.triggers).Where(transitions[by].when.Split(' ').Contains)) animator.ResetTrigger(trigger);
+		Enter(animator, to, by);
+	}
+
+	static void Enter(Animator animator, string state, int by = -1)
+	{
+		animator.Play(state, 0, 0f);
+		if (playing.TryGetValue(animator, out Playing p)) { p.state = state; p.start = p.time = 0f; p.by = by; p.sent.Clear(); }
+	}
+
+	// "Combo*" a family of states, "Combo*-3" one of it
+	static bool Like(string name, string pattern)
+	{
+		int star = pattern.IndexOf('*');
+		if (star < 0) return name == pattern;
+		string head = pattern.Substring(0, star), tail = pattern.Substring(star + 1);
+		return name.Length >= head.Length + tail.Length && name.StartsWith(head) && name.EndsWith(tail);
+	}
+
+	static bool From(string state, string from)
+	{
+		string[] names = from.Split(' ');
+		return names.Any(n => n == "*" || Like(state, n)) && !names.Any(n => n.StartsWith("-") && Like(state, n.Substring(1)));
+	}
+
+	static bool When(Animator animator, string when)
+	{
+		foreach (string term in when.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+		{
+			Match m = Regex.Match(term, @"^(!?)(\w+)(?:([=<>])(-?[\d.]+))?$");
+			float v = Host.Parameter(animator, m.Groups[2].Value), x = m.Groups[4].Success ? float.Parse(m.Groups[4].Value) : 0f;
+			bool holds = m.Groups[3].Value switch { "=" => v == x, "<" => v < x, ">" => v > x, _ => v != 0f };
+			if (holds == (m.Groups[1].Value == "!")) return false;
+		}
+		return true;
+	}
+
+	static readonly Dictionary<string, (float at, string name, int? arg)[]> parsed = new Dictionary<string, (float, string, int?)[]>();
+	static (float at, string name, int? arg)[] Events(string events)
+	{
+		if (!parsed.TryGetValue(events, out var list))
+			parsed[events] = list = Regex.Matches(events, @"(\w+)(?:\((\d+)\))?@([\d.]+)").Select(m =>
+				(float.Parse(m.Groups[3].Value), m.Groups[1].Value, m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : (int?)null)).ToArray();
+		return list;
 	}
 }

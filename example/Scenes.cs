@@ -232,6 +232,8 @@ public static class Scenes
 		fighter.char_name = char_name;
 		fighter.jump_force = 8f; // a jump as high as a throw flies
 		fighter.grab_punch_max = type == typeof(Player) || type == typeof(Enemy) ? 3 : 0; // blows while holding: the players and the thug
+		fighter.can_punchground = type == typeof(Player); // the players punch a body on the ground (after a tackle, a throw down)
+		fighter.grab_punch_cooldown = 1f; // a second between the blows of a hold: time for the one held to struggle free
 		return root;
 	}
 

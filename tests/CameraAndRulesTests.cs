@@ -17,8 +17,6 @@ public class CameraAndRulesTests : InOwnFolder
 		{
 			PlayerActionTests.Face(p, e);
 			Scenes.Step("Player1:Punch");
-			PlayerActionTests.Face(p, e);
-			p.SendMessage("Punch");
 			bool moved = false;
 			for (int i = 0; i < 30; i++) { Scenes.Step(""); moved |= cam.localPosition != rest; }
 			PlayerActionTests.Run(60);

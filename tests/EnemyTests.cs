@@ -10,12 +10,13 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 
 	static SpawnPoint Wave() => GameObject.Find("CameraCheckpoint0").transform.Find("SpawnCheckpoint/SpawnPoint").GetComponent<SpawnPoint>();
 
-	// the level's wave enemy, spawned by a copy of its SpawnPoint at dx from the player with this behaviour
-	static Enemy Spawn(Player p, float dx, AI.BehaviorState behavior)
+	// the level's wave enemy, spawned by a copy of its SpawnPoint at dx from the player with this behaviour (and difficulty)
+	internal static Enemy Spawn(Player p, float dx, AI.BehaviorState behavior, int difficulty = 1)
 	{
 		SpawnPoint point = Object.Instantiate(Wave().gameObject).GetComponent<SpawnPoint>();
 		point.transform.position = p.ground_box.transform.position + new Vector3(dx, 0f, 0f);
 		point.ai_behavior = behavior;
+		point.difficulty = difficulty;
 		point.Spawn();
 		Scenes.Step("");
 		return Object.FindObjectsOfType<Enemy>().Last();
@@ -30,7 +31,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Enemy e = Spawn(p, 5f, AI.BehaviorState.OFFENSIVE);
 		Assert.Equal(AI.Action.SEEK, e.ai.GetAction());
 		bool attacked = false;
-		for (int i = 0; i < 300 && !attacked; i++) { Scenes.Step(""); attacked = e.punch != 0 || e.grab; }
+		for (int i = 0; i < 600 && !attacked; i++) { Scenes.Step(""); attacked = e.IsAttacking() || e.grab; }
 		Assert.True(attacked && Within(e, p, e.punch_range));
 
 		p = Level();
@@ -41,6 +42,41 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.Equal(AI.BehaviorState.BERSERK, e.ai.GetState());
 		for (int i = 0; i < 300 && e.ai.GetState() == AI.BehaviorState.BERSERK; i++) Scenes.Step("");
 		Assert.True(e.ai.GetState() == AI.BehaviorState.DEFENSIVE && Within(e, p, e.check_range));
+	}
+
+	// the thug's charge and hold each come to their end (a charge: wind-up, dash and slash; a hold: blows, then a throw), and he fights on
+	[Fact]
+	public void ThugsChargeAndHoldEndAndHeFightsOn()
+	{
+		Player p = Level();
+		Enemy e = Spawn(p, 2f, AI.BehaviorState.OFFENSIVE);
+		Animator anim = e.GetComponent<Animator>();
+		int charges = 0, holds = 0;
+		bool charging = false, holding = false;
+		for (int i = 0; i < 2400 && (charges < 2 || holds < 2); i++)
+		{
+			Scenes.Step("");
+			if (anim.GetBool("Charge") != charging && (charging = !charging)) charges++;
+			if (p.catched != holding && (holding = !holding)) holds++;
+		}
+		Assert.True(charges >= 2, "charges again after a charge");
+		Assert.True(holds >= 2, "grabs again after a hold");
+	}
+
+	// a player held by a thug mashes his buttons: he breaks free and knocks the thug back
+	[Fact]
+	public void CaughtPlayerStrugglesFreeByHisButtons()
+	{
+		Player p = Level();
+		Enemy e = Spawn(p, 2f, AI.BehaviorState.OFFENSIVE, 3);
+		e.char_name = Character.Name.IA_DEFAULT; // as a level's thug is: one held by him struggles even while he winds up his throw
+		bool free = false;
+		for (int i = 0; i < 2400 && !free; i++)
+		{
+			Scenes.Step(p.catched && i % 2 == 0 ? "Player1:Punch" : "");
+			free = !p.catched && !p.punched && e.punched && p.controls_activated;
+		}
+		Assert.True(free);
 	}
 
 	[Fact]
@@ -84,12 +120,10 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Leech l = Object.Instantiate(leech, e.ground_box.transform.position + new Vector3(-1.5f, 0f, 0f), Quaternion.Euler(Vector3.zero)).GetComponent<Leech>();
 		l.min_x = 10f;
 		float life = e.current_life;
-		Scenes.Step("");
-		Assert.True(l.GetComponent<Animator>().GetBool("Jump"));
-		l.SendMessage("Jump"); // the events of the "Jump" clip
-		l.SendMessage("StartAttack");
-		Host.Frames(90);
-		Assert.True(e.current_life < life);
+		for (int i = 0; i < 60 && l.transform.position.y <= e.ground_box.transform.position.y; i++) Scenes.Step("");
+		Assert.True(l.transform.position.y > e.ground_box.transform.position.y, "jumps");
+		LevelFlowTests.Run(90);
+		Assert.True(e.current_life < life, "bites");
 	}
 
 	[Fact]
@@ -264,13 +298,10 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Enemy thrown = Spawn(p, 0.8f, AI.BehaviorState.PASSIVE), hit = Spawn(p, 11f, AI.BehaviorState.PASSIVE);
 		float life = hit.current_life;
 		Scenes.Step("Player1:Grab");
-		p.SendMessage("Grab");
-		LevelFlowTests.Run(2);
+		for (int i = 0; i < 60 && !thrown.catched; i++) Scenes.Step("");
 		Assert.True(thrown.catched);
 		Scenes.Step("Player1:Grab Player1:Right");
-		LevelFlowTests.Run(5);
-		p.SendMessage("Throw");
-		LevelFlowTests.Run(90);
+		for (int i = 0; i < 150 && !(hit.current_life < life && hit.punched); i++) Scenes.Step("");
 		Assert.True(hit.current_life < life && hit.punched);
 	}
 
@@ -301,9 +332,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		m.talkie_script = talkie;
 		m.cinematic = new GameObject("Dialog").AddComponent<CinematicDialog>();
 		m.cinematic.gameObject.SetActive(false);
-		for (int i = 0; i < 600 && e.weapon != talkie; i++) Scenes.Step("");
-		e.SendMessage("TakeWeapon"); // the events of the pick clip
-		e.SendMessage("EndPick");
+		for (int i = 0; i < 600 && talkie.GetOwner() != e; i++) Scenes.Step("");
 		Assert.Same(e, talkie.GetOwner());
 		LevelFlowTests.Run(150);
 		Assert.True(mission == null && GameAchievements.reinforcement_called && m.cinematic.IsActive() && p.IsWaiting());

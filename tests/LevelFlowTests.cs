@@ -126,9 +126,7 @@ public class LevelFlowTests : InOwnFolder
 		first.player_score.LoadLastStats(1);
 		GameManager before = GameManager.current_game_manager;
 		first.Kill(1000f);
-		for (int i = 0; i < 600 && !first.dead; i++) Run(1);
-		first.GetComponent<Animator>().Play("Dead"); // the death clip ends in the controller's "Dead" state
-		for (int i = 0; i < 600 && GameManager.current_game_manager == before; i++) Run(1);
+		for (int i = 0; i < 900 && GameManager.current_game_manager == before; i++) Run(1);
 		Assert.NotEqual(before, GameManager.current_game_manager);
 		Assert.Equal("Level 3-1", GameManager.current_scene);
 		Assert.Equal(900, PlayerPrefs.GetInt("PlayerScore_score1"));
@@ -219,17 +217,15 @@ public class LevelFlowTests : InOwnFolder
 		Camera.main.gameObject.AddComponent<Colorful.Glitch>();
 		Level1Intro intro = Scenes.Fill(Scenes.Obj("Intro", null, typeof(Animator), typeof(Level1Intro)).GetComponent<Level1Intro>(), 4);
 		intro.start_canvas.alpha = 0f; intro.animation_speed = 10f;
+		intro.GetComponent<Animator>().enabled = false; // as the scene holds it: the intro turns it on at the first hour
 		intro.gameObject.SetActive(true);
 		Run(2);
 		string clock = intro.time_text.text;
-		Run(30);
+		bool taken = false;
+		for (int i = 0; i < 30; i++) { Run(1); taken |= !intro.player_syringues[0].activeSelf; }
 		Assert.Matches(@"^0\d:\d\d$", intro.time_text.text);
 		Assert.NotEqual(clock, intro.time_text.text);
-		intro.SendMessage("TakeSyringue", 1);
-		Assert.False(intro.player_syringues[0].activeSelf);
-		intro.SendMessage("ReleaseSyringue", 1);
-		Assert.True(intro.player_syringues[0].activeSelf);
-		intro.SendMessage("CheckCycle");
+		Assert.True(taken && intro.player_syringues.All(s => s.activeSelf), "the round takes each syringe and gives it back");
 		Run(200);
 		Assert.EndsWith(":58", intro.time_text.text);
 		Run(1, "Player1:Start");

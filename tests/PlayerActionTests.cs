@@ -2,121 +2,212 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Player actions in the Tutorial level built by example/Scenes: Rewired buttons pressed, anim events sent as the clips would
+// Player actions in the level built by example/Scenes: Rewired buttons pressed, frames run; the clips' events come from example/Clips
 public class PlayerActionTests : InOwnFolder
 {
-	// The example's level as the game loads it under this name (the tutorial locks syringes), Sergei in play; walks right until the wave's enemy stands in front of him
-	internal static (Player, Enemy) Level(string level = "Tutorial")
+	// The example's level as the game loads it under this name (the tutorial locks syringes), Sergei in play, and a thug of the
+	// level's wave spawned standing still at dx in front of him
+	internal static (Player, Enemy) Level(string level = "Tutorial", float dx = 1f)
 	{
 		Player player = LevelFlowTests.Level(level, -1, ("Player1", 1));
-		Enemy enemy = null;
-		for (int i = 0; i < 400 && (enemy == null || enemy.ai == null || CameraFollowing.locked); i++) { Scenes.Step("Player1:Right"); enemy = UnityEngine.Object.FindObjectsOfType<Enemy>().FirstOrDefault(); }
-		return (player, enemy);
+		return (player, EnemyTests.Spawn(player, dx, AI.BehaviorState.PASSIVE));
 	}
 	// stands the enemy at dx in front of the player's feet (its whole tree moves)
 	internal static void Face(Player p, Enemy e, float dx = 1f) { e.transform.parent.position += p.ground_box.transform.position + new Vector3(dx * p.dir_x, 0f) - e.ground_box.transform.position; }
 
 	internal static void Run(int n, string line = "") { for (int i = 0; i < n; i++) Scenes.Step(line); }
+	static bool Until(System.Func<bool> done, int frames = 300, string line = "") { for (int i = 0; i < frames && !done(); i++) Scenes.Step(line); return done(); }
 	static float X(Character c) => c.ground_box.transform.position.x;
+	static float Height(Character c) => c.transform.position.y - c.ground_box.transform.position.y;
 
 	[Fact]
-	public void WalkDashAndJumpMoveThePlayer()
+	public void JumpWalkAndDashMoveThePlayer()
 	{
-		var (p, e) = Level();
-		e.transform.parent.position += new Vector3(30f, 0f);
+		var (p, e) = Level("Tutorial", -6f);
+		Scenes.Step("Player1:Jump");
+		float top = 0f;
+		for (int i = 0; i < 120 && !(top > 0.5f && p.grounded); i++) { Scenes.Step(""); top = System.Math.Max(top, Height(p)); }
+		Assert.True(top > 0.5f, "rises");
+		Assert.True(p.grounded, "lands");
+		Assert.True(Until(() => p.controls_activated), "stands up again");
 		float x = X(p);
 		Run(20, "Player1:Right");
 		Assert.True(X(p) > x + 0.5f, "walk");
 		Run(10);
 		x = X(p);
 		Scenes.Step("Player1:Dash");
-		Run(10);
+		Run(20);
 		Assert.True(X(p) > x + 0.5f, "dash");
-		Run(30);
-		Scenes.Step("Player1:Jump");
-		p.SendMessage("Jump");
-		Run(10);
-		Assert.False(p.grounded);
-		Assert.True(p.transform.position.y > p.ground_box.transform.position.y + 0.5f, "jump");
 	}
 
 	[Fact]
-	public void PunchComboHitsEnemy()
+	public void PunchComboAndKickHitTheEnemy()
 	{
 		var (p, e) = Level();
 		float life = e.current_life;
+		Scenes.Step("Player1:Punch");
+		Assert.True(Until(() => e.current_life < life, 30), "punch");
+		Until(() => e.grounded);
+		life = e.current_life;
 		Face(p, e);
 		Scenes.Step("Player1:Punch");
+		Assert.True(Until(() => e.current_life < life, 30), "second punch of the combo");
+		Until(() => !e.hited);
+		life = e.current_life;
 		Face(p, e);
-		p.SendMessage("Punch");
-		Run(2);
-		Assert.True(e.current_life < life);
+		Scenes.Step("Player1:Kick");
+		Assert.True(Until(() => e.current_life < life, 30), "kick");
+		Assert.True(Until(() => e.punched, 30), "the kick knocks him down");
 	}
 
 	[Fact]
 	public void ChargedFocusHitsHarder()
 	{
-		var (p, e) = Level();
+		var (p, e) = Level("Tutorial", 2.5f);
+		Assert.True(Until(() => p.focus_charged, 200, "Player1:Punch"));
+		Face(p, e, 1.2f);
 		float life = e.current_life;
-		Face(p, e, 8f);
-		Scenes.Step("Player1:Punch");
-		p.SendMessage("ResetPunch");
-		Run(90, "Player1:Punch");
-		p.SendMessage("ChargeFocus");
-		Assert.True(p.focus_charged);
-		Face(p, e);
-		p.SendMessage("Focus");
-		Run(2);
-		Assert.True(e.current_life < life);
+		Scenes.Step("");
+		Assert.True(Until(() => e.current_life < life, 60));
+		Assert.Equal(life - p.focus_damage, e.current_life);
+		Assert.True(Until(() => e.punched, 30), "knocked down");
 	}
 
+	[Fact]
+	public void DashSlashHitsTheEnemyAndBlackWidowsDashKillsHim()
+	{
+		var (p, e) = Level("Tutorial", 2.5f);
+		float life = e.current_life;
+		Scenes.Step("Player1:Dash");
+		Run(5);
+		Scenes.Step("Player1:Punch");
+		Assert.True(Until(() => e.current_life < life, 60), "slash");
+
+		(p, e) = Level("Level 2-1", 6f);
+		p.syringue.type = Syringue.Type.BLACK_WIDOW;
+		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		Scenes.Step("Player1:Berserk");
+		Assert.True(Until(() => p.berserk && p.controls_activated));
+		Face(p, e, 1.5f);
+		Scenes.Step("Player1:Dash");
+		Run(10);
+		Assert.Equal(0f, e.current_life);
+	}
 
 	[Fact]
-	public void GrabHoldsEnemyAndThrowsIt()
+	public void DashTackleKnocksTheEnemyDownToPunchOnTheGround()
 	{
-		var (p, e) = Level();
+		var (p, e) = Level("Tutorial", 3f);
+		float life = e.current_life;
+		Scenes.Step("Player1:Dash");
+		Run(3);
+		Scenes.Step("Player1:Grab");
+		Assert.True(Until(() => e.punched && e.grounded, 90), "knocked down");
+		Assert.Equal(life, e.current_life);
+		Scenes.Step("Player1:Punch");
+		Assert.True(Until(() => e.current_life < life, 60), "punched on the ground");
+	}
+
+	[Fact]
+	public void GrabHoldsTheEnemyPunchesAndThrowsHim()
+	{
+		var (p, e) = Level("Tutorial", 0.8f);
+		Scenes.Step("Player1:Grab");
+		Assert.True(Until(() => e.catched, 60));
+		Run(60);
+		Assert.True(e.catched && p.grab, "held");
+		float life = e.current_life;
+		Scenes.Step("Player1:Punch");
+		Assert.True(Until(() => e.current_life < life, 60), "a blow while holding");
+		Assert.True(e.catched);
+		Until(() => p.punch == 0);
+		life = e.current_life;
+		Scenes.Step("Player1:Grab Player1:Right");
+		Assert.True(Until(() => !e.catched && !e.grounded, 60), "thrown");
+		Assert.True(Until(() => e.grounded && e.current_life < life, 200), "lands hurt");
+		Assert.True(Until(() => p.controls_activated && !p.grab), "the thrower is free again");
+	}
+
+	[Fact]
+	public void BerserkGrabPlaysFatalityAndKills()
+	{
+		var (p, e) = Level("Level 2-1", 6f);
+		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		Scenes.Step("Player1:Berserk");
+		Assert.True(Until(() => p.berserk && p.controls_activated));
 		Face(p, e, 0.8f);
 		Scenes.Step("Player1:Grab");
-		Assert.True(p.grab);
-		p.SendMessage("Grab");
-		Run(2);
-		Assert.True(e.catched);
-		float life = e.current_life;
-		Scenes.Step("Player1:Grab Player1:Right");
-		Run(5);
-		p.SendMessage("Throw");
-		Run(60);
-		Assert.False(e.catched);
-		Assert.True(e.current_life < life || e.ejected);
+		Assert.True(Until(() => p.anim_info.IsName("Fatality"), 60));
+		Assert.NotEqual(0f, GameManager.camera_zoom.zoom);
+		Assert.True(Until(() => p.anim_info.IsName("Idle"), 120));
+		Assert.Equal(0f, e.current_life);
+		Assert.Equal(1, p.player_score.stats[PlayerScore.ScoreType.FATALITY]);
 	}
 
 	[Fact]
-	public void BerserkInjectionActivatesBerserk()
+	public void SamplingDeadEnemyFillsSyringe()
 	{
-		var (p, e) = Level("Level 2-1");
-		e.transform.parent.position += new Vector3(30f, 0f);
+		var (p, e) = Level("Level 2-1", 6f);
+		e.force_vomit = true; // a body that always gives drug (else one dead in 2 to 4)
+		e.Damage(new Vector2(10f, 0f));
+		Assert.True(Until(() => e.ground_box.tag == Global.Tags.corpse, 300), "a body on the ground");
+		Face(p, e);
+		p.syringue.drug_quantity = 0f;
+		Run(40, "Player1:Sample");
+		Assert.True(p.syringue.drug_quantity > 0f);
+		Run(10);
+		Assert.True(Until(() => p.controls_activated), "sampling ends when the button is let go");
+	}
+
+	[Fact]
+	public void InjectionsHealAndActivateBerserk()
+	{
+		var (p, e) = Level("Level 2-1", 6f);
 		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
 		float drug = p.syringue.drug_quantity;
-		Scenes.Step("Player1:Berserk");
-		p.SendMessage("Inject");
-		p.SendMessage("EndInject");
-		Run(2);
-		Assert.True(p.berserk);
+		p.current_life = p.life / 2;
+		Scenes.Step("Player1:Life");
+		Assert.True(Until(() => p.controls_activated, 90));
+		Assert.True(p.current_life > p.life / 2, "healed");
 		Assert.True(p.syringue.drug_quantity < drug);
+		Run(30);
+		Scenes.Step("Player1:Berserk");
+		Assert.True(Until(() => p.controls_activated, 90));
+		Assert.True(p.berserk);
 	}
 
 	[Fact]
-	public void LifeInjectionHeals()
+	public void WeaponPickedStrikesEnemyAndIsThrown()
 	{
-		var (p, e) = Level("Level 2-1");
-		e.transform.parent.position += new Vector3(30f, 0f);
-		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
-		p.current_life = p.life / 2;
-		Scenes.Step("Player1:Life");
-		p.SendMessage("Inject");
-		p.SendMessage("EndInject");
+		var (p, e) = Level("Tutorial", 3f);
+		Weapon w = Object.Instantiate(p.taunt_object).GetComponentInChildren<Weapon>(); // a pipe lying at his feet
 		Run(30);
-		Assert.True(p.current_life > p.life / 2);
+		w.transform.parent.position = p.ground_box.transform.position;
+		Run(2);
+		Scenes.Step("Player1:Grab");
+		Assert.True(Until(() => w.GetOwner() == p && p.controls_activated, 90), "picked up");
+		float life = e.current_life;
+		Face(p, e, 1.2f);
+		Scenes.Step("Player1:Punch");
+		Assert.True(Until(() => e.current_life < life, 30), "strike");
+		Until(() => p.IsInputAvailable(true));
+		Scenes.Step("Player1:Grab");
+		Assert.True(Until(() => p.weapon == null, 60));
+		Assert.Null(w.GetOwner());
+		Assert.True(w.ejected && w.GetVelocity().x != 0f, "thrown");
+	}
+
+	[Fact]
+	public void TauntThrowsTauntObject()
+	{
+		var (p, e) = Level("Tutorial", 6f);
+		Run(30);
+		Scenes.Step("Player1:Select");
+		Assert.True(p.anim_info.IsName("Taunt"));
+		Assert.True(Until(() => Object.FindObjectsOfType<Weapon>().Any(w => w.ejected), 60));
+		Weapon w = Object.FindObjectsOfType<Weapon>().Single();
+		Assert.True(w.GetLastOwner() == p && w.GetOwner() == null && p.weapon == null);
+		Assert.True(Until(() => p.controls_activated && p.anim_info.IsName("Idle"), 60));
 	}
 
 	[Fact]
@@ -133,143 +224,9 @@ public class PlayerActionTests : InOwnFolder
 	[Fact]
 	public void PoisonTicksLife()
 	{
-		var (p, e) = Level();
-		e.transform.parent.position += new Vector3(30f, 0f);
+		var (p, e) = Level("Tutorial", 6f);
 		e.DamagePoison(new Vector2(2f, 0.5f));
 		Run(120);
 		Assert.True(e.current_life < 4.5f);
-	}
-	[Fact]
-	public void DashTackleKnocksDownAndHurtsEnemy()
-	{
-		var (p, e) = Level();
-		float life = e.current_life;
-		Face(p, e, 3f);
-		Scenes.Step("Player1:Dash");
-		p.GetComponent<Animator>().Play("DashForward"); // as the controller would
-		Scenes.Step("Player1:Grab");
-		Assert.True(p.grab);
-		Face(p, e);
-		p.SendMessage("TackleHit");
-		Run(40);
-		Assert.True(e.punched && e.grounded, "knocked down");
-		p.SendMessage("PunchGround"); // the ground punch clip the tackle leads to
-		Run(2);
-		Assert.True(e.current_life < life);
-	}
-
-	[Fact]
-	public void DashSlashHitsEnemyAndBlackWidowDashKillsIt()
-	{
-		var (p, e) = Level();
-		float life = e.current_life;
-		Face(p, e, 3f);
-		Scenes.Step("Player1:Dash");
-		p.GetComponent<Animator>().Play("DashForward"); // as the controller would
-		Scenes.Step("Player1:Punch");
-		Run(2);
-		Face(p, e);
-		p.SendMessage("StartSlash"); // the events of the "Slash" clip
-		p.SendMessage("Slash");
-		Run(2);
-		Assert.True(e.current_life < life, "slash");
-
-		(p, e) = Level("Level 2-1");
-		p.syringue.type = Syringue.Type.BLACK_WIDOW;
-		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
-		Scenes.Step("Player1:Berserk");
-		p.SendMessage("Inject");
-		p.SendMessage("EndInject");
-		Run(2);
-		Face(p, e, 1.5f);
-		Scenes.Step("Player1:Dash");
-		Run(10);
-		Assert.Equal(0f, e.current_life);
-	}
-
-	[Fact]
-	public void BerserkGrabPlaysFatalityAndKills()
-	{
-		var (p, e) = Level("Level 2-1");
-		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
-		Scenes.Step("Player1:Berserk");
-		p.SendMessage("Inject");
-		p.SendMessage("EndInject");
-		Run(2);
-		Assert.True(p.berserk);
-		Face(p, e, 0.8f);
-		Scenes.Step("Player1:Grab");
-		p.SendMessage("Grab");
-		Run(3);
-		Assert.True(p.anim_info.IsName("Fatality"));
-		Assert.NotEqual(0f, GameManager.camera_zoom.zoom);
-		p.SendMessage("Fatality");
-		p.SendMessage("EndFatality");
-		Run(30);
-		Assert.Equal(0f, e.current_life);
-		Assert.Equal(1, p.player_score.stats[PlayerScore.ScoreType.FATALITY]);
-	}
-
-	[Fact]
-	public void SamplingDeadEnemyFillsSyringe()
-	{
-		var (p, e) = Level("Level 2-1");
-		e.force_vomit = true; // a body that always gives drug (else one dead in 2 to 4)
-		e.Damage(new Vector2(10f, 0f));
-		Run(120);
-		Face(p, e);
-		p.syringue.drug_quantity = 0f;
-		Scenes.Step("Player1:Sample");
-		p.SendMessage("Sample");
-		Run(20, "Player1:Sample");
-		p.SendMessage("CheckEndSample");
-		Assert.True(p.syringue.drug_quantity > 0f);
-	}
-
-	[Fact]
-	public void WeaponPickedStrikesEnemyAndIsThrown()
-	{
-		var (p, e) = Level();
-		e.transform.parent.position += new Vector3(30f, 0f);
-		Weapon w = Object.Instantiate(p.taunt_object).GetComponentInChildren<Weapon>(); // a pipe lying at his feet
-		w.transform.parent.position = p.ground_box.transform.position;
-		Run(2);
-		Scenes.Step("Player1:Grab");
-		Assert.Same(w, p.weapon);
-		p.SendMessage("TakeWeapon");
-		p.SendMessage("EndPick");
-		Assert.Same(p, w.GetOwner());
-		float life = e.current_life;
-		Face(p, e);
-		Scenes.Step("Player1:Punch");
-		Face(p, e);
-		p.SendMessage("Punch");
-		Run(2);
-		Assert.True(e.current_life < life, "strike");
-		e.transform.parent.position += new Vector3(30f, 0f);
-		Run(60);
-		Scenes.Step("Player1:Grab");
-		p.SendMessage("ThrowWeapon");
-		Run(2);
-		Assert.Null(p.weapon);
-		Assert.Null(w.GetOwner());
-		Assert.True(w.ejected && w.GetVelocity().x != 0f, "thrown");
-	}
-
-	[Fact]
-	public void TauntThrowsTauntObject()
-	{
-		var (p, e) = Level();
-		e.transform.parent.position += new Vector3(30f, 0f);
-		Run(30);
-		Scenes.Step("Player1:Select");
-		Assert.True(p.anim_info.IsName("Taunt"));
-		p.SendMessage("CreateWeapon");
-		Run(2);
-		Weapon w = Object.FindObjectsOfType<Weapon>().Single();
-		Assert.Null(p.weapon);
-		Assert.True(w.ejected && w.GetLastOwner() == p);
-		p.SendMessage("EndTauntAnimation");
-		Assert.True(p.controls_activated);
 	}
 }

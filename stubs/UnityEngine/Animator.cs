@@ -34,7 +34,7 @@ namespace UnityEngine
 		public RuntimeAnimatorController runtimeAnimatorController;
 
 		static readonly Dictionary<int, string> names = new Dictionary<int, string>();
-		readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
+		internal readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
 		readonly Dictionary<int, float> weights = new Dictionary<int, float>();
 		readonly Dictionary<int, (string name, float start)> states = new Dictionary<int, (string, float)>();
 		float speed_ = 1f, played, stamp;	// 'played': seconds of animation (× speed) run up to scaled time 'stamp'

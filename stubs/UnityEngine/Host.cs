@@ -61,6 +61,10 @@ namespace UnityEngine
 
 		public static void Press(params KeyCode[] keys) => pressed.UnionWith(keys);
 
+		// what a controller reads: an Animator's state (layer 0) by name, and a parameter's value (0 if never set)
+		public static string State(Animator animator) => animator.GetCurrentAnimatorStateInfo(0).name;
+		public static float Parameter(Animator animator, string name) => animator.parameters.TryGetValue(name, out float v) ? v : 0f;
+
 		public static void Frames(int n, float dt = 1f / 60f) { for (int i = 0; i < n; i++) Frame(dt); }
 		public static void Frame(float dt = 1f / 60f)
 		{
