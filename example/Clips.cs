@@ -5,6 +5,7 @@
 // Below them, the characters' controllers (Player, Enemy, their Character) and the leeches' and the Level 1 intro's, in tables.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -326,7 +327,7 @@ public static class Clips
 		foreach (string term in when.Split(' ', StringSplitOptions.RemoveEmptyEntries))
 		{
 			Match m = Regex.Match(term, @"^(!?)(\w+)(?:([=<>])(-?[\d.]+))?$");
-			float v = Host.Parameter(animator, m.Groups[2].Value), x = m.Groups[4].Success ? float.Parse(m.Groups[4].Value) : 0f;
+			float v = Host.Parameter(animator, m.Groups[2].Value), x = m.Groups[4].Success ? float.Parse(m.Groups[4].Value, CultureInfo.InvariantCulture) : 0f;
 			bool holds = m.Groups[3].Value switch { "=" => v == x, "<" => v < x, ">" => v > x, _ => v != 0f };
 			if (holds == (m.Groups[1].Value == "!")) return false;
 		}
@@ -338,7 +339,7 @@ public static class Clips
 	{
 		if (!parsed.TryGetValue(events, out var list))
 			parsed[events] = list = Regex.Matches(events, @"(\w+)(?:\((\d+)\))?@([\d.]+)").Select(m =>
-				(float.Parse(m.Groups[3].Value), m.Groups[1].Value, m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : (int?)null)).ToArray();
+				(float.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture), m.Groups[1].Value, m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : (int?)null)).ToArray();
 		return list;
 	}
 }
