@@ -1,5 +1,5 @@
-// The host's part: the scenes and the Resources prefabs the game asks for by name on the way from the start into play,
-// built in code from the game's real classes, with the objects, children and fields their code looks up. Art is blank.
+// The host's part: every scene the game loads (by its name's form) and the Resources prefabs it asks for by name, built in
+// code from the game's real classes, with the objects, children and fields their code looks up. Art is blank.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +17,13 @@ public static class Scenes
 	{
 		Host.RegisterScene("Menu", () => Build(Menu));
 		Host.RegisterScene("Loading", () => Build(Loading));
-		Host.RegisterScene("Tutorial", () => Build(Level));
+		Host.RegisterScene("Tutorial", () => Build(Tutorial));
+		Host.RegisterScene("Level ", name => Build(() => Story(name)));
+		Host.RegisterScene("Level 1-Intro", () => Build(Level1Intro));
+		Host.RegisterScene("Survival ", () => Build(Survival));
+		Host.RegisterScene("Versus ", () => Build(Versus));
+		Host.RegisterScene("Challenge", () => Build(Challenge));
+		Host.RegisterScene("EndScore", () => Build(EndScore));
 		Host.RegisterResource("GlobalObject", GlobalObject);
 		Host.RegisterResource("Soundbank", Soundbank);
 		Host.RegisterResource("PlayerUI", PlayerUI);
@@ -125,7 +131,7 @@ public static class Scenes
 	}
 
 	// The camera rig of every scene: a parent that follows the players, the main camera that shakes and zooms
-	static void CameraRig()
+	static GameObject CameraRig()
 	{
 		GameObject cam = Obj("CameraRig/Main Camera", null, typeof(Camera), typeof(CameraShake), typeof(SunshaftEffect),
 			typeof(UnityStandardAssets.ImageEffects.Blur), typeof(FisheyeEffect), typeof(GlitchEffect), typeof(UnityStandardAssets.ImageEffects.ColorCorrectionRamp),
@@ -135,6 +141,7 @@ public static class Scenes
 		cam.transform.localPosition = new Vector3(0f, 0f, -10f);
 		Add<CameraFollowing>(cam.transform.parent.gameObject);
 		Obj("Temp", cam.transform, typeof(Image));
+		return cam;
 	}
 
 	// "_Game": the GameManager of the scene and its fade
@@ -208,7 +215,8 @@ public static class Scenes
 		Add<Animator>(loader.skip_panel.gameObject);
 	}
 
-	public static void Level()
+	// The example's level: the camera, the game and its fighters, and a camera checkpoint whose wave brings a thug
+	public static GameManager Level()
 	{
 		CameraRig();
 		GameManager game = Game();
@@ -217,20 +225,166 @@ public static class Scenes
 		GameObject pipe = Weapon("Pipe");
 		foreach (GameObject p in game.player_prefabs) p.GetComponentInChildren<Player>().taunt_object = pipe;
 		game.player_spawn_prefabs = Enumerable.Range(1, 4).Select(n => Prefab("PlayerSpawn" + n)).ToArray();
-		GameObject checkpoint = Obj("Checkpoints/CameraCheckpoint0", null, typeof(BoxCollider2D), typeof(CameraCheckpoint));
-		checkpoint.transform.position = new Vector3(6f, 0f, 0f);
-		checkpoint.GetComponent<BoxCollider2D>().isTrigger = true;
-		checkpoint.GetComponent<BoxCollider2D>().size = new Vector2(1f, 20f);
-		Fill(checkpoint.GetComponent<CameraCheckpoint>(), 0, false);
-		GameObject wave = Obj("SpawnCheckpoint", checkpoint.transform, typeof(BoxCollider2D), typeof(SpawnCheckpoint));
-		wave.GetComponent<BoxCollider2D>().isTrigger = true;
-		wave.GetComponent<BoxCollider2D>().size = new Vector2(20f, 20f);
+		Checkpoint(0, 6f);
+		return game;
+	}
+
+	// Trigger box across the level, w wide
+	static void Across(GameObject g, float w)
+	{
+		BoxCollider2D box = Add<BoxCollider2D>(g);
+		box.isTrigger = true;
+		box.size = new Vector2(w, 20f);
+	}
+
+	// The thug of the waves
+	static GameObject Thug() { return Character("Thug", typeof(Enemy), global::Character.Name.NONE, "Enemy"); }
+
+	// "CameraCheckpoint{n}" under "Checkpoints" at x: a player reaching it saves it, it locks the camera there and its wave brings
+	// a thug from 6 ahead
+	static void Checkpoint(int n, float x)
+	{
+		Transform parent = roots.FirstOrDefault(r => r.name == "Checkpoints")?.transform ?? Obj("Checkpoints", null).transform;
+		GameObject checkpoint = Obj("CameraCheckpoint" + n, parent, typeof(CameraCheckpoint));
+		checkpoint.transform.position = new Vector3(x, 0f, 0f);
+		Across(checkpoint, 1f);
+		Fill(checkpoint.GetComponent<CameraCheckpoint>(), 0, false).save_checkpoint = true;
+		GameObject wave = Obj("SpawnCheckpoint", checkpoint.transform, typeof(SpawnCheckpoint));
+		Across(wave, 20f);
 		SpawnPoint spawn = Obj("SpawnPoint", wave.transform, typeof(SpawnPoint)).GetComponent<SpawnPoint>();
-		spawn.transform.position = new Vector3(12f, -2f, 0f);
-		spawn.enemy_prefab = Character("Thug", typeof(Enemy), global::Character.Name.NONE, "Enemy");
+		spawn.transform.position = new Vector3(x + 6f, -2f, 0f);
+		spawn.enemy_prefab = Thug();
 		spawn.ai_type = AI.Type.THUG;
 		spawn.ai_behavior = AI.BehaviorState.OFFENSIVE;
 		spawn.life = 5;
+	}
+
+	// A zone across the level at x that activates these objects when a player walks in
+	static void Zone(string name, float x, params GameObject[] activate)
+	{
+		GameObject zone = Obj(name, null, typeof(TriggerCollider));
+		zone.transform.position = new Vector3(x, 0f, 0f);
+		Across(zone, 0.5f);
+		Fill(zone.GetComponent<TriggerCollider>()).activate_objects = activate;
+	}
+
+	// The level's end at x: a CinematicEnd across it walks the players on to its point, the fade then ends the level
+	static void End(float x)
+	{
+		GameObject end = Obj("CinematicEnd", null, typeof(CinematicEnd));
+		end.transform.position = new Vector3(x, 0f, 0f);
+		Across(end, 1f);
+		Obj("Exit", end.transform).transform.position = new Vector3(x + 8f, -2.8f, 0f);
+		Fill(end.GetComponent<CinematicEnd>(), 0, false);
+	}
+
+	// next_level, the scene's inspector value: the next scene of its chapter; after a chapter's last (IsLastSceneLevel) the next
+	// chapter's first ("Level 1-Intro" for chapter 1); after the last chapter, and for the Tutorial and the modes, the menu
+	static readonly int[] chapter_scenes = { 1, 3, 3, 4, 4, 5, 3, 4, 6 };
+	static string Next(string scene)
+	{
+		int chapter = scene[6] - '0', n = scene[8] - '0';
+		if (n < chapter_scenes[chapter]) return "Level " + chapter + "-" + (n + 1);
+		return chapter == 8 ? "Menu" : chapter == 0 ? "Level 1-Intro" : "Level " + (chapter + 1) + "-1";
+	}
+
+	// "Level n-m": the example's level and its end; in "Level 1-1" and "Level 7-4" the fighters start at their spawn
+	// ("Player{NAME}Spawn") instead of walking in
+	static void Story(string name)
+	{
+		Level().next_level = Next(name);
+		End(30f);
+		if (name != "Level 1-1" && name != "Level 7-4") return;
+		for (int i = 0; i < 4; i++) Obj("Player" + (global::Character.Name)i + "Spawn", null).transform.position = new Vector3(-4f + i, -2.8f + 0.2f * i, 0f);
+	}
+
+	// "Level 1-Intro", loaded directly: the intro's clock (its speed, the inspector's) runs over the glitching camera until it ends or Start skips it
+	static void Level1Intro()
+	{
+		CameraRig().AddComponent<Colorful.Glitch>();
+		Game().next_level = "Level 1-1";
+		Fill(Obj("Intro", null, typeof(Animator), typeof(global::Level1Intro)).GetComponent<global::Level1Intro>(), 4).animation_speed = 10f;
+	}
+
+	// Activates that lead into each tutorial step 1..21 (Tutorial.Activate): a step that locks the input takes a second one that
+	// unlocks it; 11 and 15 follow the validation of the step before by themselves, as 18 and 19 do, locked
+	static readonly int[] tutorial_activates = { 1, 1, 1, 1, 1, 1, 1, 1, 1, 2, 0, 1, 1, 2, 0, 1, 2, 1, 1, 1, 1 };
+
+	// "Tutorial": the example's level, the Tutorial and its lights, then for each step its camera checkpoint 25 further on (whose
+	// wave Validate clears) and before it, out of reach of the camera locked on the one before and behind the players restarting
+	// at it, the zones that Activate the step
+	static void Tutorial()
+	{
+		GameManager game = Level();
+		game.next_level = "Menu";
+		global::Tutorial tutorial = Obj("Tutorial", null, typeof(AudioSource), typeof(global::Tutorial)).GetComponent<global::Tutorial>();
+		tutorial.light_parent = Obj("Lights", tutorial.transform).transform;
+		for (int step = 0; step <= 21; step++) Obj("Light" + step, tutorial.light_parent, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>().enabled = false;
+		for (int step = 1; step <= 21; step++)
+		{
+			float x = 6f + 25f * step;
+			Checkpoint(step, x);
+			for (int i = 0; i < tutorial_activates[step - 1]; i++) Zone("Step" + step, (step == 1 ? 1f : x - 14f) + 0.5f * i, tutorial.gameObject);
+		}
+		End(6f + 25f * 22);
+	}
+
+	// "Survival n": the example's level in survival mode, whose waves of thugs come from either side of the players' start
+	static void Survival()
+	{
+		GameManager game = Level();
+		game.survival_mode = true;
+		game.next_level = "Menu";
+		global::Survival survival = Fill(Obj("Survival", null, typeof(global::Survival)).GetComponent<global::Survival>(), 0, false);
+		SurvivalSpawnPoint thugs = Obj("Thugs", survival.transform, typeof(SurvivalSpawnPoint)).GetComponent<SurvivalSpawnPoint>();
+		thugs.enemy_prefab = Thug();
+		thugs.ai_type = AI.Type.THUG;
+		thugs.ai_behavior = AI.BehaviorState.OFFENSIVE;
+		thugs.life = 5;
+		survival.enemies_weak = new[] { thugs };
+		survival.stages_random = new[] { new Vector2(1f, 1f) }; // the weak ones only
+		survival.nb_enemies_per_stage = new[] { 2, 3, 4 };
+		survival.left_pos = new Vector2(-23f, -2f);
+		survival.right_pos = new Vector2(-1f, -2f);
+		survival.time_before_next_wave = 3;
+	}
+
+	// "Versus n": the example's level in versus mode, with the players' spawns
+	static void Versus()
+	{
+		GameManager game = Level();
+		game.versus_mode = true;
+		game.next_level = "Menu";
+		global::Versus versus = Fill(Obj("Versus", null, typeof(global::Versus)).GetComponent<global::Versus>(), 4);
+		for (int i = 0; i < 4; i++) versus.spawns[i].transform.position = new Vector3(-6f + 4f * i, -2.8f, 0f);
+	}
+
+	// "Challenge{n}": the example's level in challenge mode
+	static void Challenge()
+	{
+		GameManager game = Level();
+		game.challenge_mode = true;
+		game.next_level = "Menu";
+	}
+
+	// "EndScore", loaded over a level that ends (boss, versus, survival): the score screen, a panel a player
+	static void EndScore()
+	{
+		GameScore score = Obj("EndScore", null, typeof(Canvas), typeof(GameScore)).GetComponent<GameScore>();
+		score.arena_unlockables = score.drug_unlockables = Enumerable.Range(0, 10).Select(i => Resources.Load<Sprite>("Blank/Unlock" + i)).ToArray();
+		Fill(score, 4);
+		score.score_speed = 2000; // points a second
+		Add<Canvas>(score.canvas_group.gameObject);
+		Add<AudioSource>(score.unlock_canvas_group.gameObject);
+		foreach (CanvasGroup group in score.player_groups)
+		{
+			foreach (string text in new[] { "Name", "Num", "1_Kills/Label", "1_Kills/Value", "2_Combo/Label", "2_Combo/Value", "3_Time/Label", "3_Time/Value",
+				"4_Score/Label", "4_Score/Value", "5_Total/Label", "5_Total/Value" })
+				Obj(text, group.transform, typeof(Text));
+			Obj("Character", group.transform, typeof(Animator));
+			Obj("Medal", group.transform, typeof(Image), typeof(CanvasGroup));
+			Obj("Spot", group.transform, typeof(Image));
+		}
 	}
 
 	// A fighter: the root moves, "GroundHitbox" is its feet on the ground, "Body" the character itself

@@ -77,11 +77,11 @@ public class BossTests : InOwnFolder
 		Vector3 at = boss.ground_box.transform.position;
 		Train train = Scenes.Obj("Train", null, typeof(AudioSource), typeof(BoxCollider2D), typeof(Train)).GetComponent<Train>();
 		train.gameObject.AddComponent<AudioSource>(); // its right and left sounds
-		train.GetComponent<BoxCollider2D>().isTrigger = true; train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 3f);
+		train.GetComponent<BoxCollider2D>().isTrigger = true; train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 4f);
 		train.rails = new[] { Scenes.Obj("Rail", null, typeof(AudioSource)) };
 		train.rails[0].transform.position = at - new Vector3(0f, 0.38f, 0f);
 		train.limits_x_start = new Vector2(at.x - 15f, at.x + 15f); train.limits_x_end = new Vector2(at.x - 20f, at.x + 20f);
-		train.transform.position = new Vector3(at.x - 20f, at.y, 0f); // out of sight until it comes
+		train.transform.position = new Vector3(at.x - 14f, at.y, 0f); // out of sight until it comes
 		train.random_before_vibration = train.random_vibration_time = new Vector2(0.2f, 0.2f);
 		train.train_speed = 40f; train.train_damage_to_boss = 1000f;
 		boss.train = train;

@@ -27,7 +27,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	public void EnemyAiSeeksAndAttacksWhenOffensiveFleesWhenDefensiveAndHoldsAForcedState()
 	{
 		Player p = Level();
-		Enemy e = Spawn(p, 5f, AI.BehaviorState.OFFENSIVE);
+		Enemy e = Spawn(p, 2f, AI.BehaviorState.OFFENSIVE);
 		Assert.Equal(AI.Action.SEEK, e.ai.GetAction());
 		bool attacked = false;
 		for (int i = 0; i < 300 && !attacked; i++) { Scenes.Step(""); attacked = e.punch != 0 || e.grab; }

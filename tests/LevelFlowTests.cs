@@ -11,24 +11,36 @@ public class LevelFlowTests : InOwnFolder
 {
 	internal static void Run(int frames, string line = "") { for (int i = 0; i < frames; i++) Scenes.Step(line); }
 
-	// the example's level under this scene name, loaded as a new game would (party prefs set first), run until its first player plays
-	internal static System.Action<GameManager> mode; // the scene's mode: set before Level, applied once its objects awoke, before players spawn
+	// the example's scene of this name, loaded as a new game from the menu loads it: the party's prefs set, GameManager.LoadLevel
+	// through the loading screen, Start pressed there; run until its first player plays
+	internal static System.Action<GameManager> mode; // a set-piece a test places: applied once the level's objects awoke, before players spawn
 
 	internal static Player Level(string scene = "Tutorial", int checkpoint = -1, params (string key, int value)[] prefs)
 	{
 		Fresh.Start();
-		GameLoader.activated = true;
-		GameManager.current_checkpoint = checkpoint;
-		foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
 		Scenes.Register();
-		Host.RegisterScene(scene, () => Scenes.Build(Scenes.Level));
-		SceneManager.LoadScene(scene);
-		Scenes.Step("");
+		SceneManager.LoadScene("Menu");
+		Run(2);
+		GameManager menu = GameManager.current_game_manager;
+		GameManager.current_checkpoint = checkpoint;
+		PlayerPrefs.SetInt("Init", 1);
+		foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
+		GameManager.LoadLevel(scene);
+		for (int i = 0; i < 300 && GameManager.current_game_manager == menu; i++) Scenes.Step("");
 		mode?.Invoke(GameManager.current_game_manager); mode = null;
-		// InitStart, as the loader does
-		GameManager.current_game_manager.InitStart();
-		for (int i = 0; i < 600 && (GameManager.GetFirstPlayer() == null || !GameManager.GetFirstPlayer().HasStarted() || GameManager.scene_time < 2.1f); i++) Scenes.Step("");
+		for (int i = 0; i < 900 && (GameManager.GetFirstPlayer() == null || !GameManager.GetFirstPlayer().HasStarted() || GameManager.scene_time < 2.1f); i++)
+			Scenes.Step(i % 2 == 0 && GameObject.Find("_Loader") != null ? "Player1:Start" : "");
 		return GameManager.GetFirstPlayer();
+	}
+
+	// frames holding the line, the enemies that came killed each frame, until done
+	static void KillingUntil(System.Func<bool> done, string line = "", int max = 900)
+	{
+		for (int i = 0; i < max && !done(); i++)
+		{
+			Run(1, line);
+			foreach (Enemy enemy in GameManager.GetEnemies().Where(e => e.GetLife() > 0f).ToArray()) enemy.Kill(100f);
+		}
 	}
 
 	[Fact]
@@ -76,9 +88,8 @@ public class LevelFlowTests : InOwnFolder
 	[Fact]
 	public void CheckpointLocksTheCameraUntilItsWaveIsKilled()
 	{
-		Player first = Level();
-		CameraCheckpoint checkpoint = Object.FindObjectsOfType<CameraCheckpoint>()[0];
-		checkpoint.save_checkpoint = true;
+		Player first = Level("Level 3-1");
+		CameraCheckpoint checkpoint = Object.FindObjectsOfType<CameraCheckpoint>().Single();
 		for (int i = 0; i < 600 && GameManager.current_checkpoint != 0; i++) Run(1, "Player1:Right");
 		Assert.Equal(0, GameManager.current_checkpoint);
 		Run(240, "Player1:Right");
@@ -153,14 +164,7 @@ public class LevelFlowTests : InOwnFolder
 	public void CinematicEndSavesThePlayersAndLoadsTheNextLevel()
 	{
 		Player first = Level("Level 3-1");
-		GameManager.current_game_manager.next_level = "Level 3-2";
-		GameObject end = Scenes.Obj("CinematicEnd", null);
-		end.transform.position = new Vector3(first.ground_box.transform.position.x + 2f, 0f, 0f);
-		BoxCollider2D box = end.AddComponent<BoxCollider2D>();
-		box.isTrigger = true; box.size = new Vector2(1f, 20f);
-		end.AddComponent<CinematicEnd>();
-		end.SetActive(true);
-		for (int i = 0; i < 600 && GameLoader.next_level != "Level 3-2"; i++) Run(1, "Player1:Right");
+		KillingUntil(() => GameObject.Find("_Loader") != null, "Player1:Right");
 		Assert.Equal("Level 3-2", GameLoader.next_level);
 		Assert.Equal(10f, PlayerPrefs.GetFloat("Life1"));
 		Assert.NotEqual(-1f, PlayerPrefs.GetFloat("Drug1", -1f));
@@ -169,58 +173,45 @@ public class LevelFlowTests : InOwnFolder
 	[Fact]
 	public void ScoreScreenAddsKillsCombosAndTimeAndSavesTheBest()
 	{
-		Player first = Level("Level 3-1");
+		Player first = Level("Level 1-3");
 		PlayerPrefs.SetInt("PlayerScore_score1", 1000); PlayerPrefs.SetInt("PlayerScore_kill1", 3); PlayerPrefs.SetInt("PlayerScore_combo1", 4);
 		first.player_score.LoadLastStats(1);
-		Menu.current_mode = Menu.Mode.STORY;
-		GameObject screen = Scenes.Obj("EndScore", null, typeof(Canvas));
-		GameScore score = Scenes.Fill(screen.AddComponent<GameScore>(), 4);
-		Scenes.Obj("canvas_group", screen.transform, typeof(Canvas));
-		foreach (CanvasGroup group in score.player_groups)
-		{
-			foreach (string path in new[] { "Name", "Num", "1_Kills/Label", "1_Kills/Value", "2_Combo/Label", "2_Combo/Value", "3_Time/Label", "3_Time/Value", "4_Score/Label", "4_Score/Value", "5_Total/Label", "5_Total/Value" })
-				Scenes.Obj(path, group.transform, typeof(Text));
-			Scenes.Obj("Character", group.transform, typeof(Animator));
-			Scenes.Obj("Medal", group.transform, typeof(Image), typeof(CanvasGroup));
-			Scenes.Obj("Spot", group.transform, typeof(Image));
-		}
-		screen.SetActive(true);
+		Menu.current_mode = Menu.Mode.STORY; // as the menu launched it
+		KillingUntil(() => Object.FindObjectsOfType<GameScore>().Length > 0, "Player1:Right");
 		Run(10);
-		Assert.Equal(1000 + 3 * 50 + 4 * 10 + 2000, PlayerPrefs.GetInt("BestScoreSTORY_" + GameManager.current_level));
+		Assert.Equal(1000 + 3 * 50 + 4 * 10 + 2000, PlayerPrefs.GetInt("BestScoreSTORY_1"));
+		for (int i = 0; i < 900 && GameObject.Find("_Loader") == null; i++) Run(1, i % 30 == 0 ? "Player1:Punch" : "");
+		Assert.Equal("Level 2-1", GameLoader.next_level);
 	}
 
 	[Fact]
-	public void TutorialStepIsValidatedByItsMoveInTheTutoStats()
+	public void TutorialZonesActivateItsStepsInOrderAndTheStatsValidateThem()
 	{
 		Player first = Level();
-		Tutorial tutorial = Scenes.Obj("Tutorial", null, typeof(AudioSource), typeof(Tutorial)).GetComponent<Tutorial>();
-		tutorial.light_parent = Scenes.Obj("Lights", tutorial.transform).transform;
-		SpriteRenderer[] lights = { Scenes.Obj("Light0", tutorial.light_parent, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>(), Scenes.Obj("Light1", tutorial.light_parent, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>() };
-		lights[1].enabled = false;
-		tutorial.gameObject.SetActive(true);
-		Run(2);
-		tutorial.SendMessage("Activate");
+		SpriteRenderer Light(int step) => GameObject.Find("Tutorial/Lights/Light" + step).GetComponent<SpriteRenderer>();
+		for (int i = 0; i < 600 && Tutorial.state == 0; i++) Run(1, "Player1:Right");
 		Assert.Equal(1, Tutorial.state);
+		Assert.True(Light(0).enabled);
 		first.player_score.AddScore(PlayerScore.ScoreType.KICK);
 		Run(2);
-		Assert.False(lights[1].enabled);
+		Assert.False(Light(1).enabled);
 		first.player_score.AddScore(PlayerScore.ScoreType.PUNCH);
 		Run(2);
-		Assert.True(lights[1].enabled);
-		tutorial.SendMessage("Activate");
+		Assert.True(Light(1).enabled);
+		KillingUntil(() => Tutorial.state == 2, "Player1:Right", 1800);
 		Assert.Equal(2, Tutorial.state);
+		Assert.False(Light(2).enabled);
 	}
 
 	[Fact]
 	public void Level1IntroClockRunsItsAnimEventsStopTimeAndStartSkipsToTheNextLevel()
 	{
-		Level("Level 1-0");
-		GameManager.current_game_manager.next_level = "Level 1-1";
-		Camera.main.gameObject.AddComponent<Colorful.Glitch>();
-		Level1Intro intro = Scenes.Fill(Scenes.Obj("Intro", null, typeof(Animator), typeof(Level1Intro)).GetComponent<Level1Intro>(), 4);
-		intro.start_canvas.alpha = 0f; intro.animation_speed = 10f;
-		intro.gameObject.SetActive(true);
+		Fresh.Start();
+		Scenes.Register();
+		GameManager.LoadLevel("Level 1-Intro");
 		Run(2);
+		Level1Intro intro = Object.FindObjectsOfType<Level1Intro>().Single();
+		for (int i = 0; i < 300 && intro.start_canvas.alpha > 0f; i++) Run(1);
 		string clock = intro.time_text.text;
 		Run(30);
 		Assert.Matches(@"^0\d:\d\d$", intro.time_text.text);
@@ -233,30 +224,17 @@ public class LevelFlowTests : InOwnFolder
 		Run(200);
 		Assert.EndsWith(":58", intro.time_text.text);
 		Run(1, "Player1:Start");
-		for (int i = 0; i < 600 && GameLoader.next_level != "Level 1-1"; i++) Run(1);
+		for (int i = 0; i < 600 && GameObject.Find("_Loader") == null; i++) Run(1);
 		Assert.Equal("Level 1-1", GameLoader.next_level);
 	}
 
 	[Fact]
 	public void SurvivalSpawnsAWaveCountsItsDeathsAndLaunchesTheNext()
 	{
-		mode = game => game.survival_mode = GameManager.survival = true;
 		Level("Survival 1");
-		Survival survival = Scenes.Fill(Scenes.Obj("Survival", null, typeof(Survival)).GetComponent<Survival>(), 0, false);
-		SurvivalSpawnPoint spawn = Scenes.Obj("Thugs", survival.transform, typeof(SurvivalSpawnPoint)).GetComponent<SurvivalSpawnPoint>();
-		spawn.enemy_prefab = Object.FindObjectsOfType<CameraCheckpoint>()[0].GetComponentInChildren<SpawnPoint>(true).enemy_prefab; spawn.ai_type = AI.Type.THUG; spawn.life = 5;
-		survival.enemies_weak = new[] { spawn };
-		survival.nb_enemies_per_stage = new[] { 1, 2 }; survival.stages_random = new[] { new Vector2(1f, 1f) };
-		survival.left_pos = survival.right_pos = new Vector2(8f, -2f);
-		survival.time_before_next_wave = 1;
-		survival.gameObject.SetActive(true);
-		for (int i = 0; i < 600 && GameManager.GetEnemies().Count == 0; i++) Run(1);
-		Run(60);
-		foreach (Enemy enemy in GameManager.GetEnemies().ToArray()) enemy.Kill(100f);
-		for (int i = 0; i < 600 && Toolbox.Instance.survival_mask.sizeDelta.x == 0f; i++) Run(1);
+		KillingUntil(() => Toolbox.Instance.survival_mask.sizeDelta.x > 0f);
 		Assert.Equal(1, Survival.current_stage);
-		Assert.True(Toolbox.Instance.survival_mask.sizeDelta.x > 0f);
-		for (int i = 0; i < 900 && Survival.current_stage == 1; i++) Run(1);
+		KillingUntil(() => Survival.current_stage == 2);
 		Assert.Equal(2, Survival.current_stage);
 		Assert.EndsWith(" 2", Toolbox.Instance.survival_wave.text);
 	}
@@ -264,13 +242,6 @@ public class LevelFlowTests : InOwnFolder
 	[Fact]
 	public void VersusLastTeamStandingWinsAndEndsTheLevel()
 	{
-		mode = game =>
-		{
-			game.versus_mode = GameManager.versus = true;
-			Versus versus = Scenes.Fill(Scenes.Obj("Versus", null, typeof(Versus)).GetComponent<Versus>(), 4);
-			for (int i = 0; i < 4; i++) versus.spawns[i].transform.position = new Vector3(i * 2f, -2f, 0f);
-			versus.gameObject.SetActive(true);
-		};
 		Level("Versus 1", -1, ("Player1", 1), ("Player2", 2));
 		Player[] players = GameManager.GetPlayers();
 		Assert.Equal((1, 2), (players[0].team, players[1].team));
@@ -283,7 +254,6 @@ public class LevelFlowTests : InOwnFolder
 	[Fact]
 	public void ChallengeModeSpawnsAJoiningPlayerUnderTheCamera()
 	{
-		mode = game => game.challenge_mode = GameManager.challenge = true;
 		Level("Challenge1", -1, ("Player1", 1), ("Player2", 2));
 		for (int i = 0; i < 600 && GameManager.GetPlayers()[1] == null; i++) Run(1);
 		Vector3 second = GameManager.GetPlayers()[1].transform.parent.position;

@@ -96,8 +96,8 @@ public class MenuTests : InOwnFolder
 			Steps(20, "DownArrow");
 			for (int i = 0; i < level; i++) { Scenes.Step("RightArrow"); Steps(20); }
 			menu.StartCoroutine(menu.LaunchGame());
-			Steps(40);
-			Assert.Equal(scene, GameLoader.next_level);
+			Steps(60);
+			Assert.Equal(scene, GameManager.current_scene);
 			Assert.Equal(mode, Menu.current_mode);
 			if (mode == Menu.Mode.STORY) Assert.Equal(3, Toolbox.difficulty);
 		}

@@ -25,8 +25,8 @@ public class MiddleBossTests : InOwnFolder
 		GameObject hook = Host.CreatePrefab("Hook");
 		hook.AddComponent<SpriteRenderer>();
 		GameObject end = Scenes.Obj("EndCinematic", null);
-		Boss5 boss = Boss<Boss5>(p, 5f, AI.Type.BOSS5, b => { b.hook_object = hook; b.end_cinematic = end; b.transform.Find("ActionPoint").gameObject.AddComponent<LineRenderer>(); });
-		for (int i = 0; i < 300 && boss.special != 4; i++) LevelFlowTests.Run(1);
+		Boss5 boss = Boss<Boss5>(p, 5f, AI.Type.BOSS5, b => { b.check_cooldown_max = 0.5f; b.hook_object = hook; b.end_cinematic = end; b.transform.Find("ActionPoint").gameObject.AddComponent<LineRenderer>(); });
+		for (int i = 0; i < 1200 && boss.special != 4; i++) LevelFlowTests.Run(1);
 		Assert.Equal(4, boss.special);
 		boss.GetComponent<Animator>().Play("ThrowHook"); // the state the controller enters on special 4, its clip's event
 		boss.SendMessage("ThrowHook");

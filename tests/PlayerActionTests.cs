@@ -153,6 +153,7 @@ public class PlayerActionTests : InOwnFolder
 		p.SendMessage("TackleHit");
 		Run(40);
 		Assert.True(e.punched && e.grounded, "knocked down");
+		Face(p, e);
 		p.SendMessage("PunchGround"); // the ground punch clip the tackle leads to
 		Run(2);
 		Assert.True(e.current_life < life);

@@ -13,7 +13,7 @@ namespace UnityEngine
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		internal static readonly List<(Object obj, float at)> destroys = new List<(Object, float)>();
-		internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+		internal static readonly Dictionary<string, Action<string>> scenes = new Dictionary<string, Action<string>>();
 		internal static readonly Dictionary<string, Func<Object>> resources = new Dictionary<string, Func<Object>>();
 		internal static readonly Dictionary<string, Object> resource_cache = new Dictionary<string, Object>();
 		internal static readonly List<(string name, LoadSceneMode mode)> loads = new List<(string, LoadSceneMode)>();
@@ -53,7 +53,9 @@ namespace UnityEngine
 			loaded.Add(active);
 		}
 
-		public static void RegisterScene(string name, Action build) => scenes[name] = build;
+		// a registered name also serves the scene names it begins (the longest such name wins); the builder gets the scene's name
+		public static void RegisterScene(string name, Action<string> build) => scenes[name] = build;
+		public static void RegisterScene(string name, Action build) => scenes[name] = _ => build();
 		public static void RegisterResource(string path, Func<Object> make) => resources[path] = make;
 
 		// a GameObject that is an asset, in no scene: it never runs; Instantiate makes a live copy

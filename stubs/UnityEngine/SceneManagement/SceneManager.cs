@@ -1,4 +1,4 @@
-// Stand-in for Unity's SceneManager, Scene, LoadSceneMode and AsyncOperation: plain, no rendering; a scene's content is what the host registered for its name
+// Stand-in for Unity's SceneManager, Scene, LoadSceneMode and AsyncOperation: plain, no rendering; a scene's content is what the host registered for its name (or for the longest registered name it begins)
 using System.Linq;
 using UnityEngine.SceneManagement;
 
@@ -35,6 +35,12 @@ namespace UnityEngine.SceneManagement
 
 		internal static void Load(string name, LoadSceneMode mode)
 		{
+			string key = Host.scenes.Keys.Where(k => name.StartsWith(k, System.StringComparison.Ordinal)).OrderByDescending(k => k.Length).FirstOrDefault();
+			if (key == null)
+			{
+				Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+				return;
+			}
 			if (mode == LoadSceneMode.Single)
 			{
 				foreach (var g in Host.objects.ToArray())
@@ -48,7 +54,7 @@ namespace UnityEngine.SceneManagement
 			if (mode == LoadSceneMode.Single) Host.active = s;
 			var before = Host.building;
 			Host.building = s;
-			try { if (Host.scenes.TryGetValue(name, out var build)) build(); }
+			try { Host.scenes[key](name); }
 			finally { Host.building = before; }
 			Debug.Log("[Scene] Loaded " + name);
 		}
