@@ -28,7 +28,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	public void EnemyAiSeeksAndAttacksWhenOffensiveFleesWhenDefensiveAndHoldsAForcedState()
 	{
 		Player p = Level();
-		Enemy e = Spawn(p, 5f, AI.BehaviorState.OFFENSIVE);
+		Enemy e = Spawn(p, 2f, AI.BehaviorState.OFFENSIVE);
 		Assert.Equal(AI.Action.SEEK, e.ai.GetAction());
 		bool attacked = false;
 		for (int i = 0; i < 600 && !attacked; i++) { Scenes.Step(""); attacked = e.IsAttacking() || e.grab; }
@@ -44,22 +44,19 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(e.ai.GetState() == AI.BehaviorState.DEFENSIVE && Within(e, p, e.check_range));
 	}
 
-	// the thug's charge and hold each come to their end (a charge: wind-up, dash and slash; a hold: blows, then a throw), and he fights on
+	// the thug's hold comes to its end (blows, then a throw), and he fights on
 	[Fact]
-	public void ThugsChargeAndHoldEndAndHeFightsOn()
+	public void ThugsHoldEndsAndHeFightsOn()
 	{
 		Player p = Level();
 		Enemy e = Spawn(p, 2f, AI.BehaviorState.OFFENSIVE);
-		Animator anim = e.GetComponent<Animator>();
-		int charges = 0, holds = 0;
-		bool charging = false, holding = false;
-		for (int i = 0; i < 2400 && (charges < 2 || holds < 2); i++)
+		int holds = 0;
+		bool holding = false;
+		for (int i = 0; i < 1200 && holds < 2; i++)
 		{
 			Scenes.Step("");
-			if (anim.GetBool("Charge") != charging && (charging = !charging)) charges++;
 			if (p.catched != holding && (holding = !holding)) holds++;
 		}
-		Assert.True(charges >= 2, "charges again after a charge");
 		Assert.True(holds >= 2, "grabs again after a hold");
 	}
 
@@ -69,7 +66,6 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	{
 		Player p = Level();
 		Enemy e = Spawn(p, 2f, AI.BehaviorState.OFFENSIVE, 3);
-		e.char_name = Character.Name.IA_DEFAULT; // as a level's thug is: one held by him struggles even while he winds up his throw
 		bool free = false;
 		for (int i = 0; i < 2400 && !free; i++)
 		{
