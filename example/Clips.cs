@@ -300,6 +300,115 @@ public static class Clips
 			clips = new[] { ("Cycle", "TakeSyringue(1)@0.1 TakeSyringue(2)@0.2 TakeSyringue(3)@0.3 TakeSyringue(4)@0.4 " +
 				"ReleaseSyringue(1)@0.6 ReleaseSyringue(2)@0.7 ReleaseSyringue(3)@0.8 ReleaseSyringue(4)@0.9 CheckCycle@1", "Wait") },
 		},
+
+		// ---- The bosses: each its own states before the Enemy's and the Character's ----
+		// Boss2: each shot of his gun uses a bullet; the last one (Special 1) has him reload, the shells falling
+		[typeof(Boss2)] = new Controller {
+			transitions = new[] { (Act, "Special=1", "Reload") },
+			clips = new[] {
+				("PunchWeapon", "Punch@0.1 UseBullet@0.2 ResetPunch@1", "Idle"),
+				("Reload", "EmitBullets@0.3 BulletsFall@0.6 EndSpecial@1", "Idle"),
+			},
+		},
+		// Boss3: hit enough (Punch 1) or crushed by the machine (Charge 1), he slides back, dashes at his target and slashes; his
+		// escape up the rope
+		[typeof(Boss3)] = new Controller {
+			transitions = new[] { (Act, "Punch=1", "Punch"), (Act, "Charge=1", "Punch") },
+			clips = new[] {
+				("Punch", "AnnounceCharge@0.1 DashPunch@0.4 HardSlash@0.5 EndPunch@1", "Idle"),
+				("Crush", "", "Idle"),
+				("Escape", "Escape@0.5", null),
+			},
+		},
+		// Boss4: his blows end his combo themselves (his ResetCombo does nothing while he lives); the kick is low; stunned, down, dead
+		[typeof(Boss4)] = new Controller {
+			clips = new[] {
+				("Combo*-2", "PunchBalls@0.3 EndCombo@1", "Idle"),
+				("Combo*", "Punch@0.1 CheckRail@0.5 EndCombo@1", "Idle"),
+				("Stunned", "", null), ("Dead", "", null),
+			},
+		},
+		// Boss5: the hook thrown (Special 4) and brought back (Pick), reset (Special 0); his punch and his stunning kick
+		[typeof(Boss5)] = new Controller {
+			transitions = new[] {
+				(Act, "Special=4", "ThrowHook"), ("ThrowHook", "Pick", "BringHook"), ("ThrowHook BringHook", "Special=0", "Idle"),
+				(Act, "Punch=1", "LaunchPunch"), (Act, "Punch=2", "LaunchStun"),
+			},
+			clips = new[] {
+				("ThrowHook", "ThrowHook@0.3", null), ("BringHook", "", null),
+				("LaunchPunch", "", "Punch"), ("Punch", "Punch@0.2 ResetPunch@1", "Idle"),
+				("LaunchStun", "LaunchStun@0", "Stun"), ("Stun", "Stun@0.2 ResetPunch@1", "Idle"),
+			},
+		},
+		// Boss6, the tank: pleased by a shell on a player, angry when hit, its driver escaping when it is wrecked
+		[typeof(Boss6)] = new Controller {
+			start = "Idle",
+			clips = new[] { ("Happy", "", "Idle"), ("Angry", "", "Idle"), ("Escape", "Escape@0.5", null) },
+		},
+		// Boss7: the alert and dash punch (Combo 1); the roar when hit enough (Charge 1), then a punch or a charging slash; the kick
+		// that throws a corpse (Punch 2); stunned against a wall (Special 1)
+		[typeof(Boss7)] = new Controller {
+			transitions = new[] {
+				(AnyBut("Roar " + Dead), "Charge=1", "Roar"),
+				("Roar", "Charge=0 Punch=1", "Combo1"), ("Roar", "Charge=0 Punch=2", "ChargeSlash"), ("Roar", "Charge=0", "Idle"),
+				(AnyBut("Special " + Dead), "Special=1", "Special"),
+				(Rest, "Punch=2", "Kick"),
+				(Rest, "Combo=1", "Combo1"),
+			},
+			clips = new[] {
+				("Combo1", "LaunchDashPunch@0.3 DashPunch@0.5 EndDashPunch@0.9 EndHit@1", "Idle"),
+				("Roar", "Roar@0.3 EndRoar@1", null),
+				("ChargeSlash", "ChargeSlash@0.2 EndChargeSlash@0.8 EndHit@1", "Idle"),
+				("Special", "EndHit@1", "Idle"),
+				("Kick", "ThrowCorpse@0.4 EndThrowCorpse@1", "Idle"),
+			},
+		},
+		// Boss8: crouched behind his table, he calls; down from it (Special 2), to the ladder (3), onto it (4), up it (5); hit there,
+		// he falls and crawls back to his table; his talks
+		[typeof(Boss8)] = new Controller {
+			transitions = new[] {
+				("*", "Special=-1", "Crouch"), (AnyBut("JumpDown"), "Special=2", "JumpDown"), (AnyBut("Run"), "Special=3", "Run"),
+				(AnyBut("JumpLadder"), "Special=4", "JumpLadder"), ("JumpLadder Climb", "Punched", "Fall"), ("Crawl", "Special=1", "Idle"),
+			},
+			clips = new[] {
+				("Crouch", "EndCrouch@1", "Idle"), ("JumpDown", "StartMove@1", "Run"),
+				("JumpLadder", "DoJump@0.1 HoldLadder@1", "Climb"), ("Climb", "", null),
+				("Fall", "StartCrawl@1", "Crawl"), ("Crawl", "", null),
+				("Talk", "", null), ("TalkHappy", "", "Idle"), ("TalkNervous", "", "TalkNervousLoop"), ("TalkNervousLoop", "", null),
+				("TalkExcited", "", "TalkExcitedLoop"), ("TalkExcitedLoop", "", null), ("TalkNervousEnd", "", "Idle"), ("TalkExcitedEnd", "", "Idle"),
+			},
+		},
+		// Nekro: he fades out and teleports (Special 1), appears and attacks as the teleport chose (Punch 1 a dash and slash, 2 his arm,
+		// 3 a jump and smash, 4 the force field's wind and bubbles until he is breathless); each attack ends in a new teleport. His
+		// clones (Special 2), his death (Special -1) or a clone's (-2)
+		[typeof(BossNekro)] = new Controller {
+			transitions = new[] {
+				("*", "Special=-1", "Death"), ("*", "Special=-2", "Disappear"), (AnyBut("Transform"), "Special=2", "Transform"),
+				(AnyBut("Teleport"), "Special=1", "Teleport"),
+				("Appear", "Punch=1", "Slash"), ("Appear", "Punch=2", "Arm"), ("Appear", "Punch=3", "Smash"), ("Appear", "Punch=4", "ForceField"),
+				("ForceField", "Punch=0", "Breathless"),
+			},
+			clips = new[] {
+				("Teleport", "LaunchDisappear@0 Teleport@0.5 EndTeleport@1", "Appear"), ("Appear", "", null),
+				("Slash", "DashPunch@0.2 HardSlash@0.4 LaunchTeleport@1", "Idle"),
+				("Arm", "PlayArmSound@0.1 CheckArm@0.2 CheckArm@0.3 CheckArm@0.4 CheckArm@0.5 CheckArm@0.6 EndArm@0.9 LaunchTeleport@1", "Idle"),
+				("Smash", "StartFall@0.3 Smash@0.6 LaunchTeleport@1", "Idle"),
+				("ForceField", "EmitBubbles@0.3 CheckWaveDuration@1", "ForceField"), ("Breathless", "", null),
+				("Transform", "SpawnNekros@1", null), ("Death", "EndDeath@1", null), ("Disappear", "EndDisappear@1", null),
+			},
+		},
+
+		// ---- The set-pieces whose clips send events ----
+		// the leader on the roof throws a weapon to the players; the grenadier on the train a grenade
+		[typeof(LeaderBoss)] = new Controller { start = "Idle", triggers = new[] { "Throw" }, transitions = new[] { ("Idle", "Throw", "Throw") },
+			clips = new[] { ("Throw", "Throw@0.5", "Idle") } },
+		[typeof(Grenadier)] = new Controller { start = "Idle", triggers = new[] { "Throw" }, transitions = new[] { ("Idle", "Throw", "Throw") },
+			clips = new[] { ("Throw", "Throw@0.5", "Idle") } },
+		// the helicopter's guns, wound up, then firing until its code plays Idle
+		[typeof(Helicopter)] = new Controller { start = "Idle", clips = new[] { ("LaunchShoot", "", "Shoot"), ("Shoot", "Shoot@0.5", "Shoot") } },
+		// the dealer behind his barricade reloads, shoots (again, or reloads: EndShoot), dies
+		[typeof(DealerBarricade)] = new Controller { start = "Idle", triggers = new[] { "Reload" }, transitions = new[] { ("Shoot", "Reload", "Reload") },
+			clips = new[] { ("Reload", "", "Shoot"), ("Shoot", "Shoot@0.4 EndShoot@1", null), ("Talk", "", null), ("Die", "", null) } },
 	};
 
 	// what an Animator plays: its state, the normalizedTime it started at and had at the last frame, the events sent in this play,

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +12,16 @@ public class BossTests : InOwnFolder
 		end = Scenes.Obj("EndCinematic", null);
 		typeof(T).GetField("end_cinematic").SetValue(boss, end);
 		return boss;
+	}
+
+	// what the player holds to walk to a point (within d along x)
+	internal static string Toward(Player p, Vector3 to, float d = 0.3f)
+	{
+		Vector3 at = p.ground_box.transform.position;
+		string line = "";
+		if (Mathf.Abs(to.x - at.x) > d) line += to.x > at.x ? "Player1:Right " : "Player1:Left ";
+		if (Mathf.Abs(to.y - at.y) > 0.2f) line += to.y > at.y ? "Player1:Up" : "Player1:Down";
+		return line.Trim();
 	}
 
 	[Fact]
@@ -69,27 +80,41 @@ public class BossTests : InOwnFolder
 		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
 	}
 
+	// the leader on the roof throws weapons to the players while the boss fights on the rails, until a train runs him over
 	[Fact]
-	public void Boss4IsRunOverByTheTrainOnItsRailAndItsDeathEndsTheLevel()
+	public void Boss4IsRunOverByTheTrainWhileTheLeaderThrowsWeaponsAndItsDeathEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 4-4");
-		Boss4 boss = Boss<Boss4>(first, new Vector3(4f, 3f, 0f), out GameObject end); // on a rail above the player's
-		Vector3 at = boss.ground_box.transform.position;
+		Vector3 at = first.ground_box.transform.position; // the rail the player stands on
 		Train train = Scenes.Obj("Train", null, typeof(AudioSource), typeof(BoxCollider2D), typeof(Train)).GetComponent<Train>();
 		train.gameObject.AddComponent<AudioSource>(); // its right and left sounds
-		train.GetComponent<BoxCollider2D>().isTrigger = true; train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 3f);
+		train.GetComponent<BoxCollider2D>().isTrigger = true; train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 1.5f);
 		train.rails = new[] { Scenes.Obj("Rail", null, typeof(AudioSource)) };
 		train.rails[0].transform.position = at - new Vector3(0f, 0.38f, 0f);
 		train.limits_x_start = new Vector2(at.x - 15f, at.x + 15f); train.limits_x_end = new Vector2(at.x - 20f, at.x + 20f);
 		train.transform.position = new Vector3(at.x - 20f, at.y, 0f); // out of sight until it comes
-		train.random_before_vibration = train.random_vibration_time = new Vector2(0.2f, 0.2f);
+		train.random_before_vibration = new Vector2(3f, 3f); train.random_vibration_time = new Vector2(0.5f, 0.5f);
 		train.train_speed = 40f; train.train_damage_to_boss = 1000f;
-		boss.train = train;
-		foreach (GameObject g in new[] { train.gameObject, train.rails[0] }) g.SetActive(true);
+		GameObject end = Scenes.Obj("EndCinematic", null);
+		Boss4 boss = MiddleBossTests.Boss<Boss4>(first, 4f, AI.Type.BOSS4, b => { b.train = train; b.end_cinematic = end; });
+		LeaderBoss leader = Scenes.Obj("Leader", null, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
+		Scenes.Obj("ActionPoint", leader.transform);
+		leader.transform.position = first.ground_box.transform.position + new Vector3(10f, 3f, 0f);
+		leader.boss_script = boss; leader.flash_prefab = first.taunt_object; // the level's pipe
+		foreach (GameObject g in new[] { train.gameObject, train.rails[0], leader.gameObject }) g.SetActive(true);
+		LevelFlowTests.Run(30, "Player1:Down"); // off the rail
+		for (int i = 0; i < 300 && Object.FindObjectsOfType<Weapon>().Length == 0; i++) LevelFlowTests.Run(1);
+		Weapon pipe = Object.FindObjectsOfType<Weapon>().Single(); // thrown by the "Throw" clip
+		LevelFlowTests.Run(100);
+		Assert.True(!pipe.ejected && pipe.GetOwner() == null, "landed");
+		Assert.InRange(Camera.main.WorldToViewportPoint(pipe.ground_box.transform.position).x, 0f, 1f); // within the players' reach
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.True(boss.GetLife() <= 0f);
 		Assert.Equal(new Vector2(boss.mid_pos, -2f), GameManager.level_ended);
 		Assert.True(end.activeSelf);
 		Assert.False(GameAchievements.player_hited_by_train);
+		int thrown = Object.FindObjectsOfType<Weapon>().Length;
+		LevelFlowTests.Run(150); // past the leader's next check
+		Assert.Equal(thrown, Object.FindObjectsOfType<Weapon>().Length);
 	}
 }

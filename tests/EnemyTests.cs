@@ -255,14 +255,13 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Grenadier g = Scenes.Obj("Grenadier", train.transform, typeof(SpriteRenderer), typeof(Animator), typeof(Grenadier)).GetComponent<Grenadier>();
 		g.grenade_prefab = Scenes.Weapon("Grenade"); g.throw_delay = 0.5f; g.throw_force = new Vector2(-2f, 6f);
 		train.SendMessage("Activate");
-		for (int i = 0; i < 300 && tb.moving != 0; i++) Host.Frame();
+		for (int i = 0; i < 300 && tb.moving != 0; i++) Scenes.Step("");
 		Assert.True(train.transform.position.x > Camera.main.transform.position.x);
-		for (int i = 0; i < 300 && !g.GetComponent<Animator>().GetBool("Throw"); i++) Host.Frame();
+		for (int i = 0; i < 300 && Object.FindObjectsOfType<Weapon>().Length == 0; i++) Scenes.Step("");
 		Assert.Equal(-1, tb.moving);
-		g.SendMessage("Throw"); // the event of the "Throw" clip
-		Weapon grenade = Object.FindObjectsOfType<Weapon>().Single();
+		Weapon grenade = Object.FindObjectsOfType<Weapon>().Single(); // thrown by the "Throw" clip
 		Assert.True(grenade.ejected && grenade.GetVelocity().y > 0f);
-		Host.Frames(300);
+		LevelFlowTests.Run(300);
 		Assert.True(train == null);
 	}
 

@@ -5,28 +5,38 @@ using Xunit;
 // The last bosses (J41): Boss8 and its helicopter, Nekro, the mouth, the legs, the leader throwing weapons; each fights, dies and ends its level
 public class FinalBossTests : InOwnFolder
 {
-	static void Run(int frames) => LevelFlowTests.Run(frames);
+	static void Run(int frames, string line = "") => LevelFlowTests.Run(frames, line);
 
+	// a leg falls where its target shows: on the player, it pins him until he struggles free; dodged, it stands there and his blows break it
 	[Fact]
-	public void BossLegSmashesThePlayerAndLastLegDestroyedOpensTheEndCheckpoint()
+	public void BossLegPinsThePlayerWhoStrugglesFreeThenDodgesItAndBreaksItByHisBlows()
 	{
 		GameObject end = null; BossLeg leg = null;
 		LevelFlowTests.mode = game =>
 		{
 			end = Scenes.Obj("EndCheckpoint", null); end.SetActive(false);
 			BossLegs legs = Scenes.Obj("BossLegs", null, typeof(BossLegs)).GetComponent<BossLegs>();
-			legs.time_between_legs = 1f; legs.leech_groups_to_activate = new GameObject[0]; legs.end_checkpoint = end;
+			legs.time_between_legs = legs.time_after_last_leg_fall = 2f; legs.leech_groups_to_activate = new GameObject[0]; legs.end_checkpoint = end;
 			GameObject g = Scenes.Obj("Leg", legs.transform, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Animator), typeof(AudioManager));
+			g.tag = "Destructible"; g.layer = LayerMask.NameToLayer("Destructible");
 			Scenes.Obj("Death", g.transform, typeof(ParticleSystem));
 			leg = Scenes.Fill(g.AddComponent<BossLeg>(), 0, false);
 			leg.target_animation = Scenes.Obj("Target", null, typeof(SpriteRenderer), typeof(AnimatedSprite)).GetComponent<AnimatedSprite>();
-			leg.life = 2f; leg.fall_speed = 20f; leg.smash_damage = 3f; leg.stay_time = 2f; leg.smash_collider = new Vector2(2f, 2f);
+			leg.life = 2f; leg.fall_speed = 20f; leg.smash_damage = 3f; leg.stay_time = 3f; leg.smash_collider = new Vector2(2f, 2f); leg.wait_before_smash_time = 0.5f;
 			legs.gameObject.SetActive(true); leg.target_animation.gameObject.SetActive(true);
 		};
 		Player p = LevelFlowTests.Level("Level 8-4");
-		for (int i = 0; i < 300 && !leg.grounded; i++) Run(1);
-		Assert.True(p.GetLife() < p.life && p.boss_leg_attacker == leg);
-		leg.TakeDamage(5f);
+		for (int i = 0; i < 300 && p.boss_leg_attacker == null; i++) Run(1);
+		Assert.Equal(p.life - 3f, p.GetLife());
+		for (int i = 0; i < 120 && leg.grounded; i++) Run(1, i % 4 == 0 ? "Player1:Punch" : ""); // he struggles free: his kick lifts the leg
+		Assert.False(leg.grounded);
+		for (int i = 0; i < 600 && !leg.target_animation.sprite_renderer.enabled; i++) Run(1);
+		Run(20, "Player1:Left"); // out of the target
+		for (int i = 0; i < 120 && !leg.grounded; i++) Run(1);
+		Assert.Null(p.boss_leg_attacker);
+		Run(12, "Player1:Right");
+		for (int i = 0; i < 120 && leg.GetLife() > 0f; i++) Run(1, i % 10 == 0 ? "Player1:Punch" : "");
+		Assert.Equal(0f, leg.GetLife());
 		for (int i = 0; i < 600 && !end.activeSelf; i++) Run(1);
 		Assert.True(end.activeSelf);
 		Assert.Empty(Object.FindObjectsOfType<BossLegs>());
@@ -53,31 +63,6 @@ public class FinalBossTests : InOwnFolder
 		Enemy[] standing = Object.FindObjectsOfType<Enemy>().Where(e => e.GetLife() > 0).ToArray();
 		for (int i = 0; i < 600 && standing.Any(e => e.GetLife() > 0); i++) Run(1);
 		Assert.True(standing.Length > 0 && standing.All(e => e.GetLife() == 0f) && !mouth.GetComponent<SpriteRenderer>().isVisible);
-	}
-
-	[Fact]
-	public void LeaderThrowsWeaponsToThePlayersUntilTheBossIsDead()
-	{
-		Player first = LevelFlowTests.Level("Level 4-4");
-		Vector3 at = first.ground_box.transform.position;
-		Boss4 boss = Object.Instantiate(Scenes.Character("Boss4", typeof(Boss4), Character.Name.BOSS, "Enemy"), at + new Vector3(4f, 0f, 0f), Quaternion.Euler(Vector3.zero)).GetComponentInChildren<Boss4>();
-		boss.train = Scenes.Obj("Train", null, typeof(Train)).GetComponent<Train>(); // its train (BossTests' part) not running
-		LeaderBoss leader = Scenes.Obj("Leader", null, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
-		Scenes.Obj("ActionPoint", leader.transform);
-		leader.transform.position = at + new Vector3(10f, 3f, 0f);
-		leader.boss_script = boss; leader.flash_prefab = first.taunt_object; // the level's pipe
-		leader.gameObject.SetActive(true);
-		Animator anim = leader.GetComponent<Animator>();
-		for (int i = 0; i < 300 && !anim.GetBool("Throw"); i++) Run(1);
-		Assert.True(anim.GetBool("Throw"), "no weapon in the players' hands");
-		anim.ResetTrigger("Throw");
-		leader.SendMessage("Throw"); // the event of the "Throw" clip
-		Weapon pipe = Object.FindObjectsOfType<Weapon>().Last();
-		Run(120);
-		Assert.InRange(pipe.ground_box.transform.position.x, at.x - 1f, leader.transform.position.x - 1f);
-		boss.Kill(1000f);
-		Run(660); // past its forced check every 10 s
-		Assert.False(anim.GetBool("Throw"));
 	}
 
 	[Fact]
@@ -140,20 +125,17 @@ public class FinalBossTests : InOwnFolder
 		spawner.sergei_prefab = spawner.ivan_prefab = spawner.natasha_prefab = spawner.boris_prefab = Scenes.Character("Ghost" + first.char_name, typeof(Enemy), Character.Name.IA_DEFAULT, "Enemy");
 		spawner.gameObject.SetActive(true);
 		boss = Object.Instantiate(prefab, at + new Vector3(4f, 0f, 0f), Quaternion.Euler(Vector3.zero)).GetComponentInChildren<BossNekro>();
-		Run(60);
-		Assert.Equal(1, boss.special); // teleporting
+		for (int i = 0; i < 120 && Object.FindObjectsOfType<BossBubble>().Length == 0; i++) Run(1); // teleported, he blows his wind and bubbles
 		Enemy ghost = Object.FindObjectsOfType<Enemy>().Single(e => e.char_name == Character.Name.IA_DEFAULT); // the player's ghost, out of its apparition
-		boss.SendMessage("Teleport"); // the events of the teleport and force field clips
-		boss.SendMessage("EndTeleport");
-		boss.SendMessage("EmitBubbles");
-		Run(60);
+		Run(30);
 		Assert.True(first.ground_box.transform.position.x < at.x - 1f, "blown away");
-		Assert.NotEmpty(Object.FindObjectsOfType<BossBubble>());
-		boss.SendMessage("CheckWaveDuration");
+		for (int i = 0; i < 120 && !BossNekro.is_breathless; i++) Run(1);
 		Assert.True(BossNekro.is_breathless);
-		first.transform.parent.position += boss.ground_box.transform.position - new Vector3(1f, 0f, 0f) - first.ground_box.transform.position;
-		Scenes.Step("Player1:Punch");
-		first.SendMessage("Punch"); // the punch clip's hit
+		for (int i = 0; i < 300 && boss.GetLife() > 0f; i++) // he walks to him and punches
+		{
+			string line = BossTests.Toward(first, boss.ground_box.transform.position - new Vector3(1f, 0f, 0f), 0.2f);
+			Run(1, line != "" ? line : i % 10 == 0 ? "Player1:Punch" : "");
+		}
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) Run(1);
 		Assert.Equal(new Vector2(0f, -2f), GameManager.level_ended);
 		Assert.True(end.IsActive(), "the good ending");
@@ -178,12 +160,12 @@ public class FinalBossTests : InOwnFolder
 		helicopter.shoot_points = new[] { window };
 		helicopter.first_point.transform.position = at + new Vector3(-2f, 2f, 0f);
 		g.transform.position = at;
-		helicopter.speed = 20f; helicopter.shoot_time = helicopter.shoot_duration = 1f; helicopter.damage = 2f;
+		helicopter.speed = 20f; helicopter.shoot_time = 1f; helicopter.shoot_duration = 2f; helicopter.damage = 2f;
 		foreach (GameObject o in new[] { window.gameObject, g }) o.SetActive(true);
 		Animator anim = g.GetComponent<Animator>();
 		for (int i = 0; i < 600 && !anim.GetCurrentAnimatorStateInfo(0).IsName("LaunchShoot"); i++) Run(1);
 		Assert.InRange(g.transform.position.x, window.transform.position.x - 0.2f, window.transform.position.x + 0.2f);
-		g.SendMessage("Shoot"); // the event of the shooting clip
+		for (int i = 0; i < 120 && first.GetLife() == first.life; i++) Run(1); // the guns wound up, then firing
 		Assert.True(first.GetLife() < first.life && GameAchievements.player_hited_by_chopper);
 		Assert.False(window.GetComponent<SpriteRenderer>().enabled);
 		g.SendMessage("Activate");
