@@ -353,7 +353,7 @@ public static class Clips
 				("Roar", "Charge=0 Punch=1", "Combo1"), ("Roar", "Charge=0 Punch=2", "ChargeSlash"), ("Roar", "Charge=0", "Idle"),
 				(AnyBut("Special " + Dead), "Special=1", "Special"),
 				(Rest, "Punch=2", "Kick"),
-				(Rest, "Combo=1", "Combo1"),
+				(Rest, "Combo=1", "Combo1"), ("Combo1", "Life>0", "Combo1"),	// his dash punch plays to its end
 			},
 			clips = new[] {
 				("Combo1", "LaunchDashPunch@0.3 DashPunch@0.5 EndDashPunch@0.9 EndHit@1", "Idle"),

@@ -24,6 +24,17 @@ public class BossTests : InOwnFolder
 		return line.Trim();
 	}
 
+	// what the player presses this frame to fight: to dx before what he fights (standing at "at"; on the given side, or the one he is
+	// on), facing it, punching every 8 frames
+	internal static string Fight(Player p, Vector3 at, int frame, float dx = 1.2f, int side = 0)
+	{
+		if (side == 0) side = at.x > p.ground_box.transform.position.x ? 1 : -1;
+		string line = Toward(p, at - new Vector3(dx * side, 0f, 0f), 0.2f);
+		if (line == "" && side != p.dir_x) line = side > 0 ? "Player1:Right" : "Player1:Left";
+		return line != "" ? line : frame % 8 == 0 ? "Player1:Punch" : "";
+	}
+	internal static string Fight(Player p, Character boss, int frame) => Fight(p, boss.ground_box.transform.position, frame);
+
 	[Fact]
 	public void Boss2SnipersShootThePlayerAndItsDeathEndsTheLevel()
 	{
