@@ -310,10 +310,10 @@ public static class Clips
 				("Reload", "EmitBullets@0.3 BulletsFall@0.6 EndSpecial@1", "Idle"),
 			},
 		},
-		// Boss3: hit enough (Punch 1) or crushed by the machine (Charge 1), he slides back, dashes at his target and slashes; his
-		// escape up the rope
+		// Boss3: hit enough (Punch 1) or crushed by the machine (Charge 1), invulnerable, he slides back, dashes and slashes, blows
+		// don't stop him; his escape up the rope
 		[typeof(Boss3)] = new Controller {
-			transitions = new[] { (Act, "Punch=1", "Punch"), (Act, "Charge=1", "Punch") },
+			transitions = new[] { ("Hit Punch " + Act, "Punch=1 Invulnerability", "Punch"), ("Hit Punch " + Act, "Charge=1 Invulnerability", "Punch") },
 			clips = new[] {
 				("Punch", "AnnounceCharge@0.1 DashPunch@0.4 HardSlash@0.5 EndPunch@1", "Idle"),
 				("Crush", "", "Idle"),
@@ -368,12 +368,12 @@ public static class Clips
 		[typeof(Boss8)] = new Controller {
 			transitions = new[] {
 				("*", "Special=-1", "Crouch"), (AnyBut("JumpDown"), "Special=2", "JumpDown"), (AnyBut("Run"), "Special=3", "Run"),
-				(AnyBut("JumpLadder"), "Special=4", "JumpLadder"), ("JumpLadder Climb", "Punched", "Fall"), ("Crawl", "Special=1", "Idle"),
+				(AnyBut("JumpLadder"), "Special=4", "JumpLadder"), ("JumpLadder Climb FallLadder", "Punched", "FallLadder"), ("Crawl", "Special=1", "Idle"),
 			},
 			clips = new[] {
 				("Crouch", "EndCrouch@1", "Idle"), ("JumpDown", "StartMove@1", "Run"),
 				("JumpLadder", "DoJump@0.1 HoldLadder@1", "Climb"), ("Climb", "", null),
-				("Fall", "StartCrawl@1", "Crawl"), ("Crawl", "", null),
+				("FallLadder", "StartCrawl@1", "Crawl"), ("Crawl", "", null),
 				("Talk", "", null), ("TalkHappy", "", "Idle"), ("TalkNervous", "", "TalkNervousLoop"), ("TalkNervousLoop", "", null),
 				("TalkExcited", "", "TalkExcitedLoop"), ("TalkExcitedLoop", "", null), ("TalkNervousEnd", "", "Idle"), ("TalkExcitedEnd", "", "Idle"),
 			},

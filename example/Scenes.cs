@@ -265,6 +265,7 @@ public static class Scenes
 		fighter.grab_punch_max = type == typeof(Player) || type == typeof(Enemy) ? 3 : 0; // blows while holding: the players and the thug
 		fighter.can_punchground = type == typeof(Player); // the players punch a body on the ground (after a tackle, a throw down)
 		fighter.grab_punch_cooldown = 1f; // a second between the blows of a hold: time for the one held to struggle free
+		fighter.combo_air_cooldowns = new List<Vector3> { new Vector3(0f, 0.2f, 0f), new Vector3(0f, 0.2f, 0f) }; // a blow a jump, in the air
 		return root;
 	}
 

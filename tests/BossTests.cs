@@ -5,15 +5,6 @@ using Xunit;
 // The bosses of levels 2 to 4 with their set-pieces: each fights, dies, and its death ends the level
 public class BossTests : InOwnFolder
 {
-	// the boss put in the level beside the player, with its end cinematic (an object its death shows)
-	static T Boss<T>(Player first, Vector3 offset, out GameObject end) where T : Enemy
-	{
-		T boss = Object.Instantiate(Scenes.Character(typeof(T).Name, typeof(T), Character.Name.BOSS, "Enemy"), first.ground_box.transform.position + offset, Quaternion.Euler(Vector3.zero)).GetComponentInChildren<T>();
-		end = Scenes.Obj("EndCinematic", null);
-		typeof(T).GetField("end_cinematic").SetValue(boss, end);
-		return boss;
-	}
-
 	// what the player holds to walk to a point (within d along x)
 	internal static string Toward(Player p, Vector3 to, float d = 0.3f)
 	{
@@ -36,20 +27,19 @@ public class BossTests : InOwnFolder
 	internal static string Fight(Player p, Character boss, int frame) => Fight(p, boss.ground_box.transform.position, frame);
 
 	[Fact]
-	public void Boss2SnipersShootThePlayerAndItsDeathEndsTheLevel()
+	public void Boss2SnipersShootThePlayerWhoBeatsTheBossAndItsDeathEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 2-4");
 		first.action_point_blood.transform.localPosition = Vector3.up * 2.5f; // the head, where the sniper aims
-		Boss2 boss = Boss<Boss2>(first, new Vector3(4f, 0f, 0f), out GameObject end);
-		boss.sniper_prefab = Host.CreatePrefab("Sniper");
-		foreach (System.Type type in new[] { typeof(TrailRenderer), typeof(LineRenderer), typeof(AudioSource), typeof(AudioManager), typeof(Sniper) }) boss.sniper_prefab.AddComponent(type);
-		boss.sniper_prefab.GetComponent<Sniper>().shot_time = 0.5f;
-		LevelFlowTests.Run(2);
-		boss.SendMessage("Activate");
+		GameObject sniper = Host.CreatePrefab("Sniper"), end = Scenes.Obj("EndCinematic", null);
+		foreach (System.Type type in new[] { typeof(TrailRenderer), typeof(LineRenderer), typeof(AudioSource), typeof(AudioManager), typeof(Sniper) }) sniper.AddComponent(type);
+		sniper.GetComponent<Sniper>().shot_time = 2f;
+		Boss2 boss = MiddleBossTests.Boss<Boss2>(first, 4f, AI.Type.BOSS2, b => { b.sniper_prefab = sniper; b.end_cinematic = end; b.life = 2; });
+		boss.SendMessage("Activate"); // what the arena's checkpoint sends
 		float life = first.GetLife();
 		for (int i = 0; i < 600 && first.GetLife() == life; i++) LevelFlowTests.Run(1);
 		Assert.True(first.GetLife() < life, "sniped");
-		boss.Kill(1000f);
+		for (int i = 0; i < 1200 && boss.GetLife() > 0f; i++) LevelFlowTests.Run(1, Fight(first, boss, i));
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.Equal(new Vector2(boss.mid_pos, -3f), GameManager.level_ended);
 		Assert.True(end.activeSelf);
@@ -63,21 +53,21 @@ public class BossTests : InOwnFolder
 	public void Boss3IsGroundByTheMachineWhichStopsAndEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 3-4");
-		Boss3 boss = Boss<Boss3>(first, new Vector3(5f, 0f, 0f), out GameObject end);
+		Vector3 at = first.ground_box.transform.position + new Vector3(5f, 0f, 0f); // where the boss stands
 		Machine machine = Scenes.Fill(Scenes.Obj("Machine", null, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 1);
 		machine.GetComponent<PolygonCollider2D>().isTrigger = true;
-		machine.transform.position = boss.ground_box.transform.position - new Vector3(1.5f, 0f, 0f);
+		machine.transform.position = at - new Vector3(1.5f, 0f, 0f);
 		machine.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -5f), new Vector2(1f, 5f) };
-		machine.helix_list[0].transform.position = boss.ground_box.transform.position + Vector3.up;
+		machine.helix_list[0].transform.position = at + Vector3.up;
 		machine.helix_list[0].gameObject.AddComponent<SpriteRenderer>();
 		foreach (GameObject blood in new[] { machine.blood_air, machine.blood_ground }) blood.AddComponent<ParticleSystem>();
 		machine.smoke_group.SetActive(false);
 		machine.boss_damage = 100f; machine.speed = 5f; // more than a hit (50) wounds this boss; faster than he runs
-		boss.life = 100;
-		boss.machine = machine.gameObject; boss.rope = Scenes.Obj("Rope", null);
+		GameObject end = Scenes.Obj("EndCinematic", null);
+		Boss3 boss = MiddleBossTests.Boss<Boss3>(first, 5f, AI.Type.BOSS3, b => { b.life = 100; b.machine = machine.gameObject; b.rope = Scenes.Obj("Rope", null); b.end_cinematic = end; });
 		machine.gameObject.SetActive(true);
 		LevelFlowTests.Run(2);
-		machine.SendMessage("Activate");
+		machine.SendMessage("Activate"); // what the arena's checkpoint sends
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.True(boss.GetLife() <= 0f);
 		Assert.NotEqual(Vector2.zero, GameManager.level_ended);

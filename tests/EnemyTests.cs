@@ -151,24 +151,28 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(crate == null);
 	}
 
+	// the player throws a thug into the wall closing in on him: hit by the flying body, it dies, retreats, and opens the level's end
 	[Fact]
-	public void BossWallHitByAFlyingBodyDiesRetreatsAndOpensTheLevelEnd()
+	public void BossWallHitByAThrownBodyDiesRetreatsAndOpensTheLevelEnd()
 	{
-		Enemy e = Spawn(Level(), 3f, AI.BehaviorState.PASSIVE);
+		Player p = Level();
+		Enemy e = Spawn(p, 0.8f, AI.BehaviorState.PASSIVE);
 		GameObject end = new GameObject("EndCheckpoint");
 		end.SetActive(false);
 		GameObject wall = new GameObject("BossWall");
 		wall.AddComponent<Rigidbody2D>().gravityScale = 0f;
 		wall.AddComponent<BoxCollider2D>().size = new Vector2(2f, 20f);
 		wall.AddComponent<AudioManager>();
+		wall.transform.position = p.ground_box.transform.position + new Vector3(6f, 0f, 0f);
 		BossWall boss = wall.AddComponent<BossWall>();
 		boss.life = boss.damage_taken_by_fall = boss.damage_taken_by_ejection = 1f;
-		boss.dir = 1; boss.speed = 2f; boss.speed_coeff = boss.end_speed_coeff = 5f; boss.spawn_delay_player_1 = boss.start_spawn_timer = 100f;
+		boss.dir = -1; boss.speed = 0.5f; boss.speed_coeff = 1f; boss.end_speed_coeff = 40f; boss.spawn_delay_player_1 = boss.start_spawn_timer = 100f;
 		boss.end_checkpoint = end;
-		e.HurtForce(new Vector2(-4f, 6f)); // thrown into the air towards the wall
-		Scenes.Step("");
-		wall.transform.position = e.ground_box.transform.position;
-		Host.Frames(180);
+		Scenes.Step("Player1:Grab");
+		for (int i = 0; i < 60 && !e.catched; i++) Scenes.Step("");
+		Assert.True(e.catched);
+		Scenes.Step("Player1:Grab Player1:Right"); // thrown at the wall
+		for (int i = 0; i < 300 && wall != null; i++) Scenes.Step("");
 		Assert.True(wall == null && end.activeSelf);
 	}
 
@@ -191,6 +195,34 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		LevelFlowTests.Run(30);
 		Assert.True(p.punched);
 		Assert.True(p.ground_box.transform.position.x < feet.x - 0.5f, "thrown back");
+	}
+
+	// the dealer behind his barricade shoots the player in his sights, until the player's blows break it
+	[Fact]
+	public void DealerBehindHisBarricadeShootsThePlayerUntilHisBlowsBreakIt()
+	{
+		Player p = LevelFlowTests.Level("Level 3-1");
+		GameObject dealer = Scenes.Obj("Dealer", null, typeof(Animator), typeof(AudioManager), typeof(BoxCollider2D));
+		dealer.GetComponent<BoxCollider2D>().isTrigger = true; dealer.GetComponent<BoxCollider2D>().size = new Vector2(12f, 4f); // his sights
+		dealer.transform.position = p.ground_box.transform.position + new Vector3(5f, 0f, 0f);
+		GameObject barricade = Scenes.Obj("Barricade", dealer.transform, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager));
+		barricade.tag = "Destructible"; barricade.layer = LayerMask.NameToLayer("Destructible");
+		barricade.transform.position = dealer.transform.position - new Vector3(1.5f, 0f, 0f);
+		Scenes.Fill(barricade.AddComponent<Destructible>(), 0, false).life = 2f;
+		DealerBarricade shooter = dealer.AddComponent<DealerBarricade>();
+		shooter.damage = 1f;
+		dealer.SetActive(true);
+		Scenes.Step("");
+		dealer.SendMessage("Activate"); // what the arena's checkpoint sends
+		for (int i = 0; i < 300 && p.GetLife() == p.life; i++) Scenes.Step("");
+		Assert.Equal(p.life - 1f, p.GetLife()); // shot
+		Destructible cover = barricade.GetComponent<Destructible>();
+		for (int i = 0; i < 900 && cover.GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, barricade.transform.position, i));
+		Scenes.Step("");
+		Assert.True(dealer.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Die"));
+		float life = p.GetLife();
+		LevelFlowTests.Run(180);
+		Assert.Equal(life, p.GetLife());
 	}
 
 	[Fact]

@@ -66,7 +66,7 @@ public class FinalBossTests : InOwnFolder
 	}
 
 	[Fact]
-	public void Boss8CallsComesDownHisLadderAndHitInTheAirTheLastTimeEndsTheLevel()
+	public void Boss8CallsComesDownToHisLadderAndKickedInTheAirTheLastTimeEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 8-4");
 		Vector3 at = first.ground_box.transform.position;
@@ -83,18 +83,17 @@ public class FinalBossTests : InOwnFolder
 		boss.end_cinematic = Scenes.Obj("EndCinematic", null);
 		boss = Object.Instantiate(prefab, boss.table_position, Quaternion.Euler(Vector3.zero)).GetComponentInChildren<Boss8>();
 		Run(2);
-		boss.Activate();
-		boss.SendMessage("EndCrouch"); // the end of the crouching clip
-		for (int i = 0; i < 300 && boss.special != 2; i++) Run(1);
-		Assert.True(boss.special == 2 && boss.dialogs[0].IsActive(), "called on the phone, then came down the ladder");
-		boss.SendMessage("StartMove"); // the jump down clip
+		boss.SendMessage("Activate"); // what the arena's checkpoint sends
 		for (int i = 0; i < 300 && boss.special != 4; i++) Run(1);
+		Assert.True(boss.special == 4 && boss.dialogs[0].IsActive(), "called on the phone, then came down to his ladder");
 		Assert.False(boss.CanTakeDamage(first), "hit only from the air");
-		Scenes.Step("Player1:Jump");
-		first.SendMessage("Jump");
-		Run(5);
-		Assert.True(boss.CanTakeDamage(first));
-		boss.Damage(new Vector2(1f, 0f)); // the jump kick's hit
+		for (int i = 0; i < 300 && boss.GetLife() == boss.life; i++) // to him, a jump and a blow in the air
+		{
+			Vector3 b = boss.ground_box.transform.position;
+			string line = BossTests.Toward(first, b - new Vector3(b.x > first.ground_box.transform.position.x ? 1f : -1f, 0f, 0f), 0.2f);
+			Run(1, line != "" ? line : first.grounded ? (i % 20 == 0 ? "Player1:Jump" : "") : (i % 4 == 0 ? "Player1:Punch" : ""));
+		}
+		Assert.Equal(boss.life - 1f, boss.GetLife());
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) Run(1);
 		Assert.Equal(new Vector2(boss.mid_pos, -2f), GameManager.level_ended);
 		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
