@@ -3,7 +3,8 @@
 // here as they would do it: a trigger the game sets takes the controller from a state to the next one, whose clip sends its
 // animation events (SendMessage) as it starts and as it ends. The menu's buttons (scene data: navigation, onClick, cancel and
 // select triggers) are here too.
-// Below them, the characters' controllers (Player, Enemy, their Character) and the leeches' and the Level 1 intro's, in tables.
+// Below them, the characters' controllers (Player, Enemy, their Character), the leeches', the Level 1 intro's, the bosses' and the
+// set-pieces' whose clips send events, in tables.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -320,12 +321,12 @@ public static class Clips
 				("Escape", "Escape@0.5", null),
 			},
 		},
-		// Boss4: his blows end his combo themselves (his ResetCombo does nothing while he lives); the kick is low; stunned, down, dead
+		// Boss4: his blows end his combo themselves (his ResetCombo does nothing while he lives), a train coming on his rail turns
+		// one into his low kick (Punch 2)
 		[typeof(Boss4)] = new Controller {
 			clips = new[] {
 				("Combo*-2", "PunchBalls@0.3 EndCombo@1", "Idle"),
 				("Combo*", "Punch@0.1 CheckRail@0.5 EndCombo@1", "Idle"),
-				("Stunned", "", null), ("Dead", "", null),
 			},
 		},
 		// Boss5: the hook thrown (Special 4) and brought back (Pick), reset (Special 0); his punch and his stunning kick
@@ -400,16 +401,15 @@ public static class Clips
 
 		// ---- The set-pieces whose clips send events ----
 		// the leader on the roof throws a weapon to the players; the grenadier on the train a grenade
-		[typeof(LeaderBoss)] = new Controller { start = "Idle", triggers = new[] { "Throw" }, transitions = new[] { ("Idle", "Throw", "Throw") },
-			clips = new[] { ("Throw", "Throw@0.5", "Idle") } },
-		[typeof(Grenadier)] = new Controller { start = "Idle", triggers = new[] { "Throw" }, transitions = new[] { ("Idle", "Throw", "Throw") },
-			clips = new[] { ("Throw", "Throw@0.5", "Idle") } },
+		[typeof(LeaderBoss)] = Thrower(), [typeof(Grenadier)] = Thrower(),
 		// the helicopter's guns, wound up, then firing until its code plays Idle
 		[typeof(Helicopter)] = new Controller { start = "Idle", clips = new[] { ("LaunchShoot", "", "Shoot"), ("Shoot", "Shoot@0.5", "Shoot") } },
 		// the dealer behind his barricade reloads, shoots (again, or reloads: EndShoot), dies
 		[typeof(DealerBarricade)] = new Controller { start = "Idle", triggers = new[] { "Reload" }, transitions = new[] { ("Shoot", "Reload", "Reload") },
-			clips = new[] { ("Reload", "", "Shoot"), ("Shoot", "Shoot@0.4 EndShoot@1", null), ("Talk", "", null), ("Die", "", null) } },
+			clips = new[] { ("Reload", "", "Shoot"), ("Shoot", "Shoot@0.4 EndShoot@1", null) } },
 	};
+	static Controller Thrower() => new Controller { start = "Idle", triggers = new[] { "Throw" }, transitions = new[] { ("Idle", "Throw", "Throw") },
+		clips = new[] { ("Throw", "Throw@0.5", "Idle") } };
 
 	// what an Animator plays: its state, the normalizedTime it started at and had at the last frame, the events sent in this play,
 	// the transition that started it (-1: the game's code or the end of a clip), and which transitions' conditions held at the last frame
@@ -434,7 +434,7 @@ public static class Clips
 	{
 		foreach (MonoBehaviour c in animator.GetComponents<MonoBehaviour>())
 		{
-			if (!controllers.ContainsKey(c.GetType())) continue;	// a class with no table of its own plays states of its own (the bosses)
+			if (!controllers.ContainsKey(c.GetType())) continue;	// a class with no table of its own plays states of its own
 			var chain = new List<Controller>();
 			for (Type t = c.GetType(); t != null; t = t.BaseType)
 				if (controllers.TryGetValue(t, out Controller controller)) chain.Add(controller);

@@ -5,6 +5,19 @@ using Xunit;
 // The bosses of levels 2 to 4 with their set-pieces: each fights, dies, and its death ends the level
 public class BossTests : InOwnFolder
 {
+	// a boss of this class made by the example's fighter builder, stood at dx from the player, alive in the level
+	internal static T Boss<T>(Player p, float dx, AI.Type type, System.Action<T> set) where T : Enemy
+	{
+		GameObject prefab = Scenes.Character(typeof(T).Name, typeof(T), Character.Name.BOSS, "Enemy");
+		T boss = prefab.GetComponentInChildren<T>(true);
+		boss.life = 20; boss.ai_type = type;
+		set(boss);
+		GameObject made = Object.Instantiate(prefab, p.ground_box.transform.position + new Vector3(dx, 0f, 0f), Quaternion.Euler(Vector3.zero));
+		made.SetActive(true);
+		LevelFlowTests.Run(2);
+		return made.GetComponentInChildren<T>();
+	}
+
 	// what the player holds to walk to a point (within d along x)
 	internal static string Toward(Player p, Vector3 to, float d = 0.3f)
 	{
@@ -27,18 +40,22 @@ public class BossTests : InOwnFolder
 	internal static string Fight(Player p, Character boss, int frame) => Fight(p, boss.ground_box.transform.position, frame);
 
 	[Fact]
-	public void Boss2SnipersShootThePlayerWhoBeatsTheBossAndItsDeathEndsTheLevel()
+	public void Boss2SnipersShootThePlayerWhoBeatsTheGunmanAndHisDeathEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 2-4");
 		first.action_point_blood.transform.localPosition = Vector3.up * 2.5f; // the head, where the sniper aims
 		GameObject sniper = Host.CreatePrefab("Sniper"), end = Scenes.Obj("EndCinematic", null);
 		foreach (System.Type type in new[] { typeof(TrailRenderer), typeof(LineRenderer), typeof(AudioSource), typeof(AudioManager), typeof(Sniper) }) sniper.AddComponent(type);
 		sniper.GetComponent<Sniper>().shot_time = 2f;
-		Boss2 boss = MiddleBossTests.Boss<Boss2>(first, 4f, AI.Type.BOSS2, b => { b.sniper_prefab = sniper; b.end_cinematic = end; b.life = 2; });
+		GameObject gun = Scenes.Weapon("Revolver"), shells = Host.CreatePrefab("Shells");
+		Weapon revolver = gun.GetComponentInChildren<Weapon>();
+		revolver.type = Weapon.Type.GUN; revolver.shoot_range = 6f; revolver.damage_shot = 1f;
+		shells.AddComponent<SpriteRenderer>();
+		Boss2 boss = Boss<Boss2>(first, 4f, AI.Type.BOSS2, b => { b.sniper_prefab = sniper; b.end_cinematic = end; b.life = 2; b.weapon_object = gun; b.bullets_falling_prefab = shells; });
 		boss.SendMessage("Activate"); // what the arena's checkpoint sends
 		float life = first.GetLife();
 		for (int i = 0; i < 600 && first.GetLife() == life; i++) LevelFlowTests.Run(1);
-		Assert.True(first.GetLife() < life, "sniped");
+		Assert.True(GameAchievements.player_sniped, "sniped");
 		for (int i = 0; i < 1200 && boss.GetLife() > 0f; i++) LevelFlowTests.Run(1, Fight(first, boss, i));
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.Equal(new Vector2(boss.mid_pos, -3f), GameManager.level_ended);
@@ -64,7 +81,7 @@ public class BossTests : InOwnFolder
 		machine.smoke_group.SetActive(false);
 		machine.boss_damage = 100f; machine.speed = 5f; // more than a hit (50) wounds this boss; faster than he runs
 		GameObject end = Scenes.Obj("EndCinematic", null);
-		Boss3 boss = MiddleBossTests.Boss<Boss3>(first, 5f, AI.Type.BOSS3, b => { b.life = 100; b.machine = machine.gameObject; b.rope = Scenes.Obj("Rope", null); b.end_cinematic = end; });
+		Boss3 boss = Boss<Boss3>(first, 5f, AI.Type.BOSS3, b => { b.life = 100; b.machine = machine.gameObject; b.rope = Scenes.Obj("Rope", null); b.end_cinematic = end; });
 		machine.gameObject.SetActive(true);
 		LevelFlowTests.Run(2);
 		machine.SendMessage("Activate"); // what the arena's checkpoint sends
@@ -97,7 +114,7 @@ public class BossTests : InOwnFolder
 		train.random_before_vibration = new Vector2(3f, 3f); train.random_vibration_time = new Vector2(0.5f, 0.5f);
 		train.train_speed = 40f; train.train_damage_to_boss = 1000f;
 		GameObject end = Scenes.Obj("EndCinematic", null);
-		Boss4 boss = MiddleBossTests.Boss<Boss4>(first, 4f, AI.Type.BOSS4, b => { b.train = train; b.end_cinematic = end; });
+		Boss4 boss = Boss<Boss4>(first, 4f, AI.Type.BOSS4, b => { b.train = train; b.end_cinematic = end; });
 		LeaderBoss leader = Scenes.Obj("Leader", null, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
 		Scenes.Obj("ActionPoint", leader.transform);
 		leader.transform.position = first.ground_box.transform.position + new Vector3(10f, 3f, 0f);

@@ -240,7 +240,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		GameObject body = Scenes.Obj("Body", ball.transform, typeof(Rigidbody2D), typeof(PunchingBall));
 		body.GetComponent<Rigidbody2D>().gravityScale = 0f;
 		Scenes.Step("");
-		body.SendMessage("Hurt", new Vector2(5f, 0f)); // what a punch sends
+		body.SendMessage("Hurt", new Vector2(5f, 0f)); // nothing in the game sends it "Hurt": the only way to swing it
 		Host.Frames(30);
 		Assert.True(body.transform.position.x > 0f && ball.transform.Find("GroundHitbox").position == new Vector3(body.transform.position.x, -3f, 0f));
 		float x = float.NaN;
@@ -393,7 +393,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		riot.SendMessage("Activate");
 		LevelFlowTests.Run(10);
 		Assert.Equal(-1f, riot.camera_following.forced_scrolling_speed);
-		wall[0].Damage(new Vector2(99f, 0f));
+		for (int i = 0; i < 900 && wall[0].GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, wall[0], i)); // the player beats the first
 		LevelFlowTests.Run(10);
 		Assert.True(riot.camera_following.forced_scrolling_speed == 0f && riot.camera_checkpoint_end_crs_wall.activeSelf);
 		Assert.Equal(1, Toolbox.GetStat(GameStats.StatType.CRS_WALL_DESTROYED));

@@ -5,19 +5,6 @@ using Xunit;
 // The bosses of levels 5 to 7 (J41): the hook, the flame-throwing mortar tank and the corpse thrower, each fought to its end
 public class MiddleBossTests : InOwnFolder
 {
-	// a boss of this class made by the example's fighter builder, stood at dx from the player, alive in the level
-	internal static T Boss<T>(Player p, float dx, AI.Type type, System.Action<T> set) where T : Enemy
-	{
-		GameObject prefab = Scenes.Character(typeof(T).Name, typeof(T), Character.Name.BOSS, "Enemy");
-		T boss = prefab.GetComponentInChildren<T>(true);
-		boss.life = 20; boss.ai_type = type;
-		set(boss);
-		GameObject made = Object.Instantiate(prefab, p.ground_box.transform.position + new Vector3(dx, 0f, 0f), Quaternion.Euler(Vector3.zero));
-		made.SetActive(true);
-		LevelFlowTests.Run(2);
-		return made.GetComponentInChildren<T>();
-	}
-
 	[Fact]
 	public void HookBossCatchesThePlayerThenDiesByHisBlowsAndEndsTheLevel()
 	{
@@ -25,7 +12,7 @@ public class MiddleBossTests : InOwnFolder
 		GameObject hook = Host.CreatePrefab("Hook");
 		hook.AddComponent<SpriteRenderer>();
 		GameObject end = Scenes.Obj("EndCinematic", null);
-		Boss5 boss = Boss<Boss5>(p, 5f, AI.Type.BOSS5, b => { b.hook_object = hook; b.end_cinematic = end; b.life = 4; b.transform.Find("ActionPoint").gameObject.AddComponent<LineRenderer>(); });
+		Boss5 boss = BossTests.Boss<Boss5>(p, 5f, AI.Type.BOSS5, b => { b.hook_object = hook; b.end_cinematic = end; b.life = 4; b.transform.Find("ActionPoint").gameObject.AddComponent<LineRenderer>(); });
 		for (int i = 0; i < 300 && !p.catched; i++) LevelFlowTests.Run(1);
 		Assert.True(GameAchievements.player_hooked);
 		for (int i = 0; i < 120 && !p.stunned; i++) LevelFlowTests.Run(1); // pulled in, stunned
@@ -80,8 +67,9 @@ public class MiddleBossTests : InOwnFolder
 		Assert.False(boss.IsFlamethrowerActive());
 		Assert.True(GameManager.boss_death);
 		Assert.Equal(new Vector2(99f, -2f), GameManager.level_ended);
-		LevelFlowTests.Run(300); // its driver escapes (the "Escape" clip)
-		Assert.True(boss.boss6_prefab.activeSelf && mortar == null && GameObject.Find("Crater(Clone)") != null);
+		GameObject driver = boss.boss6_prefab;
+		for (int i = 0; i < 300 && !(driver.activeSelf && mortar == null); i++) LevelFlowTests.Run(1); // its driver escapes (the "Escape" clip)
+		Assert.True(driver.activeSelf && mortar == null && GameObject.Find("Crater(Clone)") != null);
 		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.HAND_JOB));
 	}
 
@@ -91,7 +79,7 @@ public class MiddleBossTests : InOwnFolder
 	{
 		Player p = LevelFlowTests.Level("Level 7-3");
 		GameObject end = Scenes.Obj("EndCinematic", null);
-		Boss7 boss = Boss<Boss7>(p, 6f, AI.Type.BOSS7, b => { b.end_cinematic = end; b.life = 1; });
+		Boss7 boss = BossTests.Boss<Boss7>(p, 6f, AI.Type.BOSS7, b => { b.end_cinematic = end; b.life = 1; });
 		GameObject ground = Scenes.Obj("Corpse/GroundHitbox", null, typeof(BoxCollider2D), typeof(Rigidbody2D));
 		ground.layer = LayerMask.NameToLayer("Corpse");
 		ground.tag = "Corpse";
