@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The last bosses (J41): Boss8 and its helicopter, Nekro, the mouth, the legs, the leader throwing weapons; each fights, dies and ends its level
+// The last bosses (J41): Boss8 and its helicopter, Nekro, the mouth, the legs; each fights, dies and ends its level
 public class FinalBossTests : InOwnFolder
 {
 	static void Run(int frames, string line = "") => LevelFlowTests.Run(frames, line);
@@ -34,8 +34,7 @@ public class FinalBossTests : InOwnFolder
 		Run(20, "Player1:Left"); // out of the target
 		for (int i = 0; i < 120 && !leg.grounded; i++) Run(1);
 		Assert.Null(p.boss_leg_attacker);
-		Run(12, "Player1:Right");
-		for (int i = 0; i < 120 && leg.GetLife() > 0f; i++) Run(1, i % 10 == 0 ? "Player1:Punch" : "");
+		for (int i = 0; i < 120 && leg.GetLife() > 0f; i++) Run(1, BossTests.Fight(p, leg.transform.position, i));
 		Assert.Equal(0f, leg.GetLife());
 		for (int i = 0; i < 600 && !end.activeSelf; i++) Run(1);
 		Assert.True(end.activeSelf);
@@ -125,16 +124,13 @@ public class FinalBossTests : InOwnFolder
 		spawner.gameObject.SetActive(true);
 		boss = Object.Instantiate(prefab, at + new Vector3(4f, 0f, 0f), Quaternion.Euler(Vector3.zero)).GetComponentInChildren<BossNekro>();
 		for (int i = 0; i < 120 && Object.FindObjectsOfType<BossBubble>().Length == 0; i++) Run(1); // teleported, he blows his wind and bubbles
+		Assert.NotEmpty(Object.FindObjectsOfType<BossBubble>());
 		Enemy ghost = Object.FindObjectsOfType<Enemy>().Single(e => e.char_name == Character.Name.IA_DEFAULT); // the player's ghost, out of its apparition
 		Run(30);
 		Assert.True(first.ground_box.transform.position.x < at.x - 1f, "blown away");
 		for (int i = 0; i < 120 && !BossNekro.is_breathless; i++) Run(1);
 		Assert.True(BossNekro.is_breathless);
-		for (int i = 0; i < 300 && boss.GetLife() > 0f; i++) // he walks to him and punches
-		{
-			string line = BossTests.Toward(first, boss.ground_box.transform.position - new Vector3(1f, 0f, 0f), 0.2f);
-			Run(1, line != "" ? line : i % 10 == 0 ? "Player1:Punch" : "");
-		}
+		for (int i = 0; i < 300 && boss.GetLife() > 0f; i++) Run(1, BossTests.Fight(first, boss, i));
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) Run(1);
 		Assert.Equal(new Vector2(0f, -2f), GameManager.level_ended);
 		Assert.True(end.IsActive(), "the good ending");
