@@ -1,33 +1,62 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 // The bosses of levels 2 to 4 with their set-pieces: each fights, dies, and its death ends the level
 public class BossTests : InOwnFolder
 {
-	// the boss put in the level beside the player, with its end cinematic (an object its death shows)
-	static T Boss<T>(Player first, Vector3 offset, out GameObject end) where T : Enemy
+	// a boss of this class made by the example's fighter builder, stood at dx from the player, alive in the level
+	internal static T Boss<T>(Player p, float dx, AI.Type type, System.Action<T> set) where T : Enemy
 	{
-		T boss = Object.Instantiate(Scenes.Character(typeof(T).Name, typeof(T), Character.Name.BOSS, "Enemy"), first.ground_box.transform.position + offset, Quaternion.Euler(Vector3.zero)).GetComponentInChildren<T>();
-		end = Scenes.Obj("EndCinematic", null);
-		typeof(T).GetField("end_cinematic").SetValue(boss, end);
-		return boss;
+		GameObject prefab = Scenes.Character(typeof(T).Name, typeof(T), Character.Name.BOSS, "Enemy");
+		T boss = prefab.GetComponentInChildren<T>(true);
+		boss.life = 20; boss.ai_type = type;
+		set(boss);
+		GameObject made = Object.Instantiate(prefab, p.ground_box.transform.position + new Vector3(dx, 0f, 0f), Quaternion.Euler(Vector3.zero));
+		made.SetActive(true);
+		LevelFlowTests.Run(2);
+		return made.GetComponentInChildren<T>();
 	}
 
+	// what the player holds to walk to a point (within d along x)
+	internal static string Toward(Player p, Vector3 to, float d = 0.3f)
+	{
+		Vector3 at = p.ground_box.transform.position;
+		string line = "";
+		if (Mathf.Abs(to.x - at.x) > d) line += to.x > at.x ? "Player1:Right " : "Player1:Left ";
+		if (Mathf.Abs(to.y - at.y) > 0.2f) line += to.y > at.y ? "Player1:Up" : "Player1:Down";
+		return line.Trim();
+	}
+
+	// what the player presses this frame to fight: to dx before what he fights (standing at "at"; on the given side, or the one he is
+	// on), facing it, punching every 8 frames
+	internal static string Fight(Player p, Vector3 at, int frame, float dx = 1.2f, int side = 0)
+	{
+		if (side == 0) side = at.x > p.ground_box.transform.position.x ? 1 : -1;
+		string line = Toward(p, at - new Vector3(dx * side, 0f, 0f), 0.2f);
+		if (line == "" && side != p.dir_x) line = side > 0 ? "Player1:Right" : "Player1:Left";
+		return line != "" ? line : frame % 8 == 0 ? "Player1:Punch" : "";
+	}
+	internal static string Fight(Player p, Character boss, int frame) => Fight(p, boss.ground_box.transform.position, frame);
+
 	[Fact]
-	public void Boss2SnipersShootThePlayerAndItsDeathEndsTheLevel()
+	public void Boss2SnipersShootThePlayerWhoBeatsTheGunmanAndHisDeathEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 2-4");
 		first.action_point_blood.transform.localPosition = Vector3.up * 2.5f; // the head, where the sniper aims
-		Boss2 boss = Boss<Boss2>(first, new Vector3(4f, 0f, 0f), out GameObject end);
-		boss.sniper_prefab = Host.CreatePrefab("Sniper");
-		foreach (System.Type type in new[] { typeof(TrailRenderer), typeof(LineRenderer), typeof(AudioSource), typeof(AudioManager), typeof(Sniper) }) boss.sniper_prefab.AddComponent(type);
-		boss.sniper_prefab.GetComponent<Sniper>().shot_time = 0.5f;
-		LevelFlowTests.Run(2);
-		boss.SendMessage("Activate");
+		GameObject sniper = Host.CreatePrefab("Sniper"), end = Scenes.Obj("EndCinematic", null);
+		foreach (System.Type type in new[] { typeof(TrailRenderer), typeof(LineRenderer), typeof(AudioSource), typeof(AudioManager), typeof(Sniper) }) sniper.AddComponent(type);
+		sniper.GetComponent<Sniper>().shot_time = 2f;
+		GameObject gun = Scenes.Weapon("Revolver"), shells = Host.CreatePrefab("Shells");
+		Weapon revolver = gun.GetComponentInChildren<Weapon>();
+		revolver.type = Weapon.Type.GUN; revolver.shoot_range = 6f; revolver.damage_shot = 1f;
+		shells.AddComponent<SpriteRenderer>();
+		Boss2 boss = Boss<Boss2>(first, 4f, AI.Type.BOSS2, b => { b.sniper_prefab = sniper; b.end_cinematic = end; b.life = 2; b.weapon_object = gun; b.bullets_falling_prefab = shells; });
+		boss.SendMessage("Activate"); // what the arena's checkpoint sends
 		float life = first.GetLife();
 		for (int i = 0; i < 600 && first.GetLife() == life; i++) LevelFlowTests.Run(1);
-		Assert.True(first.GetLife() < life, "sniped");
-		boss.Kill(1000f);
+		Assert.True(GameAchievements.player_sniped, "sniped");
+		for (int i = 0; i < 1200 && boss.GetLife() > 0f; i++) LevelFlowTests.Run(1, Fight(first, boss, i));
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.Equal(new Vector2(boss.mid_pos, -3f), GameManager.level_ended);
 		Assert.True(end.activeSelf);
@@ -41,21 +70,21 @@ public class BossTests : InOwnFolder
 	public void Boss3IsGroundByTheMachineWhichStopsAndEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 3-4");
-		Boss3 boss = Boss<Boss3>(first, new Vector3(5f, 0f, 0f), out GameObject end);
+		Vector3 at = first.ground_box.transform.position + new Vector3(5f, 0f, 0f); // where the boss stands
 		Machine machine = Scenes.Fill(Scenes.Obj("Machine", null, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 1);
 		machine.GetComponent<PolygonCollider2D>().isTrigger = true;
-		machine.transform.position = boss.ground_box.transform.position - new Vector3(1.5f, 0f, 0f);
+		machine.transform.position = at - new Vector3(1.5f, 0f, 0f);
 		machine.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -5f), new Vector2(1f, 5f) };
-		machine.helix_list[0].transform.position = boss.ground_box.transform.position + Vector3.up;
+		machine.helix_list[0].transform.position = at + Vector3.up;
 		machine.helix_list[0].gameObject.AddComponent<SpriteRenderer>();
 		foreach (GameObject blood in new[] { machine.blood_air, machine.blood_ground }) blood.AddComponent<ParticleSystem>();
 		machine.smoke_group.SetActive(false);
 		machine.boss_damage = 100f; machine.speed = 5f; // more than a hit (50) wounds this boss; faster than he runs
-		boss.life = 100;
-		boss.machine = machine.gameObject; boss.rope = Scenes.Obj("Rope", null);
+		GameObject end = Scenes.Obj("EndCinematic", null);
+		Boss3 boss = Boss<Boss3>(first, 5f, AI.Type.BOSS3, b => { b.life = 100; b.machine = machine.gameObject; b.rope = Scenes.Obj("Rope", null); b.end_cinematic = end; });
 		machine.gameObject.SetActive(true);
 		LevelFlowTests.Run(2);
-		machine.SendMessage("Activate");
+		machine.SendMessage("Activate"); // what the arena's checkpoint sends
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.True(boss.GetLife() <= 0f);
 		Assert.NotEqual(Vector2.zero, GameManager.level_ended);
@@ -69,27 +98,41 @@ public class BossTests : InOwnFolder
 		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
 	}
 
+	// the leader on the roof throws weapons to the players while the boss fights on the rails, until a train runs him over
 	[Fact]
-	public void Boss4IsRunOverByTheTrainOnItsRailAndItsDeathEndsTheLevel()
+	public void Boss4IsRunOverByTheTrainWhileTheLeaderThrowsWeaponsAndItsDeathEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 4-4");
-		Boss4 boss = Boss<Boss4>(first, new Vector3(4f, 3f, 0f), out GameObject end); // on a rail above the player's
-		Vector3 at = boss.ground_box.transform.position;
+		Vector3 at = first.ground_box.transform.position; // the rail the player stands on
 		Train train = Scenes.Obj("Train", null, typeof(AudioSource), typeof(BoxCollider2D), typeof(Train)).GetComponent<Train>();
 		train.gameObject.AddComponent<AudioSource>(); // its right and left sounds
-		train.GetComponent<BoxCollider2D>().isTrigger = true; train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 4f);
+		train.GetComponent<BoxCollider2D>().isTrigger = true; train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 1.5f);
 		train.rails = new[] { Scenes.Obj("Rail", null, typeof(AudioSource)) };
 		train.rails[0].transform.position = at - new Vector3(0f, 0.38f, 0f);
 		train.limits_x_start = new Vector2(at.x - 15f, at.x + 15f); train.limits_x_end = new Vector2(at.x - 20f, at.x + 20f);
-		train.transform.position = new Vector3(at.x - 14f, at.y, 0f); // out of sight until it comes
-		train.random_before_vibration = train.random_vibration_time = new Vector2(0.2f, 0.2f);
+		train.transform.position = new Vector3(at.x - 20f, at.y, 0f); // out of sight until it comes
+		train.random_before_vibration = new Vector2(3f, 3f); train.random_vibration_time = new Vector2(0.5f, 0.5f);
 		train.train_speed = 40f; train.train_damage_to_boss = 1000f;
-		boss.train = train;
-		foreach (GameObject g in new[] { train.gameObject, train.rails[0] }) g.SetActive(true);
+		GameObject end = Scenes.Obj("EndCinematic", null);
+		Boss4 boss = Boss<Boss4>(first, 4f, AI.Type.BOSS4, b => { b.train = train; b.end_cinematic = end; });
+		LeaderBoss leader = Scenes.Obj("Leader", null, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
+		Scenes.Obj("ActionPoint", leader.transform);
+		leader.transform.position = first.ground_box.transform.position + new Vector3(10f, 3f, 0f);
+		leader.boss_script = boss; leader.flash_prefab = first.taunt_object; // the level's pipe
+		foreach (GameObject g in new[] { train.gameObject, train.rails[0], leader.gameObject }) g.SetActive(true);
+		LevelFlowTests.Run(30, "Player1:Down"); // off the rail
+		for (int i = 0; i < 300 && Object.FindObjectsOfType<Weapon>().Length == 0; i++) LevelFlowTests.Run(1);
+		Weapon pipe = Object.FindObjectsOfType<Weapon>().Single(); // thrown by the "Throw" clip
+		LevelFlowTests.Run(100);
+		Assert.True(!pipe.ejected && pipe.GetOwner() == null, "landed");
+		Assert.InRange(Camera.main.WorldToViewportPoint(pipe.ground_box.transform.position).x, 0f, 1f); // within the players' reach
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.True(boss.GetLife() <= 0f);
 		Assert.Equal(new Vector2(boss.mid_pos, -2f), GameManager.level_ended);
 		Assert.True(end.activeSelf);
 		Assert.False(GameAchievements.player_hited_by_train);
+		int thrown = Object.FindObjectsOfType<Weapon>().Length;
+		LevelFlowTests.Run(150); // past the leader's next check
+		Assert.Equal(thrown, Object.FindObjectsOfType<Weapon>().Length);
 	}
 }

@@ -147,24 +147,28 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(crate == null);
 	}
 
+	// the player throws a thug into the wall closing in on him: hit by the flying body, it dies, retreats, and opens the level's end
 	[Fact]
-	public void BossWallHitByAFlyingBodyDiesRetreatsAndOpensTheLevelEnd()
+	public void BossWallHitByAThrownBodyDiesRetreatsAndOpensTheLevelEnd()
 	{
-		Enemy e = Spawn(Level(), 3f, AI.BehaviorState.PASSIVE);
+		Player p = Level();
+		Enemy e = Spawn(p, 0.8f, AI.BehaviorState.PASSIVE);
 		GameObject end = new GameObject("EndCheckpoint");
 		end.SetActive(false);
 		GameObject wall = new GameObject("BossWall");
 		wall.AddComponent<Rigidbody2D>().gravityScale = 0f;
 		wall.AddComponent<BoxCollider2D>().size = new Vector2(2f, 20f);
 		wall.AddComponent<AudioManager>();
+		wall.transform.position = p.ground_box.transform.position + new Vector3(6f, 0f, 0f);
 		BossWall boss = wall.AddComponent<BossWall>();
 		boss.life = boss.damage_taken_by_fall = boss.damage_taken_by_ejection = 1f;
-		boss.dir = 1; boss.speed = 2f; boss.speed_coeff = boss.end_speed_coeff = 5f; boss.spawn_delay_player_1 = boss.start_spawn_timer = 100f;
+		boss.dir = -1; boss.speed = 0.5f; boss.speed_coeff = 1f; boss.end_speed_coeff = 40f; boss.spawn_delay_player_1 = boss.start_spawn_timer = 100f;
 		boss.end_checkpoint = end;
-		e.HurtForce(new Vector2(-4f, 6f)); // thrown into the air towards the wall
-		Scenes.Step("");
-		wall.transform.position = e.ground_box.transform.position;
-		Host.Frames(180);
+		Scenes.Step("Player1:Grab");
+		for (int i = 0; i < 60 && !e.catched; i++) Scenes.Step("");
+		Assert.True(e.catched);
+		Scenes.Step("Player1:Grab Player1:Right"); // thrown at the wall
+		for (int i = 0; i < 300 && wall != null; i++) Scenes.Step("");
 		Assert.True(wall == null && end.activeSelf);
 	}
 
@@ -189,6 +193,34 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(p.ground_box.transform.position.x < feet.x - 0.5f, "thrown back");
 	}
 
+	// the dealer behind his barricade shoots the player in his sights, until the player's blows break it
+	[Fact]
+	public void DealerBehindHisBarricadeShootsThePlayerUntilHisBlowsBreakIt()
+	{
+		Player p = LevelFlowTests.Level("Level 3-1");
+		GameObject dealer = Scenes.Obj("Dealer", null, typeof(Animator), typeof(AudioManager), typeof(BoxCollider2D));
+		dealer.GetComponent<BoxCollider2D>().isTrigger = true; dealer.GetComponent<BoxCollider2D>().size = new Vector2(12f, 4f); // his sights
+		dealer.transform.position = p.ground_box.transform.position + new Vector3(5f, 0f, 0f);
+		GameObject barricade = Scenes.Obj("Barricade", dealer.transform, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager));
+		barricade.tag = "Destructible"; barricade.layer = LayerMask.NameToLayer("Destructible");
+		barricade.transform.position = dealer.transform.position - new Vector3(1.5f, 0f, 0f);
+		Scenes.Fill(barricade.AddComponent<Destructible>(), 0, false).life = 2f;
+		DealerBarricade shooter = dealer.AddComponent<DealerBarricade>();
+		shooter.damage = 1f;
+		dealer.SetActive(true);
+		Scenes.Step("");
+		dealer.SendMessage("Activate"); // what the arena's checkpoint sends
+		for (int i = 0; i < 300 && p.GetLife() == p.life; i++) Scenes.Step("");
+		Assert.Equal(p.life - 1f, p.GetLife()); // shot
+		Destructible cover = barricade.GetComponent<Destructible>();
+		for (int i = 0; i < 900 && cover.GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, barricade.transform.position, i));
+		Scenes.Step("");
+		Assert.True(dealer.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Die"));
+		float life = p.GetLife();
+		LevelFlowTests.Run(180);
+		Assert.Equal(life, p.GetLife());
+	}
+
 	[Fact]
 	public void TrainSlowsDownToItsStopAndPunchingBallSwingsWhenHit()
 	{
@@ -204,7 +236,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		GameObject body = Scenes.Obj("Body", ball.transform, typeof(Rigidbody2D), typeof(PunchingBall));
 		body.GetComponent<Rigidbody2D>().gravityScale = 0f;
 		Scenes.Step("");
-		body.SendMessage("Hurt", new Vector2(5f, 0f)); // what a punch sends
+		body.SendMessage("Hurt", new Vector2(5f, 0f)); // nothing in the game sends it "Hurt": the only way to swing it
 		Host.Frames(30);
 		Assert.True(body.transform.position.x > 0f && ball.transform.Find("GroundHitbox").position == new Vector3(body.transform.position.x, -3f, 0f));
 		float x = float.NaN;
@@ -251,14 +283,13 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Grenadier g = Scenes.Obj("Grenadier", train.transform, typeof(SpriteRenderer), typeof(Animator), typeof(Grenadier)).GetComponent<Grenadier>();
 		g.grenade_prefab = Scenes.Weapon("Grenade"); g.throw_delay = 0.5f; g.throw_force = new Vector2(-2f, 6f);
 		train.SendMessage("Activate");
-		for (int i = 0; i < 300 && tb.moving != 0; i++) Host.Frame();
+		for (int i = 0; i < 300 && tb.moving != 0; i++) Scenes.Step("");
 		Assert.True(train.transform.position.x > Camera.main.transform.position.x);
-		for (int i = 0; i < 300 && !g.GetComponent<Animator>().GetBool("Throw"); i++) Host.Frame();
+		for (int i = 0; i < 300 && Object.FindObjectsOfType<Weapon>().Length == 0; i++) Scenes.Step("");
 		Assert.Equal(-1, tb.moving);
-		g.SendMessage("Throw"); // the event of the "Throw" clip
-		Weapon grenade = Object.FindObjectsOfType<Weapon>().Single();
+		Weapon grenade = Object.FindObjectsOfType<Weapon>().Single(); // thrown by the "Throw" clip
 		Assert.True(grenade.ejected && grenade.GetVelocity().y > 0f);
-		Host.Frames(300);
+		LevelFlowTests.Run(300);
 		Assert.True(train == null);
 	}
 
@@ -358,7 +389,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		riot.SendMessage("Activate");
 		LevelFlowTests.Run(10);
 		Assert.Equal(-1f, riot.camera_following.forced_scrolling_speed);
-		wall[0].Damage(new Vector2(99f, 0f));
+		for (int i = 0; i < 900 && wall[0].GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, wall[0], i)); // the player beats the first
 		LevelFlowTests.Run(10);
 		Assert.True(riot.camera_following.forced_scrolling_speed == 0f && riot.camera_checkpoint_end_crs_wall.activeSelf);
 		Assert.Equal(1, Toolbox.GetStat(GameStats.StatType.CRS_WALL_DESTROYED));
