@@ -297,7 +297,7 @@ public static class Scenes
 	static void Story(string name)
 	{
 		Level().next_level = Next(name);
-		End(30f);
+		End(45f); // past where a body thrown from the checkpoint lands
 		if (name != "Level 1-1" && name != "Level 7-4") return;
 		for (int i = 0; i < 4; i++) Obj("Player" + (global::Character.Name)i + "Spawn", null).transform.position = new Vector3(-4f + i, -2.8f + 0.2f * i, 0f);
 	}

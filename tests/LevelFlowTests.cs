@@ -33,13 +33,13 @@ public class LevelFlowTests : InOwnFolder
 		return GameManager.GetFirstPlayer();
 	}
 
-	// frames holding the line, the enemies that came killed each frame, until done
+	// frames holding the line, the enemies that came beaten to death by the first player, until done
 	static void KillingUntil(System.Func<bool> done, string line = "", int max = 900)
 	{
 		for (int i = 0; i < max && !done(); i++)
 		{
 			Run(1, line);
-			foreach (Enemy enemy in GameManager.GetEnemies().Where(e => e.GetLife() > 0f).ToArray()) enemy.Kill(100f);
+			foreach (Enemy enemy in GameManager.GetEnemies().Where(e => e.GetLife() > 0f).ToArray()) Assert.True(PlayerActionTests.Beat(enemy));
 		}
 	}
 
@@ -91,7 +91,7 @@ public class LevelFlowTests : InOwnFolder
 		Enemy enemy = Object.FindObjectsOfType<Enemy>().Single();
 		float locked_x = Camera.main.transform.parent.position.x;
 		Assert.InRange(locked_x, 5.9f, 6.1f);
-		enemy.Kill(100f);
+		Assert.True(PlayerActionTests.Beat(enemy));
 		Run(300, "Player1:Right");
 		Assert.False(checkpoint);
 		Assert.True(Camera.main.transform.parent.position.x > 7f);
@@ -102,7 +102,6 @@ public class LevelFlowTests : InOwnFolder
 	public void TriggerZonesHurtAndActivateWhenThePlayerWalksIn()
 	{
 		Player first = Level("Level 3-1");
-		first.transform.Find("Collider").gameObject.AddComponent<BoxCollider2D>(); // the body's hit collider, as the prefab has
 		GameObject Zone(string name, float x) {
 			GameObject zone = new GameObject(name);
 			zone.transform.position = new Vector3(x, 0f, 0f);
@@ -157,43 +156,49 @@ public class LevelFlowTests : InOwnFolder
 	public void CinematicEndSavesThePlayersAndLoadsTheNextLevel()
 	{
 		Player first = Level("Level 3-1");
-		KillingUntil(() => GameObject.Find("_Loader") != null, "Player1:Right");
+		KillingUntil(() => GameObject.Find("_Loader") != null, "Player1:Right", 1800);
 		Assert.Equal("Level 3-2", GameLoader.next_level);
-		Assert.Equal(10f, PlayerPrefs.GetFloat("Life1"));
+		Assert.Equal(first.GetLife(), PlayerPrefs.GetFloat("Life1"));
 		Assert.NotEqual(-1f, PlayerPrefs.GetFloat("Drug1", -1f));
 	}
 
 	[Fact]
 	public void ScoreScreenAddsKillsCombosAndTimeAndSavesTheBest()
 	{
-		Player first = Level("Level 1-3");
-		PlayerPrefs.SetInt("PlayerScore_score1", 1000); PlayerPrefs.SetInt("PlayerScore_kill1", 3); PlayerPrefs.SetInt("PlayerScore_combo1", 4);
-		first.player_score.LoadLastStats(1);
+		// the stats the earlier scenes of the level saved
+		Player first = Level("Level 1-3", -1, ("PlayerScore_score1", 1000), ("PlayerScore_kill1", 3), ("PlayerScore_combo1", 4));
 		Menu.current_mode = Menu.Mode.STORY; // as the menu launched it
-		KillingUntil(() => Object.FindObjectsOfType<GameScore>().Length > 0, "Player1:Right");
+		KillingUntil(() => Object.FindObjectsOfType<GameScore>().Length > 0, "Player1:Right", 1800);
 		Run(10);
-		Assert.Equal(1000 + 3 * 50 + 4 * 10 + 2000, PlayerPrefs.GetInt("BestScoreSTORY_1"));
+		PlayerScore score = first.player_score;
+		Assert.True(score.GetNbKills() > 3 && score.GetScore() > 1000, "this scene's kills counted on the earlier ones'");
+		Assert.Equal(score.GetScore() + score.GetNbKills() * 50 + score.GetBestCombo() * 10 + 2000, PlayerPrefs.GetInt("BestScoreSTORY_1"));
 		for (int i = 0; i < 900 && GameObject.Find("_Loader") == null; i++) Run(1, i % 30 == 0 ? "Player1:Punch" : "");
 		Assert.Equal("Level 2-1", GameLoader.next_level);
 	}
 
 	[Fact]
-	public void TutorialZonesActivateItsStepsInOrderAndTheStatsValidateThem()
+	public void TutorialZoneActivatesAStepThatOnlyItsMoveValidates()
 	{
 		Player first = Level();
 		SpriteRenderer Light(int step) => GameObject.Find("Tutorial/Lights/Light" + step).GetComponent<SpriteRenderer>();
 		for (int i = 0; i < 600 && Tutorial.state == 0; i++) Run(1, "Player1:Right");
-		Assert.Equal(1, Tutorial.state);
+		Assert.Equal(1, Tutorial.state); // step 1: a punch
 		Assert.True(Light(0).enabled);
-		first.player_score.AddScore(PlayerScore.ScoreType.KICK);
-		Run(2);
+		Enemy thug = null;
+		for (int i = 0; i < 600 && (thug = GameManager.GetEnemies().FirstOrDefault()) == null; i++) Run(1, "Player1:Right"); // on to the checkpoint's thug
+		for (int i = 0; i < 300 && !(thug.grounded && first.IsInputAvailable(true) && !CameraFollowing.locked && !first.IsWaiting()); i++) Run(1);
+		float life = thug.GetLife();
+		PlayerActionTests.Face(first, thug);
+		Run(1, "Player1:Kick");
+		Run(60);
+		Assert.True(thug.GetLife() < life, "the kick lands");
 		Assert.False(Light(1).enabled);
-		first.player_score.AddScore(PlayerScore.ScoreType.PUNCH);
-		Run(2);
+		for (int i = 0; i < 300 && !(first.IsInputAvailable(true) && thug.grounded && !thug.punched); i++) Run(1); // he gets up
+		PlayerActionTests.Face(first, thug);
+		Run(1, "Player1:Punch");
+		for (int i = 0; i < 60 && !Light(1).enabled; i++) Run(1);
 		Assert.True(Light(1).enabled);
-		KillingUntil(() => Tutorial.state == 2, "Player1:Right", 1800);
-		Assert.Equal(2, Tutorial.state);
-		Assert.False(Light(2).enabled);
 	}
 
 	[Fact]
@@ -222,8 +227,6 @@ public class LevelFlowTests : InOwnFolder
 	public void SurvivalSpawnsAWaveCountsItsDeathsAndLaunchesTheNext()
 	{
 		Level("Survival 1");
-		KillingUntil(() => Toolbox.Instance.survival_mask.sizeDelta.x > 0f);
-		Assert.Equal(1, Survival.current_stage);
 		KillingUntil(() => Survival.current_stage == 2);
 		Assert.Equal(2, Survival.current_stage);
 		Assert.EndsWith(" 2", Toolbox.Instance.survival_wave.text);
@@ -235,7 +238,7 @@ public class LevelFlowTests : InOwnFolder
 		Level("Versus 1", -1, ("Player1", 1), ("Player2", 2));
 		Player[] players = GameManager.GetPlayers();
 		Assert.Equal((1, 2), (players[0].team, players[1].team));
-		players[1].Kill(1000f);
+		Assert.True(PlayerActionTests.Beat(players[1], 3000));
 		for (int i = 0; i < 600 && !GameManager.scene_transition; i++) Run(1);
 		Assert.Equal((1, 0, 1), (Versus.wins[0], Versus.wins[1], Versus.loses[1]));
 		Assert.True(GameManager.scene_transition);

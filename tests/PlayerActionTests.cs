@@ -7,15 +7,27 @@ public class PlayerActionTests : InOwnFolder
 {
 	// The example's level as the game loads it under this name (the tutorial locks syringes), Sergei in play, and a thug of the
 	// level's wave spawned standing still at dx in front of him
-	internal static (Player, Enemy) Level(string level = "Tutorial", float dx = 1f)
+	internal static (Player, Enemy) Level(string level = "Tutorial", float dx = 1f, int syringe = 0)
 	{
-		Player player = LevelFlowTests.Level(level, -1, ("Player1", 1));
+		Player player = LevelFlowTests.Level(level, -1, ("Player1", 1), ("Syringe1", syringe));
 		return (player, EnemyTests.Spawn(player, dx, AI.BehaviorState.PASSIVE));
 	}
 	// stands the enemy at dx in front of the player's feet (its whole tree moves)
-	internal static void Face(Player p, Enemy e, float dx = 1f) { e.transform.parent.position += p.ground_box.transform.position + new Vector3(dx * p.dir_x, 0f) - e.ground_box.transform.position; }
+	internal static void Face(Player p, Character e, float dx = 1f) { e.transform.parent.position += p.ground_box.transform.position + new Vector3(dx * p.dir_x, 0f) - e.ground_box.transform.position; }
 
 	internal static void Run(int n, string line = "") { for (int i = 0; i < n; i++) Scenes.Step(line); }
+	// the first player's blows until the enemy is dead: he keeps him in front of him and punches (on the ground too)
+	internal static bool Beat(Character e, int frames = 1500)
+	{
+		Player p = GameManager.GetFirstPlayer();
+		for (int i = 0; i < frames && e.GetLife() > 0f; i++)
+		{
+			bool ready = p.IsInputAvailable(true) && p.punch == 0;
+			if (ready) Face(p, e, 0.9f);
+			Scenes.Step(ready ? "Player1:Punch" : "");
+		}
+		return e.GetLife() <= 0f;
+	}
 	static bool Until(System.Func<bool> done, int frames = 300, string line = "") { for (int i = 0; i < frames && !done(); i++) Scenes.Step(line); return done(); }
 	static float X(Character c) => c.ground_box.transform.position.x;
 	static float Height(Character c) => c.transform.position.y - c.ground_box.transform.position.y;
@@ -83,9 +95,7 @@ public class PlayerActionTests : InOwnFolder
 		Scenes.Step("Player1:Punch");
 		Assert.True(Until(() => e.current_life < life, 60), "slash");
 
-		(p, e) = Level("Level 2-1", 6f);
-		p.syringue.type = Syringue.Type.BLACK_WIDOW;
-		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		(p, e) = Level("Level 2-1", 6f, (int)Syringue.Type.BLACK_WIDOW); // chosen on the party screen
 		Scenes.Step("Player1:Berserk");
 		Assert.True(Until(() => p.berserk && p.controls_activated));
 		Face(p, e, 1.5f);
@@ -132,9 +142,10 @@ public class PlayerActionTests : InOwnFolder
 	public void BerserkGrabPlaysFatalityAndKills()
 	{
 		var (p, e) = Level("Level 2-1", 6f);
-		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		float drug = p.syringue.drug_quantity;
 		Scenes.Step("Player1:Berserk");
 		Assert.True(Until(() => p.berserk && p.controls_activated));
+		Assert.True(p.syringue.drug_quantity < drug);
 		Face(p, e, 0.8f);
 		Scenes.Step("Player1:Grab");
 		Assert.True(Until(() => p.anim_info.IsName("Fatality"), 60));
@@ -145,35 +156,33 @@ public class PlayerActionTests : InOwnFolder
 	}
 
 	[Fact]
-	public void SamplingDeadEnemyFillsSyringe()
+	public void LifeInjectionHealsTheHurtPlayer()
 	{
-		var (p, e) = Level("Level 2-1", 6f);
-		e.force_vomit = true; // a body that always gives drug (else one dead in 2 to 4)
-		e.Damage(new Vector2(10f, 0f));
-		Assert.True(Until(() => e.ground_box.tag == Global.Tags.corpse, 300), "a body on the ground");
-		Face(p, e);
-		p.syringue.drug_quantity = 0f;
-		Run(40, "Player1:Sample");
-		Assert.True(p.syringue.drug_quantity > 0f);
-		Run(10);
-		Assert.True(Until(() => p.controls_activated), "sampling ends when the button is let go");
+		var (p, e) = Level("Level 2-1", 2f);
+		e.ai.SetState(AI.BehaviorState.OFFENSIVE); // the thug comes for him
+		float life = p.GetLife();
+		Assert.True(Until(() => p.GetLife() < life && p.IsInputAvailable(true), 1800), "hurt");
+		life = p.GetLife();
+		float drug = p.syringue.drug_quantity;
+		Scenes.Step("Player1:Life");
+		Assert.True(Until(() => p.GetLife() > life, 90), "healed");
+		Assert.True(p.syringue.drug_quantity < drug);
 	}
 
+	// Level 1-1: the players' syringes start one slot full
 	[Fact]
-	public void InjectionsHealAndActivateBerserk()
+	public void SamplingADeadEnemyRefillsTheSyringe()
 	{
-		var (p, e) = Level("Level 2-1", 6f);
-		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		var (p, e) = Level("Level 1-1", 3f);
+		e.force_vomit = true; // a body that always gives drug (else one dead in 2 to 4)
+		Assert.True(Beat(e));
+		Assert.True(Until(() => e.ground_box.tag == Global.Tags.corpse && p.IsInputAvailable(true), 300), "a body on the ground");
 		float drug = p.syringue.drug_quantity;
-		p.current_life = p.life / 2;
-		Scenes.Step("Player1:Life");
-		Assert.True(Until(() => p.controls_activated, 90));
-		Assert.True(p.current_life > p.life / 2, "healed");
-		Assert.True(p.syringue.drug_quantity < drug);
-		Run(30);
-		Scenes.Step("Player1:Berserk");
-		Assert.True(Until(() => p.controls_activated, 90));
-		Assert.True(p.berserk);
+		Face(p, e);
+		Run(40, "Player1:Sample");
+		Assert.True(p.syringue.drug_quantity > drug);
+		Run(10);
+		Assert.True(Until(() => p.controls_activated), "sampling ends when the button is let go");
 	}
 
 	[Fact]
@@ -211,22 +220,33 @@ public class PlayerActionTests : InOwnFolder
 	}
 
 	[Fact]
-	public void DamageHurtsAndKillsEnemy()
+	public void BlowsKillTheEnemyWhoLeavesABodyAndCountsAKill()
 	{
-		var (p, e) = Level();
-		e.Damage(new Vector2(1f, 0f));
-		Assert.Equal(4f, e.current_life);
-		e.Damage(new Vector2(10f, 0f));
-		Run(60);
-		Assert.True(e.dead || e.current_life <= 0);
+		var (p, e) = Level("Level 2-1");
+		Assert.True(Beat(e));
+		Assert.True(Until(() => e.dead && e.anim_info.IsName("Dead"), 900), "a body on the ground");
+		Assert.Equal(1, p.player_score.GetNbKills());
 	}
 
+	// a weapon with poison on it: the blow hurts, then the poison ticks on
 	[Fact]
-	public void PoisonTicksLife()
+	public void PoisonedWeaponsBlowKeepsHurting()
 	{
-		var (p, e) = Level("Tutorial", 6f);
-		e.DamagePoison(new Vector2(2f, 0.5f));
+		var (p, e) = Level("Tutorial", 3f);
+		GameObject knife = Scenes.Weapon("Knife");
+		Weapon k = knife.GetComponentInChildren<Weapon>();
+		k.damage_poison = 0.5f; k.poison_duration = 3f;
+		Weapon w = Object.Instantiate(knife, p.ground_box.transform.position, Quaternion.Euler(Vector3.zero)).GetComponentInChildren<Weapon>(); // lying at his feet
+		Run(2);
+		Scenes.Step("Player1:Grab");
+		Assert.True(Until(() => w.GetOwner() == p && p.controls_activated, 90), "picked up");
+		float life = e.GetLife();
+		Face(p, e, 1.2f);
+		Scenes.Step("Player1:Punch");
+		Assert.True(Until(() => e.GetLife() < life, 30), "struck");
+		Run(10);
+		life = e.GetLife();
 		Run(120);
-		Assert.True(e.current_life < 4.5f);
+		Assert.True(e.GetLife() < life, "the poison ticks");
 	}
 }
