@@ -11,6 +11,7 @@ public static class Fresh
 	public static void Start()
 	{
 		Host.Reset();
+		Host.throw_logged = true; // an exception or error the game logs fails the test
 		if (start == null)
 		{
 			start = new List<(FieldInfo, object)>();

@@ -61,6 +61,10 @@ namespace UnityEngine
 
 		public static void Press(params KeyCode[] keys) => pressed.UnionWith(keys);
 
+		// an error or exception logged (the engine logs it and goes on, as Unity does) is thrown to the host instead when it asks
+		public static bool throw_logged { get; set; }
+		internal static void Logged(Exception e) { if (throw_logged) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e).Throw(); }
+
 		// what a controller reads: an Animator's state (layer 0) by name, and a parameter's value (0 if never set)
 		public static string State(Animator animator) => animator.GetCurrentAnimatorStateInfo(0).name;
 		public static float Parameter(Animator animator, string name) => animator.parameters.TryGetValue(name, out float v) ? v : 0f;

@@ -28,8 +28,8 @@ namespace UnityEngine
 	{
 		public static void Log(object message) => Console.WriteLine(message);
 		public static void LogWarning(object message) => Console.WriteLine(message);
-		internal static void LogError(object message) => Console.WriteLine(message);
-		internal static void LogException(Exception e) => Console.WriteLine(e);
+		internal static void LogError(object message) { Console.WriteLine(message); Host.Logged(new Exception(message.ToString())); }
+		internal static void LogException(Exception e) { Console.WriteLine(e); Host.Logged(e); }
 	}
 
 	public static class Application
