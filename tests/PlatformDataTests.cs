@@ -1,336 +1,284 @@
-using System;
 using System.IO;
-using System.Reflection;
+using System.Linq;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Score, stats, Steam, save, language, sound, camera, blood, hints, cheats: each test runs in its own current directory (Savegame.nekro)
+// Score, stats and achievements, Steam, save, language, sound, atmosphere, camera, blood, hints and cheats, from the example's
+// scenes as the game loads them; each test runs in a folder of its own (Savegame.nekro, prefs)
 public class PlatformDataTests : InOwnFolder
 {
+	static void Run(int n, string line = "") => PlayerActionTests.Run(n, line);
+	static bool Until(System.Func<bool> done, int frames = 300, string line = "") { for (int i = 0; i < frames && !done(); i++) Scenes.Step(line); return done(); }
 
-	static T Add<T>(string name, Transform parent = null) where T : Component
-	{
-		var go = new GameObject(name);
-		if (parent != null) go.transform.SetParent(parent);
-		return go.GetComponent<T>() ?? go.AddComponent<T>();
-	}
-
-	// what GlobalObject holds, as the game's start finds it (Toolbox makes the start's Soundbank prefab); then Toolbox.Launch loads the save
-	static Toolbox Global(string scene = "Menu")
+	// a run of the game: "Menu" loaded, the splash run out, "press start" pressed (the save is loaded by the menu's _Global)
+	static Menu Start()
 	{
 		Fresh.Start();
 		Scenes.Register();
-		GameManager.delta = 1f / 60f;
-		GameManager.current_scene = scene;
-		var go = new GameObject("_Global");
-		go.AddComponent<AudioSource>();
-		go.AddComponent<Iconbank>().keyboard_A = Resources.Load<Sprite>("keyboard_A");
-		var tb = go.AddComponent<Toolbox>();
-		tb.survival_group = go.AddComponent<CanvasGroup>();
-		tb.survival_mask = Add<RectTransform>("Mask");
-		tb.survival_gauge = Add<Image>("Gauge");
-		tb.survival_gauge.sprite = Resources.Load<Sprite>("gauge");
-		tb.survival_wave = Add<Text>("Wave");
-		tb.achievement_source = go.GetComponent<AudioSource>();
-		tb.achievement_animator = go.AddComponent<Animator>();
-		tb.achievement_unlocked = Add<Text>("Unlocked");
-		tb.achievement_title = Add<Text>("Title");
-		tb.achievement_image = Add<Image>("Trophy");
-		tb.Launch(scene);
-		return tb;
+		SceneManager.LoadScene("Menu");
+		Run(180);
+		Scenes.Step("Return");
+		Run(90);
+		return Object.FindObjectsOfType<Menu>()[0];
 	}
 
-	[Fact]
-	public void ComboCountsIntoScoreAndBestComboStat()
+	// punches at the enemy before him until n have landed
+	static void Punches(Player p, Enemy e, int n)
 	{
-		Global("Level 1-1");
-		var ui = new GameObject("Player1UI").transform;
-		var score = Add<Transform>("Score", Add<Transform>("Background", ui));
-		Add<Text>("ScoreReal", score).gameObject.AddComponent<Animator>();
-		Add<Text>("ScoreGray", score);
-		var ps = ui.gameObject.AddComponent<PlayerScore>();
-		ps.InitStats();
-		ps.AddScore(PlayerScore.ScoreType.PUNCH);
-		ps.AddScore(PlayerScore.ScoreType.PUNCH);
-		ps.AddScore(PlayerScore.ScoreType.KICK);
-		ps.AddBonus(PlayerScore.BonusType.HOMERUN);
-		Assert.Equal(0, ps.GetScore());
-		Host.Frames(600);
-		Assert.Equal(104, ps.GetScore());
-		Assert.Equal(3, Toolbox.GetStat(GameStats.StatType.BEST_COMBO));
-		Assert.Equal(2, ps.stats[PlayerScore.ScoreType.PUNCH]);
-		ps.AddMalus(1);
-		ps.score = 0;
-		ps.LoadLastStats(1);
-		Assert.Equal(93, ps.GetScore());
-		Assert.Equal(3, ps.GetBestCombo());
+		for (int i = 0; i < n; i++)
+		{
+			float life = e.current_life;
+			PlayerActionTests.Face(p, e);
+			Scenes.Step("Player1:Punch");
+			Assert.True(Until(() => e.current_life < life, 30), "blow " + i);
+			Run(8);
+		}
 	}
 
+	// four punches that land kill the thug: "4 HITS" while the combo runs, then its points are counted into the score shown
 	[Fact]
-	public void StatUnlocksAchievementShownInPopupAndSaved()
+	public void BlowsThatLandMakeACombo_CountedIntoTheScoreTheBestComboStatAndTheTimer()
 	{
-		var tb = Global();
-		for (int i = 0; i < 4; i++) Toolbox.AddStat(GameStats.StatType.NPC_FALL);
-		Toolbox.CheckAchievement(GameAchievements.AchievementType.STRIKE);
-		Assert.False(Toolbox.GetAchievement(GameAchievements.AchievementType.STRIKE));
-		Toolbox.AddStat(GameStats.StatType.NPC_FALL);
-		Toolbox.CheckAchievement(GameAchievements.AchievementType.STRIKE);
-		Host.Frame();
-		Assert.Equal("STRIKE", tb.achievement_title.text);
-		Assert.True(tb.achievement_animator.GetCurrentAnimatorStateInfo(0).IsName("Show"));
-		Global();
-		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.STRIKE));
-		Assert.Equal(5, Toolbox.GetStat(GameStats.StatType.NPC_FALL));
+		var (p, e) = PlayerActionTests.Level("Level 2-1");
+		PlayerScore score = p.player_score;
+		Text text = GameObject.Find("Player1UI/Background/Score/ScoreReal").GetComponent<Text>();
+		Punches(p, e, 4);
+		Assert.Equal("4 HITS", text.text);
+		Assert.Equal(0, score.GetScore());
+		Assert.True(Until(() => text.text == "4", 120));
+		Assert.Equal(4, score.GetScore());
+		Assert.Equal(4, score.stats[PlayerScore.ScoreType.PUNCH]);
+		Assert.Equal(4, score.GetBestCombo());
+		Assert.Equal(4, Toolbox.GetStat(GameStats.StatType.BEST_COMBO));
+		Assert.True(Until(() => e.dead, 120));
+		Assert.Equal(1, Toolbox.GetStat(GameStats.StatType.ENEMY_DEAD));
+		Assert.Equal(1, score.GetNbKills()); // his killer was a player (Sergei is one)
+		Assert.Equal(((int)Toolbox.Instance.game_time).ToString("00"), Toolbox.Instance.timer_seconde_text.text);
+		Assert.True(Toolbox.Instance.game_time > 1f);
 	}
 
+	// Ctrl+Space+F11 in the menu unlocks every level, Ctrl+Space+F10 every syringe: the menu's next start then awards TRUE_WARRIOR,
+	// shown in the pop-up offline
 	[Fact]
-	public void SteamQuitsUnlessOwnedAndKeepsBestLeaderboardScore()
+	public void CheatKeysUnlockLevelsAndSyringesAndTheNextStartAwardsTrueWarriorInThePopup()
+	{
+		Start();
+		Scenes.Step("LeftControl Space F11");
+		Run(2);
+		Assert.True(Enumerable.Range(1, 8).All(Toolbox.IsUnlockedLevel));
+		Assert.False(Toolbox.IsEverySyringeUnlocked());
+		Scenes.Step("LeftControl Space F10");
+		Run(2);
+		Assert.True(Toolbox.IsEverySyringeUnlocked());
+		Assert.False(Toolbox.GetAchievement(GameAchievements.AchievementType.TRUE_WARRIOR));
+		Start();
+		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.TRUE_WARRIOR));
+		Assert.Equal(Toolbox.RemoveDiacritics(Toolbox.language.GetData("TROPHY_TRUE_WARRIOR").ToUpper()), Toolbox.Instance.achievement_title.text);
+		Assert.True(Toolbox.Instance.achievement_animator.GetCurrentAnimatorStateInfo(0).IsName("Show"));
+	}
+
+	// with a Steam library beside the game, a user who doesn't own it is made to quit; the owner is online, and an achievement
+	// goes to Steam (its overlay) instead of the pop-up
+	[Fact]
+	public void SteamQuitsForAUserWhoDoesntOwnTheGameAndTakesTheOwnersAchievements()
 	{
 		File.WriteAllText("libsteam_api.so", "");
-		Global();
-		Host.Frame();
+		Start();
 		Assert.True(Host.quit);
-		var other = SteamApps.GetAppOwner();
+		CSteamID other = SteamApps.GetAppOwner();
 		SteamApps.TestSetOwner(SteamUser.GetSteamID());
 		try
 		{
-			var tb = Global();
-			Host.Frame();
+			Start();
 			Assert.False(Host.quit);
-			Assert.True(tb.IsConnected());
-			tb.GetLeaderboardEntryForPlayer("TEST_SCORE");
-			Host.Frames(5);
-			tb.SetLeaderboardData("TEST_SCORE", 500);
-			tb.SetLeaderboardData("TEST_SCORE", 300);
-			Host.Frames(10);
-			tb.GetLeaderboardEntryForPlayer("TEST_SCORE");
-			Host.Frames(10);
-			var board = tb.GetOrCreateLeaderboard("TEST_SCORE");
-			Assert.Equal(500, board.GetPlayerValue());
-			Assert.Equal(1, board.GetPlayerRank());
+			Assert.True(Toolbox.Instance.IsConnected());
+			Scenes.Step("LeftControl Space F10");
+			Start();
+			Assert.True(SteamUserStats.GetAchievement("TRUE_WARRIOR", out bool achieved) && achieved);
+			Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.TRUE_WARRIOR));
+			Assert.Equal(string.Empty, Toolbox.Instance.achievement_title.text);
 		}
-		finally { SteamApps.TestSetOwner(other); }
+		finally { SteamApps.TestSetOwner(other); SteamUserStats.ResetAllStats(true); }
 	}
 
+	// a level unlocked (as the score screen unlocks the next) and an achievement are in the save at the next run, until
+	// Ctrl+Space+F12 (not F12 alone) wipes it
 	[Fact]
-	public void SettingsAndUnlocksSurviveSaveAndLoad()
+	public void ProgressIsSavedForTheNextRunUntilCtrlSpaceF12WipesTheSave()
 	{
-		var tb = Global();
+		Start();
 		Assert.True(File.Exists("Savegame.nekro"));
-		Assert.False(Toolbox.IsUnlockedLevel(3));
-		Toolbox.difficulty = 3;
-		Toolbox.music_volume = 0.5f;
-		Toolbox.SetLanguage("Deutsch");
-		Toolbox.UnlockLevel(3);
-		Toolbox.music_volume = 1f;
-		Global();
-		Assert.True(Toolbox.IsUnlockedLevel(3));
-		Assert.Equal(3, Toolbox.difficulty);
-		Assert.Equal(0.5f, Toolbox.music_volume);
-		Assert.Equal("DEU", Toolbox.language.current.key);
-		Assert.True(Soundbank.Instance.master.GetFloat("musicVol", out float vol) && vol < 0f);
-	}
-
-	[Fact]
-	public void LanguageSwitchesTextsAndForms()
-	{
-		Global();
-		Assert.Equal("Chapter", Toolbox.language.GetData("CHAPTER"));
-		Toolbox.SetLanguage("fra");
-		Assert.Equal("Chapitre", Toolbox.language.GetData("CHAPTER"));
-		Assert.Equal("Puncher", Toolbox.language.GetData("TROPHY_PUNCHER"));
-		Toolbox.language.SetPlural();
-		Assert.StartsWith("Êtes-vous sûrs", Toolbox.language.GetData("PAUSE_MENU_DESKTOP_DESC"));
-		Toolbox.language.ResetPlural(false);
-		Assert.StartsWith("Es-tu sûre", Toolbox.language.GetData("PAUSE_MENU_DESKTOP_DESC"));
-		Toolbox.language.ResetPlural(true);
-		Assert.StartsWith("Es-tu sûr ", Toolbox.language.GetData("PAUSE_MENU_DESKTOP_DESC"));
-		Assert.Equal("ETES-VOUS", Toolbox.RemoveDiacritics("ÊTES-VOUS"));
-	}
-
-	[Fact]
-	public void MusicFadesInAndSoundsPlayThroughSoundbank()
-	{
-		var tb = Global("Level 1-2");
-		var music = Resources.Load<AudioClip>("music");
-		music.length = 100f;
-		tb.LaunchMusic(music, 0.8f, true);
-		Host.Frames(60);
-		Assert.True(tb.audio_source.isPlaying);
-		Assert.InRange(tb.audio_source.volume, 0.1f, 0.5f);
-		Host.Frames(240);
-		Assert.Equal(0.8f, tb.audio_source.volume);
-		var am = Add<AudioManager>("Enemy");
-		am.category = Soundbank.Category.CHARACTER;
-		Host.Frame();
-		var src = am.PlaySound(Soundbank.punch_sound, Soundbank.Category.CHARACTER, Character.Name.IVAN);
-		Assert.True(src.isPlaying);
-		Assert.Same(Soundbank.Instance.mixer_ivan, src.outputAudioMixerGroup);
-		Assert.True(am.LoopSound(Soundbank.punch_sound, Soundbank.Category.CHARACTER));
-		Assert.False(am.LoopSound(Soundbank.punch_sound, Soundbank.Category.CHARACTER));
-		Soundbank.Instance.ChangeSnapshot(Soundbank.SnapshotType.CRISIS);
-		Assert.Same(Soundbank.Instance.snapshot_crisis, Soundbank.Instance.master.currentSnapshot);
-		Soundbank.Instance.ChangeSnapshot();
-		Assert.Same(Soundbank.Instance.snapshot_default, Soundbank.Instance.master.currentSnapshot);
-	}
-
-	static Camera MainCamera(Transform parent = null)
-	{
-		var cam = Add<Camera>("Main Camera", parent);
-		cam.gameObject.tag = "MainCamera";
-		return cam;
-	}
-
-	[Fact]
-	public void CameraPulsesZoomsOnFatalityAndAppliesGammaAndBerserk()
-	{
-		Global("Level 1-2");
-		Toolbox.gamma = 150;
-		var rig = new GameObject("Camera").AddComponent<CameraFollowing>();
-		var cam = MainCamera(rig.transform);
-		cam.orthographicSize = 5.4f;
-		foreach (var t in new[] { typeof(SunshaftEffect), typeof(UnityStandardAssets.ImageEffects.Blur), typeof(FisheyeEffect), typeof(GlitchEffect), typeof(UnityStandardAssets.ImageEffects.ColorCorrectionRamp), typeof(Colorful.Levels),
-			typeof(Colorful.Grayscale), typeof(Colorful.RGBSplit), typeof(Colorful.Wiggle), typeof(Colorful.BrightnessContrastGamma), typeof(Colorful.AnalogTV), typeof(Colorful.LensDistortionBlur) })
-			cam.gameObject.AddComponent(t);
-		Add<Image>("Temp", cam.transform);
-		var zoom = GameManager.camera_zoom = cam.gameObject.AddComponent<CameraZoom>();
-		Host.Frame();
-		Assert.Equal(1.5f, cam.GetComponent<Colorful.BrightnessContrastGamma>().Gamma);
-		zoom.Pulse();
-		Host.Frames(4);
-		Assert.True(cam.orthographicSize < 5.4f && cam.GetComponent<UnityStandardAssets.ImageEffects.Blur>().enabled);
-		Host.Frames(20);
-		Assert.Equal(5.4f, cam.orthographicSize);
-		Assert.False(cam.GetComponent<FisheyeEffect>().enabled);
-		zoom.ActiveBerserk(null);
-		Assert.True(cam.GetComponent<GlitchEffect>().enabled && cam.GetComponent<UnityStandardAssets.ImageEffects.ColorCorrectionRamp>().enabled);
-		var victim = new GameObject("Victim");
-		victim.SetActive(false);
-		victim.AddComponent<Animator>();
-		victim.transform.position = new Vector3(3f, 0f, 0f);
-		zoom.ActiveFatality(victim.AddComponent<Character>());
-		Host.Frames(30);
-		Assert.True(Time.timeScale < 0.5f && cam.orthographicSize < 4.5f);
-		Assert.True(rig.transform.position.x > 1f);
-		zoom.EndFatality();
-		Host.Frames(200);
-		Assert.Equal(1f, Time.timeScale);
-		Assert.Equal(5.4f, cam.orthographicSize);
-	}
-
-	[Fact]
-	public void BloodEmitterSpraysOnHitsAndBurstsOnExplosion()
-	{
-		Global("Level 1-2");
-		var be = new GameObject("BloodEmitter");
-		foreach (var n in new[] { "Horizontal", "HorizontalStay", "HorizontalBig", "HorizontalBigStay", "HorizontalCut", "HorizontalCutStay", "HorizontalGreen", "HorizontalGreenStay",
-			"Up", "UpStay", "UpCut", "Circle", "Vomit", "VomitBlood", "Bullet", "BloodExplosionAir", "BloodExplosionGround", "GobOfSpitLeft", "GobOfSpitRight" })
-			Add<ParticleSystem>(n, be.transform).gameObject.AddComponent<Renderer>();
-		foreach (var n in new[] { "BloodImpact1Effects", "BloodImpact2Effects", "BloodImpact3Effects", "BloodImpact4Effects", "HelmetEffects", "HelmetLightEffects",
-			"Blood1Effects", "Blood2Effects", "Blood3Effects", "Blood4Effects", "DashNinjaEffects" })
-		{
-			var fx = Add<SpriteRenderer>("Effect", Add<Transform>(n, be.transform)).gameObject;
-			fx.SetActive(false);
-			fx.AddComponent<AnimatedSprite>().sprites.Add(Resources.Load<Sprite>("blood"));
-		}
-		var emitter = be.AddComponent<BloodEmitter>();
-		Host.Frame();
-		emitter.EmitBlood(new Vector3(1f, 2f, 0f), new Vector3(1f, 0f, 0f), 1, BloodEmitter.EmissionType.PUNCH, false, 1, 0);
-		var stay = be.transform.Find("HorizontalStay").GetComponent<ParticleSystem>();
-		Assert.Equal(1f, stay.transform.position.x);
-		Assert.True(stay.GetParticles(new ParticleSystem.Particle[100]) > 0);
-		Assert.True(be.GetComponentsInChildren<AnimatedSprite>().Length > 0);
-		emitter.LaunchExplosion(Vector3.zero, Vector3.up, -1, 0);
-		Assert.True(be.transform.Find("BloodExplosionAir").GetComponent<ParticleSystem>().isPlaying);
-		Assert.True(be.transform.Find("BloodExplosionGround").GetComponent<ParticleSystem>().isPlaying);
-	}
-
-	[Fact]
-	public void HintsShowTheMappedKeyIcon()
-	{
-		Global();
-		GameManager.rewired_players[1] = Rewired.ReInput.players.GetPlayer("Player1");
-		var key = Toolbox.icon_bank.keyboard_A.name; // the icon table is the game's static, filled once with the first run's placeholders
-		var bubble = Add<RectTransform>("Bubble", Add<Canvas>("HintCanvas").transform);
-		bubble.gameObject.AddComponent<CanvasGroup>();
-		bubble.gameObject.AddComponent<Animator>();
-		var go = new GameObject("Hint");
-		go.SetActive(false);
-		var hint = go.AddComponent<PlayerHint>();
-		hint.bubble = bubble;
-		hint.icon = Add<Image>("Icon", bubble);
-		go.SetActive(true);
-		var sprite = Add<SpriteRenderer>("SampleInput");
-		sprite.gameObject.AddComponent<InputSprite>().input_name = "Sample";
-		var input = new GameObject("PlayerInput");
-		input.SetActive(false);
-		input.AddComponent<Iconbank>().keyboard_A = Toolbox.icon_bank.keyboard_A;
-		var panel = input.AddComponent<PlayerInput>();
-		panel.button_panel = Add<RectTransform>("Panel");
-		panel.button_panel.gameObject.AddComponent<CanvasGroup>();
-		panel.image_prefab = Host.CreatePrefab("Icon");
-		panel.image_prefab.AddComponent<RectTransform>().gameObject.AddComponent<Image>();
-		input.SetActive(true);
-		Host.Frames(2);
-		hint.Activate(new GameObject("Target"));
-		Assert.Equal(key, hint.icon.sprite.name);
-		Assert.Equal(1f, bubble.GetComponent<CanvasGroup>().alpha);
-		Assert.Equal(key, sprite.sprite.name);
-		panel.Activate("[Sample] to heal");
-		Assert.Equal(key, panel.button_panel.GetChild(0).GetComponent<Image>().sprite.name);
-		Toolbox.show_hints = false;
-		Assert.Equal(0f, bubble.GetComponent<CanvasGroup>().alpha);
-		Toolbox.show_hints = true;
-	}
-
-	[Fact]
-	public void CtrlSpaceF12WipesTheSave()
-	{
-		Global();
 		Toolbox.UnlockLevel(3);
 		Toolbox.SetAchievement(GameAchievements.AchievementType.GOD);
-		PlayerPrefs.SetInt("BestScore1", 10);
-		Host.Press(KeyCode.F12);
-		Host.Frame();
-		Host.Frame();
+		Start();
 		Assert.True(Toolbox.IsUnlockedLevel(3));
-		Host.Press(KeyCode.LeftControl, KeyCode.Space, KeyCode.F12);
-		Host.Frame();
+		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
+		Scenes.Step("F12");
+		Run(2);
+		Assert.True(Toolbox.IsUnlockedLevel(3));
+		Scenes.Step("LeftControl Space F12");
+		Run(2);
 		Assert.False(Toolbox.IsUnlockedLevel(3));
-		Assert.Equal(0, PlayerPrefs.GetInt("BestScore1"));
-		Global();
+		Start();
 		Assert.False(Toolbox.IsUnlockedLevel(3));
 		Assert.False(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
 	}
 
+	// the language chosen in the menu and saved; in a level, the texts take the form of the party: Natasha alone, feminine
 	[Fact]
-	public void AtmosphereLightBlinksSpriteFadesAndBackgroundScrolls()
+	public void TheSavedLanguagesTextsTakeTheFormOfTheParty()
 	{
-		Fresh.Start();
-		GameManager.delta = 1f / 60f;
-		var bl = Add<Light>("Neon").gameObject.AddComponent<BlinkingLight>();
-		bl.intensity_interval = new Vector2(0.2f, 1f);
-		bl.range_interval = new Vector2(1f, 3f);
-		bl.time_on_interval = new Vector2(0.1f, 0.1f);
-		bl.time_off_interval = new Vector2(0.5f, 0.5f);
-		var fade = Add<SpriteRenderer>("Fog");
-		fade.color = new Color(1f, 1f, 1f, 0.2f);
-		var fs = fade.gameObject.AddComponent<FadingSprite>();
-		fs.opacity_max = 1f;
-		fs.opacity_speed_random = new Vector2(1f, 1f);
-		fs.timer_random = new Vector2(10f, 10f);
-		var cam = MainCamera();
-		var decor = Add<Transform>("Building", Add<Transform>("Background"));
-		decor.parent.gameObject.AddComponent<Parallax>().parallax_scale = 0.5f;
-		Host.Frame();
-		Assert.Equal(3f, bl.GetComponent<Light>().range);
-		cam.transform.position = new Vector3(1f, 0f, 0f);
-		Host.Frames(12);
-		Assert.NotEqual(3f, bl.GetComponent<Light>().range);
-		Assert.InRange(bl.GetComponent<Light>().intensity, 0.2f, 1f);
-		Assert.InRange(fade.color.a, 0.35f, 0.45f);
-		Assert.True(decor.position.x < 0f);
+		Start();
+		Toolbox.SetLanguage("Français");
+		Toolbox.Instance.SaveData();
+		LevelFlowTests.Level("Level 2-1", -1, ("Player1", 3));
+		Assert.Equal("FRA", Toolbox.language.current.key);
+		Scenes.Step("Player1:Start");
+		PauseMenu pause = Toolbox.Instance.pause_menu;
+		Assert.Equal("Reprendre", pause.text_resume.text);
+		Assert.StartsWith("Es-tu sûre", pause.text_desktop_confirm.text);
+	}
+
+	// the level's music (the example's scenes give none: a clip is set on its GameManager as a scene holds it) fades in at its
+	// start; a blow that lands is heard through the mixer of the one who hits; berserk raises the music's pitch
+	[Fact]
+	public void LevelMusicFadesInBlowsAreHeardThroughTheSoundbankAndBerserkRaisesThePitch()
+	{
+		AudioClip music = Resources.Load<AudioClip>("Blank/Music");
+		music.length = 180f; // a music lasts minutes, a blank placeholder one second
+		LevelFlowTests.mode = game => game.musics = new[] { music };
+		var (p, e) = PlayerActionTests.Level("Level 2-1");
+		AudioSource source = Toolbox.Instance.audio_source;
+		Assert.Same(music, source.clip);
+		Assert.True(source.isPlaying);
+		float volume = source.volume;
+		Assert.InRange(volume, 0.1f, 0.99f);
+		Punches(p, e, 1);
+		Assert.True(source.volume > volume);
+		AudioSource hit = e.GetComponents<AudioSource>().Single(a => a.isPlaying);
+		Assert.Equal(Soundbank.punch_sound, hit.clip.name);
+		Assert.Same(Soundbank.Instance.mixer_hits_sergei, hit.outputAudioMixerGroup);
+		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		Scenes.Step("Player1:Berserk");
+		Assert.True(Until(() => p.berserk && source.pitch == Global.max_pitch, 120));
+		Assert.Equal(1f, source.volume);
+	}
+
+	// in a level, set-pieces as a scene holds them: a blinking neon, a danger light, a fading fog and a background in parallax,
+	// which scrolls against the camera that follows the player walking on
+	[Fact]
+	public void AtmosphereLightsBlinkAndGrowFogFadesAndTheBackgroundScrollsAsThePlayerWalks()
+	{
+		LevelFlowTests.Level("Level 2-1");
+		GameObject Piece(string name, params System.Type[] types) { var g = new GameObject(name); g.SetActive(false); foreach (var t in types) g.AddComponent(t); return g; }
+		BlinkingLight neon = Piece("Neon", typeof(Light), typeof(BlinkingLight)).GetComponent<BlinkingLight>();
+		neon.intensity_interval = new Vector2(0.2f, 1f);
+		neon.range_interval = new Vector2(1f, 3f);
+		neon.time_on_interval = new Vector2(0.1f, 0.1f);
+		neon.time_off_interval = new Vector2(0.5f, 0.5f);
+		GameObject danger = Piece("Alarm", typeof(Light), typeof(DangerLight));
+		danger.GetComponent<Light>().range = 0.6f;
+		SpriteRenderer fog = Piece("Fog", typeof(SpriteRenderer), typeof(FadingSprite)).GetComponent<SpriteRenderer>();
+		fog.color = new Color(1f, 1f, 1f, 0.2f);
+		FadingSprite fading = fog.GetComponent<FadingSprite>();
+		fading.opacity_max = 1f;
+		fading.opacity_speed_random = new Vector2(1f, 1f);
+		fading.timer_random = new Vector2(10f, 10f);
+		GameObject background = Piece("Background", typeof(Parallax));
+		background.GetComponent<Parallax>().parallax_scale = 0.5f;
+		Transform building = new GameObject("Building").transform;
+		building.SetParent(background.transform);
+		foreach (GameObject g in new[] { neon.gameObject, danger, fog.gameObject, background }) g.SetActive(true);
+		Run(1);
+		Assert.Equal(3f, neon.GetComponent<Light>().range);
+		float camera_x = Camera.main.transform.position.x;
+		Assert.True(Until(() => Camera.main.transform.position.x > camera_x + 1f, 120, "Player1:Right"));
+		Assert.True(building.position.x < 0f);
+		Assert.InRange(neon.GetComponent<Light>().range, 1f, 2.99f);
+		Assert.InRange(neon.GetComponent<Light>().intensity, 0.2f, 1f);
+		Assert.InRange(danger.GetComponent<Light>().range, 0.61f, 2f);
+		Assert.True(fog.color.a > 0.3f);
+	}
+
+	// the syringe injected for berserk pulses the camera (zoom, blur, fisheye) and turns on its berserk effects; a blow that lands
+	// shakes it; the gamma set in the pause menu is applied to it
+	[Fact]
+	public void BerserkInjectionPulsesTheCameraBlowsShakeItAndThePauseMenusGammaIsApplied()
+	{
+		var (p, e) = PlayerActionTests.Level("Level 2-1", 6f);
+		Camera camera = Camera.main;
+		var gamma = camera.GetComponent<Colorful.BrightnessContrastGamma>();
+		Assert.Equal(1f, gamma.Gamma);
+		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
+		Scenes.Step("Player1:Berserk");
+		Assert.True(Until(() => camera.orthographicSize < 5.3f, 60));
+		Assert.True(camera.GetComponent<UnityStandardAssets.ImageEffects.Blur>().enabled && camera.GetComponent<FisheyeEffect>().enabled);
+		Assert.True(camera.GetComponent<GlitchEffect>().enabled && camera.GetComponent<UnityStandardAssets.ImageEffects.ColorCorrectionRamp>().enabled);
+		Assert.True(Until(() => !camera.GetComponent<FisheyeEffect>().enabled, 60));
+		Assert.Equal(5.4f, camera.orthographicSize);
+		Assert.True(Until(() => p.controls_activated));
+		Vector3 rest = camera.transform.localPosition;
+		PlayerActionTests.Face(p, e);
+		Scenes.Step("Player1:Punch");
+		Assert.True(Until(() => camera.transform.localPosition != rest, 30));
+		Assert.True(Until(() => camera.transform.localPosition == rest, 90));
+		Scenes.Step("Player1:Start");
+		PauseMenu pause = Toolbox.Instance.pause_menu;
+		pause.event_system.SetSelectedGameObject(pause.gamma);
+		Assert.True(Until(() => Toolbox.gamma == 101, 60, "Player1:Right"));
+		Assert.Equal(1.01f, gamma.Gamma, 3);
+	}
+
+	// a blow that lands sprays blood from the level's BloodEmitter where the one hit bleeds; the Bloody Mary chosen on the party
+	// screen, sampled from a living thug, makes him explode: the emitter's burst, and his limbs scattered
+	[Fact]
+	public void BlowsSprayBloodAndABloodyMarysSampleBlowsTheThugUp()
+	{
+		Player p = LevelFlowTests.Level("Level 2-1", -1, ("Player1", 1), ("Syringe1", Syringue.GetSyringeIndex(Syringue.Type.BLOODY_MARY)));
+		Enemy e = EnemyTests.Spawn(p, 1f, AI.BehaviorState.PASSIVE);
+		Transform blood = GameObject.Find("BloodEmitter").transform;
+		int splashes = blood.GetComponentsInChildren<AnimatedSprite>(true).Length;
+		Punches(p, e, 2);
+		Assert.True(blood.GetComponentsInChildren<AnimatedSprite>(true).Length > splashes);
+		ParticleSystem spray = blood.Find("Horizontal").GetComponent<ParticleSystem>();
+		Assert.True(spray.GetParticles(new ParticleSystem.Particle[100]) > 0);
+		Assert.InRange(spray.transform.position.x, e.ground_box.transform.position.x - 1f, e.ground_box.transform.position.x + 1f);
+		float drug = p.syringue.drug_quantity;
+		PlayerActionTests.Face(p, e);
+		Assert.True(Until(() => p.syringue.drug_quantity < drug, 60, "Player1:Sample"));
+		Assert.True(Until(() => e.dead, 400));
+		Assert.True(blood.Find("BloodExplosionAir").GetComponent<ParticleSystem>().isPlaying);
+		Assert.True(blood.Find("BloodExplosionGround").GetComponent<ParticleSystem>().isPlaying);
+		Assert.Contains(Object.FindObjectsOfType<Weapon>(), w => w.transform.parent.name == "Hand(Clone)");
+	}
+
+	// two players: the one who dies shows the other the key to sample him back to life, the icon of Player1's Sample key; a sign
+	// in the level shows it too; hints turned off in the pause menu hide it
+	[Fact]
+	public void ADeadMatesHintShowsTheMappedSampleKeyUntilHintsAreTurnedOff()
+	{
+		LevelFlowTests.Level("Level 2-1", -1, ("Player1", 1), ("Player2", 2));
+		Assert.True(Until(() => GameManager.GetPlayers()[1] != null && GameManager.GetPlayers()[1].HasStarted()));
+		Player mate = GameManager.GetPlayers()[1];
+		GameObject sign = new GameObject("Sign");
+		sign.SetActive(false);
+		sign.AddComponent<SpriteRenderer>();
+		sign.AddComponent<InputSprite>().input_name = "Sample";
+		sign.SetActive(true);
+		CanvasGroup bubble = mate.player_hint.bubble.GetComponent<CanvasGroup>();
+		mate.Kill(100f);
+		Assert.True(Until(() => mate.player_hint.IsActivated(), 300));
+		Assert.Equal("A", GameManager.GetButtonName("Sample", 1));
+		Assert.Same(Toolbox.icon_bank.keyboard_A, mate.player_hint.icon.sprite);
+		Assert.Same(Toolbox.icon_bank.keyboard_A, sign.GetComponent<SpriteRenderer>().sprite);
+		Assert.Equal(1f, bubble.alpha);
+		Scenes.Step("Player1:Start");
+		PauseMenu pause = Toolbox.Instance.pause_menu;
+		pause.event_system.SetSelectedGameObject(pause.hints);
+		Assert.True(Until(() => !Toolbox.show_hints, 60, "Player1:Right"));
+		Assert.Equal(0f, bubble.alpha);
 	}
 }
