@@ -43,6 +43,9 @@ public static class Clips
 		("Show", "Hide", "Hide", new string[0], new[] { "DisplayTexts" }, "Show"),
 	};
 
+	// the achievement pop-up: shown, then hidden at the end of its clip
+	static readonly Transition[] popup_controller = { (null, null, "Show", new string[0], new string[0], "Hidden") };
+
 	// the default states of the menu's controllers, and its buttons
 	public static void Menu(Menu menu)
 	{
@@ -76,6 +79,15 @@ public static class Clips
 			menu.SaveOptions();
 			menu.event_system.SetSelectedGameObject(menu.text_options.gameObject);
 		});
+		// the controls panel: player 1's column of keys, each row waiting for the key that replaces its own, then the defaults
+		var keys = new (Text row, string action)[] { (menu.text_input_start, "Start"), (menu.text_input_select, "Select"), (menu.text_input_up, "Up"),
+			(menu.text_input_down, "Down"), (menu.text_input_left, "Left"), (menu.text_input_right, "Right"), (menu.text_input_jump, "Jump"),
+			(menu.text_input_grab, "Grab"), (menu.text_input_punch, "Punch"), (menu.text_input_kick, "Kick"), (menu.text_input_sample, "Sample"),
+			(menu.text_input_dash, "Dash"), (menu.text_input_life, "Life"), (menu.text_input_berserk, "Berserk") };
+		OnClick.Add(menu.controls, menu.FillControlPanel);
+		Column(new[] { menu.text_input_player1.gameObject }.Concat(keys.Select(k => k.row.gameObject)).Append(menu.text_input_restore.gameObject).ToArray());
+		foreach (var (row, action) in keys) OnClick.Add(row.gameObject, () => menu.SelectMapping(action));
+		OnClick.Add(menu.text_input_restore.gameObject, menu.ResetMapping);
 		OnClick.Add(menu.text_credits.gameObject, () => { menu.SelectCredits(); animator.SetTrigger("Credits"); });
 		OnClick.Add(menu.text_quit.gameObject, menu.Quit);
 		menu.event_system.selectionChanged += (deselected, selected) => {
@@ -105,6 +117,7 @@ public static class Clips
 	{
 		foreach (Menu menu in UnityEngine.Object.FindObjectsOfType<Menu>()) Run(menu, menu_controller);
 		foreach (Credits credits in UnityEngine.Object.FindObjectsOfType<Credits>()) Run(credits, credits_controller);
+		if (Toolbox.Instance != null) Run(Toolbox.Instance.achievement_animator, popup_controller);
 		Controllers();
 	}
 

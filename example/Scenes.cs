@@ -147,8 +147,8 @@ public static class Scenes
 		return cam;
 	}
 
-	// "_Game": the GameManager of the scene and its fade
-	static GameManager Game()
+	// "_Game": the GameManager of the scene, its fade, and in a level its music
+	static GameManager Game(bool music = false)
 	{
 		GameObject game = Obj("_Game", null, typeof(AudioSource), typeof(FadeInOut), typeof(GameManager));
 		Obj("Fade", game.transform, typeof(Image));
@@ -156,7 +156,11 @@ public static class Scenes
 		Add<Animator>(game.GetComponent<FadeInOut>().title_canvas_group.gameObject);
 		Add<Image>(game.GetComponent<FadeInOut>().title_canvas_group.gameObject);
 		Add<Animator>(game.GetComponent<FadeInOut>().survival_canvas_group.gameObject);
-		return Fill(game.GetComponent<GameManager>(), 0, false);
+		GameManager manager = Fill(game.GetComponent<GameManager>(), 0, false);
+		if (!music) return manager;
+		manager.musics = new[] { Resources.Load<AudioClip>("Blank/LevelMusic") };
+		manager.musics[0].length = 180f; // a music lasts minutes, a blank placeholder one second
+		return manager;
 	}
 
 	public static void Menu()
@@ -192,6 +196,7 @@ public static class Scenes
 		menu.achievement_positions = Enumerable.Range(0, 6).Select(i => new Vector2(600f * (i % 3 - 1), i < 3 ? 150f : -150f)).ToArray();
 		Fill(menu, 12);
 		Options(menu);
+		Add<Image>(menu.row_image.gameObject); // the controls panel's row highlight
 		// the achievements' list; an entry of each list
 		Obj("List", menu.achievements.transform, typeof(RectTransform));
 		foreach (string text in new[] { "Texts/Title", "Texts/Desc" }) Obj(text, menu.achievement_prefab.transform, typeof(Text));
@@ -223,7 +228,7 @@ public static class Scenes
 	public static GameManager Level()
 	{
 		CameraRig();
-		GameManager game = Game();
+		GameManager game = Game(true);
 		game.player_prefabs = new[] { Character("Sergei", typeof(Player), global::Character.Name.SERGEI, "Player"), Character("Ivan", typeof(Player), global::Character.Name.IVAN, "Player"),
 			Character("Natasha", typeof(Player), global::Character.Name.NATASHA, "Player"), Character("Boris", typeof(Player), global::Character.Name.BORIS, "Player") };
 		GameObject pipe = Weapon("Pipe");

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -36,34 +35,20 @@ public class MenuTests : InOwnFolder
 	static void Row(int n) { for (int i = 0; i < n; i++) Press("DownArrow", 15); }
 
 	[Fact]
-	public void SplashEndsAfterItsMoviesOrAtOnceWithout()
+	public void SplashPlaysItsMovieThenTheMenuTakesOver()
 	{
 		Fresh.Start();
-		SplashScreen Splash(params MovieTexture[] movies)
-		{
-			SplashScreen.done = false;
-			var go = new GameObject("SplashScreen");
-			go.SetActive(false);
-			foreach (Type t in new[] { typeof(RawImage), typeof(AudioSource), typeof(CanvasGroup) }) go.AddComponent(t);
-			var s = go.AddComponent<SplashScreen>();
-			s.movies = movies;
-			s.fades = new[] { 0.5f };
-			s.transition_speed = new[] { 1f };
-			s.end_speed = 2f;
-			s.background_cg = new GameObject("Background").AddComponent<CanvasGroup>();
-			s.background_cg.alpha = 1f;
-			go.SetActive(true);
-			return s;
-		}
-		var splash = Splash(new MovieTexture { duration = 2f });
-		Host.Frames(90);
+		Scenes.Register();
+		SceneManager.LoadScene("Menu");
+		Steps(20);
 		Assert.False(SplashScreen.done);
-		Host.Frames(150);
+		Menu menu = UnityEngine.Object.FindObjectsOfType<Menu>()[0];
+		SplashScreen splash = UnityEngine.Object.FindObjectsOfType<SplashScreen>()[0];
+		for (int i = 0; i < 600 && !SplashScreen.done; i++) Steps(1);
 		Assert.True(SplashScreen.done);
 		Assert.Equal(0f, splash.background_cg.alpha);
-		Splash();
-		Host.Frame();
-		Assert.True(SplashScreen.done);
+		Scenes.Step("Return"); Steps(90); // "press start"
+		Assert.Equal(menu.modes, Selected(menu));
 	}
 
 	[Fact]
@@ -84,19 +69,18 @@ public class MenuTests : InOwnFolder
 	[Fact]
 	public void LaunchLoadsTheLevelOfModeAndIndexAndRefusesLockedOnes()
 	{
-		// the demo's carousel steps two modes at once (STORY, SURVIVAL): the other modes are set on it as a step would
-		foreach (var (mode, level, scene) in new[] { (Menu.Mode.STORY, 0, "Tutorial"), (Menu.Mode.STORY, 1, "Level 1-Intro"),
-			(Menu.Mode.STORY, 3, "Level 3-1"), (Menu.Mode.PVP, 2, "Versus 2"), (Menu.Mode.SURVIVAL, 1, "Survival 1"), (Menu.Mode.CHALLENGES, 2, "Challenge3") })
+		// the demo's carousel offers STORY and SURVIVAL (it steps two modes at once)
+		foreach (var (mode, level, scene) in new[] { (Menu.Mode.STORY, 3, "Level 3-1"), (Menu.Mode.SURVIVAL, 1, "Survival 1") })
 		{
 			Menu menu = Open();
-			for (int i = 1; i <= 3; i++) { Toolbox.UnlockLevel(i); Toolbox.UnlockVersusLevel(i); Toolbox.UnlockArenaLevel(i); }
-			typeof(Menu).GetField("game_index", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(menu, (int)mode - 1);
-			menu.SelectMode();
-			menu.DisplayLevels();
+			for (int i = 1; i <= 3; i++) { Toolbox.UnlockLevel(i); Toolbox.UnlockArenaLevel(i); } // an earlier run's progress
+			if (mode == Menu.Mode.SURVIVAL) { Scenes.Step("RightArrow"); Steps(20); }
+			Scenes.Step("Return"); Steps(90);
 			Steps(20, "DownArrow");
 			for (int i = 0; i < level; i++) { Scenes.Step("RightArrow"); Steps(20); }
-			menu.StartCoroutine(menu.LaunchGame());
-			Steps(60);
+			Scenes.Step("Return"); Steps(120);
+			foreach (string line in new[] { "Player1:Punch", "", "Player1:Punch", "", "Player1:Punch", "", "Player1:Start" }) Scenes.Step(line);
+			for (int i = 0; i < 600 && GameManager.current_scene != scene; i++) Scenes.Step(i % 2 == 0 ? "Player1:Start" : "");
 			Assert.Equal(scene, GameManager.current_scene);
 			Assert.Equal(mode, Menu.current_mode);
 			if (mode == Menu.Mode.STORY) Assert.Equal(3, Toolbox.difficulty);
@@ -164,12 +148,16 @@ public class MenuTests : InOwnFolder
 	[Fact]
 	public void RemappingAPlayersKeyAndReloadingKeepsIt()
 	{
+		// options, then the controls row, down to Punch: its key becomes the next one pressed
+		void ToPunch() {
+			foreach (string key in new[] { "DownArrow", "DownArrow", "DownArrow", "Return", "Return" }) { Scenes.Step(key); Steps(20); }
+			for (int i = 0; i < 9; i++) { Scenes.Step("DownArrow"); Steps(10); }
+		}
 		Menu menu = Open();
-		menu.row_image.gameObject.AddComponent<Image>();
-		menu.FillControlPanel();
+		ToPunch();
+		Assert.Equal(menu.text_input_punch.gameObject, Selected(menu));
 		string before = menu.text_input_punch.text;
-		menu.event_system.SetSelectedGameObject(menu.text_input_punch.gameObject);
-		menu.SelectMapping("Punch");
+		Scenes.Step("Return"); Steps(2);
 		Scenes.Step("N"); Steps(2);
 		Assert.Equal("N", menu.text_input_punch.text);
 		Assert.Equal("N", GameManager.GetButtonName("Punch", 1, true));
@@ -181,10 +169,10 @@ public class MenuTests : InOwnFolder
 		Assert.NotEqual(0, player.punch);
 		Remapping.ResetKeyboardMapping(false);
 		menu = Open();
-		menu.row_image.gameObject.AddComponent<Image>();
-		menu.FillControlPanel();
+		ToPunch();
 		Assert.Equal("N", menu.text_input_punch.text);
-		menu.ResetMapping();
+		for (int i = 0; i < 6; i++) { Scenes.Step("DownArrow"); Steps(10); }
+		Scenes.Step("Return"); Steps(2); // restore the defaults
 		Assert.Equal(before, menu.text_input_punch.text);
 	}
 

@@ -77,7 +77,7 @@ public class PlatformDataTests : InOwnFolder
 		Start();
 		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.TRUE_WARRIOR));
 		Assert.Equal(Toolbox.RemoveDiacritics(Toolbox.language.GetData("TROPHY_TRUE_WARRIOR").ToUpper()), Toolbox.Instance.achievement_title.text);
-		Assert.True(Toolbox.Instance.achievement_animator.GetCurrentAnimatorStateInfo(0).IsName("Show"));
+		Assert.True(Toolbox.Instance.achievement_animator.GetCurrentAnimatorStateInfo(0).IsName("Hidden"), "shown, then hidden at the end of its clip");
 	}
 
 	// with a Steam library beside the game, a user who doesn't own it is made to quit; the owner is online, and an achievement
@@ -142,17 +142,14 @@ public class PlatformDataTests : InOwnFolder
 		Assert.StartsWith("Es-tu sûre", pause.text_desktop_confirm.text);
 	}
 
-	// the level's music (the example's scenes give none: a clip is set on its GameManager as a scene holds it) fades in at its
-	// start; a blow that lands is heard through the mixer of the one who hits; berserk raises the music's pitch
+	// the level's music fades in at its start; a blow that lands is heard through the mixer of the one who hits; berserk raises
+	// the music's pitch
 	[Fact]
 	public void LevelMusicFadesInBlowsAreHeardThroughTheSoundbankAndBerserkRaisesThePitch()
 	{
-		AudioClip music = Resources.Load<AudioClip>("Blank/Music");
-		music.length = 180f; // a music lasts minutes, a blank placeholder one second
-		LevelFlowTests.mode = game => game.musics = new[] { music };
 		var (p, e) = PlayerActionTests.Level("Level 2-1");
 		AudioSource source = Toolbox.Instance.audio_source;
-		Assert.Same(music, source.clip);
+		Assert.Same(GameManager.current_game_manager.musics[0], source.clip);
 		Assert.True(source.isPlaying);
 		float volume = source.volume;
 		Assert.InRange(volume, 0.1f, 0.99f);
@@ -161,7 +158,6 @@ public class PlatformDataTests : InOwnFolder
 		AudioSource hit = e.GetComponents<AudioSource>().Single(a => a.isPlaying);
 		Assert.Equal(Soundbank.punch_sound, hit.clip.name);
 		Assert.Same(Soundbank.Instance.mixer_hits_sergei, hit.outputAudioMixerGroup);
-		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
 		Scenes.Step("Player1:Berserk");
 		Assert.True(Until(() => p.berserk && source.pitch == Global.max_pitch, 120));
 		Assert.Equal(1f, source.volume);
@@ -212,7 +208,6 @@ public class PlatformDataTests : InOwnFolder
 		Camera camera = Camera.main;
 		var gamma = camera.GetComponent<Colorful.BrightnessContrastGamma>();
 		Assert.Equal(1f, gamma.Gamma);
-		p.syringue.drug_quantity = p.syringue.drug_max_quantity;
 		Scenes.Step("Player1:Berserk");
 		Assert.True(Until(() => camera.orthographicSize < 5.3f, 60));
 		Assert.True(camera.GetComponent<UnityStandardAssets.ImageEffects.Blur>().enabled && camera.GetComponent<FisheyeEffect>().enabled);
