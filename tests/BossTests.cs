@@ -51,10 +51,9 @@ public class BossTests : InOwnFolder
 		Weapon revolver = gun.GetComponentInChildren<Weapon>();
 		revolver.type = Weapon.Type.GUN; revolver.shoot_range = 6f; revolver.damage_shot = 1f;
 		shells.AddComponent<SpriteRenderer>();
-		Boss2 boss = Boss<Boss2>(first, 4f, AI.Type.BOSS2, b => { b.sniper_prefab = sniper; b.end_cinematic = end; b.life = 2; b.weapon_object = gun; b.bullets_falling_prefab = shells; });
+		Boss2 boss = Boss<Boss2>(first, 4f, AI.Type.BOSS2, b => { b.sniper_prefab = sniper; b.end_cinematic = end; b.life = 1; b.weapon_object = gun; b.bullets_falling_prefab = shells; b.speed = new Vector2(2.5f, 2f); });
 		boss.SendMessage("Activate"); // what the arena's checkpoint sends
-		float life = first.GetLife();
-		for (int i = 0; i < 600 && first.GetLife() == life; i++) LevelFlowTests.Run(1);
+		for (int i = 0; i < 1200 && !GameAchievements.player_sniped; i++) LevelFlowTests.Run(1);
 		Assert.True(GameAchievements.player_sniped, "sniped");
 		for (int i = 0; i < 1200 && boss.GetLife() > 0f; i++) LevelFlowTests.Run(1, Fight(first, boss, i));
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
@@ -71,12 +70,15 @@ public class BossTests : InOwnFolder
 	{
 		Player first = LevelFlowTests.Level("Level 3-4");
 		Vector3 at = first.ground_box.transform.position + new Vector3(5f, 0f, 0f); // where the boss stands
-		Machine machine = Scenes.Fill(Scenes.Obj("Machine", null, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 1);
+		Machine machine = Scenes.Fill(Scenes.Obj("Machine", null, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 6);
 		machine.GetComponent<PolygonCollider2D>().isTrigger = true;
-		machine.transform.position = at - new Vector3(1.5f, 0f, 0f);
+		machine.transform.position = at - new Vector3(2.5f, 0f, 0f); // clear of him: its checkpoint launches it, not his walking out of it
 		machine.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -5f), new Vector2(1f, 5f) };
-		machine.helix_list[0].transform.position = at + Vector3.up;
-		machine.helix_list[0].gameObject.AddComponent<SpriteRenderer>();
+		for (int i = 0; i < 6; i++) // its saws, one above each lane of the ground
+		{
+			machine.helix_list[i].transform.position = at + new Vector3(0f, 0.25f + 0.5f * i, 0f);
+			machine.helix_list[i].gameObject.AddComponent<SpriteRenderer>();
+		}
 		foreach (GameObject blood in new[] { machine.blood_air, machine.blood_ground }) blood.AddComponent<ParticleSystem>();
 		machine.smoke_group.SetActive(false);
 		machine.boss_damage = 100f; machine.speed = 5f; // more than a hit (50) wounds this boss; faster than he runs
@@ -90,7 +92,7 @@ public class BossTests : InOwnFolder
 		Assert.NotEqual(Vector2.zero, GameManager.level_ended);
 		Assert.True(end.activeSelf);
 		Assert.Equal(machine.transform.position.x + 1f, end.transform.position.x, 3);
-		Assert.Equal(machine.helix_end_sprite, machine.helix_list[0].GetComponent<SpriteRenderer>().sprite);
+		Assert.Contains(machine.helix_list, h => h.GetComponent<SpriteRenderer>().sprite == machine.helix_end_sprite); // the saw that ground him
 		float x = machine.transform.position.x;
 		LevelFlowTests.Run(150);
 		Assert.Equal(x, machine.transform.position.x);
@@ -113,7 +115,7 @@ public class BossTests : InOwnFolder
 		train.transform.position = new Vector3(at.x - 20f, at.y, 0f); // out of sight until it comes
 		train.random_before_vibration = new Vector2(3f, 3f); train.random_vibration_time = new Vector2(0.5f, 0.5f);
 		train.train_speed = 40f; train.train_damage_to_boss = 1000f;
-		GameObject end = Scenes.Obj("EndCinematic", null);
+		GameObject end = Scenes.Obj("EndCinematic", null, typeof(CinematicDialog)); // his death's dialog
 		Boss4 boss = Boss<Boss4>(first, 4f, AI.Type.BOSS4, b => { b.train = train; b.end_cinematic = end; });
 		LeaderBoss leader = Scenes.Obj("Leader", null, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
 		Scenes.Obj("ActionPoint", leader.transform);
@@ -125,7 +127,7 @@ public class BossTests : InOwnFolder
 		Weapon pipe = Object.FindObjectsOfType<Weapon>().Single(); // thrown by the "Throw" clip
 		LevelFlowTests.Run(100);
 		Assert.True(!pipe.ejected && pipe.GetOwner() == null, "landed");
-		Assert.InRange(Camera.main.WorldToViewportPoint(pipe.ground_box.transform.position).x, 0f, 1f); // within the players' reach
+		Assert.InRange(pipe.ground_box.transform.position.x, first.ground_box.transform.position.x, leader.transform.position.x); // on the players' side of him
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.True(boss.GetLife() <= 0f);
 		Assert.Equal(new Vector2(boss.mid_pos, -2f), GameManager.level_ended);

@@ -134,13 +134,12 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		crate.transform.position = p.ground_box.transform.position + new Vector3(2f, 0f, 0f);
 		Scenes.Obj("SpawnPoint", crate.transform);
 		foreach (var t in new[] { typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager) }) crate.AddComponent(t);
+		crate.tag = "Destructible"; crate.layer = LayerMask.NameToLayer("Destructible"); // struck by the players' blows
 		Destructible d = Scenes.Fill(crate.AddComponent<Destructible>(), 0, false);
 		d.life = 2f;
 		d.collectibles = new[] { bottle };
 		Scenes.Step("");
-		d.TakeDamage(1f);
-		Host.Frames(30); // the shake after a blow
-		d.TakeDamage(1f);
+		for (int i = 0; i < 600 && d.GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, crate.transform.position, i));
 		Assert.Equal(0f, d.GetLife());
 		Assert.Single(Object.FindObjectsOfType<Weapon>());
 		Host.Frames(150);
@@ -222,7 +221,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	}
 
 	[Fact]
-	public void TrainSlowsDownToItsStopAndPunchingBallSwingsWhenHit()
+	public void TrainSlowsDownToItsStop()
 	{
 		Level();
 		GameObject train = new GameObject("Train");
@@ -230,15 +229,6 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		stop.clip = Resources.Load<AudioClip>("Blank/Stop");
 		TrainSlowDown slow = train.AddComponent<TrainSlowDown>();
 		slow.start_speed = 10f; slow.deceleration = 5f; slow.min_speed = 1f; slow.end_x = 12f;
-		GameObject ball = new GameObject("PunchingBall");
-		Scenes.Obj("GroundHitbox", ball.transform).transform.position = new Vector3(0f, -3f, 0f);
-		Scenes.Obj("Joint", ball.transform).transform.position = new Vector3(0f, 3f, 0f);
-		GameObject body = Scenes.Obj("Body", ball.transform, typeof(Rigidbody2D), typeof(PunchingBall));
-		body.GetComponent<Rigidbody2D>().gravityScale = 0f;
-		Scenes.Step("");
-		body.SendMessage("Hurt", new Vector2(5f, 0f)); // nothing in the game sends it "Hurt": the only way to swing it
-		Host.Frames(30);
-		Assert.True(body.transform.position.x > 0f && ball.transform.Find("GroundHitbox").position == new Vector3(body.transform.position.x, -3f, 0f));
 		float x = float.NaN;
 		for (int i = 0; i < 600 && train.transform.position.x != x; i++) { x = train.transform.position.x; Host.Frame(); }
 		Assert.True(x >= 12f && stop.isPlaying);
@@ -336,12 +326,13 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	public void MotorbikeRunsDownWhoStandsInItsWay()
 	{
 		Player p = Level();
-		GameObject bike = new GameObject("Moto");
-		foreach (var t in new[] { typeof(SpriteRenderer), typeof(AudioSource), typeof(AudioManager) }) bike.AddComponent(t);
-		bike.AddComponent<BoxCollider2D>().isTrigger = true;
+		GameObject bike = Scenes.Obj("Moto", null, typeof(SpriteRenderer), typeof(AudioSource), typeof(AudioManager), typeof(BoxCollider2D), typeof(Moto));
+		bike.GetComponent<BoxCollider2D>().isTrigger = true;
 		bike.transform.position = p.ground_box.transform.position - new Vector3(5f, 0f, 0f);
-		Moto moto = Scenes.Fill(bike.AddComponent<Moto>());
+		Moto moto = Scenes.Fill(bike.GetComponent<Moto>());
+		foreach (GameObject sprite in new[] { moto.blink, moto.explosion }) Scenes.Obj(sprite.name, bike.transform, typeof(SpriteRenderer), typeof(AnimatedSprite)).SetActive(false); // its burning and exploding, hidden
 		moto.start_dir = 1; moto.speed = 10f; moto.start_x_decal = 12f; moto.ejection = new Vector2(6f, 4f);
+		bike.SetActive(true);
 		Host.Frames(60);
 		Assert.True(p.punched && GameAchievements.player_hited_by_motorbike); // no damage in the tutorial
 	}

@@ -13,7 +13,11 @@ public class MiddleBossTests : InOwnFolder
 		hook.AddComponent<SpriteRenderer>();
 		GameObject end = Scenes.Obj("EndCinematic", null);
 		Boss5 boss = BossTests.Boss<Boss5>(p, 5f, AI.Type.BOSS5, b => { b.hook_object = hook; b.end_cinematic = end; b.life = 4; b.transform.Find("ActionPoint").gameObject.AddComponent<LineRenderer>(); });
-		for (int i = 0; i < 300 && !p.catched; i++) LevelFlowTests.Run(1);
+		for (int i = 0; i < 600 && !p.catched; i++) // he keeps off, in the boss's lane: out of his kick's reach, in his hook's
+		{
+			Vector3 b = boss.ground_box.transform.position;
+			LevelFlowTests.Run(1, BossTests.Toward(p, b - new Vector3(4f * Mathf.Sign(b.x - p.ground_box.transform.position.x), 0f, 0f)));
+		}
 		Assert.True(GameAchievements.player_hooked);
 		for (int i = 0; i < 120 && !p.stunned; i++) LevelFlowTests.Run(1); // pulled in, stunned
 		Assert.True(p.stunned && Vector2.Distance(p.ground_box.transform.position, boss.ground_box.transform.position) < 2f);
@@ -80,29 +84,40 @@ public class MiddleBossTests : InOwnFolder
 		Player p = LevelFlowTests.Level("Level 7-3");
 		GameObject end = Scenes.Obj("EndCinematic", null);
 		Boss7 boss = BossTests.Boss<Boss7>(p, 6f, AI.Type.BOSS7, b => { b.end_cinematic = end; b.life = 1; });
-		GameObject ground = Scenes.Obj("Corpse/GroundHitbox", null, typeof(BoxCollider2D), typeof(Rigidbody2D));
-		ground.layer = LayerMask.NameToLayer("Corpse");
-		ground.tag = "Corpse";
-		ground.GetComponent<Rigidbody2D>().isKinematic = true;
-		Scenes.Obj("Shadow", ground.transform, typeof(SpriteRenderer));
-		Scenes.Obj("FallDetectionZone", ground.transform, typeof(BoxCollider2D), typeof(FallDetectionZone));
-		Corpse corpse = Scenes.Obj("Body", ground.transform.parent, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(Corpse)).GetComponent<Corpse>();
-		corpse.GetComponent<Rigidbody2D>().isKinematic = true;
-		ground.transform.parent.position = boss.ground_box.transform.position - new Vector3(5f, 0f, 0f); // on his way to the player
-		ground.transform.parent.gameObject.SetActive(true);
+		Corpse Body(Vector3 at) // a body lying on the floor
+		{
+			GameObject ground = Scenes.Obj("Corpse/GroundHitbox", null, typeof(BoxCollider2D), typeof(Rigidbody2D));
+			ground.layer = LayerMask.NameToLayer("Corpse");
+			ground.tag = "Corpse";
+			ground.GetComponent<Rigidbody2D>().isKinematic = true;
+			Scenes.Obj("Shadow", ground.transform, typeof(SpriteRenderer));
+			Scenes.Obj("FallDetectionZone", ground.transform, typeof(BoxCollider2D), typeof(FallDetectionZone));
+			Corpse body = Scenes.Obj("Body", ground.transform.parent, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(Corpse)).GetComponent<Corpse>();
+			body.GetComponent<Rigidbody2D>().isKinematic = true;
+			ground.transform.parent.position = at;
+			ground.transform.parent.gameObject.SetActive(true);
+			return body;
+		}
+		float x = boss.ground_box.transform.position.x - 4f; // bodies strewn across the floor on his way to the player
+		Corpse[] bodies = Enumerable.Range(0, 4).Select(i => Body(new Vector3(x, boss.ground_box.transform.position.y + 0.9f * i, 0f))).ToArray();
 		LevelFlowTests.Run(30, "Player1:Left"); // off, out of his reach
-		float x = corpse.transform.position.x;
-		for (int i = 0; i < 300 && !corpse.ejected; i++) LevelFlowTests.Run(1);
-		Assert.True(corpse.ejected, "kicked");
+		Corpse corpse = null;
+		for (int i = 0; i < 300 && (corpse = bodies.FirstOrDefault(c => c.ejected)) == null; i++) LevelFlowTests.Run(1);
+		Assert.True(corpse != null, "kicked");
 		for (int i = 0; i < 120 && corpse.ejected; i++) LevelFlowTests.Run(1);
 		Assert.True(!corpse.ejected && (x - corpse.transform.position.x) > 2f, "thrown towards the player and landed");
 		Animator anim = boss.GetComponent<Animator>();
 		for (int i = 0; i < 900 && boss.GetLife() > 0f; i++)
 		{
-			// out of the way of his dash punch, else behind him, facing his back
+			// close before him, off his lane, until his dash punch holds him turned one way (out of its reach if it caught him
+			// farther); then past him off his lane, and behind him, facing his back, his blows
 			AnimatorStateInfo dash = anim.GetCurrentAnimatorStateInfo(0);
-			bool dodge = dash.IsName("Combo1") && dash.normalizedTime > 0.25f && dash.normalizedTime < 0.6f;
-			LevelFlowTests.Run(1, dodge ? "Player1:Up" : BossTests.Fight(p, boss.ground_box.transform.position, i, 1.2f, boss.dir_x));
+			Vector3 b = boss.ground_box.transform.position;
+			Vector3 Off(float x, float y) => b + new Vector3(x * boss.dir_x, y, 0f);
+			float ahead = (p.ground_box.transform.position.x - b.x) * boss.dir_x, t = dash.IsName("Combo1") ? dash.normalizedTime : 0f;
+			string line = t <= 0.2f || ahead >= 1.2f && t >= 0.6f ? BossTests.Toward(p, Off(0.6f, 1f), 0.2f) : ahead >= 1.2f ? BossTests.Toward(p, Off(3f, 1.2f), 0.2f)
+				: ahead > -0.6f ? BossTests.Toward(p, Off(-1.2f, 1f), 0.2f) : BossTests.Fight(p, b, i, 1.2f, boss.dir_x);
+			LevelFlowTests.Run(1, line);
 			if (boss.GetLife() == 0f) Assert.Equal(boss.dir_x, p.dir_x); // struck from behind: the helmet stops the others
 		}
 		for (int i = 0; i < 400 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);

@@ -138,7 +138,7 @@ public class CinematicDialog : MonoBehaviour {
 		foreach (Player player in waiting_players) {
 			if (player != null) {
 				player.EndWait();
-				player.DoEndCinematic();
+				player.DoEndCinematic(true);
 			}
 		}
 		waiting_players.Clear();
