@@ -31,7 +31,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Enemy e = Spawn(p, 2f, AI.BehaviorState.OFFENSIVE);
 		Assert.Equal(AI.Action.SEEK, e.ai.GetAction());
 		bool attacked = false;
-		for (int i = 0; i < 600 && !attacked; i++) { Scenes.Step(""); attacked = e.IsAttacking() || e.grab; }
+		for (int i = 0; i < 600 && !attacked; i++) { Scenes.Step(""); attacked = p.hited || p.punched || p.catched; }
 		Assert.True(attacked && Within(e, p, e.punch_range));
 
 		p = Level();
