@@ -9,7 +9,7 @@ using UnityEngine.Audio;
 using UnityEngine.UI;
 using Rewired;
 
-public static class Scenes
+public static partial class Scenes
 {
 	static readonly List<GameObject> roots = new List<GameObject>();
 
@@ -303,9 +303,15 @@ public static class Scenes
 	{
 		Level().next_level = Next(name);
 		End(45f); // past where a body thrown from the checkpoint lands
+		Boss(name);
+		Pieces(name);
 		if (name != "Level 1-1" && name != "Level 7-4") return;
 		for (int i = 0; i < 4; i++) Obj("Player" + (global::Character.Name)i + "Spawn", null).transform.position = new Vector3(-4f + i, -2.8f + 0.2f * i, 0f);
 	}
+
+	// what the scene holds of its own: a chapter's last scene its boss (Bosses.cs), the others their set-pieces, props and atmosphere (Pieces.cs)
+	static partial void Boss(string name);
+	static partial void Pieces(string name);
 
 	// "Level 1-Intro", loaded directly: the intro's clock (its speed, the inspector's) runs over the glitching camera until it ends or Start skips it
 	static void Level1Intro()
