@@ -408,10 +408,12 @@ public static partial class Scenes
 	public static GameObject Character(string name, Type type, Character.Name char_name, string tag)
 	{
 		GameObject root = Prefab(name);
+		root.tag = "Character"; // what a thrown body or weapon hurts (FallDetectionZone)
 		GameObject ground = Obj("GroundHitbox", root.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpringJoint2D));
 		ground.tag = tag;
 		ground.layer = LayerMask.NameToLayer("GroundHitbox");
 		Obj("Collider", ground.transform, typeof(BoxCollider2D));
+		FallZone(ground);
 		Obj("SampleHitbox", ground.transform, typeof(BoxCollider2D)).layer = LayerMask.NameToLayer("SampleHitbox");
 		Obj("Shadow", ground.transform, typeof(SpriteRenderer), typeof(ShadowMaker));
 		GameObject body = Obj("Body", root.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(Animator),
@@ -420,6 +422,7 @@ public static partial class Scenes
 		ground.GetComponent<SpringJoint2D>().distance = 0.005f;
 		ground.GetComponent<SpringJoint2D>().connectedBody = body.GetComponent<Rigidbody2D>();
 		foreach (string point in new[] { "ActionPoint", "ActionPointBlood", "ActionPointGrab" }) Obj(point, body.transform);
+		body.transform.Find("ActionPointBlood").localPosition = Vector3.up * 2.5f; // the chest, where the blood spurts and a sniper aims
 		Obj("Collider", body.transform, typeof(BoxCollider2D));
 		PlayerHint hint = body.GetComponent<PlayerHint>();
 		hint.bubble = Obj("Hint/Bubble", body.transform, typeof(RectTransform), typeof(CanvasGroup), typeof(Animator)).GetComponent<RectTransform>();
@@ -433,7 +436,16 @@ public static partial class Scenes
 		fighter.can_punchground = type == typeof(Player); // the players punch a body on the ground (after a tackle, a throw down)
 		fighter.grab_punch_cooldown = 1f; // a second between the blows of a hold: time for the one held to struggle free
 		fighter.combo_air_cooldowns = new List<Vector3> { new Vector3(0f, 0.2f, 0f), new Vector3(0f, 0.2f, 0f) }; // a blow a jump, in the air
+		// the combo's timing: 0.1 s at least between two blows, a combo kept 0.5 s after a blow, each blow locked 0.12 s (past its
+		// clip's Punch event), a press in its end kept for when it ends
+		fighter.combo_cooldowns = new Vector3(0.1f, 0.5f, 0.12f);
 		return root;
+	}
+
+	// "FallDetectionZone" on the feet: the trigger by which a thrown body or weapon hurts whom it falls or flies into
+	static void FallZone(GameObject ground)
+	{
+		Obj("FallDetectionZone", ground.transform, typeof(BoxCollider2D), typeof(FallDetectionZone)).GetComponent<BoxCollider2D>().isTrigger = true;
 	}
 
 	// A weapon lying on the ground: "GroundHitbox" on the Collectible layer, "Body" the weapon held at a hand's ActionPoint
@@ -443,6 +455,7 @@ public static partial class Scenes
 		GameObject ground = Obj("GroundHitbox", root.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpringJoint2D));
 		ground.tag = "Weapon";
 		ground.layer = LayerMask.NameToLayer("Collectible");
+		FallZone(ground);
 		GameObject body = Obj("Body", root.transform, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(AudioSource), typeof(AudioManager), typeof(global::Weapon));
 		Obj("ActionPoint", body.transform);
 		ground.GetComponent<Rigidbody2D>().gravityScale = 0f;

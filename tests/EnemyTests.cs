@@ -308,10 +308,6 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	public void BodyThrownOntoAnEnemyKnocksItDown()
 	{
 		Player p = Level();
-		// the thug as a level's prefab has it: its root tagged, its feet carrying the zone that hurts who its flying body falls on
-		GameObject thug = Wave().enemy_prefab;
-		thug.tag = "Character";
-		Scenes.Obj("GroundHitbox/FallDetection", thug.transform, typeof(BoxCollider2D), typeof(FallDetectionZone)).GetComponent<BoxCollider2D>().isTrigger = true;
 		Enemy thrown = Spawn(p, 0.8f, AI.BehaviorState.PASSIVE), hit = Spawn(p, 11f, AI.BehaviorState.PASSIVE);
 		float life = hit.current_life;
 		Scenes.Step("Player1:Grab");
