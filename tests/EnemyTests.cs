@@ -95,15 +95,18 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.Equal(AI.Action.FLEE, ai.GetAction());
 	}
 
+	// a thug sampled with Rose Kennedy turns ally, and his blows land on the checkpoint's thug (whom the player doesn't touch)
 	[Fact]
 	public void EnemyTurnedAllyFightsTheOtherEnemies()
 	{
-		Player p = Level();
-		Enemy ally = Spawn(p, 2f, AI.BehaviorState.OFFENSIVE), foe = Spawn(p, 6f, AI.BehaviorState.OFFENSIVE);
-		ally.TurnIntoAlly(30f);
-		for (int i = 0; i < 300 && !Within(ally, foe, ally.check_range); i++) Scenes.Step("");
+		var (p, ally) = PlayerActionTests.Level("Level 2-1", 1f, 1); // the syringe Rose Kennedy
+		LevelFlowTests.Run(40, "Player1:Sample");
 		Assert.Equal("Ally", ally.ground_box.tag);
-		Assert.True(ally.GetTarget() == foe && foe.GetTarget() == ally && Within(ally, foe, ally.check_range));
+		Enemy foe = null;
+		for (int i = 0; i < 600 && (foe = GameManager.GetEnemies().FirstOrDefault(e => e != ally)) == null; i++) Scenes.Step("Player1:Right");
+		float life = foe.current_life;
+		for (int i = 0; i < 600 && foe.current_life == life; i++) Scenes.Step("");
+		Assert.True(foe.current_life < life);
 	}
 
 	[Fact]

@@ -5187,6 +5187,7 @@ public class Enemy : Character {
 
 		turn_ally_tag = type;
 		ground_box.tag = type = Global.Tags.ally;
+		target_script = null;
 		FindTargets();
 
 		ActiveBerserkTrail();
