@@ -240,10 +240,10 @@ public static class Clips
 			clips = new[] {
 				("ComboBerserk", "EndFocus@1", "Idle"),
 				("Combo*-3", "ComboJump@0.05 Punch@0.15 ResetPunch@1", "Idle"),	// the jumping kick
-				("Combo*", "Punch@0.1 ResetPunch@1", "Idle"),
+				("Combo*", "Punch@0.05 ResetPunch@1", "Idle"),
 				("PunchWeapon", "Punch@0.1 ResetPunch@1", "Idle"),
 				("AirCombo", "StartPunchAir@0.2", "Jump"),
-				("PunchGround*", "PunchGround@0.3", null),
+				("PunchGround*", "PunchGround@0.3 EndPunchGround@1", null),	// its end ends the ground punch (Punch 0: back to Idle)
 				("FocusCharge", "ChargeFocus@1", "FocusCharged"),
 				("FocusPunch", "Focus@0.3 EndFocus@1", "Idle"),
 				("FocusGroundCharge", "ChargeFocus@1", "FocusGroundCharged"),
@@ -291,11 +291,18 @@ public static class Clips
 				("Inject", "Inject@0.4 EndInject@1", "Idle"),
 				("Taunt", "CreateWeapon@0.4 EndTaunt@0.7 EndTauntAnimation@1", "Idle"),
 				("Vomit", "LaunchVomit@0.3 EndHurtBalls@1", "Idle"),
+				// the delirium (Level 7-4's start): its loop ends it, he vomits (VomitDelirium) and plays again
+				("Delirium", "", "DeliriumLoop"),
+				("DeliriumLoop", "EndDelirium@1", null),
+				("VomitDelirium", "LaunchVomit@0.3 EndHurtBalls@1", "Idle"),
 			},
 		},
-		// the enemies' own: the dash of a charge ends the charge's slash; the mock
+		// the enemies' own: the gas (LaunchGas: Punch 2 out of a combo, a kick's being past it); the dash of a charge ends the
+		// charge's slash; the mock
 		[typeof(Enemy)] = new Controller {
+			transitions = new[] { (Act, "Punch=2 Combo=0 Grounded", "Gas") },
 			clips = new[] {
+				("Gas", "Gas@0.3 EndGas@1", "Idle"),
 				("DashForward", "DashTarget@0.1 EndDashEnemy@1 EndFocus@1", "Idle"),
 				("Mock", "Mock@0.5", "Idle"),
 			},

@@ -1,0 +1,95 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Fights as the start plays them: a combo's blows, a thrown pipe, a ground punch to its end, the camera of a chapter's later
+// scene, the delirium of "Level 7-4"
+public class FightTests : InOwnFolder
+{
+	static void Run(int n, string line = "") => PlayerActionTests.Run(n, line);
+
+	[Fact]
+	public void ThreePunchesFiveFramesApartLandAThreeBlowCombo()
+	{
+		var (p, e) = PlayerActionTests.Level("Tutorial", 1f);
+		Run(30);
+		int blows = 0;
+		float life = e.current_life;
+		for (int i = 0; i < 60; i++)
+		{
+			Scenes.Step(i % 5 == 0 && i < 15 ? "Player1:Punch" : "");
+			if (e.current_life < life) { blows++; life = e.current_life; }
+		}
+		Assert.Equal(3, blows);
+	}
+
+	// the taunt's pipe flies into the thug ahead of him and hurts him
+	[Fact]
+	public void ThrownPipeHurtsTheThugItHits()
+	{
+		var (p, e) = PlayerActionTests.Level("Tutorial", 4f);
+		Run(30);
+		float life = e.current_life;
+		Scenes.Step("Player1:Select");
+		for (int i = 0; i < 90 && e.current_life == life; i++) Scenes.Step("");
+		Assert.True(e.current_life < life && e.hited);
+	}
+
+	// a thug knocked down by a tackle: the punch on the ground lands, comes to its end, and he gets up
+	[Fact]
+	public void GroundPunchLandsEndsAndTheThugGetsUp()
+	{
+		var (p, e) = PlayerActionTests.Level("Tutorial", 3f);
+		Scenes.Step("Player1:Dash");
+		Run(3);
+		Scenes.Step("Player1:Grab");
+		for (int i = 0; i < 90 && !(e.punched && e.grounded); i++) Scenes.Step("");
+		float life = e.current_life;
+		Scenes.Step("Player1:Punch");
+		for (int i = 0; i < 300 && !(e.current_life < life && !e.punched && e.controls_activated && p.anim_info.IsName("Idle")); i++) Scenes.Step("");
+		Assert.True(e.current_life < life && !e.punched && e.controls_activated && p.anim_info.IsName("Idle"));
+	}
+
+	// the player's buttons toward the living enemy (walking, facing him, punching), else on to the right, until done
+	static void WalkOn(Player p, System.Func<bool> done, int max = 3000)
+	{
+		for (int i = 0; i < max && !done(); i++)
+		{
+			Enemy e = GameManager.GetEnemies().FirstOrDefault(x => x.GetLife() > 0f);
+			Vector3 d = e == null ? new Vector3(9f, 0f, 0f) : e.ground_box.transform.position - p.ground_box.transform.position;
+			string move = (Mathf.Abs(d.x) > 1.2f || Mathf.Sign(d.x) != p.dir_x ? (d.x > 0f ? " Player1:Right" : " Player1:Left") : "") + (Mathf.Abs(d.y) > 0.2f ? (d.y > 0f ? " Player1:Up" : " Player1:Down") : "");
+			Scenes.Step(move != "" ? move.Trim() : i % 8 == 0 ? "Player1:Punch" : "");
+		}
+	}
+
+	// "Level 1-2" walked on from "Level 1-1": its camera starts at its start, the player standing there doesn't end it, its
+	// checkpoint's thug comes from ahead of him, and it ends when he walks to its end
+	[Fact]
+	public void LaterSceneStartsItsCameraAtItsStartAndEndsAtItsEnd()
+	{
+		Player p = LevelFlowTests.Level("Level 1-1");
+		WalkOn(p, () => GameObject.Find("_Loader") != null);
+		for (int i = 0; i < 600 && GameObject.Find("_Loader") != null; i++) Scenes.Step(i % 2 == 0 ? "Player1:Start" : "");
+		for (int i = 0; i < 600 && !(p.HasStarted() && GameManager.scene_time > 2.1f); i++) Scenes.Step("");
+		Assert.InRange(Camera.main.transform.position.x, -1f, 1f);
+		Run(300);
+		Assert.Null(GameObject.Find("_Loader"));
+		Enemy thug = null;
+		for (int i = 0; i < 600 && (thug = GameManager.GetEnemies().FirstOrDefault()) == null; i++) Run(1, "Player1:Right");
+		Assert.True(thug.ground_box.transform.position.x > p.ground_box.transform.position.x);
+		WalkOn(p, () => GameObject.Find("_Loader") != null);
+		Assert.Equal("Level 1-3", GameLoader.next_level);
+		Assert.True(thug.GetLife() == 0f && p.ground_box.transform.position.x > 40f);
+	}
+
+	// "Level 7-4": the player starts in his delirium; it ends, he vomits it, and he is out of it
+	[Fact]
+	public void DeliriumOfLevel74EndsInAVomit()
+	{
+		Player p = LevelFlowTests.Level("Level 7-4");
+		bool vomited = false;
+		System.Func<bool> delirium = () => p.anim_info.IsName("Delirium") || p.anim_info.IsName("DeliriumLoop") || p.anim_info.IsName("VomitDelirium");
+		for (int i = 0; i < 600 && !(vomited && !delirium()); i++) { vomited |= p.anim_info.IsName("VomitDelirium"); Scenes.Step(""); }
+		Assert.True(vomited && !delirium());
+	}
+}
