@@ -79,15 +79,7 @@ public static class Clips
 			menu.SaveOptions();
 			menu.event_system.SetSelectedGameObject(menu.text_options.gameObject);
 		});
-		// the controls panel: player 1's column of keys, each row waiting for the key that replaces its own, then the defaults
-		var keys = new (Text row, string action)[] { (menu.text_input_start, "Start"), (menu.text_input_select, "Select"), (menu.text_input_up, "Up"),
-			(menu.text_input_down, "Down"), (menu.text_input_left, "Left"), (menu.text_input_right, "Right"), (menu.text_input_jump, "Jump"),
-			(menu.text_input_grab, "Grab"), (menu.text_input_punch, "Punch"), (menu.text_input_kick, "Kick"), (menu.text_input_sample, "Sample"),
-			(menu.text_input_dash, "Dash"), (menu.text_input_life, "Life"), (menu.text_input_berserk, "Berserk") };
-		OnClick.Add(menu.controls, menu.FillControlPanel);
-		Column(new[] { menu.text_input_player1.gameObject }.Concat(keys.Select(k => k.row.gameObject)).Append(menu.text_input_restore.gameObject).ToArray());
-		foreach (var (row, action) in keys) OnClick.Add(row.gameObject, () => menu.SelectMapping(action));
-		OnClick.Add(menu.text_input_restore.gameObject, menu.ResetMapping);
+		Controls(menu, menu.event_system, menu.controls);
 		OnClick.Add(menu.text_credits.gameObject, () => { menu.SelectCredits(); animator.SetTrigger("Credits"); });
 		OnClick.Add(menu.text_quit.gameObject, menu.Quit);
 		menu.event_system.selectionChanged += (deselected, selected) => {
@@ -96,12 +88,96 @@ public static class Clips
 		};
 	}
 
+	// the controls panel of the main menu or of the pause menu (fields of the same names): a column of keys a keyboard layout, side
+	// by side (the second one's under "Vertical3", as SelectMapping reads), each row waiting for the key that replaces its own; the
+	// column's player row chooses the player it drives; then the defaults; a cancel goes back to the controls row
+	static void Controls(MonoBehaviour menu, EventSystem events, GameObject controls)
+	{
+		Text Field(string name) => (Text)menu.GetType().GetField(name).GetValue(menu);
+		string[] actions = { "Start", "Select", "Up", "Down", "Left", "Right", "Jump", "Grab", "Punch", "Kick", "Sample", "Dash", "Life", "Berserk" };
+		GameObject restore = Field("text_input_restore").gameObject;
+		Transform vertical3 = Scenes.Obj("Vertical3", menu.transform).transform;
+		OnClick.Add(controls, () => menu.SendMessage("FillControlPanel"));
+		OnClick.Add(restore, () => menu.SendMessage("ResetMapping"));
+		CancelTrigger.Add(restore, () => events.SetSelectedGameObject(controls));
+		GameObject[][] columns = new GameObject[2][];
+		for (int c = 0; c < 2; c++)
+		{
+			int column = c;
+			columns[c] = actions.Select(a => Field((c == 0 ? "text_input_" : "text_input2_") + a.ToLower()).gameObject).Prepend(Field("text_input_player" + (c + 1)).gameObject).ToArray();
+			OnClick.Add(columns[c][0], () => menu.SendMessage("SelectPlayer", column));
+			for (int i = 1; i < columns[c].Length; i++)
+			{
+				string action = actions[i - 1];
+				OnClick.Add(columns[c][i], () => menu.SendMessage("SelectMapping", action));
+				if (c == 1) columns[c][i].transform.SetParent(vertical3, false);
+			}
+			foreach (GameObject row in columns[c]) CancelTrigger.Add(row, () => events.SetSelectedGameObject(controls));
+			Column(columns[c].Append(restore).ToArray());
+		}
+		for (int i = 0; i < columns[0].Length; i++) Row(columns[0][i], columns[1][i]);
+		restore.GetComponent<Button>().navigation = new Navigation { selectOnUp = columns[0].Last().GetComponent<Button>() };
+	}
+
+	// the pause menu's buttons, on the GlobalObject made from its prefab (scene data: what the stand-in's Instantiate copies of
+	// them would point at the prefab's): its rows, resume and those a yes/no panel confirms, a cancel back to resume; the options'
+	// column, a cancel back to the options row that saves them; its controls panel as the main menu's
+	public class PauseButtons : MonoBehaviour
+	{
+		void Awake()
+		{
+			PauseMenu pause = GetComponent<PauseMenu>();
+			EventSystem events = pause.event_system;
+			GameObject[] rows = { pause.resume, pause.text_load_last.gameObject, pause.text_restart.gameObject, pause.text_options.gameObject,
+				pause.text_menu.gameObject, pause.text_desktop.gameObject };
+			Column(rows);
+			OnClick.Add(pause.resume, pause.Resume);
+			foreach (GameObject row in rows) CancelTrigger.Add(row, () => events.SetSelectedGameObject(pause.resume));
+			Confirm(pause, pause.text_load_last, pause.text_load_last_confirm, pause.text_load_last_yes, pause.text_load_last_no, pause.LoadLastCheckpoint);
+			Confirm(pause, pause.text_restart, pause.text_restart_confirm, pause.text_restart_yes, pause.text_restart_no, pause.RestartLevel);
+			Confirm(pause, pause.text_menu, pause.text_menu_confirm, pause.text_menu_yes, pause.text_menu_no, pause.ReturnToMenu);
+			Confirm(pause, pause.text_desktop, pause.text_desktop_confirm, pause.text_desktop_yes, pause.text_desktop_no, pause.Quit);
+			GameObject[] options = { pause.controls, pause.sfx, pause.music, pause.fullscreen, pause.resolution, pause.gamma, pause.hints, pause.display,
+				pause.friendly_fire, pause.shake, pause.rumble };
+			CanvasGroup panel = Scenes.Obj("Options", pause.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+			Column(options);
+			OnClick.Add(pause.text_options.gameObject, () => { panel.alpha = 1f; events.SetSelectedGameObject(pause.controls); });
+			foreach (GameObject option in options) CancelTrigger.Add(option, () => {
+				panel.alpha = 0f;
+				pause.SaveData();
+				events.SetSelectedGameObject(pause.text_options.gameObject);
+			});
+			Controls(pause, events, pause.controls);
+		}
+
+		// a row confirmed on its panel: the row shows it, yes selected; yes does it, no or a cancel goes back to the row
+		static void Confirm(PauseMenu pause, Text row, Text question, Text yes, Text no, Action action)
+		{
+			CanvasGroup panel = Scenes.Obj(row.name + "_panel", pause.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+			foreach (Text text in new[] { question, yes, no }) text.transform.SetParent(panel.transform, false);
+			Row(yes.gameObject, no.gameObject);
+			Action back = () => { panel.alpha = 0f; pause.event_system.SetSelectedGameObject(row.gameObject); };
+			OnClick.Add(row.gameObject, () => { panel.alpha = 1f; pause.event_system.SetSelectedGameObject(yes.gameObject); });
+			OnClick.Add(yes.gameObject, () => { panel.alpha = 0f; action(); });
+			OnClick.Add(no.gameObject, back);
+			foreach (Text text in new[] { yes, no }) CancelTrigger.Add(text.gameObject, back);
+		}
+	}
+
 	// a column of buttons, each row's up and down
 	static void Column(params GameObject[] rows)
 	{
 		Button[] buttons = rows.Select(row => row.GetComponent<Button>() ?? row.AddComponent<Button>()).ToArray();
 		for (int i = 0; i < buttons.Length; i++)
 			buttons[i].navigation = new Navigation { selectOnUp = i > 0 ? buttons[i - 1] : null, selectOnDown = i + 1 < buttons.Length ? buttons[i + 1] : null };
+	}
+
+	// two buttons side by side, each one's left or right
+	static void Row(GameObject left, GameObject right)
+	{
+		Button l = left.GetComponent<Button>() ?? left.AddComponent<Button>(), r = right.GetComponent<Button>() ?? right.AddComponent<Button>();
+		l.navigation = new Navigation { selectOnUp = l.navigation.selectOnUp, selectOnDown = l.navigation.selectOnDown, selectOnRight = r };
+		r.navigation = new Navigation { selectOnUp = r.navigation.selectOnUp, selectOnDown = r.navigation.selectOnDown, selectOnLeft = l };
 	}
 
 	// a cancel back out of a panel, as the menu's code goes back from the players' panel

@@ -33,12 +33,15 @@ public static partial class Scenes
 		Host.RegisterResource("GroundImpact", () => { GameObject dust = Prefab("GroundImpact"); dust.AddComponent<SpriteRenderer>(); dust.AddComponent<TempSprite>(); return dust; });
 	}
 
-	// One frame: the line holds the keys and Rewired actions held during it ("Player1:Punch Player1:Right Return")
+	// One frame: the line holds the keys and Rewired actions held during it ("Player1:Punch Player1:Right Return"), and the pads
+	// plugged in ("PlugPad": the next free id, given to the first player without a pad) or unplugged ("UnplugPad:n") as it starts
 	public static void Step(string line)
 	{
 		foreach (string token in line.Split(' ', StringSplitOptions.RemoveEmptyEntries))
 		{
 			int colon = token.IndexOf(':');
+			if (token == "PlugPad") { Console.WriteLine("[Pad] " + ReInput.ConnectJoystick() + " plugged in"); continue; }
+			if (token.StartsWith("UnplugPad:") && int.TryParse(token.Substring(colon + 1), out int pad)) { ReInput.DisconnectJoystick(pad); Console.WriteLine("[Pad] " + pad + " unplugged"); continue; }
 			Rewired.Player player = colon < 0 ? null : ReInput.players.GetPlayer(token.Substring(0, colon));
 			if (colon < 0 && Enum.TryParse(token, out KeyCode key) && Enum.IsDefined(key)) { Host.Press(key); continue; }
 			if (player == null) { Console.WriteLine("Unknown word, ignored: " + token); continue; }
@@ -467,6 +470,9 @@ public static partial class Scenes
 		Add(typeof(CanvasGroup), pause, Obj("List", pause.transform, typeof(CanvasGroup)));
 		Add(typeof(Button), toolbox.pause_menu.text_load_last.gameObject);
 		Options(toolbox.pause_menu);
+		Add<Image>(toolbox.pause_menu.row_image.gameObject); // the controls panel's row highlight
+		toolbox.pause_menu.xbox_controls_panel_sprites = toolbox.pause_menu.sony_controls_panel_sprites = Enumerable.Range(0, 7).Select(i => Resources.Load<Sprite>("Blank/Moves" + i)).ToArray();
+		pause.AddComponent<Clips.PauseButtons>();
 		toolbox.survival_gauge.sprite = Resources.Load<Sprite>("Blank/Gauge");
 		return g;
 	}

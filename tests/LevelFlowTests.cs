@@ -64,20 +64,53 @@ public class LevelFlowTests : InOwnFolder
 		Assert.True(GameManager.GetPlayers()[1].HasStarted());
 	}
 
+	// the pause menu by keys, a frame holding them then frames for it to move on
+	internal static void Keys(params string[] keys) { foreach (string key in keys) { Run(1, key); Run(12); } }
+
+	// Return pauses (Start) and resumes (the resume row submitted); the options row, down to the shake force and the rumble,
+	// changed and kept: shown so at the next pause
 	[Fact]
-	public void PauseStopsTimeCyclesShakeAndResumes()
+	public void PauseByReturnChangesShakeAndRumbleByKeysKeptAndResumes()
 	{
 		Level();
-		Run(1, "Player1:Start");
-		Assert.Equal(0f, Time.timeScale);
 		PauseMenu menu = Toolbox.Instance.pause_menu;
-		Toolbox.shake_force = CameraShake.ShakeForce.DEFAULT;
-		menu.event_system.SetSelectedGameObject(menu.shake);
-		Run(30, "Player1:Left");
+		bool rumble = Toolbox.rumble;
+		Keys("Return");
+		Assert.Equal(0f, Time.timeScale);
+		Keys("DownArrow", "DownArrow", "DownArrow", "Return");
+		Assert.Equal(menu.controls, menu.event_system.currentSelectedGameObject);
+		Keys(Enumerable.Repeat("DownArrow", 9).Append("LeftArrow").Append("DownArrow").Append("RightArrow").Append("Escape").ToArray());
+		Assert.Equal(menu.text_options.gameObject, menu.event_system.currentSelectedGameObject);
 		Assert.Equal(CameraShake.ShakeForce.LOW, Toolbox.shake_force);
-		Run(1, "Player1:Start");
-		Run(3);
+		Assert.NotEqual(rumble, Toolbox.rumble);
+		Keys("UpArrow", "UpArrow", "UpArrow", "Return");
 		Assert.Equal(1f, Time.timeScale);
+		Keys("Return");
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(Toolbox.language.GetData("OPTIONS_LOW").ToUpper(), menu.shake_panel.transform.FindChild("Switch").GetComponent<Text>().text);
+	}
+
+	// the pause menu's rows by keys, each confirmed on its panel: restart, the last checkpoint, the menu; in another run, quit
+	[Fact]
+	public void PauseMenuRowsRestartLoadTheLastCheckpointReturnToTheMenuAndQuit()
+	{
+		Level("Level 3-1");
+		KillingUntil(() => GameManager.current_checkpoint == 0 && !CameraFollowing.locked, "Player1:Right");
+		foreach (var (row, checkpoint) in new[] { (1, 0), (2, -1) })
+		{
+			GameManager before = GameManager.current_game_manager;
+			Keys(Enumerable.Repeat("DownArrow", row).Prepend("Player1:Start").Append("Return").Append("Return").ToArray());
+			for (int i = 0; i < 900 && (GameManager.current_game_manager == before || GameObject.Find("_Loader") != null || GameManager.scene_time < 2.1f); i++)
+				Run(1, i % 2 == 0 && GameObject.Find("_Loader") != null ? "Player1:Start" : "");
+			Assert.Equal("Level 3-1", GameManager.current_scene);
+			Assert.Equal(checkpoint, GameManager.current_checkpoint);
+		}
+		Keys("Player1:Start", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return", "Return");
+		for (int i = 0; i < 900 && GameManager.current_scene != "Menu"; i++) Run(1);
+		Assert.Equal("Menu", GameManager.current_scene);
+		Level();
+		Keys("Player1:Start", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return", "Return");
+		Assert.True(Host.quit);
 	}
 
 	[Fact]

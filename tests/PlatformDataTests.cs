@@ -220,9 +220,7 @@ public class PlatformDataTests : InOwnFolder
 		Scenes.Step("Player1:Punch");
 		Assert.True(Until(() => camera.transform.localPosition != rest, 30));
 		Assert.True(Until(() => camera.transform.localPosition == rest, 90));
-		Scenes.Step("Player1:Start");
-		PauseMenu pause = Toolbox.Instance.pause_menu;
-		pause.event_system.SetSelectedGameObject(pause.gamma);
+		LevelFlowTests.Keys("Player1:Start", "DownArrow", "DownArrow", "DownArrow", "Return", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow");
 		Assert.True(Until(() => Toolbox.gamma == 101, 60, "Player1:Right"));
 		Assert.Equal(1.01f, gamma.Gamma, 3);
 	}
@@ -270,9 +268,7 @@ public class PlatformDataTests : InOwnFolder
 		Assert.Same(Toolbox.icon_bank.keyboard_A, mate.player_hint.icon.sprite);
 		Assert.Same(Toolbox.icon_bank.keyboard_A, sign.GetComponent<SpriteRenderer>().sprite);
 		Assert.Equal(1f, bubble.alpha);
-		Scenes.Step("Player1:Start");
-		PauseMenu pause = Toolbox.Instance.pause_menu;
-		pause.event_system.SetSelectedGameObject(pause.hints);
+		LevelFlowTests.Keys("Player1:Start", "DownArrow", "DownArrow", "DownArrow", "Return", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow");
 		Assert.True(Until(() => !Toolbox.show_hints, 60, "Player1:Right"));
 		Assert.Equal(0f, bubble.alpha);
 	}

@@ -43,7 +43,7 @@ namespace UnityEngine
 			quit = false;
 			frame = 0; fixed_time = 0;
 			PlayerPrefs.values = null;
-			Screen.SetResolution(1920, 1080, true);
+			Screen.fullScreen = true;
 			Cursor.visible = true;
 			AudioListener.pause = false; AudioListener.volume = 1f;
 			loaded.Clear();

@@ -40,10 +40,16 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1920;
-		public static int height { get; private set; } = 1080;
+		// the player's window keeps its last size from one run to the next, in the prefs, as Unity's player does
+		public static int width => PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920);
+		public static int height => PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080);
 		public static bool fullScreen { get; set; } = true;
-		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			PlayerPrefs.SetInt("Screenmanager Resolution Width", width);
+			PlayerPrefs.SetInt("Screenmanager Resolution Height", height);
+			fullScreen = fullscreen;
+		}
 	}
 
 	public class Display
