@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Rewired;
 using Xunit;
 
 // The level's flow: spawning, joining, controllers, pause, checkpoints, end, death, score screen and the modes
@@ -178,11 +177,11 @@ public class LevelFlowTests : InOwnFolder
 		Run(300, "Player1:Right");
 		Assert.True(bot.is_bot);
 		Assert.True(bot.ground_box.transform.position.x > x0 + 3f, "the bot follows");
-		int[] pads = { ReInput.ConnectJoystick(), ReInput.ConnectJoystick(), ReInput.ConnectJoystick() };
+		Run(1, "PlugPad PlugPad PlugPad"); // pads 0, 1, 2 to players 1, 2, 3
 		Assert.False(bot.is_bot);
-		ReInput.DisconnectJoystick(pads[2]);
+		Run(1, "UnplugPad:2");
 		Assert.True(bot.is_bot);
-		foreach (int pad in pads) ReInput.DisconnectJoystick(pad);
+		Run(1, "UnplugPad:0 UnplugPad:1");
 	}
 
 	[Fact]

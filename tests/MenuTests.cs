@@ -111,7 +111,7 @@ public class MenuTests : InOwnFolder
 	}
 
 	[Fact]
-	public void OptionsChangeLanguageVolumesScreenGammaHintsCrtAndAreSaved()
+	public void OptionsChangeLanguageVolumesScreenGammaHintsCrtAndAreSavedTheResolutionKeptInTheNextRun()
 	{
 		Menu menu = Open();
 		string language = Toolbox.language.current.key;
@@ -121,7 +121,7 @@ public class MenuTests : InOwnFolder
 		Press("Return", 15);
 		Assert.Equal(menu.controls, Selected(menu));
 		// down the rows language, sound effects, music, fullscreen, resolution, gamma, hints, display; each one's keys
-		foreach (string keys in new[] { "RightArrow", "LeftArrow", "LeftArrow LeftArrow", "RightArrow", "", "RightArrow", "RightArrow", "RightArrow" })
+		foreach (string keys in new[] { "RightArrow", "LeftArrow", "LeftArrow LeftArrow", "RightArrow", "LeftArrow", "RightArrow", "RightArrow", "RightArrow" })
 		{
 			Press("DownArrow", 15);
 			foreach (string key in keys.Split(' ', StringSplitOptions.RemoveEmptyEntries)) Press(key, 30);
@@ -137,40 +137,56 @@ public class MenuTests : InOwnFolder
 		Assert.True(sfx < 0f && music < sfx);
 		Assert.False(Toolbox.fullscreen);
 		Assert.False(Screen.fullScreen);
+		int width = Toolbox.width;
+		Assert.True(width < 1920);
 		Assert.Equal(gamma + 1, Toolbox.gamma);
 		Assert.NotEqual(hints, Toolbox.show_hints);
 		Assert.NotEqual(crt, Toolbox.display_crt);
-		Open();
+		menu = Open(); // the next run: the window as it was left, its size shown in the options
 		Assert.Equal(0.9f, Toolbox.sound_volume, 3);
 		Assert.Equal(gamma + 1, Toolbox.gamma);
+		Row(3);
+		Press("Return", 15);
+		Assert.Equal(width + "*" + Toolbox.height, menu.resolution_panel.transform.FindChild("Switch").GetComponent<Text>().text);
 	}
 
 	[Fact]
-	public void RemappingAPlayersKeyAndReloadingKeepsIt()
+	public void RemappingAKeyOfEachPlayerLeavingThePanelAndReloadingKeepsThem()
 	{
-		// options, then the controls row, down to Punch: its key becomes the next one pressed
-		void ToPunch() {
-			foreach (string key in new[] { "DownArrow", "DownArrow", "DownArrow", "Return", "Return" }) { Scenes.Step(key); Steps(20); }
+		// the options' controls row, then the panel's player row of a column, down to Punch: its key becomes the next one pressed
+		void ToPunch(params string[] keys) {
+			foreach (string key in keys) { Scenes.Step(key); Steps(20); }
 			for (int i = 0; i < 9; i++) { Scenes.Step("DownArrow"); Steps(10); }
 		}
 		Menu menu = Open();
-		ToPunch();
+		ToPunch("DownArrow", "DownArrow", "DownArrow", "Return", "Return");
 		Assert.Equal(menu.text_input_punch.gameObject, Selected(menu));
 		string before = menu.text_input_punch.text;
-		Scenes.Step("Return"); Steps(2);
-		Scenes.Step("N"); Steps(2);
-		Assert.Equal("N", menu.text_input_punch.text);
-		Assert.Equal("N", GameManager.GetButtonName("Punch", 1, true));
+		Press("Return", 2);
+		Press("Q", 2);
+		Assert.Equal("Q", menu.text_input_punch.text);
+		Press("Escape", 20);
+		Assert.Equal(menu.controls, Selected(menu));
+		ToPunch("Return", "RightArrow");
+		Assert.Equal(menu.text_input2_punch.gameObject, Selected(menu));
+		Press("Return", 2);
+		Press("W", 2);
+		Assert.Equal("W", menu.text_input2_punch.text);
+		Press("Escape", 20);
+		Press("Escape", 20);
+		Assert.Equal(menu.text_options.gameObject, Selected(menu));
 		Remapping.ResetKeyboardMapping(false); // a new run: the layouts in memory are the defaults again
-		Player player = LevelFlowTests.Level("Tutorial", -1, ("Player1", 1));
-		Scenes.Step("X"); Steps(2);
-		Assert.Equal(0, player.punch);
-		Scenes.Step("N"); Steps(2);
-		Assert.NotEqual(0, player.punch);
+		Player player = LevelFlowTests.Level("Tutorial", -1, ("Player1", 1), ("Player2", 2));
+		Player second = GameManager.GetPlayers()[1];
+		for (int i = 0; i < 300 && !second.HasStarted(); i++) Steps(1);
+		Press("X H", 2);
+		Assert.Equal((0, 0), (player.punch, second.punch));
+		Press("Q W", 2);
+		Assert.True(player.punch != 0 && second.punch != 0);
 		Remapping.ResetKeyboardMapping(false);
 		menu = Open();
-		ToPunch();
-		Assert.Equal("N", menu.text_input_punch.text);
+		ToPunch("DownArrow", "DownArrow", "DownArrow", "Return", "Return");
+		Assert.Equal("Q", menu.text_input_punch.text);
 		for (int i = 0; i < 6; i++) { Scenes.Step("DownArrow"); Steps(10); }
 		Scenes.Step("Return"); Steps(2); // restore the defaults
 		Assert.Equal(before, menu.text_input_punch.text);
