@@ -119,8 +119,8 @@ public static class Clips
 		restore.GetComponent<Button>().navigation = new Navigation { selectOnUp = columns[0].Last().GetComponent<Button>() };
 	}
 
-	// the pause menu's buttons, on the GlobalObject made from its prefab (scene data: what the stand-in's Instantiate copies of
-	// them would point at the prefab's): its rows, resume and those a yes/no panel confirms, a cancel back to resume; the options'
+	// the pause menu's buttons, wired as the GlobalObject made from its prefab wakes (the handlers here are closures, which
+	// Instantiate doesn't copy): its rows, resume and those a yes/no panel confirms, a cancel back to resume; the options'
 	// column, a cancel back to the options row that saves them; its controls panel as the main menu's
 	public class PauseButtons : MonoBehaviour
 	{
