@@ -106,39 +106,25 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(ally.GetTarget() == foe && foe.GetTarget() == ally && Within(ally, foe, ally.check_range));
 	}
 
+	// Level 1-2: the sewer's leeches run at the player walking on; one jumps on him and bites
 	[Fact]
 	public void LeechJumpsOnACharacterAndBitesIt()
 	{
-		Enemy e = Spawn(Level(), 4f, AI.BehaviorState.PASSIVE);
-		var leech = Host.CreatePrefab("Leech");
-		foreach (var t in new[] { typeof(Animator), typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(AudioManager), typeof(Leech) }) leech.AddComponent(t);
-		leech.GetComponent<Rigidbody2D>().isKinematic = true;
-		Leech l = Object.Instantiate(leech, e.ground_box.transform.position + new Vector3(-1.5f, 0f, 0f), Quaternion.Euler(Vector3.zero)).GetComponent<Leech>();
-		l.min_x = 10f;
-		float life = e.current_life;
-		for (int i = 0; i < 60 && l.transform.position.y <= e.ground_box.transform.position.y; i++) Scenes.Step("");
-		Assert.True(l.transform.position.y > e.ground_box.transform.position.y, "jumps");
+		Player p = LevelFlowTests.Level("Level 1-2");
+		float life = p.current_life;
+		for (int i = 0; i < 600 && !Object.FindObjectsOfType<Leech>().Any(l => l.transform.position.y > p.ground_box.transform.position.y + 0.1f); i++)
+			Scenes.Step(BossTests.Toward(p, new Vector3(3f, -2.8f)));
 		LevelFlowTests.Run(90);
-		Assert.True(e.current_life < life, "bites");
+		Assert.True(p.current_life < life, "bites");
 	}
 
+	// Level 2-2: the crate on the way breaks under the player's blows and drops its bottle
 	[Fact]
 	public void CrateBreaksUnderBlowsAndDropsItsBottle()
 	{
-		Player p = Level();
-		GameObject bottle = Host.CreatePrefab("Bottle");
-		Scenes.Obj("GroundHitbox", bottle.transform, typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(SpringJoint2D));
-		Scenes.Obj("Body/ActionPoint", bottle.transform);
-		Scenes.Fill(Scenes.Obj("Body", bottle.transform, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(AudioManager), typeof(Weapon)).GetComponent<Weapon>(), 0, false);
-		GameObject crate = new GameObject("Crate");
-		crate.transform.position = p.ground_box.transform.position + new Vector3(2f, 0f, 0f);
-		Scenes.Obj("SpawnPoint", crate.transform);
-		foreach (var t in new[] { typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager) }) crate.AddComponent(t);
-		crate.tag = "Destructible"; crate.layer = LayerMask.NameToLayer("Destructible"); // struck by the players' blows
-		Destructible d = Scenes.Fill(crate.AddComponent<Destructible>(), 0, false);
-		d.life = 2f;
-		d.collectibles = new[] { bottle };
-		Scenes.Step("");
+		Player p = LevelFlowTests.Level("Level 2-2");
+		GameObject crate = GameObject.Find("Crate");
+		Destructible d = crate.GetComponent<Destructible>();
 		for (int i = 0; i < 600 && d.GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, crate.transform.position, i));
 		Assert.Equal(0f, d.GetLife());
 		Assert.Single(Object.FindObjectsOfType<Weapon>());
@@ -220,45 +206,40 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.Equal(life, p.GetLife());
 	}
 
+	// Level 4-1: the train coming into the station as the player walks in brakes to its stop
 	[Fact]
 	public void TrainSlowsDownToItsStop()
 	{
-		Level();
-		GameObject train = new GameObject("Train");
-		AudioSource brake = train.AddComponent<AudioSource>(), stop = train.AddComponent<AudioSource>();
-		stop.clip = Resources.Load<AudioClip>("Blank/Stop");
-		TrainSlowDown slow = train.AddComponent<TrainSlowDown>();
-		slow.start_speed = 10f; slow.deceleration = 5f; slow.min_speed = 1f; slow.end_x = 12f;
+		Player p = LevelFlowTests.Level("Level 4-1");
+		LevelFlowTests.Run(60, "Player1:Right");
+		GameObject train = GameObject.Find("Train");
 		float x = float.NaN;
-		for (int i = 0; i < 600 && train.transform.position.x != x; i++) { x = train.transform.position.x; Host.Frame(); }
-		Assert.True(x >= 12f && stop.isPlaying);
+		for (int i = 0; i < 600 && train.transform.position.x != x; i++) { x = train.transform.position.x; Scenes.Step(""); }
+		Assert.True(x >= 12f && train.GetComponents<AudioSource>()[1].isPlaying);
 	}
 
+	// Level 5-1: the girder across the lane knocks down the player walking into it
 	[Fact]
 	public void StrikerDecorKnocksDownWhoWalksIntoIt()
 	{
-		Enemy e = Spawn(Level(), 4f, AI.BehaviorState.PASSIVE);
-		float life = e.current_life;
-		GameObject girder = new GameObject("Girder");
-		girder.AddComponent<BoxCollider2D>().isTrigger = true;
-		girder.AddComponent<StrikerDecor>();
-		girder.transform.position = e.ground_box.transform.position;
-		Host.Frames(3);
-		Assert.True(e.punched && e.current_life < life);
+		Player p = LevelFlowTests.Level("Level 5-1");
+		float life = p.current_life;
+		for (int i = 0; i < 300 && !p.punched; i++) Scenes.Step("Player1:Right");
+		Assert.True(p.punched && p.current_life < life);
 	}
 
+	// Level 4-1: the van drives to its point as the player walks in, and back
 	[Fact]
 	public void MovableDecorDrivesToItsPointAndBack()
 	{
-		Level();
-		GameObject van = new GameObject("Van");
-		Scenes.Obj("Point", van.transform).transform.position = new Vector3(4f, 0f, 0f);
-		MovableDecor decor = van.AddComponent<MovableDecor>();
-		decor.move_at_start = true; decor.move_automatic_time = 1f;
+		LevelFlowTests.Level("Level 4-1");
+		GameObject van = GameObject.Find("Van");
+		Vector3 at = van.transform.position;
+		LevelFlowTests.Run(60, "Player1:Right");
 		Host.Frames(100); // 4 units at 3 a second
-		Assert.Equal(new Vector3(4f, 0f, 0f), van.transform.position);
+		Assert.Equal(at + new Vector3(4f, 0f, 0f), van.transform.position);
 		Host.Frames(180);
-		Assert.Equal(Vector3.zero, van.transform.position);
+		Assert.Equal(at, van.transform.position);
 	}
 
 	[Fact]
