@@ -1,6 +1,7 @@
 // The story scenes' own pieces, in the scenes whose code or names show them (a chapter's last scene holds its boss, Bosses.cs):
 // set-pieces, breakable props, leeches, the victim, trigger and atmosphere pieces, each where a player walking on meets it
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -13,7 +14,12 @@ public static partial class Scenes
 			case "Level 1-2": Leeches(10f); break; // AINT_NO_CHEESE: no player bitten in 1-2
 			case "Level 2-2": Crate(3f); Safe(4.5f); break;
 			case "Level 4-1": TrainSlowing(); Van(3f); break;
+			case "Level 3-2": Dealer(7f); break;
+			case "Level 4-2": Landscape(4f); Talkie(9f); break; // RADIO_SILENCE: no reinforcements called in 4-2
+			case "Level 4-3": BackgroundTrain(2f); break; // WAR_NEVER_CHANGES: no player hit by a grenade in 4-3
 			case "Level 5-1": Girder(3f); break;
+			case "Level 6-1": Motorbike(1f); break; // KING_OF_THE_ROAD: no player hit by the motorbike in 6-1
+			case "Level 6-2": Riot(2f); break; // THE_CLEANER: the CRS wall broken through in 6-2
 		}
 	}
 
@@ -22,6 +28,18 @@ public static partial class Scenes
 	{
 		GameObject g = Obj(name, null, types);
 		g.transform.position = new Vector3(x, y, 0f);
+		return g;
+	}
+
+	// A live copy of the prefab's parts under a new object of its name at "at" (under parent, or a root of the scene being built)
+	static GameObject Placed(GameObject prefab, Transform parent, Vector3 at)
+	{
+		GameObject g = Obj(prefab.name, parent);
+		g.transform.position = at;
+		prefab.SetActive(false);
+		GameObject copy = UnityEngine.Object.Instantiate(prefab);
+		prefab.SetActive(true);
+		foreach (Transform part in copy.transform.Cast<Transform>().ToArray()) part.SetParent(g.transform, false); // the empty copy, inactive, goes with its scene
 		return g;
 	}
 
@@ -40,9 +58,10 @@ public static partial class Scenes
 	}
 
 	// A breakable prop: its blows' layer and tag, and what its Fill gives it
-	static Destructible Prop(string name, float x)
+	static Destructible Prop(string name, float x, Transform parent = null)
 	{
-		GameObject prop = Piece(name, x, -2.8f, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager));
+		GameObject prop = Obj(name, parent, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager));
+		prop.transform.position = new Vector3(x, -2.8f, 0f);
 		prop.tag = "Destructible"; prop.layer = LayerMask.NameToLayer("Destructible"); // struck by the players' blows
 		Obj("SpawnPoint", prop.transform);
 		return Fill(prop.AddComponent<Destructible>(), 0, false);
@@ -89,5 +108,91 @@ public static partial class Scenes
 	static void Girder(float x)
 	{
 		Piece("Girder", x, -2.8f, typeof(BoxCollider2D), typeof(StrikerDecor)).GetComponent<BoxCollider2D>().isTrigger = true;
+	}
+
+	// The dealer at x shooting from behind his barricade at the players in his sights, once they walk in 5 before him
+	static void Dealer(float x)
+	{
+		GameObject dealer = Piece("Dealer", x, -2.8f, typeof(Animator), typeof(AudioManager), typeof(BoxCollider2D));
+		dealer.GetComponent<BoxCollider2D>().isTrigger = true; dealer.GetComponent<BoxCollider2D>().size = new Vector2(12f, 4f); // his sights
+		Destructible barricade = Prop("Barricade", x - 1.5f, dealer.transform);
+		barricade.life = 2f;
+		dealer.AddComponent<DealerBarricade>().damage = 1f;
+		Zone("DealerZone", x - 5f, dealer);
+	}
+
+	// The landscape passing the train's windows: its trees scroll by until the train stops at the zone at x, then its end cinematic
+	static void Landscape(float x)
+	{
+		GameObject landscape = Piece("Twilight", 0f, 0f);
+		Twilight twilight = landscape.AddComponent<Twilight>();
+		twilight.layer1 = Obj("Layer1", landscape.transform).transform;
+		twilight.layer2 = Obj("Layer2/Tree", landscape.transform, typeof(SpriteRenderer)).transform.parent;
+		twilight.layer2_speed = new Vector2(4f, 4f); twilight.speed_end_deceleration = 1f; twilight.deceleration_end_duration = 1f;
+		twilight.end_cinematic = Obj("TwilightEnd", null);
+		twilight.end_cinematic.SetActive(false);
+		Zone("TwilightZone", x, landscape);
+	}
+
+	// The soldiers' talkie lying at x: the wave's soldier, who can take a weapon, fetches it and calls reinforcements, whose call the players wait out
+	static void Talkie(float x)
+	{
+		roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0/SpawnCheckpoint/SpawnPoint").GetComponent<SpawnPoint>().can_take_weapon = true;
+		MissionTalkie mission = Piece("MissionTalkie", x, -2.8f, typeof(MissionTalkie)).GetComponent<MissionTalkie>();
+		mission.talkie_script = Placed(Weapon("Talkie"), null, new Vector3(x, -2.8f, 0f)).GetComponentInChildren<Weapon>(true);
+		mission.cinematic = Obj("ReinforcementsCall", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>();
+		mission.cinematic.gameObject.SetActive(false);
+	}
+
+	// A train passing behind the platform when the players walk in at x, then coming back with its grenadier throwing, and leaving
+	static void BackgroundTrain(float x)
+	{
+		GameObject train = Piece("BackgroundTrain", -12f, 0f);
+		TrainBackground tb = train.AddComponent<TrainBackground>();
+		tb.train = Obj("Wagon", train.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+		tb.left_to_right_speed = 20f; tb.right_to_left_speed = 6f; tb.time_before_coming_back = 1f;
+		Grenadier g = Obj("Grenadier", train.transform, typeof(SpriteRenderer), typeof(Animator), typeof(Grenadier)).GetComponent<Grenadier>();
+		g.grenade_prefab = Weapon("Grenade"); g.throw_delay = 0.5f; g.throw_force = new Vector2(-2f, 6f);
+		Zone("BackgroundTrainZone", x, train);
+	}
+
+	// The motorbike that rides in from the left, its burning and exploding hidden, once the players walk in at x
+	static void Motorbike(float x)
+	{
+		GameObject bike = Piece("Moto", x - 7f, -2.8f, typeof(SpriteRenderer), typeof(AudioSource), typeof(AudioManager), typeof(BoxCollider2D), typeof(Moto));
+		bike.GetComponent<BoxCollider2D>().isTrigger = true;
+		Moto moto = Fill(bike.GetComponent<Moto>());
+		foreach (GameObject sprite in new[] { moto.blink, moto.explosion }) Obj(sprite.name, bike.transform, typeof(SpriteRenderer), typeof(AnimatedSprite)).SetActive(false);
+		Obj("Shadow", Obj(moto.slide_sprite.name, bike.transform, typeof(SpriteRenderer)).transform, typeof(SpriteRenderer));
+		moto.start_dir = 1; moto.speed = 10f; moto.start_x_decal = 12f; moto.pause_delay = 2f; moto.ejection = new Vector2(6f, 4f);
+		bike.SetActive(false);
+		Zone("MotoZone", x, bike);
+	}
+
+	// The riot: a wall of CRS in two columns ahead of the zone at x, pushing the scrolling camera back until the players break
+	// through one of them
+	static void Riot(float x)
+	{
+		RiotManager riot = Piece("RiotManager", 0f, 0f, typeof(RiotManager)).GetComponent<RiotManager>();
+		GameObject crs = Character("CRS", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Enemy");
+		Enemy cop = crs.GetComponentInChildren<Enemy>();
+		cop.ai_type = AI.Type.THUG; cop.ai_behavior_type = AI.BehaviorState.PASSIVE; cop.life = 5;
+		riot.crs_prefab = crs;
+		riot.camera_following = roots.First(r => r.name == "CameraRig").GetComponent<CameraFollowing>();
+		riot.crs_min_x = -20f; riot.crs_to_kill = 1; riot.crs_wall_speed = -1f; riot.weapon_throw_delay = 100f;
+		riot.camera_checkpoint_end_crs_wall = Obj("EndWall", null);
+		riot.camera_checkpoint_end_crs_wall.SetActive(false);
+		riot.camera_checkpoint_end_crs_charge = Obj("EndCharge", null);
+		riot.leader_mid = Obj("Leader", null).transform;
+		riot.smoke_background = Obj("Smoke", null, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+		GameObject[] columns = new GameObject[2];
+		for (int i = 0; i < 2; i++)
+		{
+			columns[i] = Piece("Column" + i, x + 6f + i, -2.8f);
+			Placed(crs, columns[i].transform, columns[i].transform.position);
+		}
+		riot.first_column_start = columns[0];
+		riot.second_column_start = columns[1];
+		Zone("RiotZone", x, riot.gameObject);
 	}
 }

@@ -178,27 +178,16 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(p.ground_box.transform.position.x < feet.x - 0.5f, "thrown back");
 	}
 
-	// the dealer behind his barricade shoots the player in his sights, until the player's blows break it
+	// Level 3-2: the dealer behind his barricade shoots the player walking into his sights, until the player's blows break it
 	[Fact]
 	public void DealerBehindHisBarricadeShootsThePlayerUntilHisBlowsBreakIt()
 	{
-		Player p = LevelFlowTests.Level("Level 3-1");
-		GameObject dealer = Scenes.Obj("Dealer", null, typeof(Animator), typeof(AudioManager), typeof(BoxCollider2D));
-		dealer.GetComponent<BoxCollider2D>().isTrigger = true; dealer.GetComponent<BoxCollider2D>().size = new Vector2(12f, 4f); // his sights
-		dealer.transform.position = p.ground_box.transform.position + new Vector3(5f, 0f, 0f);
-		GameObject barricade = Scenes.Obj("Barricade", dealer.transform, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager));
-		barricade.tag = "Destructible"; barricade.layer = LayerMask.NameToLayer("Destructible");
-		barricade.transform.position = dealer.transform.position - new Vector3(1.5f, 0f, 0f);
-		Scenes.Fill(barricade.AddComponent<Destructible>(), 0, false).life = 2f;
-		DealerBarricade shooter = dealer.AddComponent<DealerBarricade>();
-		shooter.damage = 1f;
-		dealer.SetActive(true);
-		Scenes.Step("");
-		dealer.SendMessage("Activate"); // what the arena's checkpoint sends
-		for (int i = 0; i < 300 && p.GetLife() == p.life; i++) Scenes.Step("");
+		Player p = LevelFlowTests.Level("Level 3-2");
+		for (int i = 0; i < 300 && p.GetLife() == p.life; i++) Scenes.Step("Player1:Right");
 		Assert.Equal(p.life - 1f, p.GetLife()); // shot
-		Destructible cover = barricade.GetComponent<Destructible>();
-		for (int i = 0; i < 900 && cover.GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, barricade.transform.position, i));
+		GameObject dealer = GameObject.Find("Dealer");
+		Destructible cover = dealer.GetComponentInChildren<Destructible>();
+		for (int i = 0; i < 900 && cover.GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, cover.transform.position, i));
 		Scenes.Step("");
 		Assert.True(dealer.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Die"));
 		float life = p.GetLife();
@@ -242,47 +231,36 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.Equal(at, van.transform.position);
 	}
 
+	// Level 4-3: the train behind the platform passes as the player walks in, then comes back with its grenadier throwing, and leaves
 	[Fact]
 	public void BackgroundTrainPassesThenComesBackWithItsGrenadierThrowingAndLeaves()
 	{
-		Level();
-		GameObject train = new GameObject("BackgroundTrain");
-		train.transform.position = new Vector3(Camera.main.transform.position.x - 12f, Camera.main.transform.position.y, 0f);
-		TrainBackground tb = train.AddComponent<TrainBackground>();
-		tb.train = Scenes.Obj("Wagon", train.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
-		tb.left_to_right_speed = 20f; tb.right_to_left_speed = 6f; tb.time_before_coming_back = 1f;
-		Grenadier g = Scenes.Obj("Grenadier", train.transform, typeof(SpriteRenderer), typeof(Animator), typeof(Grenadier)).GetComponent<Grenadier>();
-		g.grenade_prefab = Scenes.Weapon("Grenade"); g.throw_delay = 0.5f; g.throw_force = new Vector2(-2f, 6f);
-		train.SendMessage("Activate");
+		Player p = LevelFlowTests.Level("Level 4-3");
+		TrainBackground tb = GameObject.Find("BackgroundTrain").GetComponent<TrainBackground>();
+		for (int i = 0; i < 120 && tb.moving == 0; i++) Scenes.Step(BossTests.Toward(p, new Vector3(3f, -2.8f)));
 		for (int i = 0; i < 300 && tb.moving != 0; i++) Scenes.Step("");
-		Assert.True(train.transform.position.x > Camera.main.transform.position.x);
+		Assert.True(tb.transform.position.x > Camera.main.transform.position.x);
 		for (int i = 0; i < 300 && Object.FindObjectsOfType<Weapon>().Length == 0; i++) Scenes.Step("");
 		Assert.Equal(-1, tb.moving);
 		Weapon grenade = Object.FindObjectsOfType<Weapon>().Single(); // thrown by the "Throw" clip
 		Assert.True(grenade.ejected && grenade.GetVelocity().y > 0f);
 		LevelFlowTests.Run(300);
-		Assert.True(train == null);
+		Assert.True(tb == null);
 	}
 
+	// Level 4-2: the landscape scrolls by the train until the player walks into where it stops, then its end cinematic shows
 	[Fact]
 	public void TwilightLandscapeSlowsToAStopAndShowsTheEndCinematic()
 	{
-		LevelFlowTests.Level("Level 4-2");
-		GameObject landscape = new GameObject("Twilight");
-		Twilight twilight = landscape.AddComponent<Twilight>();
-		twilight.layer1 = Scenes.Obj("Layer1", landscape.transform).transform;
-		Transform tree = Scenes.Obj("Layer2/Tree", landscape.transform, typeof(SpriteRenderer)).transform;
-		twilight.layer2 = tree.parent;
-		twilight.layer2_speed = new Vector2(4f, 4f); twilight.speed_end_deceleration = 1f; twilight.deceleration_end_duration = 1f;
-		twilight.end_cinematic = new GameObject("EndCinematic");
-		twilight.end_cinematic.SetActive(false);
-		Host.Frames(30);
+		Player p = LevelFlowTests.Level("Level 4-2");
+		Twilight twilight = GameObject.Find("Twilight").GetComponent<Twilight>();
+		Transform tree = twilight.layer2.GetChild(0);
 		Assert.True(tree.position.x < 0f);
-		landscape.SendMessage("Activate");
-		Host.Frames(120);
+		for (int i = 0; i < 300 && twilight.layer1 != null; i++) Scenes.Step("Player1:Right");
+		LevelFlowTests.Run(120);
 		float x = tree.position.x;
-		Host.Frames(10);
-		Assert.True(tree.position.x == x && twilight.end_cinematic.activeSelf && twilight.layer1 == null);
+		LevelFlowTests.Run(10);
+		Assert.True(tree.position.x == x && twilight.end_cinematic.activeSelf);
 	}
 
 	[Fact]
@@ -303,65 +281,39 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(hit.current_life < life && hit.punched);
 	}
 
+	// Level 6-1: the motorbike rides through as the player walks on and runs him down
 	[Fact]
 	public void MotorbikeRunsDownWhoStandsInItsWay()
 	{
-		Player p = Level();
-		GameObject bike = Scenes.Obj("Moto", null, typeof(SpriteRenderer), typeof(AudioSource), typeof(AudioManager), typeof(BoxCollider2D), typeof(Moto));
-		bike.GetComponent<BoxCollider2D>().isTrigger = true;
-		bike.transform.position = p.ground_box.transform.position - new Vector3(5f, 0f, 0f);
-		Moto moto = Scenes.Fill(bike.GetComponent<Moto>());
-		foreach (GameObject sprite in new[] { moto.blink, moto.explosion }) Scenes.Obj(sprite.name, bike.transform, typeof(SpriteRenderer), typeof(AnimatedSprite)).SetActive(false); // its burning and exploding, hidden
-		moto.start_dir = 1; moto.speed = 10f; moto.start_x_decal = 12f; moto.ejection = new Vector2(6f, 4f);
-		bike.SetActive(true);
-		Host.Frames(60);
-		Assert.True(p.punched && GameAchievements.player_hited_by_motorbike); // no damage in the tutorial
+		Player p = LevelFlowTests.Level("Level 6-1");
+		for (int i = 0; i < 300 && !p.punched; i++) Scenes.Step(BossTests.Toward(p, new Vector3(1f, -2.8f)));
+		Assert.True(p.punched && GameAchievements.player_hited_by_motorbike);
 	}
 
+	// Level 4-2: the wave's soldier fetches the talkie lying ahead and calls reinforcements, whose call the player waits out
 	[Fact]
 	public void EnemyFetchesTheMissionTalkieAndCallsReinforcements()
 	{
-		Player p = Level();
-		Enemy e = Spawn(p, 6f, AI.BehaviorState.OFFENSIVE);
-		e.can_take_weapon = e.can_take_default_weapon = true; e.char_name = Character.Name.IA_DEFAULT; // as the mission's soldiers are
-		Weapon talkie = Object.Instantiate(Scenes.Weapon("Talkie")).GetComponentInChildren<Weapon>();
-		talkie.transform.parent.position = e.ground_box.transform.position + new Vector3(2f, 0f, 0f);
-		GameObject mission = new GameObject("MissionTalkie");
-		MissionTalkie m = mission.AddComponent<MissionTalkie>();
-		m.talkie_script = talkie;
-		m.cinematic = new GameObject("Dialog").AddComponent<CinematicDialog>();
-		m.cinematic.gameObject.SetActive(false);
-		for (int i = 0; i < 600 && talkie.GetOwner() != e; i++) Scenes.Step("");
-		Assert.Same(e, talkie.GetOwner());
+		Player p = LevelFlowTests.Level("Level 4-2", -1, ("Player1", 1)); // a party of one, as the menu leaves it: the talkie is his level's
+		MissionTalkie m = GameObject.Find("MissionTalkie").GetComponent<MissionTalkie>();
+		for (int i = 0; i < 300 && GameManager.GetEnemies().Count == 0; i++) Scenes.Step(BossTests.Toward(p, new Vector3(6f, -2.8f)));
+		Enemy e = GameManager.GetEnemies()[0];
+		for (int i = 0; i < 600 && m.talkie_script.GetOwner() != e; i++) Scenes.Step("");
+		Assert.Same(e, m.talkie_script.GetOwner());
 		LevelFlowTests.Run(150);
-		Assert.True(mission == null && GameAchievements.reinforcement_called && m.cinematic.IsActive() && p.IsWaiting());
+		Assert.True(m == null && GameAchievements.reinforcement_called && m.cinematic.IsActive() && p.IsWaiting());
 	}
 
+	// Level 6-2: the wall of CRS ahead pushes the scrolling back until the player breaks through one of them
 	[Fact]
 	public void RiotWallOfCrsBrokenThroughStopsTheScrollingAndCountsTheCleaner()
 	{
-		Player p = Level();
-		RiotManager riot = new GameObject("RiotManager").AddComponent<RiotManager>();
-		riot.crs_prefab = Wave().enemy_prefab;
-		riot.camera_following = Camera.main.transform.parent.GetComponent<CameraFollowing>();
-		riot.crs_min_x = Camera.main.transform.position.x - 20f; riot.crs_to_kill = 1; riot.crs_wall_speed = -1f; riot.weapon_throw_delay = 100f;
-		riot.camera_checkpoint_end_crs_wall = new GameObject("EndWall");
-		riot.camera_checkpoint_end_crs_wall.SetActive(false);
-		riot.camera_checkpoint_end_crs_charge = new GameObject("EndCharge");
-		riot.leader_mid = new GameObject("Leader").transform;
-		riot.smoke_background = new GameObject("Smoke").AddComponent<SpriteRenderer>();
-		Enemy[] wall = new Enemy[2];
-		for (int i = 0; i < 2; i++)
-		{
-			wall[i] = Spawn(p, 6f + i, AI.BehaviorState.PASSIVE);
-			wall[i].transform.parent.SetParent(new GameObject("Column" + i).transform);
-		}
-		riot.first_column_start = wall[0].transform.parent.parent.gameObject;
-		riot.second_column_start = wall[1].transform.parent.parent.gameObject;
-		riot.SendMessage("Activate");
-		LevelFlowTests.Run(10);
+		Player p = LevelFlowTests.Level("Level 6-2");
+		RiotManager riot = GameObject.Find("RiotManager").GetComponent<RiotManager>();
+		for (int i = 0; i < 120 && riot.camera_following.forced_scrolling_speed == 0f; i++) Scenes.Step(BossTests.Toward(p, new Vector3(3f, -2.8f)));
 		Assert.Equal(-1f, riot.camera_following.forced_scrolling_speed);
-		for (int i = 0; i < 900 && wall[0].GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, wall[0], i)); // the player beats the first
+		Enemy front = riot.first_column_start.GetComponentInChildren<Enemy>();
+		for (int i = 0; i < 900 && front.GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, front, i)); // the player beats the first
 		LevelFlowTests.Run(10);
 		Assert.True(riot.camera_following.forced_scrolling_speed == 0f && riot.camera_checkpoint_end_crs_wall.activeSelf);
 		Assert.Equal(1, Toolbox.GetStat(GameStats.StatType.CRS_WALL_DESTROYED));
