@@ -12,6 +12,7 @@ public static partial class Scenes
 		switch (name)
 		{
 			case "Level 1-2": Leeches(10f); break; // AINT_NO_CHEESE: no player bitten in 1-2
+			case "Level 2-1": Atmosphere(1f); break;
 			case "Level 2-2": Crate(3f); Safe(4.5f); break;
 			case "Level 4-1": TrainSlowing(); Van(3f); break;
 			case "Level 3-2": Dealer(7f); break;
@@ -194,5 +195,33 @@ public static partial class Scenes
 		riot.first_column_start = columns[0];
 		riot.second_column_start = columns[1];
 		Zone("RiotZone", x, riot.gameObject);
+	}
+
+	// The street's atmosphere: a blinking neon, a danger light, a fading fog, a background in parallax with a building, and the
+	// ambience's loops, the second of which the players start at x
+	static void Atmosphere(float x)
+	{
+		BlinkingLight neon = Piece("Neon", 2f, 1f, typeof(Light), typeof(BlinkingLight)).GetComponent<BlinkingLight>();
+		neon.intensity_interval = new Vector2(0.2f, 1f);
+		neon.range_interval = new Vector2(1f, 3f);
+		neon.time_on_interval = new Vector2(0.1f, 0.1f);
+		neon.time_off_interval = new Vector2(0.5f, 0.5f);
+		Piece("Alarm", 8f, 1f, typeof(Light), typeof(DangerLight)).GetComponent<Light>().range = 0.6f;
+		SpriteRenderer fog = Piece("Fog", 0f, -1f, typeof(SpriteRenderer), typeof(FadingSprite)).GetComponent<SpriteRenderer>();
+		fog.color = new Color(1f, 1f, 1f, 0.2f);
+		FadingSprite fading = fog.GetComponent<FadingSprite>();
+		fading.opacity_max = 1f;
+		fading.opacity_speed_random = new Vector2(1f, 1f);
+		fading.timer_random = new Vector2(4f, 4f);
+		Obj("Building", Piece("Background", 0f, 0f, typeof(Parallax)).transform, typeof(SpriteRenderer));
+		roots.First(r => r.name == "Background").GetComponent<Parallax>().parallax_scale = 0.5f;
+		AudioTriggerEvent ambience = Piece("Ambience", 0f, 0f, typeof(AudioTriggerEvent)).GetComponent<AudioTriggerEvent>();
+		ambience.samples = new[] { Resources.Load<AudioClip>("Blank/Street"), Resources.Load<AudioClip>("Blank/Crowd") };
+		foreach (AudioClip clip in ambience.samples) clip.length = 4f;
+		ambience.start_sample_activate = new[] { 0 };
+		GameObject zone = Obj("Crowd", ambience.transform, typeof(AudioTriggerCollider));
+		zone.transform.position = new Vector3(x, 0f, 0f);
+		Across(zone, 0.5f);
+		Fill(zone.GetComponent<AudioTriggerCollider>()).activate_samples = new[] { 1 };
 	}
 }

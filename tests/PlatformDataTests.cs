@@ -163,40 +163,26 @@ public class PlatformDataTests : InOwnFolder
 		Assert.Equal(1f, source.volume);
 	}
 
-	// in a level, set-pieces as a scene holds them: a blinking neon, a danger light, a fading fog and a background in parallax,
-	// which scrolls against the camera that follows the player walking on
+	// Level 2-1's atmosphere: a blinking neon, a danger light, a fading fog and a background in parallax, which scrolls against
+	// the camera that follows the player walking on, into the ambience's second loop
 	[Fact]
 	public void AtmosphereLightsBlinkAndGrowFogFadesAndTheBackgroundScrollsAsThePlayerWalks()
 	{
 		LevelFlowTests.Level("Level 2-1");
-		GameObject Piece(string name, params System.Type[] types) { var g = new GameObject(name); g.SetActive(false); foreach (var t in types) g.AddComponent(t); return g; }
-		BlinkingLight neon = Piece("Neon", typeof(Light), typeof(BlinkingLight)).GetComponent<BlinkingLight>();
-		neon.intensity_interval = new Vector2(0.2f, 1f);
-		neon.range_interval = new Vector2(1f, 3f);
-		neon.time_on_interval = new Vector2(0.1f, 0.1f);
-		neon.time_off_interval = new Vector2(0.5f, 0.5f);
-		GameObject danger = Piece("Alarm", typeof(Light), typeof(DangerLight));
-		danger.GetComponent<Light>().range = 0.6f;
-		SpriteRenderer fog = Piece("Fog", typeof(SpriteRenderer), typeof(FadingSprite)).GetComponent<SpriteRenderer>();
-		fog.color = new Color(1f, 1f, 1f, 0.2f);
-		FadingSprite fading = fog.GetComponent<FadingSprite>();
-		fading.opacity_max = 1f;
-		fading.opacity_speed_random = new Vector2(1f, 1f);
-		fading.timer_random = new Vector2(10f, 10f);
-		GameObject background = Piece("Background", typeof(Parallax));
-		background.GetComponent<Parallax>().parallax_scale = 0.5f;
-		Transform building = new GameObject("Building").transform;
-		building.SetParent(background.transform);
-		foreach (GameObject g in new[] { neon.gameObject, danger, fog.gameObject, background }) g.SetActive(true);
-		Run(1);
-		Assert.Equal(3f, neon.GetComponent<Light>().range);
+		Light neon = GameObject.Find("Neon").GetComponent<Light>(), danger = GameObject.Find("Alarm").GetComponent<Light>();
+		SpriteRenderer fog = GameObject.Find("Fog").GetComponent<SpriteRenderer>();
+		Transform building = GameObject.Find("Background").transform.GetChild(0);
+		AudioSource[] loops = GameObject.Find("Ambience").GetComponents<AudioSource>();
+		Assert.True(loops[0].isPlaying && !loops[1].isPlaying);
 		float camera_x = Camera.main.transform.position.x;
 		Assert.True(Until(() => Camera.main.transform.position.x > camera_x + 1f, 120, "Player1:Right"));
 		Assert.True(building.position.x < 0f);
-		Assert.InRange(neon.GetComponent<Light>().range, 1f, 2.99f);
-		Assert.InRange(neon.GetComponent<Light>().intensity, 0.2f, 1f);
-		Assert.InRange(danger.GetComponent<Light>().range, 0.61f, 2f);
-		Assert.True(fog.color.a > 0.3f);
+		Assert.True(Until(() => neon.range < 3f, 60));
+		Assert.InRange(neon.range, 1f, 2.99f);
+		Assert.InRange(neon.intensity, 0.2f, 1f);
+		Assert.InRange(danger.range, 0.61f, 2f);
+		Assert.True(Until(() => fog.color.a > 0.3f, 240)); // it grows again
+		Assert.True(Until(() => loops[1].isPlaying, 240));
 	}
 
 	// the syringe injected for berserk pulses the camera (zoom, blur, fisheye) and turns on its berserk effects; a blow that lands
