@@ -11,6 +11,7 @@ public static partial class Scenes
 	{
 		switch (name)
 		{
+			case "Level 1-1": Dialog(4f); break;
 			case "Level 1-2": Leeches(10f); break; // AINT_NO_CHEESE: no player bitten in 1-2
 			case "Level 2-1": Atmosphere(1f); break;
 			case "Level 2-2": Crate(3f); Safe(4.5f); break;
@@ -31,6 +32,9 @@ public static partial class Scenes
 		g.transform.position = new Vector3(x, y, 0f);
 		return g;
 	}
+
+	// A root of the scene left inactive when it is built: the game's code activates it
+	static void Hidden(GameObject root) { roots.Remove(root); }
 
 	// A live copy of the prefab's parts under a new object of its name at "at" (under parent, or a root of the scene being built)
 	static GameObject Placed(GameObject prefab, Transform parent, Vector3 at)
@@ -54,7 +58,7 @@ public static partial class Scenes
 		LeechWaveSpawn spawn = wave.GetComponent<LeechWaveSpawn>();
 		spawn.leech_prefab = leech;
 		spawn.spawn_height = 0.1f; // along the players' lane
-		wave.SetActive(false);
+		Hidden(wave);
 		Zone("LeechZone", x - 8f, wave);
 	}
 
@@ -92,7 +96,7 @@ public static partial class Scenes
 		train.AddComponent<AudioSource>().clip = Resources.Load<AudioClip>("Blank/Stop");
 		TrainSlowDown slow = train.AddComponent<TrainSlowDown>();
 		slow.start_speed = 10f; slow.deceleration = 5f; slow.deceleration_start_x = 2f; slow.min_speed = 1f; slow.end_x = 12f;
-		train.SetActive(false);
+		Hidden(train);
 		Zone("TrainZone", 0f, train);
 	}
 
@@ -131,7 +135,7 @@ public static partial class Scenes
 		twilight.layer2 = Obj("Layer2/Tree", landscape.transform, typeof(SpriteRenderer)).transform.parent;
 		twilight.layer2_speed = new Vector2(4f, 4f); twilight.speed_end_deceleration = 1f; twilight.deceleration_end_duration = 1f;
 		twilight.end_cinematic = Obj("TwilightEnd", null);
-		twilight.end_cinematic.SetActive(false);
+		Hidden(twilight.end_cinematic);
 		Zone("TwilightZone", x, landscape);
 	}
 
@@ -142,7 +146,7 @@ public static partial class Scenes
 		MissionTalkie mission = Piece("MissionTalkie", x, -2.8f, typeof(MissionTalkie)).GetComponent<MissionTalkie>();
 		mission.talkie_script = Placed(Weapon("Talkie"), null, new Vector3(x, -2.8f, 0f)).GetComponentInChildren<Weapon>(true);
 		mission.cinematic = Obj("ReinforcementsCall", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>();
-		mission.cinematic.gameObject.SetActive(false);
+		Hidden(mission.cinematic.gameObject);
 	}
 
 	// A train passing behind the platform when the players walk in at x, then coming back with its grenadier throwing, and leaving
@@ -166,7 +170,7 @@ public static partial class Scenes
 		foreach (GameObject sprite in new[] { moto.blink, moto.explosion }) Obj(sprite.name, bike.transform, typeof(SpriteRenderer), typeof(AnimatedSprite)).SetActive(false);
 		Obj("Shadow", Obj(moto.slide_sprite.name, bike.transform, typeof(SpriteRenderer)).transform, typeof(SpriteRenderer));
 		moto.start_dir = 1; moto.speed = 10f; moto.start_x_decal = 12f; moto.pause_delay = 2f; moto.ejection = new Vector2(6f, 4f);
-		bike.SetActive(false);
+		Hidden(bike);
 		Zone("MotoZone", x, bike);
 	}
 
@@ -182,7 +186,7 @@ public static partial class Scenes
 		riot.camera_following = roots.First(r => r.name == "CameraRig").GetComponent<CameraFollowing>();
 		riot.crs_min_x = -20f; riot.crs_to_kill = 1; riot.crs_wall_speed = -1f; riot.weapon_throw_delay = 100f;
 		riot.camera_checkpoint_end_crs_wall = Obj("EndWall", null);
-		riot.camera_checkpoint_end_crs_wall.SetActive(false);
+		Hidden(riot.camera_checkpoint_end_crs_wall);
 		riot.camera_checkpoint_end_crs_charge = Obj("EndCharge", null);
 		riot.leader_mid = Obj("Leader", null).transform;
 		riot.smoke_background = Obj("Smoke", null, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
@@ -195,6 +199,18 @@ public static partial class Scenes
 		riot.first_column_start = columns[0];
 		riot.second_column_start = columns[1];
 		Zone("RiotZone", x, riot.gameObject);
+	}
+
+	// Level 1-1's first words, at x where the camera has moved on: the players wait them out; at their end a lone player may
+	// inject (his Life hint), as one who joins then may
+	static void Dialog(float x)
+	{
+		GameObject talk = Obj("FirstWords", null, typeof(CinematicDialog));
+		Obj("Text", talk.transform, typeof(Text));
+		talk.GetComponent<CinematicDialog>().key = "LOADING";
+		talk.GetComponent<CinematicDialog>().launch_on_start = true;
+		Hidden(talk);
+		Zone("FirstWordsZone", x, talk);
 	}
 
 	// The street's atmosphere: a blinking neon, a danger light, a fading fog, a background in parallax with a building, and the
