@@ -17,11 +17,14 @@ public static partial class Scenes
 			case "Level 2-2": Crate(3f); Safe(4.5f); break;
 			case "Level 4-1": TrainSlowing(); Van(3f); break;
 			case "Level 3-2": Dealer(7f); break;
+			case "Level 3-3": Floor(1f); Victim(4f); Decors(); break;
 			case "Level 4-2": Landscape(4f); Talkie(9f); break; // RADIO_SILENCE: no reinforcements called in 4-2
 			case "Level 4-3": BackgroundTrain(2f); break; // WAR_NEVER_CHANGES: no player hit by a grenade in 4-3
 			case "Level 5-1": Girder(3f); break;
+			case "Level 5-2": Ball(3f); break;
 			case "Level 6-1": Motorbike(1f); break; // KING_OF_THE_ROAD: no player hit by the motorbike in 6-1
 			case "Level 6-2": Riot(2f); break; // THE_CLEANER: the CRS wall broken through in 6-2
+			case "Level 8-3": roots.First(r => r.name == "_Game").GetComponent<GameManager>().level_poison_delay = 60; break; // the poison hurts the players after a minute
 		}
 	}
 
@@ -201,7 +204,7 @@ public static partial class Scenes
 		Zone("RiotZone", x, riot.gameObject);
 	}
 
-	// Level 1-1's first words, at x where the camera has moved on: the players wait them out; at their end a lone player may
+	// Level 1-1's first words, spoken by a radio, at x where the camera has moved on: the players wait them out; at their end a lone player may
 	// inject (his Life hint), as one who joins then may
 	static void Dialog(float x)
 	{
@@ -209,6 +212,8 @@ public static partial class Scenes
 		Obj("Text", talk.transform, typeof(Text));
 		talk.GetComponent<CinematicDialog>().key = "LOADING";
 		talk.GetComponent<CinematicDialog>().launch_on_start = true;
+		talk.GetComponent<CinematicDialog>().speaker = Piece("Radio", x + 3f, -1f, typeof(SpriteRenderer), typeof(Animator), typeof(Speaker));
+		Fill(talk.GetComponent<CinematicDialog>().speaker.GetComponent<Speaker>());
 		Hidden(talk);
 		Zone("FirstWordsZone", x, talk);
 	}
@@ -239,5 +244,49 @@ public static partial class Scenes
 		zone.transform.position = new Vector3(x, 0f, 0f);
 		Across(zone, 0.5f);
 		Fill(zone.GetComponent<AudioTriggerCollider>()).activate_samples = new[] { 1 };
+	}
+
+	// A floor of slimy metal from x on: who walks on it steps on metal, his shadow in colour and his reflection shown
+	static void Floor(float x)
+	{
+		GameObject floor = Piece("SlimyFloor", x, 0f, typeof(TriggerGround));
+		Across(floor, 0.5f);
+		TriggerGround ground = floor.GetComponent<TriggerGround>();
+		ground.audio_category = global::Soundbank.Category.GROUND_METAL; ground.black_to_color = true; ground.activate_reflection = true;
+	}
+
+	// A victim standing at x, who answers each blow with a line until the last
+	static void Victim(float x)
+	{
+		GameObject prefab = Character("Victim", typeof(global::Victim), global::Character.Name.IA_DEFAULT, "Neutral");
+		global::Victim victim = Placed(prefab, null, new Vector3(x, -2.8f, 0f)).GetComponentInChildren<global::Victim>(true);
+		victim.ai_type = AI.Type.THUG; victim.ai_behavior_type = AI.BehaviorState.PASSIVE; victim.life = 3;
+		victim.dialogs = new CinematicDialog[2];
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject line = Obj("VictimLine" + i, null, typeof(CinematicDialog));
+			Obj("Text", line.transform, typeof(Text));
+			line.GetComponent<CinematicDialog>().key = "LOADING";
+			line.GetComponent<CinematicDialog>().wait_players = false;
+			Hidden(line);
+			victim.dialogs[i] = line.GetComponent<CinematicDialog>();
+		}
+	}
+
+	// The sprites of the decor, shown only as the camera comes near (SpriteManager): one by the start, one far on
+	static void Decors()
+	{
+		Piece("SpriteManager", 0f, 0f, typeof(SpriteManager));
+		foreach (float x in new[] { 8f, 40f }) Piece("Decor" + x, x, 2f, typeof(SpriteRenderer)).tag = "Decor";
+	}
+
+	// A punching ball hanging from its joint at x
+	static void Ball(float x)
+	{
+		GameObject ball = Piece("PunchingBall", x, 0f);
+		Obj("Joint", ball.transform).transform.position = new Vector3(x, 3f, 0f);
+		Obj("GroundHitbox", ball.transform, typeof(BoxCollider2D)).transform.position = new Vector3(x, -2.8f, 0f);
+		Obj("Ball", ball.transform, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(PunchingBall)).transform.position = new Vector3(x, 0f, 0f);
+		ball.transform.Find("Ball").GetComponent<Rigidbody2D>().gravityScale = 0f;
 	}
 }
