@@ -15,9 +15,9 @@ public static partial class Scenes
 			case "Level 1-2": Leeches(10f); break; // AINT_NO_CHEESE: no player bitten in 1-2
 			case "Level 2-1": Atmosphere(1f); break;
 			case "Level 2-2": Crate(3f); Safe(4.5f); break;
-			case "Level 4-1": TrainSlowing(); Van(3f); break;
 			case "Level 3-2": Dealer(7f); break;
 			case "Level 3-3": Floor(1f); Victim(4f); Decors(); break;
+			case "Level 4-1": TrainSlowing(); Van(3f); break;
 			case "Level 4-2": Landscape(4f); Talkie(9f); break; // RADIO_SILENCE: no reinforcements called in 4-2
 			case "Level 4-3": BackgroundTrain(2f); break; // WAR_NEVER_CHANGES: no player hit by a grenade in 4-3
 			case "Level 5-1": Girder(3f); break;
