@@ -9,6 +9,8 @@ public static partial class Scenes
 {
 	static partial void Pieces(string name)
 	{
+		// the players' life, of the inspector's kind: more than the 10 a trap takes from a player at full life
+		foreach (GameObject p in roots.First(r => r.name == "_Game").GetComponent<GameManager>().player_prefabs) p.GetComponentInChildren<Player>().life = 20;
 		switch (name)
 		{
 			case "Level 1-1": Dialog(4f); break;
@@ -24,6 +26,7 @@ public static partial class Scenes
 			case "Level 5-2": Ball(3f); break;
 			case "Level 6-1": Motorbike(1f); break; // KING_OF_THE_ROAD: no player hit by the motorbike in 6-1
 			case "Level 6-2": Riot(2f); break; // THE_CLEANER: the CRS wall broken through in 6-2
+			case "Level 7-2": Door(-3f, 1f); Trap(2f); Words(); break;
 			case "Level 8-3": roots.First(r => r.name == "_Game").GetComponent<GameManager>().level_poison_delay = 60; break; // the poison hurts the players after a minute
 		}
 	}
@@ -288,5 +291,29 @@ public static partial class Scenes
 		Obj("GroundHitbox", ball.transform, typeof(BoxCollider2D)).transform.position = new Vector3(x, -2.8f, 0f);
 		Obj("Ball", ball.transform, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(PunchingBall)).transform.position = new Vector3(x, 0f, 0f);
 		ball.transform.Find("Ball").GetComponent<Rigidbody2D>().gravityScale = 0f;
+	}
+
+	// A door behind the players' start at x, open (inactive) until they walk on to the zone at zone_x, which shuts it
+	static void Door(float x, float zone_x)
+	{
+		GameObject door = Piece("Door", x, 0f, typeof(SpriteRenderer));
+		Hidden(door);
+		Zone("DoorZone", zone_x, door);
+	}
+
+	// A trap across the level at x: it takes 10 from each player who walks in at full life, once
+	static void Trap(float x)
+	{
+		Across(Piece("Trap", x, 0f, typeof(TriggerDamageCollider)), 0.5f);
+	}
+
+	// The words spoken as the players reach the first checkpoint: they wait them out, then its wave comes
+	static void Words()
+	{
+		GameObject talk = Obj("CheckpointWords", null, typeof(CinematicDialog));
+		Obj("Text", talk.transform, typeof(Text));
+		talk.GetComponent<CinematicDialog>().key = "LOADING";
+		Hidden(talk);
+		roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0").GetComponent<CameraCheckpoint>().cinematic = talk;
 	}
 }

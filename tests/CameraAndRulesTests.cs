@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -7,31 +8,22 @@ public class CameraAndRulesTests : InOwnFolder
 {
 	static bool Until(System.Func<bool> done, int frames = 300, string line = "") { for (int i = 0; i < frames && !done(); i++) Scenes.Step(line); return done(); }
 
-	// a set-piece no scene of the start holds: a camera checkpoint ahead of the player whose cinematic is a line of dialogue;
-	// walking into it the player waits until the line ends, then the checkpoint goes on and is done
+	// Level 7-2: the first checkpoint's cinematic is a line of dialogue; walking into it the player waits until the line ends,
+	// then the checkpoint goes on (its wave comes) and is done once the wave is beaten
 	[Fact]
 	public void CheckpointDialogHoldsThePlayerUntilItEndsThenTheCheckpointGoesOn()
 	{
-		Player p = LevelFlowTests.Level("Level 3-1");
-		GameObject talk = new GameObject("Talk");
-		talk.SetActive(false);
-		new GameObject("Text").AddComponent<Text>().transform.SetParent(talk.transform);
-		CinematicDialog dialog = talk.AddComponent<CinematicDialog>();
-		dialog.key = "LOADING";
-		dialog.duration = 1f;
-		GameObject checkpoint = new GameObject("CameraCheckpoint9");
-		checkpoint.SetActive(false);
-		checkpoint.transform.position = new Vector3(2f, 0f, 0f);
-		BoxCollider2D box = checkpoint.AddComponent<BoxCollider2D>();
-		box.isTrigger = true;
-		box.size = new Vector2(1f, 20f);
-		Scenes.Fill(checkpoint.AddComponent<CameraCheckpoint>(), 0, false).cinematic = talk;
-		checkpoint.SetActive(true);
+		Player p = LevelFlowTests.Level("Level 7-2");
+		CameraCheckpoint checkpoint = Object.FindObjectsOfType<CameraCheckpoint>().Single();
+		CinematicDialog dialog = checkpoint.cinematic.GetComponent<CinematicDialog>();
 		Assert.True(Until(() => dialog.IsActive(), 300, "Player1:Right"));
-		Assert.Equal(Toolbox.language.GetData("LOADING"), talk.GetComponentInChildren<Text>().text);
+		Assert.Equal(Toolbox.language.GetData("LOADING"), dialog.GetComponentInChildren<Text>().text);
 		Assert.True(p.IsWaiting());
-		Assert.True(Until(() => dialog == null, 120));
+		Assert.True(Until(() => dialog == null, 240));
 		Assert.False(p.IsWaiting());
+		Assert.True(Until(() => GameManager.GetEnemies().Any(), 120));
+		Enemy thug = GameManager.GetEnemies().Single();
+		for (int i = 0; i < 1200 && thug.GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, thug, i));
 		Assert.True(Until(() => checkpoint == null, 120));
 	}
 

@@ -129,30 +129,16 @@ public class LevelFlowTests : InOwnFolder
 		Assert.True(Camera.main.transform.parent.position.x > 7f);
 	}
 
-	// trigger zones ahead of the player: one hurts a player still at full life, one activates its objects once he walks in
+	// Level 7-2: the trap ahead of the player hurts him, at full life, by 10; the zone before it shuts the door behind him
 	[Fact]
 	public void TriggerZonesHurtAndActivateWhenThePlayerWalksIn()
 	{
-		Player first = Level("Level 3-1");
-		GameObject Zone(string name, float x) {
-			GameObject zone = new GameObject(name);
-			zone.transform.position = new Vector3(x, 0f, 0f);
-			BoxCollider2D box = zone.AddComponent<BoxCollider2D>();
-			box.isTrigger = true;
-			box.size = new Vector2(0.5f, 20f);
-			return zone;
-		}
-		Zone("Damage", 2f).AddComponent<TriggerDamageCollider>();
-		GameObject door = new GameObject("Door");
-		door.SetActive(false);
-		TriggerCollider trigger = Zone("Trigger", 1f).AddComponent<TriggerCollider>();
-		trigger.activate_objects = new[] { door };
-		trigger.foreground_objects = trigger.deactivate_objects = trigger.destroy_objects = new GameObject[0];
+		Player first = Level("Level 7-2");
+		TriggerCollider zone = Object.FindObjectsOfType<TriggerCollider>().Single();
 		float life = first.current_life;
 		for (int i = 0; i < 300 && first.current_life == life; i++) Run(1, "Player1:Right");
 		Assert.Equal(life - 10f, first.current_life);
-		Assert.True(door.activeSelf);
-		Assert.False(trigger);
+		Assert.True(zone == null && GameObject.Find("Door") != null);
 	}
 
 	[Fact]
