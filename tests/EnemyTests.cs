@@ -118,18 +118,28 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(p.current_life < life, "bites");
 	}
 
-	// Level 2-2: the crate on the way breaks under the player's blows and drops its bottle
+	// Level 2-2: the crate on the way breaks under the player's blows and drops its bottle; the safe beyond takes no bare blow,
+	// the bottle's blows break it
 	[Fact]
 	public void CrateBreaksUnderBlowsAndDropsItsBottle()
 	{
 		Player p = LevelFlowTests.Level("Level 2-2");
 		GameObject crate = GameObject.Find("Crate");
-		Destructible d = crate.GetComponent<Destructible>();
+		Destructible d = crate.GetComponent<Destructible>(), safe = GameObject.Find("Safe").GetComponent<Destructible>();
 		for (int i = 0; i < 600 && d.GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, crate.transform.position, i));
 		Assert.Equal(0f, d.GetLife());
-		Assert.Single(Object.FindObjectsOfType<Weapon>());
+		Weapon bottle = Object.FindObjectsOfType<Weapon>().Single();
 		Host.Frames(150);
 		Assert.True(crate == null);
+		for (int i = 0; i < 240; i++) Scenes.Step(BossTests.Fight(p, safe.transform.position, i));
+		Assert.Equal(safe.life, safe.GetLife());
+		for (int i = 0; i < 300 && bottle.GetOwner() != p; i++)
+		{
+			string line = BossTests.Toward(p, bottle.transform.parent.Find("GroundHitbox").position);
+			Scenes.Step(line != "" ? line : i % 10 == 0 ? "Player1:Grab" : "");
+		}
+		for (int i = 0; i < 600 && safe.GetLife() > 0f; i++) Scenes.Step(BossTests.Fight(p, safe.transform.position, i));
+		Assert.Equal(0f, safe.GetLife());
 	}
 
 	// the player throws a thug into the wall closing in on him: hit by the flying body, it dies, retreats, and opens the level's end
