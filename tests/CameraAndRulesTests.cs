@@ -27,6 +27,20 @@ public class CameraAndRulesTests : InOwnFolder
 		Assert.True(Until(() => checkpoint == null, 120));
 	}
 
+	// Level 1-1: the radio speaks the first words while the player waits them out, then falls silent; the lone player, hurt,
+	// is shown his Life hint
+	[Fact]
+	public void RadioSpeaksTheFirstWordsThenFallsSilentAndTheLifeHintShows()
+	{
+		Player p = LevelFlowTests.Level("Level 1-1");
+		Animator radio = GameObject.Find("Radio").GetComponent<Animator>();
+		Assert.True(Until(() => p.IsWaiting(), 300, "Player1:Right"));
+		Assert.True(radio.GetCurrentAnimatorStateInfo(0).IsName("Talk"));
+		Assert.True(Until(() => !p.IsWaiting(), 300));
+		Assert.True(radio.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+		Assert.True(Until(() => p.player_hint.IsActivated(), 60, "Player1:Right"));
+	}
+
 	// a thug of the level's wave, spawned offensive (and hard) before the player, lands a blow: his life bar shows what is left
 	[Fact]
 	public void ABlowThatLandsOnThePlayerShortensHisLifeBar()

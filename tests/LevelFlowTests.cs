@@ -141,6 +141,33 @@ public class LevelFlowTests : InOwnFolder
 		Assert.True(zone == null && GameObject.Find("Door") != null);
 	}
 
+	// Level 3-3: on the slimy floor the player's shadow turns to colour; the far decor, hidden, shows as the camera comes near it
+	[Fact]
+	public void SlimyFloorColoursTheShadowAndTheFarDecorShowsAsTheCameraComesNear()
+	{
+		Player first = Level("Level 3-3");
+		SpriteRenderer shadow = first.ground_box.transform.Find("Shadow").GetComponent<SpriteRenderer>();
+		Assert.True(shadow.color.r == 0f && GameObject.Find("Decor8") != null && GameObject.Find("Decor40") == null);
+		for (int i = 0; i < 900 && GameObject.Find("Decor40") == null; i++)
+		{
+			Enemy thug = GameManager.GetEnemies().FirstOrDefault(e => e.GetLife() > 0f);
+			Run(1, thug != null ? BossTests.Fight(first, thug, i) : "Player1:Right");
+		}
+		Assert.Equal(1f, shadow.color.r);
+		Assert.True(Camera.main.transform.position.x > 10f && GameObject.Find("Decor40") != null);
+	}
+
+	// Level 8-3: the level's poison spares the players for its delay, a minute, then poisons them
+	[Fact]
+	public void LevelPoisonPoisonsThePlayerAfterItsDelay()
+	{
+		Player first = Level("Level 8-3");
+		float life = first.current_life;
+		for (int i = 0; i < 4000 && first.current_life == life; i++) Run(1);
+		Assert.InRange(GameManager.scene_time, 60f, 61f);
+		Assert.Equal(Global.poison_color, first.sprite_renderer.color);
+	}
+
 	[Fact]
 	public void AllPlayersDeadReloadsTheLevelWithAScoreMalus()
 	{
