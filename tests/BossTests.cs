@@ -5,6 +5,25 @@ using Xunit;
 // The bosses of levels 2 to 4 with their set-pieces: each fights, dies, and its death ends the level
 public class BossTests : InOwnFolder
 {
+	// the player walks on through the level, beating the enemies he meets, until his arena's zone has woken the boss of this class
+	internal static T Meet<T>(Player p) where T : Component
+	{
+		T boss = null;
+		for (int i = 0; i < 3000 && (boss = Object.FindObjectsOfType<T>().FirstOrDefault()) == null; i++)
+		{
+			Enemy foe = GameManager.GetEnemies().FirstOrDefault(e => e.GetLife() > 0f);
+			LevelFlowTests.Run(1, foe != null ? Fight(p, foe, i) : "Player1:Right");
+		}
+		return boss;
+	}
+
+	// the boss's death ends the chapter: the level's end walks the players off, the score screen shows, then the next chapter loads
+	internal static void ChapterEnds(string next)
+	{
+		for (int i = 0; i < 1800 && GameObject.Find("_Loader") == null; i++) LevelFlowTests.Run(1, i % 30 == 0 ? "Player1:Punch" : "");
+		Assert.Equal(next, GameLoader.next_level);
+	}
+
 	// a boss of this class made by the example's fighter builder, stood at dx from the player, alive in the level
 	internal static T Boss<T>(Player p, float dx, AI.Type type, System.Action<T> set) where T : Enemy
 	{
@@ -42,17 +61,9 @@ public class BossTests : InOwnFolder
 	[Fact]
 	public void Boss2SnipersShootThePlayerWhoBeatsTheGunmanAndHisDeathEndsTheLevel()
 	{
-		Player first = LevelFlowTests.Level("Level 2-4");
-		first.action_point_blood.transform.localPosition = Vector3.up * 2.5f; // the head, where the sniper aims
-		GameObject sniper = Host.CreatePrefab("Sniper"), end = Scenes.Obj("EndCinematic", null);
-		foreach (System.Type type in new[] { typeof(TrailRenderer), typeof(LineRenderer), typeof(AudioSource), typeof(AudioManager), typeof(Sniper) }) sniper.AddComponent(type);
-		sniper.GetComponent<Sniper>().shot_time = 2f;
-		GameObject gun = Scenes.Weapon("Revolver"), shells = Host.CreatePrefab("Shells");
-		Weapon revolver = gun.GetComponentInChildren<Weapon>();
-		revolver.type = Weapon.Type.GUN; revolver.shoot_range = 6f; revolver.damage_shot = 1f;
-		shells.AddComponent<SpriteRenderer>();
-		Boss2 boss = Boss<Boss2>(first, 4f, AI.Type.BOSS2, b => { b.sniper_prefab = sniper; b.end_cinematic = end; b.life = 1; b.weapon_object = gun; b.bullets_falling_prefab = shells; b.speed = new Vector2(2.5f, 2f); });
-		boss.SendMessage("Activate"); // what the arena's checkpoint sends
+		Player first = LevelFlowTests.Level("Level 2-3");
+		Boss2 boss = Meet<Boss2>(first);
+		GameObject end = boss.end_cinematic;
 		for (int i = 0; i < 1200 && !GameAchievements.player_sniped; i++) LevelFlowTests.Run(1);
 		Assert.True(GameAchievements.player_sniped, "sniped");
 		for (int i = 0; i < 1200 && boss.GetLife() > 0f; i++) LevelFlowTests.Run(1, Fight(first, boss, i));
@@ -63,6 +74,7 @@ public class BossTests : InOwnFolder
 		Assert.Equal(1f, Time.timeScale);
 		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.HAND_JOB));
 		Assert.False(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
+		ChapterEnds("Level 3-1");
 	}
 
 	[Fact]

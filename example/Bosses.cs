@@ -1,0 +1,66 @@
+// The host's part: each chapter's boss in its scene, with his set-pieces and the arena whose zone starts the fight
+using System;
+using System.Linq;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	// the boss of the scene, if it is the one that ends its chapter (the boss's own code: the achievements of his chapter, the
+	// level he ends)
+	static partial void Boss(string name)
+	{
+		switch (name)
+		{
+			case "Level 2-3": Boss2(); break;
+		}
+	}
+
+	// The arena at x: a checkpoint that locks the camera on the fight to its end, and 4 before it the zone that wakes these objects
+	// (shows them and sends them "Activate", TriggerCollider)
+	static void Arena(float x, params GameObject[] activate)
+	{
+		GameObject checkpoint = Obj("ArenaCheckpoint", null, typeof(CameraCheckpoint));
+		checkpoint.transform.position = new Vector3(x, 0f, 0f);
+		Across(checkpoint, 1f);
+		Fill(checkpoint.GetComponent<CameraCheckpoint>(), 0, false).last_checkpoint = true;
+		Zone("Arena", x - 4f, activate);
+	}
+
+	// The level's end (Story's CinematicEnd), kept hidden: the boss's end cinematic, which his death places, shows and launches
+	static GameObject LevelEnd()
+	{
+		GameObject end = roots.Single(r => r.name == "CinematicEnd");
+		roots.Remove(end);
+		return end;
+	}
+
+	// A boss of class T standing at x, hidden until the zone of his arena (4 before him) wakes him
+	static T Boss<T>(float x, AI.Type type, int life, Action<T> set) where T : Enemy
+	{
+		GameObject prefab = Character(typeof(T).Name, typeof(T), global::Character.Name.BOSS, "Enemy");
+		T boss = prefab.GetComponentInChildren<T>(true);
+		boss.life = life;
+		boss.ai_type = type;
+		set(boss);
+		prefab.SetActive(false);
+		GameObject made = UnityEngine.Object.Instantiate(prefab, new Vector3(x, -2f, 0f), Quaternion.Euler(Vector3.zero));
+		made.name = prefab.name;
+		Arena(x - 4f, made, made.transform.Find("Body").gameObject);
+		return made.GetComponentInChildren<T>(true);
+	}
+
+	// Boss2, the gunman: his revolver, the shells he drops, the snipers he calls on the players
+	static void Boss2()
+	{
+		GameObject sniper = Prefab("Sniper");
+		foreach (Type type in new[] { typeof(TrailRenderer), typeof(LineRenderer), typeof(AudioSource), typeof(AudioManager), typeof(Sniper) }) sniper.AddComponent(type);
+		sniper.GetComponent<Sniper>().shot_time = 2f;
+		GameObject gun = Weapon("Revolver"), shells = Prefab("Shells");
+		global::Weapon revolver = gun.GetComponentInChildren<global::Weapon>();
+		revolver.type = global::Weapon.Type.GUN;
+		revolver.shoot_range = 6f;
+		revolver.damage_shot = 1f;
+		shells.AddComponent<SpriteRenderer>();
+		Boss<Boss2>(30f, AI.Type.BOSS2, 1, b => { b.end_cinematic = LevelEnd(); b.sniper_prefab = sniper; b.weapon_object = gun; b.bullets_falling_prefab = shells; b.speed = new Vector2(2.5f, 2f); });
+	}
+}
