@@ -12,6 +12,7 @@ public static partial class Scenes
 		switch (name)
 		{
 			case "Level 2-3": Boss2(); break;
+			case "Level 3-4": Boss3(); break;
 		}
 	}
 
@@ -26,16 +27,18 @@ public static partial class Scenes
 		Zone("Arena", x - 4f, activate);
 	}
 
-	// The level's end (Story's CinematicEnd), kept hidden: the boss's end cinematic, which his death places, shows and launches
-	static GameObject LevelEnd()
+	// a root of the scene kept hidden until the game shows it
+	static GameObject Hidden(GameObject g)
 	{
-		GameObject end = roots.Single(r => r.name == "CinematicEnd");
-		roots.Remove(end);
-		return end;
+		roots.Remove(g);
+		return g;
 	}
 
-	// A boss of class T standing at x, hidden until the zone of his arena (4 before him) wakes him
-	static T Boss<T>(float x, AI.Type type, int life, Action<T> set) where T : Enemy
+	// The level's end (Story's CinematicEnd), kept hidden: the boss's end cinematic, which his death places, shows and launches
+	static GameObject LevelEnd() { return Hidden(roots.Single(r => r.name == "CinematicEnd")); }
+
+	// A boss of class T standing at x, hidden until the zone of his arena (4 before him) wakes him and his set-pieces
+	static T Boss<T>(float x, AI.Type type, int life, Action<T> set, params GameObject[] pieces) where T : Enemy
 	{
 		GameObject prefab = Character(typeof(T).Name, typeof(T), global::Character.Name.BOSS, "Enemy");
 		T boss = prefab.GetComponentInChildren<T>(true);
@@ -45,7 +48,7 @@ public static partial class Scenes
 		prefab.SetActive(false);
 		GameObject made = UnityEngine.Object.Instantiate(prefab, new Vector3(x, -2f, 0f), Quaternion.Euler(Vector3.zero));
 		made.name = prefab.name;
-		Arena(x - 4f, made, made.transform.Find("Body").gameObject);
+		Arena(x - 4f, new[] { made, made.transform.Find("Body").gameObject }.Concat(pieces).ToArray());
 		return made.GetComponentInChildren<T>(true);
 	}
 
@@ -62,5 +65,24 @@ public static partial class Scenes
 		revolver.damage_shot = 1f;
 		shells.AddComponent<SpriteRenderer>();
 		Boss<Boss2>(30f, AI.Type.BOSS2, 1, b => { b.end_cinematic = LevelEnd(); b.sniper_prefab = sniper; b.weapon_object = gun; b.bullets_falling_prefab = shells; b.speed = new Vector2(2.5f, 2f); });
+	}
+
+	// Boss3 and the machine that comes behind the players at the fight's start, its saws over each lane of the ground, and grinds him
+	static void Boss3()
+	{
+		Machine machine = Fill(Obj("Machine", null, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 6);
+		machine.GetComponent<PolygonCollider2D>().isTrigger = true;
+		machine.transform.position = new Vector3(27.5f, 0f, 0f);
+		machine.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -5f), new Vector2(1f, 5f) };
+		for (int i = 0; i < 6; i++)
+		{
+			machine.helix_list[i].transform.position = new Vector3(30f, -2f + 0.25f + 0.5f * i, 0f);
+			machine.helix_list[i].gameObject.AddComponent<SpriteRenderer>();
+		}
+		foreach (GameObject blood in new[] { machine.blood_air, machine.blood_ground }) blood.AddComponent<ParticleSystem>();
+		machine.smoke_group.SetActive(false);
+		machine.boss_damage = 100f; // more than a hit (50) wounds this boss
+		machine.speed = 5f; // faster than he runs
+		Boss<Boss3>(30f, AI.Type.BOSS3, 100, b => { b.machine = machine.gameObject; b.rope = Hidden(Obj("Rope", null)); b.end_cinematic = LevelEnd(); }, machine.gameObject);
 	}
 }

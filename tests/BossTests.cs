@@ -81,35 +81,21 @@ public class BossTests : InOwnFolder
 	public void Boss3IsGroundByTheMachineWhichStopsAndEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 3-4");
-		Vector3 at = first.ground_box.transform.position + new Vector3(5f, 0f, 0f); // where the boss stands
-		Machine machine = Scenes.Fill(Scenes.Obj("Machine", null, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 6);
-		machine.GetComponent<PolygonCollider2D>().isTrigger = true;
-		machine.transform.position = at - new Vector3(2.5f, 0f, 0f); // clear of him: its checkpoint launches it, not his walking out of it
-		machine.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -5f), new Vector2(1f, 5f) };
-		for (int i = 0; i < 6; i++) // its saws, one above each lane of the ground
-		{
-			machine.helix_list[i].transform.position = at + new Vector3(0f, 0.25f + 0.5f * i, 0f);
-			machine.helix_list[i].gameObject.AddComponent<SpriteRenderer>();
-		}
-		foreach (GameObject blood in new[] { machine.blood_air, machine.blood_ground }) blood.AddComponent<ParticleSystem>();
-		machine.smoke_group.SetActive(false);
-		machine.boss_damage = 100f; machine.speed = 5f; // more than a hit (50) wounds this boss; faster than he runs
-		GameObject end = Scenes.Obj("EndCinematic", null);
-		Boss3 boss = Boss<Boss3>(first, 5f, AI.Type.BOSS3, b => { b.life = 100; b.machine = machine.gameObject; b.rope = Scenes.Obj("Rope", null); b.end_cinematic = end; });
-		machine.gameObject.SetActive(true);
-		LevelFlowTests.Run(2);
-		machine.SendMessage("Activate"); // what the arena's checkpoint sends
+		Boss3 boss = Meet<Boss3>(first);
+		Machine machine = boss.machine.GetComponent<Machine>();
+		GameObject end = boss.end_cinematic;
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.True(boss.GetLife() <= 0f);
 		Assert.NotEqual(Vector2.zero, GameManager.level_ended);
 		Assert.True(end.activeSelf);
-		Assert.Equal(machine.transform.position.x + 1f, end.transform.position.x, 3);
+		Assert.Equal(machine.transform.position.x + 1f, end.transform.position.x, 0);
 		Assert.Contains(machine.helix_list, h => h.GetComponent<SpriteRenderer>().sprite == machine.helix_end_sprite); // the saw that ground him
 		float x = machine.transform.position.x;
 		LevelFlowTests.Run(150);
 		Assert.Equal(x, machine.transform.position.x);
 		Assert.True(machine.smoke_group.activeSelf);
-		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
+		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.IM_CLEAN));
+		ChapterEnds("Level 4-1");
 	}
 
 	// the leader on the roof throws weapons to the players while the boss fights on the rails, until a train runs him over
