@@ -13,6 +13,7 @@ public static partial class Scenes
 		{
 			case "Level 2-3": Boss2(); break;
 			case "Level 3-4": Boss3(); break;
+			case "Level 4-4": Boss4(); break;
 		}
 	}
 
@@ -84,5 +85,31 @@ public static partial class Scenes
 		machine.boss_damage = 100f; // more than a hit (50) wounds this boss
 		machine.speed = 5f; // faster than he runs
 		Boss<Boss3>(30f, AI.Type.BOSS3, 100, b => { b.machine = machine.gameObject; b.rope = Hidden(Obj("Rope", null)); b.end_cinematic = LevelEnd(); }, machine.gameObject);
+	}
+
+	// Boss4 on the rails, where the train, running once a zone shows it with his arena's, runs over whoever stands on the rail it shakes; the leader on the
+	// roof ahead throws weapons to the players while Boss4 lives
+	static void Boss4()
+	{
+		Train train = Obj("Train", null, typeof(AudioSource), typeof(BoxCollider2D), typeof(Train)).GetComponent<Train>();
+		train.gameObject.AddComponent<AudioSource>(); // its right and left sounds
+		train.GetComponent<BoxCollider2D>().isTrigger = true;
+		train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 1.5f);
+		train.rails = new[] { Obj("Rail", null, typeof(AudioSource)) };
+		train.rails[0].transform.position = new Vector3(30f, -2.38f, 0f); // the boss's lane
+		train.limits_x_start = new Vector2(10f, 42f);
+		train.limits_x_end = new Vector2(-10f, 62f); // 30 past the arena's sight, where its rail stops shaking
+		train.transform.position = new Vector3(-10f, -2f, 0f); // out of sight until it comes
+		train.random_before_vibration = new Vector2(3f, 3f);
+		train.random_vibration_time = new Vector2(0.5f, 0.5f);
+		train.train_speed = 40f;
+		train.train_damage_to_boss = 1000f;
+		LeaderBoss leader = Obj("Leader", null, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
+		Obj("ActionPoint", leader.transform);
+		leader.transform.position = new Vector3(36f, 1f, 0f);
+		leader.flash_prefab = Weapon("Pipe");
+		Zone("Rails", 22f, Hidden(train.gameObject));
+		roots.Last().GetComponent<TriggerCollider>().activate_with_event = false; // the train runs once shown: "Activate" would stop it
+		leader.boss_script = Boss<Boss4>(30f, AI.Type.BOSS4, 20, b => { b.train = train; b.end_cinematic = LevelEnd(); });
 	}
 }

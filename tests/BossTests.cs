@@ -103,23 +103,9 @@ public class BossTests : InOwnFolder
 	public void Boss4IsRunOverByTheTrainWhileTheLeaderThrowsWeaponsAndItsDeathEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 4-4");
-		Vector3 at = first.ground_box.transform.position; // the rail the player stands on
-		Train train = Scenes.Obj("Train", null, typeof(AudioSource), typeof(BoxCollider2D), typeof(Train)).GetComponent<Train>();
-		train.gameObject.AddComponent<AudioSource>(); // its right and left sounds
-		train.GetComponent<BoxCollider2D>().isTrigger = true; train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 1.5f);
-		train.rails = new[] { Scenes.Obj("Rail", null, typeof(AudioSource)) };
-		train.rails[0].transform.position = at - new Vector3(0f, 0.38f, 0f);
-		train.limits_x_start = new Vector2(at.x - 15f, at.x + 15f); train.limits_x_end = new Vector2(at.x - 20f, at.x + 20f);
-		train.transform.position = new Vector3(at.x - 20f, at.y, 0f); // out of sight until it comes
-		train.random_before_vibration = new Vector2(3f, 3f); train.random_vibration_time = new Vector2(0.5f, 0.5f);
-		train.train_speed = 40f; train.train_damage_to_boss = 1000f;
-		GameObject end = Scenes.Obj("EndCinematic", null, typeof(CinematicDialog)); // his death's dialog
-		Boss4 boss = Boss<Boss4>(first, 4f, AI.Type.BOSS4, b => { b.train = train; b.end_cinematic = end; });
-		LeaderBoss leader = Scenes.Obj("Leader", null, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
-		Scenes.Obj("ActionPoint", leader.transform);
-		leader.transform.position = first.ground_box.transform.position + new Vector3(10f, 3f, 0f);
-		leader.boss_script = boss; leader.flash_prefab = first.taunt_object; // the level's pipe
-		foreach (GameObject g in new[] { train.gameObject, train.rails[0], leader.gameObject }) g.SetActive(true);
+		Boss4 boss = Meet<Boss4>(first);
+		LeaderBoss leader = Object.FindObjectsOfType<LeaderBoss>().Single();
+		GameObject end = boss.end_cinematic;
 		LevelFlowTests.Run(30, "Player1:Down"); // off the rail
 		for (int i = 0; i < 300 && Object.FindObjectsOfType<Weapon>().Length == 0; i++) LevelFlowTests.Run(1);
 		Weapon pipe = Object.FindObjectsOfType<Weapon>().Single(); // thrown by the "Throw" clip
@@ -134,5 +120,6 @@ public class BossTests : InOwnFolder
 		int thrown = Object.FindObjectsOfType<Weapon>().Length;
 		LevelFlowTests.Run(150); // past the leader's next check
 		Assert.Equal(thrown, Object.FindObjectsOfType<Weapon>().Length);
+		ChapterEnds("Level 5-1");
 	}
 }
