@@ -14,6 +14,9 @@ public static partial class Scenes
 			case "Level 2-3": Boss2(); break;
 			case "Level 3-4": Boss3(); break;
 			case "Level 4-4": Boss4(); break;
+			case "Level 5-5": Boss5(); break;
+			case "Level 6-3": Boss6(); break;
+			case "Level 7-3": Boss7(); break; // a boss level (GameManager.IsBossLevel) before the chapter's delirium scene
 		}
 	}
 
@@ -33,6 +36,13 @@ public static partial class Scenes
 	{
 		roots.Remove(g);
 		return g;
+	}
+
+	// a zone at x that shows this hidden object without sending it "Activate"
+	static void Show(string name, float x, GameObject g)
+	{
+		Zone(name, x, Hidden(g));
+		roots.Last().GetComponent<TriggerCollider>().activate_with_event = false;
 	}
 
 	// The level's end (Story's CinematicEnd), kept hidden: the boss's end cinematic, which his death places, shows and launches
@@ -108,8 +118,79 @@ public static partial class Scenes
 		Obj("ActionPoint", leader.transform);
 		leader.transform.position = new Vector3(36f, 1f, 0f);
 		leader.flash_prefab = Weapon("Pipe");
-		Zone("Rails", 22f, Hidden(train.gameObject));
-		roots.Last().GetComponent<TriggerCollider>().activate_with_event = false; // the train runs once shown: "Activate" would stop it
+		Show("Rails", 22f, train.gameObject); // the train runs once shown: "Activate" would stop it
 		leader.boss_script = Boss<Boss4>(30f, AI.Type.BOSS4, 20, b => { b.train = train; b.end_cinematic = LevelEnd(); });
+	}
+
+	// Boss5 and the hook he throws at a player in his lane
+	static void Boss5()
+	{
+		GameObject hook = Prefab("Hook");
+		hook.AddComponent<SpriteRenderer>();
+		Boss<Boss5>(30f, AI.Type.BOSS5, 4, b => { b.hook_object = hook; b.end_cinematic = LevelEnd(); b.transform.Find("ActionPoint").gameObject.AddComponent<LineRenderer>(); });
+	}
+
+	// Boss6, the tank his arena's zone starts: its mortar shells the players, its flame-thrower burns them; wrecked by their blows, its
+	// driver escapes and the players walk on to the level's end
+	static void Boss6()
+	{
+		GameObject tank = Obj("Boss6", null, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager), typeof(Animator), typeof(global::Boss6));
+		tank.tag = "Destructible";
+		tank.layer = LayerMask.NameToLayer("Destructible"); // struck by the players' blows
+		tank.transform.position = new Vector3(30f, -2f, 0f);
+		Obj("Mortar/Target", tank.transform, typeof(SpriteRenderer));
+		Mortar mortar = Fill(Obj("Mortar", tank.transform, typeof(AudioManager), typeof(Mortar)).GetComponent<Mortar>(), 0, false);
+		mortar.explosion_prefab = Prefab("Explosion");
+		mortar.explosion_prefab.AddComponent<SpriteRenderer>();
+		mortar.crater_prefab = Prefab("Crater");
+		mortar.shoot_time = 2f;
+		mortar.wait_before_fall = mortar.fall_time = 0.5f;
+		mortar.explosion_radius = 2f;
+		mortar.max_damage = 2f;
+		mortar.min_range = 1f;
+		FlameThrower flames = Obj("FlameThrower", tank.transform, typeof(AudioManager), typeof(FlameThrower)).GetComponent<FlameThrower>();
+		flames.fire_particle_to_affect = Prefab("Fire");
+		flames.fire_particle_to_affect.AddComponent<ParticleSystem>();
+		Fill(flames);
+		flames.end_sprite.AddComponent<AnimatedSprite>();
+		flames.charge_delays = Vector3.one;
+		flames.fire_delays = Vector3.one * 0.5f;
+		flames.idle_delays = Vector3.one * 2f;
+		flames.fire_check_time = 0.5f;
+		flames.fire_duration = 0.5f;
+		flames.fire_damage = 0.1f;
+		flames.flame_range = new Vector2(10f, 1f);
+		global::Boss6 boss = tank.GetComponent<global::Boss6>();
+		boss.mortars = new[] { mortar };
+		boss.flame_throwers = new[] { flames };
+		boss.flame_throwers_lights = new[] { flames.flame_light };
+		boss.damaged_sprites = new[] { 1, 2, 3 }.Select(i => Resources.Load<Sprite>("Blank/Damaged" + i)).ToArray();
+		GameObject driver = Character("Boss6Driver", typeof(Enemy), global::Character.Name.NONE, "Enemy");
+		driver.SetActive(false);
+		boss.boss6_prefab = UnityEngine.Object.Instantiate(driver); // in the scene, hidden until he escapes
+		Fill(boss, 0, false).life = 3f;
+		boss.smokes = Obj("Smokes", tank.transform);
+		boss.railings = Obj("Railings", tank.transform);
+		boss.smokes.SetActive(false);
+		boss.railings.SetActive(false);
+		Show("Tank", 20f, tank); // its mortar's clock runs from its start
+		Zone("Arena", 24f, tank);
+	}
+
+	// Boss7, the armoured one, and the bodies strewn on his way to the players, which he kicks at them
+	static void Boss7()
+	{
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject ground = Obj("Corpse" + i + "/GroundHitbox", null, typeof(BoxCollider2D), typeof(Rigidbody2D));
+			ground.layer = LayerMask.NameToLayer("Corpse");
+			ground.tag = "Corpse";
+			ground.GetComponent<Rigidbody2D>().isKinematic = true;
+			Obj("Shadow", ground.transform, typeof(SpriteRenderer));
+			Obj("FallDetectionZone", ground.transform, typeof(BoxCollider2D), typeof(FallDetectionZone));
+			Obj("Body", ground.transform.parent, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(Corpse)).GetComponent<Rigidbody2D>().isKinematic = true;
+			ground.transform.parent.position = new Vector3(26f, -2f - 0.9f * i, 0f); // across the lanes
+		}
+		Boss<Boss7>(32f, AI.Type.BOSS7, 1, b => b.end_cinematic = LevelEnd());
 	}
 }

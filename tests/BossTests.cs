@@ -5,36 +5,29 @@ using Xunit;
 // The bosses of levels 2 to 4 with their set-pieces: each fights, dies, and its death ends the level
 public class BossTests : InOwnFolder
 {
-	// the player walks on through the level, beating the enemies he meets, until his arena's zone has woken the boss of this class
-	internal static T Meet<T>(Player p) where T : Component
+	// the player walks on through the level, beating the enemies he meets, until he has met what he came for
+	internal static void WalkOn(Player p, System.Func<bool> met)
 	{
-		T boss = null;
-		for (int i = 0; i < 3000 && (boss = Object.FindObjectsOfType<T>().FirstOrDefault()) == null; i++)
+		for (int i = 0; i < 3000 && !met(); i++)
 		{
 			Enemy foe = GameManager.GetEnemies().FirstOrDefault(e => e.GetLife() > 0f);
 			LevelFlowTests.Run(1, foe != null ? Fight(p, foe, i) : "Player1:Right");
 		}
+	}
+	// ... the boss of this class, woken by his arena's zone
+	internal static T Meet<T>(Player p) where T : Component
+	{
+		T boss = null;
+		WalkOn(p, () => (boss = Object.FindObjectsOfType<T>().FirstOrDefault()) != null);
 		return boss;
 	}
 
 	// the boss's death ends the chapter: the level's end walks the players off, the score screen shows, then the next chapter loads
 	internal static void ChapterEnds(string next)
 	{
-		for (int i = 0; i < 1800 && GameObject.Find("_Loader") == null; i++) LevelFlowTests.Run(1, i % 30 == 0 ? "Player1:Punch" : "");
-		Assert.Equal(next, GameLoader.next_level);
-	}
-
-	// a boss of this class made by the example's fighter builder, stood at dx from the player, alive in the level
-	internal static T Boss<T>(Player p, float dx, AI.Type type, System.Action<T> set) where T : Enemy
-	{
-		GameObject prefab = Scenes.Character(typeof(T).Name, typeof(T), Character.Name.BOSS, "Enemy");
-		T boss = prefab.GetComponentInChildren<T>(true);
-		boss.life = 20; boss.ai_type = type;
-		set(boss);
-		GameObject made = Object.Instantiate(prefab, p.ground_box.transform.position + new Vector3(dx, 0f, 0f), Quaternion.Euler(Vector3.zero));
-		made.SetActive(true);
-		LevelFlowTests.Run(2);
-		return made.GetComponentInChildren<T>();
+		for (int i = 0; i < 2400 && GameManager.current_scene != next; i++)
+			LevelFlowTests.Run(1, GameObject.Find("_Loader") != null ? (i % 2 == 0 ? "Player1:Start" : "") : i % 30 == 0 ? "Player1:Punch" : "");
+		Assert.Equal(next, GameManager.current_scene);
 	}
 
 	// what the player holds to walk to a point (within d along x)

@@ -9,10 +9,8 @@ public class MiddleBossTests : InOwnFolder
 	public void HookBossCatchesThePlayerThenDiesByHisBlowsAndEndsTheLevel()
 	{
 		Player p = LevelFlowTests.Level("Level 5-5");
-		GameObject hook = Host.CreatePrefab("Hook");
-		hook.AddComponent<SpriteRenderer>();
-		GameObject end = Scenes.Obj("EndCinematic", null);
-		Boss5 boss = BossTests.Boss<Boss5>(p, 5f, AI.Type.BOSS5, b => { b.hook_object = hook; b.end_cinematic = end; b.life = 4; b.transform.Find("ActionPoint").gameObject.AddComponent<LineRenderer>(); });
+		Boss5 boss = BossTests.Meet<Boss5>(p);
+		GameObject end = boss.end_cinematic;
 		for (int i = 0; i < 600 && !p.catched; i++) // he keeps off, in the boss's lane: out of his kick's reach, in his hook's
 		{
 			Vector3 b = boss.ground_box.transform.position;
@@ -27,46 +25,19 @@ public class MiddleBossTests : InOwnFolder
 		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.HAND_JOB));
 		Assert.True(end.activeSelf);
 		Assert.Equal(-2f, GameManager.level_ended.y);
+		BossTests.ChapterEnds("Level 6-1");
 	}
 
 	[Fact]
 	public void TankBossShellsAndBurnsThePlayerThenIsWreckedAndItsDriverEscapes()
 	{
-		Player p = LevelFlowTests.Level("Level 6-5");
-		GameObject tank = Scenes.Obj("Boss6", null, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager), typeof(Animator), typeof(Boss6));
-		tank.tag = "Destructible"; tank.layer = LayerMask.NameToLayer("Destructible"); // struck by the players' blows
-		tank.transform.position = p.ground_box.transform.position + new Vector3(6f, 0f, 0f);
-		Scenes.Obj("Mortar/Target", tank.transform, typeof(SpriteRenderer));
-		Mortar mortar = Scenes.Fill(Scenes.Obj("Mortar", tank.transform, typeof(AudioManager), typeof(Mortar)).GetComponent<Mortar>(), 0, false);
-		mortar.explosion_prefab = Host.CreatePrefab("Explosion");
-		mortar.explosion_prefab.AddComponent<SpriteRenderer>();
-		mortar.crater_prefab = Host.CreatePrefab("Crater");
-		mortar.shoot_time = 2f; mortar.wait_before_fall = mortar.fall_time = 0.5f; mortar.explosion_radius = 2f; mortar.max_damage = 2f; mortar.min_range = 1f;
-		FlameThrower flames = Scenes.Obj("FlameThrower", tank.transform, typeof(AudioManager), typeof(FlameThrower)).GetComponent<FlameThrower>();
-		flames.fire_particle_to_affect = Host.CreatePrefab("Fire");
-		flames.fire_particle_to_affect.AddComponent<ParticleSystem>();
-		Scenes.Fill(flames);
-		flames.end_sprite.AddComponent<AnimatedSprite>();
-		flames.charge_delays = Vector3.one; flames.fire_delays = Vector3.one * 0.5f; flames.idle_delays = Vector3.one * 2f;
-		flames.fire_check_time = 0.5f; flames.fire_duration = 0.5f; flames.fire_damage = 0.1f; flames.flame_range = new Vector2(10f, 1f);
-		Boss6 boss = tank.GetComponent<Boss6>();
-		boss.mortars = new[] { mortar };
-		boss.flame_throwers = new[] { flames };
-		boss.flame_throwers_lights = new[] { flames.flame_light };
-		boss.damaged_sprites = new[] { 1, 2, 3 }.Select(i => Resources.Load<Sprite>("Blank/Damaged" + i)).ToArray();
-		boss.boss6_prefab = Object.Instantiate(Scenes.Character("Boss6Driver", typeof(Enemy), Character.Name.NONE, "Enemy"));
-		boss.boss6_prefab.SetActive(false);
-		Scenes.Fill(boss, 0, false).life = 3f;
-		boss.smokes = Scenes.Obj("Smokes", tank.transform);
-		boss.railings = Scenes.Obj("Railings", tank.transform);
-		boss.smokes.SetActive(false); boss.railings.SetActive(false);
-		tank.SetActive(true);
-		LevelFlowTests.Run(2);
-		boss.SendMessage("Activate"); // what the arena's checkpoint sends
+		Player p = LevelFlowTests.Level("Level 6-3");
+		Boss6 boss = BossTests.Meet<Boss6>(p);
+		Mortar mortar = boss.mortars[0];
 		float life = p.GetLife();
-		LevelFlowTests.Run(200); // the flames reach him from 1 s, a shell falls on him at 3 s
+		for (int i = 0; i < 300 && p.particle_emitter_loop == null; i++) LevelFlowTests.Run(1, BossTests.Toward(p, boss.transform.position - new Vector3(4f, 0f, 0f))); // before it, in its flames' reach
 		Assert.True(p.GetLife() < life && p.GetLife() > 0f && p.particle_emitter_loop != null, "shelled and burnt");
-		for (int i = 0; i < 900 && boss.GetLife() > 0f; i++) LevelFlowTests.Run(1, BossTests.Fight(p, tank.transform.position, i));
+		for (int i = 0; i < 900 && boss.GetLife() > 0f; i++) LevelFlowTests.Run(1, BossTests.Fight(p, boss.transform.position, i));
 		Assert.True(boss.railings.activeSelf && boss.smokes.activeSelf);
 		Assert.False(boss.IsFlamethrowerActive());
 		Assert.True(GameManager.boss_death);
@@ -82,24 +53,10 @@ public class MiddleBossTests : InOwnFolder
 	public void ArmouredBossKicksACorpseIsHurtOnlyFromBehindAndItsDeathEndsTheLevel()
 	{
 		Player p = LevelFlowTests.Level("Level 7-3");
-		GameObject end = Scenes.Obj("EndCinematic", null);
-		Boss7 boss = BossTests.Boss<Boss7>(p, 6f, AI.Type.BOSS7, b => { b.end_cinematic = end; b.life = 1; });
-		Corpse Body(Vector3 at) // a body lying on the floor
-		{
-			GameObject ground = Scenes.Obj("Corpse/GroundHitbox", null, typeof(BoxCollider2D), typeof(Rigidbody2D));
-			ground.layer = LayerMask.NameToLayer("Corpse");
-			ground.tag = "Corpse";
-			ground.GetComponent<Rigidbody2D>().isKinematic = true;
-			Scenes.Obj("Shadow", ground.transform, typeof(SpriteRenderer));
-			Scenes.Obj("FallDetectionZone", ground.transform, typeof(BoxCollider2D), typeof(FallDetectionZone));
-			Corpse body = Scenes.Obj("Body", ground.transform.parent, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(Corpse)).GetComponent<Corpse>();
-			body.GetComponent<Rigidbody2D>().isKinematic = true;
-			ground.transform.parent.position = at;
-			ground.transform.parent.gameObject.SetActive(true);
-			return body;
-		}
-		float x = boss.ground_box.transform.position.x - 4f; // bodies strewn across the floor on his way to the player
-		Corpse[] bodies = Enumerable.Range(0, 4).Select(i => Body(new Vector3(x, boss.ground_box.transform.position.y + 0.9f * i, 0f))).ToArray();
+		Boss7 boss = BossTests.Meet<Boss7>(p);
+		GameObject end = boss.end_cinematic;
+		Corpse[] bodies = Object.FindObjectsOfType<Corpse>();
+		float x = bodies[0].transform.position.x;
 		LevelFlowTests.Run(30, "Player1:Left"); // off, out of his reach
 		Corpse corpse = null;
 		for (int i = 0; i < 300 && (corpse = bodies.FirstOrDefault(c => c.ejected)) == null; i++) LevelFlowTests.Run(1);
@@ -123,5 +80,6 @@ public class MiddleBossTests : InOwnFolder
 		for (int i = 0; i < 400 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.True(Toolbox.GetStat(GameStats.StatType.BOSS_7_DEAD_TIME) > 0 && end.activeSelf);
 		Assert.Equal(new Vector2(10f, 0f), GameManager.level_ended);
+		BossTests.ChapterEnds("Level 7-4");
 	}
 }
