@@ -17,6 +17,8 @@ public static partial class Scenes
 			case "Level 5-5": Boss5(); break;
 			case "Level 6-3": Boss6(); break;
 			case "Level 7-3": Boss7(); break; // a boss level (GameManager.IsBossLevel) before the chapter's delirium scene
+			case "Level 8-4": Boss8(); break;
+			case "Level 8-6": Nekro(); break; // the good ending's last scene
 		}
 	}
 
@@ -192,5 +194,62 @@ public static partial class Scenes
 			ground.transform.parent.position = new Vector3(26f, -2f - 0.9f * i, 0f); // across the lanes
 		}
 		Boss<Boss7>(32f, AI.Type.BOSS7, 1, b => b.end_cinematic = LevelEnd());
+	}
+
+	// Boss8 at his table above the arena: he calls on the phone, comes down to the ladder his helicopter hangs, and is struck only
+	// in the air
+	static void Boss8()
+	{
+		Vector3 at = new Vector3(26f, -3f, 0f); // before his table
+		GameObject ladder = Obj("Ladder", null, typeof(SpriteRenderer), typeof(AnimatedSprite)), helicopter = Obj("Helicopter", null, typeof(SpriteRenderer), typeof(AudioManager), typeof(AnimatedSprite));
+		ladder.transform.position = at + new Vector3(4f, 2f, 0f);
+		CinematicDialog call = Obj("Call", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>();
+		call.duration = 10f;
+		call.wait_players = false;
+		Boss8 boss = Boss<Boss8>(30f, AI.Type.BOSS8, 3, b =>
+		{
+			b.ladder_sprite = ladder.GetComponent<AnimatedSprite>();
+			b.helicopter = helicopter.GetComponent<AnimatedSprite>();
+			b.ladder_height = 2f; b.ladder_min_x = 1f; b.ladder_max_x = 1.5f; b.ladder_down_speed = b.ladder_up_speed = 20f; b.time_before_escape = 100f;
+			b.wait_before_call = b.wait_before_ladder = b.wait_before_move = new Vector2(0.1f, 0.1f);
+			b.table_position = at + new Vector3(4f, 3f, 0f);
+			b.table_front_position = at + new Vector3(4f, 0f, 0f);
+			b.dialogs = new[] { call };
+			b.end_cinematic = LevelEnd();
+		});
+		boss.transform.parent.position = boss.table_position;
+	}
+
+	// Nekro, who teleports, blows his wind and his bubbles, and has the players' ghosts come (his spawner); breathless, a blow kills him
+	static void Nekro()
+	{
+		Vector3 at = new Vector3(26f, -2.8f, 0f); // where the players meet him
+		GameObject bubble = Prefab("Bubble");
+		foreach (Type type in new[] { typeof(SpriteRenderer), typeof(BossBubble) }) bubble.AddComponent(type);
+		Obj("Shadow", bubble.transform);
+		bubble.AddComponent<BoxCollider2D>().isTrigger = true;
+		BossNPCSpawner spawner = Obj("Spawner", null, typeof(BossNPCSpawner)).GetComponent<BossNPCSpawner>();
+		spawner.start_spawn_timer = 0.1f;
+		spawner.spawn_delay_player_1 = 100f;
+		spawner.scene_zone_x = new Vector2(at.x - 3f, at.x - 3f);
+		spawner.scene_zone_y = new Vector2(at.y, at.y);
+		spawner.sergei_spawn = spawner.ivan_spawn = spawner.natasha_spawn = spawner.boris_spawn = Prefab("Ghost");
+		spawner.sergei_spawn.AddComponent<GhostSpawn>();
+		spawner.sergei_prefab = spawner.ivan_prefab = spawner.natasha_prefab = spawner.boris_prefab = Character("GhostPlayer", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Enemy");
+		GameObject bad = Hidden(Obj("BadEnd", null));
+		GameObject good = Obj("GoodEnd", null, typeof(CinematicDialog));
+		Boss<BossNekro>(30f, AI.Type.BOSS_FINAL, 1, b =>
+		{
+			b.wait_before_teleport = true;
+			b.attacks_random = new Vector3(0f, 0f, -1f); // the force field first
+			b.force_field_duration = 0.5f;
+			b.force_field_wind_force = 1f;
+			b.teleport_x_interval = new Vector2(at.x + 2f, at.x + 6f);
+			b.teleport_y_interval = new Vector2(at.y, at.y + 1f);
+			b.wave_bubble = bubble;
+			b.end_bad_cinematic = bad;
+			b.end_good_cinematic = good;
+			b.spawner = spawner;
+		}, Hidden(spawner.gameObject));
 	}
 }

@@ -68,21 +68,7 @@ public class FinalBossTests : InOwnFolder
 	public void Boss8CallsComesDownToHisLadderAndKickedInTheAirTheLastTimeEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 8-4");
-		Vector3 at = first.ground_box.transform.position;
-		GameObject prefab = Scenes.Character("Boss8", typeof(Boss8), Character.Name.BOSS, "Enemy");
-		Boss8 boss = prefab.GetComponentInChildren<Boss8>();
-		GameObject ladder = Scenes.Obj("Ladder", null, typeof(SpriteRenderer), typeof(AnimatedSprite)), helicopter = Scenes.Obj("Helicopter", null, typeof(SpriteRenderer), typeof(AudioManager), typeof(AnimatedSprite));
-		ladder.transform.position = at + new Vector3(4f, 2f, 0f);
-		boss.ladder_sprite = ladder.GetComponent<AnimatedSprite>(); boss.helicopter = helicopter.GetComponent<AnimatedSprite>();
-		boss.ladder_height = 2f; boss.ladder_min_x = 1f; boss.ladder_max_x = 1.5f; boss.ladder_down_speed = boss.ladder_up_speed = 20f; boss.time_before_escape = 100f;
-		boss.wait_before_call = boss.wait_before_ladder = boss.wait_before_move = new Vector2(0.1f, 0.1f);
-		boss.table_position = at + new Vector3(4f, 3f, 0f); boss.table_front_position = at + new Vector3(4f, 0f, 0f);
-		boss.dialogs = new[] { Scenes.Obj("Call", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>() };
-		boss.dialogs[0].duration = 10f; boss.dialogs[0].wait_players = false;
-		boss.end_cinematic = Scenes.Obj("EndCinematic", null);
-		boss = Object.Instantiate(prefab, boss.table_position, Quaternion.Euler(Vector3.zero)).GetComponentInChildren<Boss8>();
-		Run(2);
-		boss.SendMessage("Activate"); // what the arena's checkpoint sends
+		Boss8 boss = BossTests.Meet<Boss8>(first);
 		for (int i = 0; i < 300 && boss.special != 4; i++) Run(1);
 		Assert.True(boss.special == 4 && boss.dialogs[0].IsActive(), "called on the phone, then came down to his ladder");
 		Assert.False(boss.CanTakeDamage(first), "hit only from the air");
@@ -95,34 +81,18 @@ public class FinalBossTests : InOwnFolder
 		Assert.Equal(boss.life - 1f, boss.GetLife());
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) Run(1);
 		Assert.Equal(new Vector2(boss.mid_pos, -2f), GameManager.level_ended);
-		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
+		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.IM_CLEAN));
+		BossTests.ChapterEnds("Level 8-5");
 	}
 
 	[Fact]
 	public void NekroBlowsHisWindAndBubblesThenBreathlessDiesToAPunchAndEndsTheGame()
 	{
 		Player first = LevelFlowTests.Level("Level 8-6");
+		BossNekro boss = BossTests.Meet<BossNekro>(first);
 		Vector3 at = first.ground_box.transform.position;
-		GameObject prefab = Scenes.Character("Nekro", typeof(BossNekro), Character.Name.BOSS, "Enemy");
-		BossNekro boss = prefab.GetComponentInChildren<BossNekro>();
-		boss.life = 1; boss.wait_before_teleport = true; boss.attacks_random = new Vector3(0f, 0f, -1f); // the force field first
-		boss.force_field_duration = 0.5f; boss.force_field_wind_force = 1f;
-		boss.teleport_x_interval = new Vector2(at.x + 2f, at.x + 6f); boss.teleport_y_interval = new Vector2(at.y, at.y + 1f);
-		boss.wave_bubble = Host.CreatePrefab("Bubble");
-		foreach (System.Type type in new[] { typeof(SpriteRenderer), typeof(BossBubble) }) boss.wave_bubble.AddComponent(type);
-		Scenes.Obj("Shadow", boss.wave_bubble.transform);
-		boss.wave_bubble.AddComponent<BoxCollider2D>().isTrigger = true;
-		boss.end_bad_cinematic = Scenes.Obj("BadEnd", null);
-		CinematicDialog end = Scenes.Obj("GoodEnd", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>();
-		boss.end_good_cinematic = end.gameObject;
-		end.gameObject.SetActive(true);
-		BossNPCSpawner spawner = boss.spawner = Scenes.Obj("Spawner", null, typeof(BossNPCSpawner)).GetComponent<BossNPCSpawner>();
-		spawner.start_spawn_timer = 0.1f; spawner.spawn_delay_player_1 = 100f; spawner.scene_zone_x = new Vector2(at.x - 3f, at.x - 3f); spawner.scene_zone_y = new Vector2(at.y, at.y);
-		spawner.sergei_spawn = spawner.ivan_spawn = spawner.natasha_spawn = spawner.boris_spawn = Host.CreatePrefab("Ghost");
-		spawner.sergei_spawn.AddComponent<GhostSpawn>();
-		spawner.sergei_prefab = spawner.ivan_prefab = spawner.natasha_prefab = spawner.boris_prefab = Scenes.Character("Ghost" + first.char_name, typeof(Enemy), Character.Name.IA_DEFAULT, "Enemy");
-		spawner.gameObject.SetActive(true);
-		boss = Object.Instantiate(prefab, at + new Vector3(4f, 0f, 0f), Quaternion.Euler(Vector3.zero)).GetComponentInChildren<BossNekro>();
+		BossNPCSpawner spawner = boss.spawner;
+		CinematicDialog end = boss.end_good_cinematic.GetComponent<CinematicDialog>();
 		for (int i = 0; i < 120 && Object.FindObjectsOfType<BossBubble>().Length == 0; i++) Run(1); // teleported, he blows his wind and bubbles
 		Assert.NotEmpty(Object.FindObjectsOfType<BossBubble>());
 		Enemy ghost = Object.FindObjectsOfType<Enemy>().Single(e => e.char_name == Character.Name.IA_DEFAULT); // the player's ghost, out of its apparition
