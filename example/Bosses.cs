@@ -18,6 +18,7 @@ public static partial class Scenes
 			case "Level 6-3": Boss6(); break;
 			case "Level 7-3": Boss7(); break; // a boss level (GameManager.IsBossLevel) before the chapter's delirium scene
 			case "Level 8-4": Boss8(); break;
+			case "Level 8-5": Mouth(); break;
 			case "Level 8-6": Nekro(); break; // the good ending's last scene
 		}
 	}
@@ -251,5 +252,24 @@ public static partial class Scenes
 			b.end_good_cinematic = good;
 			b.spawner = spawner;
 		}, Hidden(spawner.gameObject));
+	}
+
+	// Nekro's mouth, whose arena is the scene's start (its code places it around x 0): it comes from a side, sucks in the players
+	// and the npcs it brings, is hurt by an npc it swallows, and dying kills the enemies still standing as it leaves
+	static void Mouth()
+	{
+		GameObject g = Obj("BossMouth", null, typeof(SpriteRenderer), typeof(Animator), typeof(AudioManager), typeof(PolygonCollider2D));
+		g.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-2f, 0f), new Vector2(2f, 0f), new Vector2(2f, 5f), new Vector2(-2f, 5f) };
+		BossMouth mouth = Fill(g.AddComponent<BossMouth>(), 0, false);
+		mouth.life = 1f;
+		mouth.npc_ejected_damage = 1f;
+		mouth.nb_npc_per_player = 1;
+		mouth.suction_pause_time = 0.5f;
+		mouth.suction_time = 6f;
+		mouth.suction_appearance_speed = mouth.suction_disappearance_speed = 20f;
+		mouth.suction_center_distance_stop = 6f;
+		mouth.characters_max_speed = 10f;
+		mouth.characters_acceleration_speed = mouth.characters_ground_friction = 1f;
+		mouth.npc_sergei_prefab = mouth.npc_ivan_prefab = mouth.npc_natasha_prefab = mouth.npc_boris_prefab = Character("Npc", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Enemy");
 	}
 }

@@ -44,22 +44,18 @@ public class FinalBossTests : InOwnFolder
 	[Fact]
 	public void BossMouthSucksInItsNpcDiesAndTheEnemiesDieWhenItLeaves()
 	{
-		LevelFlowTests.Level("Level 8-5");
-		GameObject g = Scenes.Obj("BossMouth", null, typeof(SpriteRenderer), typeof(Animator), typeof(AudioManager), typeof(PolygonCollider2D));
-		g.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-2f, 0f), new Vector2(2f, 0f), new Vector2(2f, 5f), new Vector2(-2f, 5f) };
-		BossMouth mouth = Scenes.Fill(g.AddComponent<BossMouth>(), 0, false);
-		mouth.life = 1f; mouth.npc_ejected_damage = 1f; mouth.nb_npc_per_player = 1;
-		mouth.suction_pause_time = 0.5f; mouth.suction_time = 6f; mouth.suction_appearance_speed = mouth.suction_disappearance_speed = 20f; mouth.suction_center_distance_stop = 6f;
-		mouth.characters_max_speed = 10f; mouth.characters_acceleration_speed = mouth.characters_ground_friction = 1f;
-		mouth.npc_sergei_prefab = Scenes.Character("NpcSergei", typeof(Enemy), Character.Name.IA_DEFAULT, "Enemy");
-		g.SetActive(true);
+		Player first = LevelFlowTests.Level("Level 8-5");
+		BossMouth mouth = Object.FindObjectsOfType<BossMouth>().Single();
 		Run(60);
 		Enemy npc = GameManager.GetEnemies().Single();
+		Enemy[] standing = { };
+		for (int i = 0; i < 300 && standing.Length == 0; i++) // on to the checkpoint, whose thug comes
+		{
+			Run(1, "Player1:Right");
+			standing = GameManager.GetEnemies().Where(e => e != npc && e.GetLife() > 0).ToArray();
+		}
 		for (int i = 0; i < 900 && mouth.GetLife() > 0; i++) Run(1);
 		Assert.True(mouth.GetLife() == 0f && npc.GetLife() == 0f, "the npc sucked in hurts the mouth");
-		Object.FindObjectsOfType<CameraCheckpoint>()[0].GetComponentInChildren<SpawnPoint>(true).Spawn(); // a wave enemy still standing
-		Run(1);
-		Enemy[] standing = Object.FindObjectsOfType<Enemy>().Where(e => e.GetLife() > 0).ToArray();
 		for (int i = 0; i < 600 && standing.Any(e => e.GetLife() > 0); i++) Run(1);
 		Assert.True(standing.Length > 0 && standing.All(e => e.GetLife() == 0f) && !mouth.GetComponent<SpriteRenderer>().isVisible);
 	}
