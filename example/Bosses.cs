@@ -17,6 +17,7 @@ public static partial class Scenes
 			case "Level 5-5": Boss5(); break;
 			case "Level 6-3": Boss6(); break;
 			case "Level 7-3": Boss7(); break; // a boss level (GameManager.IsBossLevel) before the chapter's delirium scene
+			case "Level 8-3": Legs(); break; // Nekro's legs (his second part's music), before Boss8's scene
 			case "Level 8-4": Boss8(); break;
 			case "Level 8-5": Mouth(); break;
 			case "Level 8-6": Nekro(); break; // the good ending's last scene
@@ -271,5 +272,28 @@ public static partial class Scenes
 		mouth.characters_max_speed = 10f;
 		mouth.characters_acceleration_speed = mouth.characters_ground_friction = 1f;
 		mouth.npc_sergei_prefab = mouth.npc_ivan_prefab = mouth.npc_natasha_prefab = mouth.npc_boris_prefab = Character("Npc", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Enemy");
+	}
+
+	// Nekro's legs, shown by the zone of their arena: a leg falls where its target shows under a player, pins him, stands, and
+	// broken by the players' blows they open the way to the level's end
+	static void Legs()
+	{
+		BossLegs legs = Obj("BossLegs", null, typeof(BossLegs)).GetComponent<BossLegs>();
+		legs.time_between_legs = legs.time_after_last_leg_fall = 2f;
+		legs.leech_groups_to_activate = new GameObject[0];
+		legs.end_checkpoint = LevelEnd();
+		GameObject g = Obj("Leg", legs.transform, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Animator), typeof(AudioManager));
+		g.tag = "Destructible";
+		g.layer = LayerMask.NameToLayer("Destructible");
+		Obj("Death", g.transform, typeof(ParticleSystem));
+		BossLeg leg = Fill(g.AddComponent<BossLeg>(), 0, false);
+		leg.target_animation = Obj("Target", null, typeof(SpriteRenderer), typeof(AnimatedSprite)).GetComponent<AnimatedSprite>();
+		leg.life = 2f;
+		leg.fall_speed = 20f;
+		leg.smash_damage = 3f;
+		leg.stay_time = 3f;
+		leg.smash_collider = new Vector2(2f, 2f);
+		leg.wait_before_smash_time = 0.5f;
+		Zone("Arena", 22f, Hidden(legs.gameObject));
 	}
 }

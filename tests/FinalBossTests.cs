@@ -11,21 +11,10 @@ public class FinalBossTests : InOwnFolder
 	[Fact]
 	public void BossLegPinsThePlayerWhoStrugglesFreeThenDodgesItAndBreaksItByHisBlows()
 	{
-		GameObject end = null; BossLeg leg = null;
-		LevelFlowTests.mode = game =>
-		{
-			end = Scenes.Obj("EndCheckpoint", null); end.SetActive(false);
-			BossLegs legs = Scenes.Obj("BossLegs", null, typeof(BossLegs)).GetComponent<BossLegs>();
-			legs.time_between_legs = legs.time_after_last_leg_fall = 2f; legs.leech_groups_to_activate = new GameObject[0]; legs.end_checkpoint = end;
-			GameObject g = Scenes.Obj("Leg", legs.transform, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Animator), typeof(AudioManager));
-			g.tag = "Destructible"; g.layer = LayerMask.NameToLayer("Destructible");
-			Scenes.Obj("Death", g.transform, typeof(ParticleSystem));
-			leg = Scenes.Fill(g.AddComponent<BossLeg>(), 0, false);
-			leg.target_animation = Scenes.Obj("Target", null, typeof(SpriteRenderer), typeof(AnimatedSprite)).GetComponent<AnimatedSprite>();
-			leg.life = 2f; leg.fall_speed = 20f; leg.smash_damage = 3f; leg.stay_time = 3f; leg.smash_collider = new Vector2(2f, 2f); leg.wait_before_smash_time = 0.5f;
-			legs.gameObject.SetActive(true); leg.target_animation.gameObject.SetActive(true);
-		};
-		Player p = LevelFlowTests.Level("Level 8-4");
+		Player p = LevelFlowTests.Level("Level 8-3");
+		BossLegs legs = BossTests.Meet<BossLegs>(p);
+		BossLeg leg = legs.GetComponentInChildren<BossLeg>();
+		GameObject end = legs.end_checkpoint;
 		for (int i = 0; i < 300 && p.boss_leg_attacker == null; i++) Run(1);
 		Assert.Equal(p.life - 3f, p.GetLife());
 		for (int i = 0; i < 120 && leg.grounded; i++) Run(1, i % 4 == 0 ? "Player1:Punch" : ""); // he struggles free: his kick lifts the leg
