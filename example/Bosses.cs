@@ -17,6 +17,7 @@ public static partial class Scenes
 			case "Level 5-5": Boss5(); break;
 			case "Level 6-3": Boss6(); break;
 			case "Level 7-3": Boss7(); break; // a boss level (GameManager.IsBossLevel) before the chapter's delirium scene
+			case "Level 8-2": Helicopter(); break; // Boss8's helicopter (its achievement is this scene's)
 			case "Level 8-3": Legs(); break; // Nekro's legs (his second part's music), before Boss8's scene
 			case "Level 8-4": Boss8(); break;
 			case "Level 8-5": Mouth(); break;
@@ -295,5 +296,32 @@ public static partial class Scenes
 		leg.smash_collider = new Vector2(2f, 2f);
 		leg.wait_before_smash_time = 0.5f;
 		Zone("Arena", 22f, Hidden(legs.gameObject));
+	}
+
+	// Boss8's helicopter, shown by a zone: it flies to the window where the players stand and shoots through it, until a zone
+	// farther on sends it "Activate" and it flies away
+	static void Helicopter()
+	{
+		Vector3 at = new Vector3(22f, -2.8f, 0f); // before the window
+		HelicopterDetector window = Fill(Obj("Window", null, typeof(SpriteRenderer), typeof(AudioSource), typeof(BoxCollider2D), typeof(HelicopterDetector)).GetComponent<HelicopterDetector>());
+		window.GetComponent<BoxCollider2D>().isTrigger = true;
+		window.GetComponent<BoxCollider2D>().size = new Vector2(4f, 4f);
+		window.transform.position = at + new Vector3(2f, 0f, 0f);
+		window.ground_life = 1;
+		GameObject g = Obj("Helicopter", null, typeof(Animator), typeof(AudioSource), typeof(AudioManager), typeof(Rigidbody2D));
+		g.GetComponent<Rigidbody2D>().gravityScale = 0f;
+		global::Helicopter helicopter = g.AddComponent<global::Helicopter>();
+		helicopter.first_point = Obj("FirstPoint", null);
+		Fill(helicopter);
+		helicopter.loop_clip.gameObject.AddComponent<AudioSource>();
+		helicopter.shoot_points = new[] { window };
+		helicopter.first_point.transform.position = at + new Vector3(-2f, 2f, 0f);
+		g.transform.position = at;
+		helicopter.speed = 20f;
+		helicopter.shoot_time = 1f;
+		helicopter.shoot_duration = 2f;
+		helicopter.damage = 2f;
+		Show("Helicopter", 20f, g);
+		Zone("Away", 32f, g);
 	}
 }

@@ -94,32 +94,21 @@ public class FinalBossTests : InOwnFolder
 	}
 
 	[Fact]
-	public void HelicopterShootsTheWindowWithThePlayersAndLeavesWhenActivated()
+	public void HelicopterShootsTheWindowWithThePlayersAndLeavesWhenTheyWalkOn()
 	{
 		Player first = LevelFlowTests.Level("Level 8-2");
-		Vector3 at = first.ground_box.transform.position;
-		HelicopterDetector window = Scenes.Fill(Scenes.Obj("Window", null, typeof(SpriteRenderer), typeof(AudioSource), typeof(BoxCollider2D), typeof(HelicopterDetector)).GetComponent<HelicopterDetector>());
-		window.GetComponent<BoxCollider2D>().isTrigger = true; window.GetComponent<BoxCollider2D>().size = new Vector2(4f, 4f);
-		window.transform.position = at + new Vector3(2f, 0f, 0f); window.ground_life = 1;
-		GameObject g = Scenes.Obj("Helicopter", null, typeof(Animator), typeof(AudioSource), typeof(AudioManager), typeof(Rigidbody2D));
-		g.GetComponent<Rigidbody2D>().gravityScale = 0f;
-		Helicopter helicopter = g.AddComponent<Helicopter>();
-		helicopter.first_point = Scenes.Obj("FirstPoint", null);
-		Scenes.Fill(helicopter);
-		helicopter.loop_clip.gameObject.AddComponent<AudioSource>();
-		helicopter.shoot_points = new[] { window };
-		helicopter.first_point.transform.position = at + new Vector3(-2f, 2f, 0f);
-		g.transform.position = at;
-		helicopter.speed = 20f; helicopter.shoot_time = 1f; helicopter.shoot_duration = 2f; helicopter.damage = 2f;
-		foreach (GameObject o in new[] { window.gameObject, g }) o.SetActive(true);
+		Helicopter helicopter = BossTests.Meet<Helicopter>(first);
+		HelicopterDetector window = (HelicopterDetector)helicopter.shoot_points[0];
+		GameObject g = helicopter.gameObject;
+		for (int i = 0; i < 120 && BossTests.Toward(first, window.transform.position) != ""; i++) Run(1, BossTests.Toward(first, window.transform.position)); // into the window's light
 		Animator anim = g.GetComponent<Animator>();
 		for (int i = 0; i < 600 && !anim.GetCurrentAnimatorStateInfo(0).IsName("LaunchShoot"); i++) Run(1);
 		Assert.InRange(g.transform.position.x, window.transform.position.x - 0.2f, window.transform.position.x + 0.2f);
-		for (int i = 0; i < 120 && first.GetLife() == first.life; i++) Run(1); // the guns wound up, then firing
-		Assert.True(first.GetLife() < first.life && GameAchievements.player_hited_by_chopper);
+		float life = first.GetLife();
+		for (int i = 0; i < 120 && first.GetLife() == life; i++) Run(1); // the guns wound up, then firing
+		Assert.True(first.GetLife() < life && GameAchievements.player_hited_by_chopper);
 		Assert.False(window.GetComponent<SpriteRenderer>().enabled);
-		g.SendMessage("Activate");
-		for (int i = 0; i < 600 && g != null; i++) Run(1);
+		for (int i = 0; i < 600 && g != null; i++) Run(1, "Player1:Right"); // on past its zone
 		Assert.True(g == null, "flown away");
 	}
 }
