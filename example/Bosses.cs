@@ -239,6 +239,11 @@ public static partial class Scenes
 		spawner.sergei_spawn = spawner.ivan_spawn = spawner.natasha_spawn = spawner.boris_spawn = Prefab("Ghost");
 		spawner.sergei_spawn.AddComponent<GhostSpawn>();
 		spawner.sergei_prefab = spawner.ivan_prefab = spawner.natasha_prefab = spawner.boris_prefab = Character("GhostPlayer", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Enemy");
+		PunchSide side = Obj("ForceFieldSide", null, typeof(PunchSide)).GetComponent<PunchSide>(); // the side of his force field that
+		side.transform.position = new Vector3(16f, 0f, 0f); // closes the arena behind the players: it throws back into it who walks out
+		Across(side.gameObject, 0.5f);
+		side.damage = 2f;
+		side.ejection = new Vector2(8f, 4f);
 		GameObject bad = Hidden(Obj("BadEnd", null));
 		GameObject good = Obj("GoodEnd", null, typeof(CinematicDialog));
 		Boss<BossNekro>(30f, AI.Type.BOSS_FINAL, 1, b =>
@@ -253,7 +258,7 @@ public static partial class Scenes
 			b.end_bad_cinematic = bad;
 			b.end_good_cinematic = good;
 			b.spawner = spawner;
-		}, Hidden(spawner.gameObject));
+		}, Hidden(spawner.gameObject), Hidden(side.gameObject));
 	}
 
 	// Nekro's mouth, whose arena is the scene's start (its code places it around x 0): it comes from a side, sucks in the players

@@ -171,25 +171,18 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(wall == null && end.activeSelf);
 	}
 
-	// a side of Nekro's force field moving onto the player throws him back and hurts him
+	// the side of Nekro's force field that closes his arena behind the players throws back into it, hurt, one who walks out
 	[Fact]
-	public void PunchSideMovingOntoThePlayerThrowsHimBackAndHurtsHim()
+	public void PunchSideOfNekrosArenaThrowsThePlayerWalkingOutBackAndHurtsHim()
 	{
-		Player p = LevelFlowTests.Level("Level 3-1");
-		Vector3 feet = p.ground_box.transform.position;
-		GameObject side = new GameObject("PunchSide");
-		side.transform.position = feet + new Vector3(3f, 0f, 0f);
-		side.AddComponent<BoxCollider2D>().isTrigger = true;
-		PunchSide punch = side.AddComponent<PunchSide>();
-		punch.damage = 2f;
-		punch.ejection = new Vector2(-8f, 4f);
-		punch.StartMovement(new Vector3(-1f, 0f, 0f), new Vector2(6f, 0f));
+		Player p = LevelFlowTests.Level("Level 8-6");
+		BossTests.Meet<PunchSide>(p);
 		float life = p.current_life;
-		for (int i = 0; i < 120 && p.current_life == life; i++) Scenes.Step("");
+		for (int i = 0; i < 300 && p.current_life == life; i++) Scenes.Step("Player1:Left");
 		Assert.Equal(life - 2f, p.current_life);
 		LevelFlowTests.Run(30);
 		Assert.True(p.punched);
-		Assert.True(p.ground_box.transform.position.x < feet.x - 0.5f, "thrown back");
+		Assert.True(p.ground_box.transform.position.x > Object.FindObjectsOfType<PunchSide>().Single().transform.position.x + 0.5f, "thrown back");
 	}
 
 	// the dealer behind his barricade shoots the player in his sights, until the player's blows break it
