@@ -11,6 +11,7 @@ public static partial class Scenes
 	{
 		switch (name)
 		{
+			case "Level 1-3": Wall(); break;
 			case "Level 2-3": Boss2(); break;
 			case "Level 3-4": Boss3(); break;
 			case "Level 4-4": Boss4(); break;
@@ -328,5 +329,31 @@ public static partial class Scenes
 		helicopter.damage = 2f;
 		Show("Helicopter", 20f, g);
 		Zone("Away", 32f, g);
+	}
+
+	// The prison's wall, whose arena is the scene's start (its code places it around x 0): it closes in on the players and brings
+	// the prisoners they throw at it; broken, it retreats, kills the enemies left, and its end checkpoint frees the camera
+	static void Wall()
+	{
+		GameObject g = Obj("BossWall", null, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(AudioManager), typeof(BossWall));
+		g.GetComponent<Rigidbody2D>().gravityScale = 0f;
+		g.GetComponent<BoxCollider2D>().size = new Vector2(2f, 20f);
+		g.transform.position = new Vector3(4f, 0f, 0f); // short of the checkpoint, which it would trigger
+		BossWall wall = g.GetComponent<BossWall>();
+		wall.life = wall.damage_taken_by_fall = wall.damage_taken_by_ejection = wall.damage = 1f;
+		wall.dir = -1;
+		wall.speed = 0.5f;
+		wall.speed_coeff = 1f;
+		wall.end_speed_coeff = 40f;
+		wall.start_spawn_timer = 2f;
+		wall.spawn_delay_player_1 = wall.spawn_delay_player_2 = wall.spawn_delay_player_3 = wall.spawn_delay_player_4 = 8f;
+		wall.spawn_y_range = new Vector2(-2.8f, -2.8f);
+		wall.sergei_spawn = wall.ivan_spawn = wall.natasha_spawn = wall.boris_spawn = Prefab("Prisoner");
+		wall.sergei_spawn.AddComponent<GhostSpawn>();
+		wall.sergei_prefab = wall.ivan_prefab = wall.natasha_prefab = wall.boris_prefab = Thug();
+		GameObject end = Obj("EndCheckpoint", null, typeof(CameraCheckpoint));
+		Across(end, 40f);
+		Fill(end.GetComponent<CameraCheckpoint>(), 0, false).do_lock = false;
+		wall.end_checkpoint = Hidden(end);
 	}
 }

@@ -150,21 +150,16 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	[Fact]
 	public void BossWallHitByAThrownBodyDiesRetreatsAndOpensTheLevelEnd()
 	{
-		Player p = Level();
-		Enemy e = Spawn(p, 0.8f, AI.BehaviorState.PASSIVE);
-		GameObject end = new GameObject("EndCheckpoint");
-		end.SetActive(false);
-		GameObject wall = new GameObject("BossWall");
-		wall.AddComponent<Rigidbody2D>().gravityScale = 0f;
-		wall.AddComponent<BoxCollider2D>().size = new Vector2(2f, 20f);
-		wall.AddComponent<AudioManager>();
-		wall.transform.position = p.ground_box.transform.position + new Vector3(6f, 0f, 0f);
-		BossWall boss = wall.AddComponent<BossWall>();
-		boss.life = boss.damage_taken_by_fall = boss.damage_taken_by_ejection = 1f;
-		boss.dir = -1; boss.speed = 0.5f; boss.speed_coeff = 1f; boss.end_speed_coeff = 40f; boss.spawn_delay_player_1 = boss.start_spawn_timer = 100f;
-		boss.end_checkpoint = end;
-		Scenes.Step("Player1:Grab");
-		for (int i = 0; i < 60 && !e.catched; i++) Scenes.Step("");
+		Player p = LevelFlowTests.Level("Level 1-3");
+		BossWall wall = Object.FindObjectsOfType<BossWall>().Single();
+		GameObject end = wall.end_checkpoint;
+		Enemy e = null;
+		for (int i = 0; i < 900 && (e = GameManager.GetEnemies().FirstOrDefault(x => x.GetLife() > 0f)) == null; i++) Scenes.Step(""); // a prisoner it brings
+		for (int i = 0; i < 600 && !e.catched; i++) // behind him, facing the wall, a grab
+		{
+			string line = BossTests.Fight(p, e.ground_box.transform.position, i, 0.8f, 1);
+			Scenes.Step(line == "Player1:Punch" ? "Player1:Grab" : line);
+		}
 		Assert.True(e.catched);
 		Scenes.Step("Player1:Grab Player1:Right"); // thrown at the wall
 		for (int i = 0; i < 300 && wall != null; i++) Scenes.Step("");
