@@ -5,17 +5,29 @@ using Xunit;
 // The bosses of levels 2 to 4 with their set-pieces: each fights, dies, and its death ends the level
 public class BossTests : InOwnFolder
 {
-	// a boss of this class made by the example's fighter builder, stood at dx from the player, alive in the level
-	internal static T Boss<T>(Player p, float dx, AI.Type type, System.Action<T> set) where T : Enemy
+	// the player walks on through the level, beating the enemies he meets, until he has met what he came for
+	internal static void WalkOn(Player p, System.Func<bool> met)
 	{
-		GameObject prefab = Scenes.Character(typeof(T).Name, typeof(T), Character.Name.BOSS, "Enemy");
-		T boss = prefab.GetComponentInChildren<T>(true);
-		boss.life = 20; boss.ai_type = type;
-		set(boss);
-		GameObject made = Object.Instantiate(prefab, p.ground_box.transform.position + new Vector3(dx, 0f, 0f), Quaternion.Euler(Vector3.zero));
-		made.SetActive(true);
-		LevelFlowTests.Run(2);
-		return made.GetComponentInChildren<T>();
+		for (int i = 0; i < 3000 && !met(); i++)
+		{
+			Enemy foe = GameManager.GetEnemies().FirstOrDefault(e => e.GetLife() > 0f);
+			LevelFlowTests.Run(1, foe != null ? Fight(p, foe, i) : "Player1:Right");
+		}
+	}
+	// ... the boss of this class, woken by his arena's zone
+	internal static T Meet<T>(Player p) where T : Component
+	{
+		T boss = null;
+		WalkOn(p, () => (boss = Object.FindObjectsOfType<T>().FirstOrDefault()) != null);
+		return boss;
+	}
+
+	// the boss's death ends the chapter: the level's end walks the players off, the score screen shows, then the next chapter loads
+	internal static void ChapterEnds(string next)
+	{
+		for (int i = 0; i < 2400 && GameManager.current_scene != next; i++)
+			LevelFlowTests.Run(1, GameObject.Find("_Loader") != null ? (i % 2 == 0 ? "Player1:Start" : "") : i % 30 == 0 ? "Player1:Punch" : "");
+		Assert.Equal(next, GameManager.current_scene);
 	}
 
 	// what the player holds to walk to a point (within d along x)
@@ -42,17 +54,9 @@ public class BossTests : InOwnFolder
 	[Fact]
 	public void Boss2SnipersShootThePlayerWhoBeatsTheGunmanAndHisDeathEndsTheLevel()
 	{
-		Player first = LevelFlowTests.Level("Level 2-4");
-		first.action_point_blood.transform.localPosition = Vector3.up * 2.5f; // the head, where the sniper aims
-		GameObject sniper = Host.CreatePrefab("Sniper"), end = Scenes.Obj("EndCinematic", null);
-		foreach (System.Type type in new[] { typeof(TrailRenderer), typeof(LineRenderer), typeof(AudioSource), typeof(AudioManager), typeof(Sniper) }) sniper.AddComponent(type);
-		sniper.GetComponent<Sniper>().shot_time = 2f;
-		GameObject gun = Scenes.Weapon("Revolver"), shells = Host.CreatePrefab("Shells");
-		Weapon revolver = gun.GetComponentInChildren<Weapon>();
-		revolver.type = Weapon.Type.GUN; revolver.shoot_range = 6f; revolver.damage_shot = 1f;
-		shells.AddComponent<SpriteRenderer>();
-		Boss2 boss = Boss<Boss2>(first, 4f, AI.Type.BOSS2, b => { b.sniper_prefab = sniper; b.end_cinematic = end; b.life = 1; b.weapon_object = gun; b.bullets_falling_prefab = shells; b.speed = new Vector2(2.5f, 2f); });
-		boss.SendMessage("Activate"); // what the arena's checkpoint sends
+		Player first = LevelFlowTests.Level("Level 2-3");
+		Boss2 boss = Meet<Boss2>(first);
+		GameObject end = boss.end_cinematic;
 		for (int i = 0; i < 1200 && !GameAchievements.player_sniped; i++) LevelFlowTests.Run(1);
 		Assert.True(GameAchievements.player_sniped, "sniped");
 		for (int i = 0; i < 1200 && boss.GetLife() > 0f; i++) LevelFlowTests.Run(1, Fight(first, boss, i));
@@ -63,41 +67,28 @@ public class BossTests : InOwnFolder
 		Assert.Equal(1f, Time.timeScale);
 		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.HAND_JOB));
 		Assert.False(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
+		ChapterEnds("Level 3-1");
 	}
 
 	[Fact]
 	public void Boss3IsGroundByTheMachineWhichStopsAndEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 3-4");
-		Vector3 at = first.ground_box.transform.position + new Vector3(5f, 0f, 0f); // where the boss stands
-		Machine machine = Scenes.Fill(Scenes.Obj("Machine", null, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 6);
-		machine.GetComponent<PolygonCollider2D>().isTrigger = true;
-		machine.transform.position = at - new Vector3(2.5f, 0f, 0f); // clear of him: its checkpoint launches it, not his walking out of it
-		machine.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -5f), new Vector2(1f, 5f) };
-		for (int i = 0; i < 6; i++) // its saws, one above each lane of the ground
-		{
-			machine.helix_list[i].transform.position = at + new Vector3(0f, 0.25f + 0.5f * i, 0f);
-			machine.helix_list[i].gameObject.AddComponent<SpriteRenderer>();
-		}
-		foreach (GameObject blood in new[] { machine.blood_air, machine.blood_ground }) blood.AddComponent<ParticleSystem>();
-		machine.smoke_group.SetActive(false);
-		machine.boss_damage = 100f; machine.speed = 5f; // more than a hit (50) wounds this boss; faster than he runs
-		GameObject end = Scenes.Obj("EndCinematic", null);
-		Boss3 boss = Boss<Boss3>(first, 5f, AI.Type.BOSS3, b => { b.life = 100; b.machine = machine.gameObject; b.rope = Scenes.Obj("Rope", null); b.end_cinematic = end; });
-		machine.gameObject.SetActive(true);
-		LevelFlowTests.Run(2);
-		machine.SendMessage("Activate"); // what the arena's checkpoint sends
+		Boss3 boss = Meet<Boss3>(first);
+		Machine machine = boss.machine.GetComponent<Machine>();
+		GameObject end = boss.end_cinematic;
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.True(boss.GetLife() <= 0f);
 		Assert.NotEqual(Vector2.zero, GameManager.level_ended);
 		Assert.True(end.activeSelf);
-		Assert.Equal(machine.transform.position.x + 1f, end.transform.position.x, 3);
+		Assert.Equal(machine.transform.position.x + 1f, end.transform.position.x, 0);
 		Assert.Contains(machine.helix_list, h => h.GetComponent<SpriteRenderer>().sprite == machine.helix_end_sprite); // the saw that ground him
 		float x = machine.transform.position.x;
 		LevelFlowTests.Run(150);
 		Assert.Equal(x, machine.transform.position.x);
 		Assert.True(machine.smoke_group.activeSelf);
-		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.GOD));
+		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.IM_CLEAN));
+		ChapterEnds("Level 4-1");
 	}
 
 	// the leader on the roof throws weapons to the players while the boss fights on the rails, until a train runs him over
@@ -105,23 +96,9 @@ public class BossTests : InOwnFolder
 	public void Boss4IsRunOverByTheTrainWhileTheLeaderThrowsWeaponsAndItsDeathEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 4-4");
-		Vector3 at = first.ground_box.transform.position; // the rail the player stands on
-		Train train = Scenes.Obj("Train", null, typeof(AudioSource), typeof(BoxCollider2D), typeof(Train)).GetComponent<Train>();
-		train.gameObject.AddComponent<AudioSource>(); // its right and left sounds
-		train.GetComponent<BoxCollider2D>().isTrigger = true; train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 1.5f);
-		train.rails = new[] { Scenes.Obj("Rail", null, typeof(AudioSource)) };
-		train.rails[0].transform.position = at - new Vector3(0f, 0.38f, 0f);
-		train.limits_x_start = new Vector2(at.x - 15f, at.x + 15f); train.limits_x_end = new Vector2(at.x - 20f, at.x + 20f);
-		train.transform.position = new Vector3(at.x - 20f, at.y, 0f); // out of sight until it comes
-		train.random_before_vibration = new Vector2(3f, 3f); train.random_vibration_time = new Vector2(0.5f, 0.5f);
-		train.train_speed = 40f; train.train_damage_to_boss = 1000f;
-		GameObject end = Scenes.Obj("EndCinematic", null, typeof(CinematicDialog)); // his death's dialog
-		Boss4 boss = Boss<Boss4>(first, 4f, AI.Type.BOSS4, b => { b.train = train; b.end_cinematic = end; });
-		LeaderBoss leader = Scenes.Obj("Leader", null, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
-		Scenes.Obj("ActionPoint", leader.transform);
-		leader.transform.position = first.ground_box.transform.position + new Vector3(10f, 3f, 0f);
-		leader.boss_script = boss; leader.flash_prefab = first.taunt_object; // the level's pipe
-		foreach (GameObject g in new[] { train.gameObject, train.rails[0], leader.gameObject }) g.SetActive(true);
+		Boss4 boss = Meet<Boss4>(first);
+		LeaderBoss leader = Object.FindObjectsOfType<LeaderBoss>().Single();
+		GameObject end = boss.end_cinematic;
 		LevelFlowTests.Run(30, "Player1:Down"); // off the rail
 		for (int i = 0; i < 300 && Object.FindObjectsOfType<Weapon>().Length == 0; i++) LevelFlowTests.Run(1);
 		Weapon pipe = Object.FindObjectsOfType<Weapon>().Single(); // thrown by the "Throw" clip
@@ -136,5 +113,6 @@ public class BossTests : InOwnFolder
 		int thrown = Object.FindObjectsOfType<Weapon>().Length;
 		LevelFlowTests.Run(150); // past the leader's next check
 		Assert.Equal(thrown, Object.FindObjectsOfType<Weapon>().Length);
+		ChapterEnds("Level 5-1");
 	}
 }

@@ -146,46 +146,34 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	[Fact]
 	public void BossWallHitByAThrownBodyDiesRetreatsAndOpensTheLevelEnd()
 	{
-		Player p = Level();
-		Enemy e = Spawn(p, 0.8f, AI.BehaviorState.PASSIVE);
-		GameObject end = new GameObject("EndCheckpoint");
-		end.SetActive(false);
-		GameObject wall = new GameObject("BossWall");
-		wall.AddComponent<Rigidbody2D>().gravityScale = 0f;
-		wall.AddComponent<BoxCollider2D>().size = new Vector2(2f, 20f);
-		wall.AddComponent<AudioManager>();
-		wall.transform.position = p.ground_box.transform.position + new Vector3(6f, 0f, 0f);
-		BossWall boss = wall.AddComponent<BossWall>();
-		boss.life = boss.damage_taken_by_fall = boss.damage_taken_by_ejection = 1f;
-		boss.dir = -1; boss.speed = 0.5f; boss.speed_coeff = 1f; boss.end_speed_coeff = 40f; boss.spawn_delay_player_1 = boss.start_spawn_timer = 100f;
-		boss.end_checkpoint = end;
-		Scenes.Step("Player1:Grab");
-		for (int i = 0; i < 60 && !e.catched; i++) Scenes.Step("");
+		Player p = LevelFlowTests.Level("Level 1-3");
+		BossWall wall = Object.FindObjectsOfType<BossWall>().Single();
+		GameObject end = wall.end_checkpoint;
+		Enemy e = null;
+		for (int i = 0; i < 900 && (e = GameManager.GetEnemies().FirstOrDefault(x => x.GetLife() > 0f)) == null; i++) Scenes.Step(""); // a prisoner it brings
+		for (int i = 0; i < 600 && !e.catched; i++) // behind him, facing the wall, a grab
+		{
+			string line = BossTests.Fight(p, e.ground_box.transform.position, i, 0.8f, 1);
+			Scenes.Step(line == "Player1:Punch" ? "Player1:Grab" : line);
+		}
 		Assert.True(e.catched);
 		Scenes.Step("Player1:Grab Player1:Right"); // thrown at the wall
 		for (int i = 0; i < 300 && wall != null; i++) Scenes.Step("");
 		Assert.True(wall == null && end.activeSelf);
 	}
 
-	// a side of Nekro's force field moving onto the player throws him back and hurts him
+	// the side of Nekro's force field that closes his arena behind the players throws back into it, hurt, one who walks out
 	[Fact]
-	public void PunchSideMovingOntoThePlayerThrowsHimBackAndHurtsHim()
+	public void PunchSideOfNekrosArenaThrowsThePlayerWalkingOutBackAndHurtsHim()
 	{
-		Player p = LevelFlowTests.Level("Level 3-1");
-		Vector3 feet = p.ground_box.transform.position;
-		GameObject side = new GameObject("PunchSide");
-		side.transform.position = feet + new Vector3(3f, 0f, 0f);
-		side.AddComponent<BoxCollider2D>().isTrigger = true;
-		PunchSide punch = side.AddComponent<PunchSide>();
-		punch.damage = 2f;
-		punch.ejection = new Vector2(-8f, 4f);
-		punch.StartMovement(new Vector3(-1f, 0f, 0f), new Vector2(6f, 0f));
+		Player p = LevelFlowTests.Level("Level 8-6");
+		BossTests.Meet<PunchSide>(p);
 		float life = p.current_life;
-		for (int i = 0; i < 120 && p.current_life == life; i++) Scenes.Step("");
+		for (int i = 0; i < 300 && p.current_life == life; i++) Scenes.Step("Player1:Left");
 		Assert.Equal(life - 2f, p.current_life);
 		LevelFlowTests.Run(30);
 		Assert.True(p.punched);
-		Assert.True(p.ground_box.transform.position.x < feet.x - 0.5f, "thrown back");
+		Assert.True(p.ground_box.transform.position.x > Object.FindObjectsOfType<PunchSide>().Single().transform.position.x + 0.5f, "thrown back");
 	}
 
 	// Level 3-2: the dealer behind his barricade shoots the player walking into his sights, until the player's blows break it
