@@ -37,13 +37,6 @@ public static partial class Scenes
 		Zone("Arena", x - 4f, activate);
 	}
 
-	// a root of the scene kept hidden until the game shows it
-	static GameObject Hidden(GameObject g)
-	{
-		roots.Remove(g);
-		return g;
-	}
-
 	// a zone at x that shows this hidden object without sending it "Activate"
 	static void Show(string name, float x, GameObject g)
 	{

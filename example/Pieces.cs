@@ -40,7 +40,7 @@ public static partial class Scenes
 	}
 
 	// A root of the scene left inactive when it is built: the game's code activates it
-	static void Hidden(GameObject root) { roots.Remove(root); }
+	static GameObject Hidden(GameObject root) { roots.Remove(root); return root; }
 
 	// A live copy of the prefab's parts under a new object of its name at "at" (under parent, or a root of the scene being built)
 	static GameObject Placed(GameObject prefab, Transform parent, Vector3 at)
