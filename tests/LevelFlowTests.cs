@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Rewired;
 using Xunit;
 
 // The level's flow: spawning, joining, controllers, pause, checkpoints, end, death, score screen and the modes
@@ -64,20 +63,53 @@ public class LevelFlowTests : InOwnFolder
 		Assert.True(GameManager.GetPlayers()[1].HasStarted());
 	}
 
+	// the pause menu by keys, a frame holding them then frames for it to move on
+	internal static void Keys(params string[] keys) { foreach (string key in keys) { Run(1, key); Run(12); } }
+
+	// Return pauses (Start) and resumes (the resume row submitted); the options row, down to the shake force and the rumble,
+	// changed and kept: shown so at the next pause
 	[Fact]
-	public void PauseStopsTimeCyclesShakeAndResumes()
+	public void PauseByReturnChangesShakeAndRumbleByKeysKeptAndResumes()
 	{
 		Level();
-		Run(1, "Player1:Start");
-		Assert.Equal(0f, Time.timeScale);
 		PauseMenu menu = Toolbox.Instance.pause_menu;
-		Toolbox.shake_force = CameraShake.ShakeForce.DEFAULT;
-		menu.event_system.SetSelectedGameObject(menu.shake);
-		Run(30, "Player1:Left");
+		bool rumble = Toolbox.rumble;
+		Keys("Return");
+		Assert.Equal(0f, Time.timeScale);
+		Keys("DownArrow", "DownArrow", "DownArrow", "Return");
+		Assert.Equal(menu.controls, menu.event_system.currentSelectedGameObject);
+		Keys(Enumerable.Repeat("DownArrow", 9).Append("LeftArrow").Append("DownArrow").Append("RightArrow").Append("Escape").ToArray());
+		Assert.Equal(menu.text_options.gameObject, menu.event_system.currentSelectedGameObject);
 		Assert.Equal(CameraShake.ShakeForce.LOW, Toolbox.shake_force);
-		Run(1, "Player1:Start");
-		Run(3);
+		Assert.NotEqual(rumble, Toolbox.rumble);
+		Keys("UpArrow", "UpArrow", "UpArrow", "Return");
 		Assert.Equal(1f, Time.timeScale);
+		Keys("Return");
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(Toolbox.language.GetData("OPTIONS_LOW").ToUpper(), menu.shake_panel.transform.FindChild("Switch").GetComponent<Text>().text);
+	}
+
+	// the pause menu's rows by keys, each confirmed on its panel: restart, the last checkpoint, the menu; in another run, quit
+	[Fact]
+	public void PauseMenuRowsRestartLoadTheLastCheckpointReturnToTheMenuAndQuit()
+	{
+		Level("Level 3-1");
+		KillingUntil(() => GameManager.current_checkpoint == 0 && !CameraFollowing.locked, "Player1:Right");
+		foreach (var (row, checkpoint) in new[] { (1, 0), (2, -1) })
+		{
+			GameManager before = GameManager.current_game_manager;
+			Keys(Enumerable.Repeat("DownArrow", row).Prepend("Player1:Start").Append("Return").Append("Return").ToArray());
+			for (int i = 0; i < 900 && (GameManager.current_game_manager == before || GameObject.Find("_Loader") != null || GameManager.scene_time < 2.1f); i++)
+				Run(1, i % 2 == 0 && GameObject.Find("_Loader") != null ? "Player1:Start" : "");
+			Assert.Equal("Level 3-1", GameManager.current_scene);
+			Assert.Equal(checkpoint, GameManager.current_checkpoint);
+		}
+		Keys("Player1:Start", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return", "Return");
+		for (int i = 0; i < 900 && GameManager.current_scene != "Menu"; i++) Run(1);
+		Assert.Equal("Menu", GameManager.current_scene);
+		Level();
+		Keys("Player1:Start", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return", "Return");
+		Assert.True(Host.quit);
 	}
 
 	[Fact]
@@ -97,30 +129,43 @@ public class LevelFlowTests : InOwnFolder
 		Assert.True(Camera.main.transform.parent.position.x > 7f);
 	}
 
-	// trigger zones ahead of the player: one hurts a player still at full life, one activates its objects once he walks in
+	// Level 7-2: the trap ahead of the player hurts him, at full life, by 10; the zone before it shuts the door behind him
 	[Fact]
 	public void TriggerZonesHurtAndActivateWhenThePlayerWalksIn()
 	{
-		Player first = Level("Level 3-1");
-		GameObject Zone(string name, float x) {
-			GameObject zone = new GameObject(name);
-			zone.transform.position = new Vector3(x, 0f, 0f);
-			BoxCollider2D box = zone.AddComponent<BoxCollider2D>();
-			box.isTrigger = true;
-			box.size = new Vector2(0.5f, 20f);
-			return zone;
-		}
-		Zone("Damage", 2f).AddComponent<TriggerDamageCollider>();
-		GameObject door = new GameObject("Door");
-		door.SetActive(false);
-		TriggerCollider trigger = Zone("Trigger", 1f).AddComponent<TriggerCollider>();
-		trigger.activate_objects = new[] { door };
-		trigger.foreground_objects = trigger.deactivate_objects = trigger.destroy_objects = new GameObject[0];
+		Player first = Level("Level 7-2");
+		TriggerCollider zone = Object.FindObjectsOfType<TriggerCollider>().Single();
 		float life = first.current_life;
 		for (int i = 0; i < 300 && first.current_life == life; i++) Run(1, "Player1:Right");
 		Assert.Equal(life - 10f, first.current_life);
-		Assert.True(door.activeSelf);
-		Assert.False(trigger);
+		Assert.True(zone == null && GameObject.Find("Door") != null);
+	}
+
+	// Level 3-3: on the slimy floor the player's shadow turns to colour; the far decor, hidden, shows as the camera comes near it
+	[Fact]
+	public void SlimyFloorColoursTheShadowAndTheFarDecorShowsAsTheCameraComesNear()
+	{
+		Player first = Level("Level 3-3");
+		SpriteRenderer shadow = first.ground_box.transform.Find("Shadow").GetComponent<SpriteRenderer>();
+		Assert.True(shadow.color.r == 0f && GameObject.Find("Decor8") != null && GameObject.Find("Decor40") == null);
+		for (int i = 0; i < 900 && GameObject.Find("Decor40") == null; i++)
+		{
+			Enemy thug = GameManager.GetEnemies().FirstOrDefault(e => e.GetLife() > 0f);
+			Run(1, thug != null ? BossTests.Fight(first, thug, i) : "Player1:Right");
+		}
+		Assert.Equal(1f, shadow.color.r);
+		Assert.True(Camera.main.transform.position.x > 10f && GameObject.Find("Decor40") != null);
+	}
+
+	// Level 8-3: the level's poison spares the players for its delay, a minute, then poisons them
+	[Fact]
+	public void LevelPoisonPoisonsThePlayerAfterItsDelay()
+	{
+		Player first = Level("Level 8-3");
+		float life = first.current_life;
+		for (int i = 0; i < 4000 && first.current_life == life; i++) Run(1);
+		Assert.InRange(GameManager.scene_time, 60f, 61f);
+		Assert.Equal(Global.poison_color, first.sprite_renderer.color);
 	}
 
 	[Fact]
@@ -145,11 +190,11 @@ public class LevelFlowTests : InOwnFolder
 		Run(300, "Player1:Right");
 		Assert.True(bot.is_bot);
 		Assert.True(bot.ground_box.transform.position.x > x0 + 3f, "the bot follows");
-		int[] pads = { ReInput.ConnectJoystick(), ReInput.ConnectJoystick(), ReInput.ConnectJoystick() };
+		Run(1, "PlugPad PlugPad PlugPad"); // pads 0, 1, 2 to players 1, 2, 3
 		Assert.False(bot.is_bot);
-		ReInput.DisconnectJoystick(pads[2]);
+		Run(1, "UnplugPad:2");
 		Assert.True(bot.is_bot);
-		foreach (int pad in pads) ReInput.DisconnectJoystick(pad);
+		Run(1, "UnplugPad:0 UnplugPad:1");
 	}
 
 	[Fact]
