@@ -99,7 +99,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	[Fact]
 	public void EnemyTurnedAllyFightsTheOtherEnemies()
 	{
-		var (p, ally) = PlayerActionTests.Level("Level 2-1", 1f, 1); // the syringe Rose Kennedy
+		var (p, ally) = PlayerActionTests.Level("Level 3-1", 1f, 1); // the syringe Rose Kennedy
 		LevelFlowTests.Run(40, "Player1:Sample");
 		Assert.Equal("Ally", ally.ground_box.tag);
 		Enemy foe = null;
@@ -154,9 +154,9 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		GameObject end = wall.end_checkpoint;
 		Enemy e = null;
 		for (int i = 0; i < 900 && (e = GameManager.GetEnemies().FirstOrDefault(x => x.GetLife() > 0f)) == null; i++) Scenes.Step(""); // a prisoner it brings
-		for (int i = 0; i < 600 && !e.catched; i++) // behind him, facing the wall, a grab
+		for (int i = 0; i < 600 && !e.catched; i++) // between him and the wall, facing him, a grab
 		{
-			string line = BossTests.Fight(p, e.ground_box.transform.position, i, 0.8f, 1);
+			string line = BossTests.Fight(p, e.ground_box.transform.position, i, 0.8f, -1);
 			Scenes.Step(line == "Player1:Punch" ? "Player1:Grab" : line);
 		}
 		Assert.True(e.catched);
