@@ -20,7 +20,7 @@ public static partial class Scenes
 			case "Level 3-2": Dealer(7f); break;
 			case "Level 3-3": Floor(1f); Victim(4f); Decors(); break;
 			case "Level 4-1": TrainSlowing(); Van(3f); break;
-			case "Level 4-2": Landscape(4f); Talkie(9f); break; // RADIO_SILENCE: no reinforcements called in 4-2
+			case "Level 4-2": Landscape(4f); Talkie(9f); Conductor(20f); break; // RADIO_SILENCE: no reinforcements called in 4-2
 			case "Level 4-3": BackgroundTrain(2f); break; // WAR_NEVER_CHANGES: no player hit by a grenade in 4-3
 			case "Level 5-1": Girder(3f); break;
 			case "Level 5-2": Ball(3f); break;
@@ -153,6 +153,14 @@ public static partial class Scenes
 		mission.talkie_script = Placed(Weapon("Talkie"), null, new Vector3(x, -2.8f, 0f)).GetComponentInChildren<Weapon>(true);
 		mission.cinematic = Obj("ReinforcementsCall", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>();
 		Hidden(mission.cinematic.gameObject);
+	}
+
+	// The train's conductor, brought by the wave of a second camera checkpoint at x: he gasses the players before him
+	static void Conductor(float x)
+	{
+		Checkpoint(1, x, AI.Type.CONDUCTOR);
+		Enemy conductor = roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint1/SpawnCheckpoint/SpawnPoint").GetComponent<SpawnPoint>().enemy_prefab.GetComponentInChildren<Enemy>();
+		conductor.gas_duration = 2f; conductor.gas_range = new Vector2(2f, 0.5f); conductor.can_dash = false; // his gas instead of a charge
 	}
 
 	// A train passing behind the platform when the players walk in at x, then coming back with its grenadier throwing, and leaving

@@ -253,8 +253,8 @@ public static partial class Scenes
 	static GameObject Thug() { return Character("Thug", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Enemy"); }
 
 	// "CameraCheckpoint{n}" under "Checkpoints" at x: a player reaching it saves it, it locks the camera there and its wave brings
-	// a thug from 6 ahead
-	static void Checkpoint(int n, float x)
+	// a thug (or the enemy of this type) from 6 ahead
+	static void Checkpoint(int n, float x, AI.Type type = AI.Type.THUG)
 	{
 		Transform parent = roots.FirstOrDefault(r => r.name == "Checkpoints")?.transform ?? Obj("Checkpoints", null).transform;
 		GameObject checkpoint = Obj("CameraCheckpoint" + n, parent, typeof(CameraCheckpoint));
@@ -266,7 +266,7 @@ public static partial class Scenes
 		SpawnPoint spawn = Obj("SpawnPoint", wave.transform, typeof(SpawnPoint)).GetComponent<SpawnPoint>();
 		spawn.transform.position = new Vector3(x + 6f, -2f, 0f);
 		spawn.enemy_prefab = Thug();
-		spawn.ai_type = AI.Type.THUG;
+		spawn.ai_type = type;
 		spawn.ai_behavior = AI.BehaviorState.OFFENSIVE;
 		spawn.life = 5;
 	}

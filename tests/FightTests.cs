@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 // Fights as the start plays them: a combo's blows, a thrown pipe, a ground punch to its end, the camera of a chapter's later
-// scene, the delirium of "Level 7-4"
+// scene, the delirium of "Level 7-4", the conductor's gas in "Level 4-2"
 public class FightTests : InOwnFolder
 {
 	static void Run(int n, string line = "") => PlayerActionTests.Run(n, line);
@@ -91,5 +91,18 @@ public class FightTests : InOwnFolder
 		System.Func<bool> delirium = () => p.anim_info.IsName("Delirium") || p.anim_info.IsName("DeliriumLoop") || p.anim_info.IsName("VomitDelirium");
 		for (int i = 0; i < 600 && !(vomited && !delirium()); i++) { vomited |= p.anim_info.IsName("VomitDelirium"); Scenes.Step(""); }
 		Assert.True(vomited && !delirium());
+	}
+
+	// "Level 4-2": the conductor, brought by the second checkpoint's wave, gasses the player who keeps 2 before him: it takes his life
+	[Fact]
+	public void ConductorsGasTakesThePlayersLife()
+	{
+		Player p = LevelFlowTests.Level("Level 4-2");
+		System.Func<Enemy> conductor = () => GameManager.GetEnemies().FirstOrDefault(e => e.ai_type == AI.Type.CONDUCTOR);
+		WalkOn(p, () => conductor() != null);
+		float life = p.current_life;
+		bool gas = false;
+		for (int i = 0; i < 900 && p.sprite_renderer.color != Global.poison_color; i++) { gas |= conductor().anim_info.IsName("Gas"); Scenes.Step(BossTests.Fight(p, conductor().ground_box.transform.position, 1, 2.2f)); }
+		Assert.True(gas && p.sprite_renderer.color == Global.poison_color && p.current_life < life);
 	}
 }
