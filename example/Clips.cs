@@ -383,6 +383,8 @@ public static class Clips
 				("Mock", "Mock@0.5", "Idle"),
 			},
 		},
+		// the victim (Level 3-3): an enemy's clips, none of his own
+		[typeof(Victim)] = new Controller(),
 		// a leech: it runs, jumps on whom it meets (the jump's clip launches it and starts checking for a body to bite), bites, lands
 		[typeof(Leech)] = new Controller {
 			start = "Run", triggers = new[] { "Jump", "Land", "Attack" },

@@ -266,9 +266,10 @@ public static partial class Scenes
 		ground.audio_category = global::Soundbank.Category.GROUND_METAL; ground.black_to_color = true; ground.activate_reflection = true;
 	}
 
-	// A victim standing at x, who answers each blow with a line until the last
+	// A victim standing at x, who answers each blow with a line until the last, a pipe lying before him
 	static void Victim(float x)
 	{
+		Placed(Weapon("Pipe"), null, new Vector3(x - 2f, -2.8f, 0f));
 		GameObject prefab = Character("Victim", typeof(global::Victim), global::Character.Name.IA_DEFAULT, "Neutral");
 		global::Victim victim = Placed(prefab, null, new Vector3(x, -2.8f, 0f)).GetComponentInChildren<global::Victim>(true);
 		victim.ai_type = AI.Type.THUG; victim.ai_behavior_type = AI.BehaviorState.PASSIVE; victim.life = 3;

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 // Fights as the start plays them: a combo's blows, a thrown pipe, a ground punch to its end, the camera of a chapter's later
-// scene, the delirium of "Level 7-4", the conductor's gas in "Level 4-2"
+// scene, the delirium of "Level 7-4", the conductor's gas in "Level 4-2", the victim of "Level 3-3"
 public class FightTests : InOwnFolder
 {
 	static void Run(int n, string line = "") => PlayerActionTests.Run(n, line);
@@ -104,5 +104,21 @@ public class FightTests : InOwnFolder
 		bool gas = false;
 		for (int i = 0; i < 900 && p.sprite_renderer.color != Global.poison_color; i++) { gas |= conductor().anim_info.IsName("Gas"); Scenes.Step(BossTests.Fight(p, conductor().ground_box.transform.position, 1, 2.2f)); }
 		Assert.True(gas && p.sprite_renderer.color == Global.poison_color && p.current_life < life);
+	}
+
+	// "Level 3-3": the player picks up the pipe lying before the victim and strikes him to the ground with it: the ground blow
+	// lands, he gets up and his next line shows
+	[Fact]
+	public void VictimStruckOnTheGroundWithAWeaponGetsUpAndSpeaksHisNextLine()
+	{
+		Player p = LevelFlowTests.Level("Level 3-3", -1, ("Player1", 1)); // a party of one, as the menu leaves it: the pipe is his level's
+		Victim v = Object.FindObjectsOfType<Victim>().Single();
+		Weapon pipe = Object.FindObjectsOfType<Weapon>().Single();
+		for (int i = 0; i < 300 && p.weapon != pipe; i++) { string to = BossTests.Toward(p, pipe.transform.parent.position); Scenes.Step(to != "" ? to : i % 6 == 0 ? "Player1:Grab" : ""); }
+		float life = v.current_life;
+		for (int i = 0; i < 300 && v.current_life == life; i++) Scenes.Step(BossTests.Fight(p, v, i));
+		Assert.True(v.anim_info.IsName("HitGrounded") && p.anim_info.IsName("PunchGroundWeapon") && v.current_life < life);
+		for (int i = 0; i < 300 && !v.anim_info.IsName("Idle"); i++) Scenes.Step("");
+		Assert.True(v.anim_info.IsName("Idle") && !v.punched && v.dialogs[0].IsActive());
 	}
 }
