@@ -20,7 +20,7 @@ public static partial class Scenes
 			case "Level 3-2": Dealer(7f); break;
 			case "Level 3-3": Floor(1f); Victim(4f); Decors(); break;
 			case "Level 4-1": TrainSlowing(); Van(3f); break;
-			case "Level 4-2": Landscape(4f); Talkie(9f); break; // RADIO_SILENCE: no reinforcements called in 4-2
+			case "Level 4-2": Landscape(4f); Talkie(9f); Conductor(20f); break; // RADIO_SILENCE: no reinforcements called in 4-2
 			case "Level 4-3": BackgroundTrain(2f); break; // WAR_NEVER_CHANGES: no player hit by a grenade in 4-3
 			case "Level 5-1": Girder(3f); break;
 			case "Level 5-2": Ball(3f); break;
@@ -155,6 +155,14 @@ public static partial class Scenes
 		Hidden(mission.cinematic.gameObject);
 	}
 
+	// The train's conductor, brought by the wave of a second camera checkpoint at x: he gasses the players before him
+	static void Conductor(float x)
+	{
+		Checkpoint(1, x, AI.Type.CONDUCTOR);
+		Enemy conductor = roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint1/SpawnCheckpoint/SpawnPoint").GetComponent<SpawnPoint>().enemy_prefab.GetComponentInChildren<Enemy>();
+		conductor.gas_duration = 2f; conductor.gas_range = new Vector2(2f, 0.5f); conductor.can_dash = false; // his gas instead of a charge
+	}
+
 	// A train passing behind the platform when the players walk in at x, then coming back with its grenadier throwing, and leaving
 	static void BackgroundTrain(float x)
 	{
@@ -258,9 +266,10 @@ public static partial class Scenes
 		ground.audio_category = global::Soundbank.Category.GROUND_METAL; ground.black_to_color = true; ground.activate_reflection = true;
 	}
 
-	// A victim standing at x, who answers each blow with a line until the last
+	// A victim standing at x, who answers each blow with a line until the last, a pipe lying before him
 	static void Victim(float x)
 	{
+		Placed(Weapon("Pipe"), null, new Vector3(x - 2f, -2.8f, 0f));
 		GameObject prefab = Character("Victim", typeof(global::Victim), global::Character.Name.IA_DEFAULT, "Neutral");
 		global::Victim victim = Placed(prefab, null, new Vector3(x, -2.8f, 0f)).GetComponentInChildren<global::Victim>(true);
 		victim.ai_type = AI.Type.THUG; victim.ai_behavior_type = AI.BehaviorState.PASSIVE; victim.life = 3;
