@@ -128,6 +128,7 @@ public static partial class Scenes
 		dealer.GetComponent<BoxCollider2D>().isTrigger = true; dealer.GetComponent<BoxCollider2D>().size = new Vector2(12f, 4f); // his sights
 		Destructible barricade = Prop("Barricade", x - 1.5f, dealer.transform);
 		barricade.life = 2f;
+		barricade.GetComponent<AudioManager>().category = global::Soundbank.Category.BARRICADE; // its hit and break sounds
 		dealer.AddComponent<DealerBarricade>().damage = 1f;
 		Zone("DealerZone", x - 5f, dealer);
 	}

@@ -12,8 +12,6 @@ public class LevelFlowTests : InOwnFolder
 
 	// the example's scene of this name, loaded as a new game from the menu loads it: the party's prefs set, GameManager.LoadLevel
 	// through the loading screen, Start pressed there; run until its first player plays
-	internal static System.Action<GameManager> mode; // a set-piece a test places: applied once the level's objects awoke, before players spawn
-
 	internal static Player Level(string scene = "Tutorial", int checkpoint = -1, params (string key, int value)[] prefs)
 	{
 		Fresh.Start();
@@ -26,7 +24,6 @@ public class LevelFlowTests : InOwnFolder
 		foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
 		GameManager.LoadLevel(scene);
 		for (int i = 0; i < 300 && GameManager.current_game_manager == menu; i++) Scenes.Step("");
-		mode?.Invoke(GameManager.current_game_manager); mode = null;
 		for (int i = 0; i < 900 && (GameManager.GetFirstPlayer() == null || !GameManager.GetFirstPlayer().HasStarted() || GameManager.scene_time < 2.1f); i++)
 			Scenes.Step(i % 2 == 0 && GameObject.Find("_Loader") != null ? "Player1:Start" : "");
 		return GameManager.GetFirstPlayer();
