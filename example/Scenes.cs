@@ -439,8 +439,8 @@ public static partial class Scenes
 		fighter.can_punchground = type == typeof(Player); // the players punch a body on the ground (after a tackle, a throw down)
 		fighter.grab_punch_cooldown = 1f; // a second between the blows of a hold: time for the one held to struggle free
 		fighter.combo_air_cooldowns = new List<Vector3> { new Vector3(0f, 0.2f, 0f), new Vector3(0f, 0.2f, 0f) }; // a blow a jump, in the air
-		// the combo's timing: 0.1 s at least between two blows, a combo kept 0.5 s after a blow, each blow locked 0.12 s (past its
-		// clip's Punch event), a press in its end kept for when it ends
+		// the combo's timing: 0.05 s at least between two presses, a combo kept 0.5 s after a blow, each blow locked 0.09 s (past its
+		// clip's Punch event, at 0.05), a press in its end kept for when it ends
 		fighter.combo_cooldowns = new Vector3(0.05f, 0.5f, 0.09f);
 		fighter.ejection_punch_force = new Vector2(3f, 0f); // a punch pushes back along the ground
 		return root;

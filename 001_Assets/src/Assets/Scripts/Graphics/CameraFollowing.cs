@@ -42,7 +42,6 @@ public class CameraFollowing : MonoBehaviour {
 
 	void LateUpdate() {
 		if (!activated || !GameLoader.ready) { // while the loader waits, the players kept from the last scene are still where it ended
-
 			return;
 		}
 		float delta = GameManager.delta;
