@@ -28,13 +28,13 @@ public static partial class Scenes
 
 	// The arena at x: a checkpoint that locks the camera on the fight to its end, and 4 before it the zone that wakes these objects
 	// (shows them and sends them "Activate", TriggerCollider)
-	static void Arena(float x, params GameObject[] activate)
+	static CameraCheckpoint Arena(float x, params GameObject[] activate)
 	{
-		GameObject checkpoint = Obj("ArenaCheckpoint", null, typeof(CameraCheckpoint));
-		checkpoint.transform.position = new Vector3(x, 0f, 0f);
+		GameObject checkpoint = Piece("ArenaCheckpoint", x, 0f, typeof(CameraCheckpoint));
 		Across(checkpoint, 1f);
 		Fill(checkpoint.GetComponent<CameraCheckpoint>(), 0, false).last_checkpoint = true;
 		Zone("Arena", x - 4f, activate);
+		return checkpoint.GetComponent<CameraCheckpoint>();
 	}
 
 	// a zone at x that shows this hidden object without sending it "Activate"
@@ -80,9 +80,8 @@ public static partial class Scenes
 	// Boss3 and the machine that comes behind the players at the fight's start, its saws over each lane of the ground, and grinds him
 	static void Boss3()
 	{
-		Machine machine = Fill(Obj("Machine", null, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 6);
+		Machine machine = Fill(Piece("Machine", 27.5f, 0f, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 6);
 		machine.GetComponent<PolygonCollider2D>().isTrigger = true;
-		machine.transform.position = new Vector3(27.5f, 0f, 0f);
 		machine.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -5f), new Vector2(1f, 5f) };
 		for (int i = 0; i < 6; i++)
 		{
@@ -104,8 +103,7 @@ public static partial class Scenes
 		train.gameObject.AddComponent<AudioSource>(); // its right and left sounds
 		train.GetComponent<BoxCollider2D>().isTrigger = true;
 		train.GetComponent<BoxCollider2D>().size = new Vector2(6f, 1.5f);
-		train.rails = new[] { Obj("Rail", null, typeof(AudioSource)) };
-		train.rails[0].transform.position = new Vector3(30f, -2.38f, 0f); // the boss's lane
+		train.rails = new[] { Piece("Rail", 30f, -2.38f, typeof(AudioSource)) }; // the boss's lane
 		train.limits_x_start = new Vector2(10f, 42f);
 		train.limits_x_end = new Vector2(-10f, 62f); // 30 past the arena's sight, where its rail stops shaking
 		train.transform.position = new Vector3(-10f, -2f, 0f); // out of sight until it comes
@@ -113,9 +111,8 @@ public static partial class Scenes
 		train.random_vibration_time = new Vector2(0.5f, 0.5f);
 		train.train_speed = 40f;
 		train.train_damage_to_boss = 1000f;
-		LeaderBoss leader = Obj("Leader", null, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
+		LeaderBoss leader = Piece("Leader", 36f, 1f, typeof(Animator), typeof(LeaderBoss)).GetComponent<LeaderBoss>();
 		Obj("ActionPoint", leader.transform);
-		leader.transform.position = new Vector3(36f, 1f, 0f);
 		leader.flash_prefab = Weapon("Pipe");
 		Show("Rails", 22f, train.gameObject); // the train runs once shown: "Activate" would stop it
 		leader.boss_script = Boss<Boss4>(30f, AI.Type.BOSS4, 20, b => { b.train = train; b.end_cinematic = LevelEnd(); });
@@ -133,10 +130,9 @@ public static partial class Scenes
 	// driver escapes and the players walk on to the level's end
 	static void Boss6()
 	{
-		GameObject tank = Obj("Boss6", null, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager), typeof(Animator), typeof(global::Boss6));
+		GameObject tank = Piece("Boss6", 30f, -2f, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(AudioManager), typeof(Animator), typeof(global::Boss6));
 		tank.tag = "Destructible";
 		tank.layer = LayerMask.NameToLayer("Destructible"); // struck by the players' blows
-		tank.transform.position = new Vector3(30f, -2f, 0f);
 		Obj("Mortar/Target", tank.transform, typeof(SpriteRenderer));
 		Mortar mortar = Fill(Obj("Mortar", tank.transform, typeof(AudioManager), typeof(Mortar)).GetComponent<Mortar>(), 0, false);
 		mortar.explosion_prefab = Prefab("Explosion");
@@ -173,7 +169,9 @@ public static partial class Scenes
 		boss.smokes.SetActive(false);
 		boss.railings.SetActive(false);
 		Show("Tank", 20f, tank); // its mortar's clock runs from its start
-		Zone("Arena", 24f, tank);
+		CameraCheckpoint arena = Arena(28f, tank); // the camera stays on the tank until it is wrecked, then lets the players on
+		arena.last_checkpoint = false;
+		arena.wait_to_destroy = tank;
 	}
 
 	// Boss7, the armoured one, and the bodies strewn on his way to the players, which he kicks at them
@@ -198,8 +196,7 @@ public static partial class Scenes
 	static void Boss8()
 	{
 		Vector3 at = new Vector3(26f, -3f, 0f); // before his table
-		GameObject ladder = Obj("Ladder", null, typeof(SpriteRenderer), typeof(AnimatedSprite)), helicopter = Obj("Helicopter", null, typeof(SpriteRenderer), typeof(AudioManager), typeof(AnimatedSprite));
-		ladder.transform.position = at + new Vector3(4f, 2f, 0f);
+		GameObject ladder = Piece("Ladder", at.x + 4f, at.y + 2f, typeof(SpriteRenderer), typeof(AnimatedSprite)), helicopter = Obj("Helicopter", null, typeof(SpriteRenderer), typeof(AudioManager), typeof(AnimatedSprite));
 		CinematicDialog call = Obj("Call", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>();
 		call.duration = 10f;
 		call.wait_players = false;
@@ -233,13 +230,14 @@ public static partial class Scenes
 		spawner.sergei_spawn = spawner.ivan_spawn = spawner.natasha_spawn = spawner.boris_spawn = Prefab("Ghost");
 		spawner.sergei_spawn.AddComponent<GhostSpawn>();
 		spawner.sergei_prefab = spawner.ivan_prefab = spawner.natasha_prefab = spawner.boris_prefab = Character("GhostPlayer", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Enemy");
-		PunchSide side = Obj("ForceFieldSide", null, typeof(PunchSide)).GetComponent<PunchSide>(); // the side of his force field that
-		side.transform.position = new Vector3(16f, 0f, 0f); // closes the arena behind the players: it throws back into it who walks out
+		// the side of his force field that closes the arena behind the players: it throws back into it who walks out
+		PunchSide side = Piece("ForceFieldSide", 16f, 0f, typeof(PunchSide)).GetComponent<PunchSide>();
 		Across(side.gameObject, 0.5f);
 		side.damage = 2f;
 		side.ejection = new Vector2(8f, 4f);
 		GameObject bad = Hidden(Obj("BadEnd", null));
-		GameObject good = Obj("GoodEnd", null, typeof(CinematicDialog));
+		GameObject good = roots.Single(r => r.name == "CinematicEnd"); // the game's end, in the scene (his death launches it): the credits roll
+		good.GetComponent<CinematicEnd>().credits = Credits(null);
 		Boss<BossNekro>(30f, AI.Type.BOSS_FINAL, 1, b =>
 		{
 			b.wait_before_teleport = true;
@@ -302,20 +300,17 @@ public static partial class Scenes
 	static void Helicopter()
 	{
 		Vector3 at = new Vector3(22f, -2.8f, 0f); // before the window
-		HelicopterDetector window = Fill(Obj("Window", null, typeof(SpriteRenderer), typeof(AudioSource), typeof(BoxCollider2D), typeof(HelicopterDetector)).GetComponent<HelicopterDetector>());
+		HelicopterDetector window = Fill(Piece("Window", at.x + 2f, at.y, typeof(SpriteRenderer), typeof(AudioSource), typeof(BoxCollider2D), typeof(HelicopterDetector)).GetComponent<HelicopterDetector>());
 		window.GetComponent<BoxCollider2D>().isTrigger = true;
 		window.GetComponent<BoxCollider2D>().size = new Vector2(4f, 4f);
-		window.transform.position = at + new Vector3(2f, 0f, 0f);
 		window.ground_life = 1;
-		GameObject g = Obj("Helicopter", null, typeof(Animator), typeof(AudioSource), typeof(AudioManager), typeof(Rigidbody2D));
+		GameObject g = Piece("Helicopter", at.x, at.y, typeof(Animator), typeof(AudioSource), typeof(AudioManager), typeof(Rigidbody2D));
 		g.GetComponent<Rigidbody2D>().gravityScale = 0f;
 		global::Helicopter helicopter = g.AddComponent<global::Helicopter>();
-		helicopter.first_point = Obj("FirstPoint", null);
+		helicopter.first_point = Piece("FirstPoint", at.x - 2f, at.y + 2f);
 		Fill(helicopter);
 		helicopter.loop_clip.gameObject.AddComponent<AudioSource>();
 		helicopter.shoot_points = new[] { window };
-		helicopter.first_point.transform.position = at + new Vector3(-2f, 2f, 0f);
-		g.transform.position = at;
 		helicopter.speed = 20f;
 		helicopter.shoot_time = 1f;
 		helicopter.shoot_duration = 2f;
@@ -328,10 +323,9 @@ public static partial class Scenes
 	// the prisoners they throw at it; broken, it retreats, kills the enemies left, and its end checkpoint frees the camera
 	static void Wall()
 	{
-		GameObject g = Obj("BossWall", null, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(AudioManager), typeof(BossWall));
+		GameObject g = Piece("BossWall", 4f, 0f, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(AudioManager), typeof(BossWall)); // short of the checkpoint, which it would trigger
 		g.GetComponent<Rigidbody2D>().gravityScale = 0f;
 		g.GetComponent<BoxCollider2D>().size = new Vector2(2f, 20f);
-		g.transform.position = new Vector3(4f, 0f, 0f); // short of the checkpoint, which it would trigger
 		BossWall wall = g.GetComponent<BossWall>();
 		wall.life = wall.damage_taken_by_fall = wall.damage_taken_by_ejection = wall.damage = 1f;
 		wall.dir = -1;

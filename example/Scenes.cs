@@ -193,9 +193,7 @@ public static partial class Scenes
 		GameObject boards = Obj("Main/Modes/Leaderboards", m.transform, typeof(CanvasGroup));
 		menu.text_leaderboard_story = Obj("Story", boards.transform, typeof(Text)).GetComponent<Text>();
 		menu.text_leaderboard_survival = Obj("Survival", boards.transform, typeof(Text)).GetComponent<Text>();
-		menu.credits = Obj("Credits", m.transform, typeof(Canvas), typeof(Animator), typeof(AudioSource), typeof(CanvasGroup), typeof(global::Credits));
-		foreach (GameObject g in Fill(menu.credits.GetComponent<global::Credits>(), 3).groups)
-			foreach (string text in new[] { "Main", "Desc/Text1", "Desc/Text2" }) Obj(text, g.transform, typeof(Text));
+		menu.credits = Credits(m.transform).gameObject;
 		menu.achievement_positions = Enumerable.Range(0, 6).Select(i => new Vector2(600f * (i % 3 - 1), i < 3 ? 150f : -150f)).ToArray();
 		Fill(menu, 12);
 		Options(menu);
@@ -239,6 +237,15 @@ public static partial class Scenes
 		game.player_spawn_prefabs = Enumerable.Range(1, 4).Select(n => Prefab("PlayerSpawn" + n)).ToArray();
 		Checkpoint(0, 6f);
 		return game;
+	}
+
+	// The credits under parent: their canvas, title and three groups of texts
+	static global::Credits Credits(Transform parent)
+	{
+		GameObject credits = Obj("Credits", parent, typeof(Canvas), typeof(Animator), typeof(AudioSource), typeof(CanvasGroup), typeof(global::Credits));
+		foreach (GameObject g in Fill(credits.GetComponent<global::Credits>(), 3).groups)
+			foreach (string text in new[] { "Main", "Desc/Text1", "Desc/Text2" }) Obj(text, g.transform, typeof(Text));
+		return credits.GetComponent<global::Credits>();
 	}
 
 	// Trigger box across the level, w wide

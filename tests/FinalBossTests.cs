@@ -71,13 +71,13 @@ public class FinalBossTests : InOwnFolder
 	}
 
 	[Fact]
-	public void NekroBlowsHisWindAndBubblesThenBreathlessDiesToAPunchAndEndsTheGame()
+	public void NekroBlowsHisWindAndBubblesThenBreathlessDiesToAPunchAndTheCreditsEndTheGame()
 	{
 		Player first = LevelFlowTests.Level("Level 8-6");
 		BossNekro boss = BossTests.Meet<BossNekro>(first);
 		Vector3 at = first.ground_box.transform.position;
 		BossNPCSpawner spawner = boss.spawner;
-		CinematicDialog end = boss.end_good_cinematic.GetComponent<CinematicDialog>();
+		Credits credits = boss.end_good_cinematic.GetComponent<CinematicEnd>().credits;
 		for (int i = 0; i < 120 && Object.FindObjectsOfType<BossBubble>().Length == 0; i++) Run(1); // teleported, he blows his wind and bubbles
 		Assert.NotEmpty(Object.FindObjectsOfType<BossBubble>());
 		Enemy ghost = Object.FindObjectsOfType<Enemy>().Single(e => e.char_name == Character.Name.IA_DEFAULT); // the player's ghost, out of its apparition
@@ -88,9 +88,11 @@ public class FinalBossTests : InOwnFolder
 		for (int i = 0; i < 300 && boss.GetLife() > 0f; i++) Run(1, BossTests.Fight(first, boss, i));
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) Run(1);
 		Assert.Equal(new Vector2(0f, -2f), GameManager.level_ended);
-		Assert.True(end.IsActive(), "the good ending");
 		Run(10);
 		Assert.True(spawner == null && ghost == null, "no more ghosts: faded away");
+		for (int i = 0; i < 120 && credits.text_title.text == ""; i++) Run(1);
+		Assert.NotEqual("", credits.text_title.text); // the good ending's credits roll
+		BossTests.ChapterEnds("Menu");
 	}
 
 	[Fact]

@@ -29,7 +29,7 @@ public class MiddleBossTests : InOwnFolder
 	}
 
 	[Fact]
-	public void TankBossShellsAndBurnsThePlayerThenIsWreckedAndItsDriverEscapes()
+	public void TankBossShellsAndBurnsThePlayerThenIsWreckedItsDriverEscapesAndThePlayerWalksOffTheChapter()
 	{
 		Player p = LevelFlowTests.Level("Level 6-3");
 		Boss6 boss = BossTests.Meet<Boss6>(p);
@@ -46,6 +46,8 @@ public class MiddleBossTests : InOwnFolder
 		for (int i = 0; i < 300 && !(driver.activeSelf && mortar == null); i++) LevelFlowTests.Run(1); // its driver escapes (the "Escape" clip)
 		Assert.True(driver.activeSelf && mortar == null && GameObject.Find("Crater(Clone)") != null);
 		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.HAND_JOB));
+		for (int i = 0; i < 600 && GameObject.Find("CinematicEnd") != null; i++) LevelFlowTests.Run(1, "Player1:Right"); // the camera let go, on to the level's end
+		BossTests.ChapterEnds("Level 7-1");
 	}
 
 	// he kicks a corpse lying before him at the player standing off; then his dash punch is dodged and his back struck
