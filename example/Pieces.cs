@@ -42,6 +42,15 @@ public static partial class Scenes
 	// A root of the scene left inactive when it is built: the game's code activates it
 	static GameObject Hidden(GameObject root) { roots.Remove(root); return root; }
 
+	// A line of dialogue, hidden until the game's code launches it: its text, one the language holds
+	static CinematicDialog Line(string name)
+	{
+		GameObject line = Hidden(Obj(name, null, typeof(CinematicDialog)));
+		Obj("Text", line.transform, typeof(Text));
+		line.GetComponent<CinematicDialog>().key = "LOADING";
+		return line.GetComponent<CinematicDialog>();
+	}
+
 	// A live copy of the prefab's parts under a new object of its name at "at" (under parent, or a root of the scene being built)
 	static GameObject Placed(GameObject prefab, Transform parent, Vector3 at)
 	{
@@ -159,8 +168,7 @@ public static partial class Scenes
 	// The train's conductor, brought by the wave of a second camera checkpoint at x: he gasses the players before him
 	static void Conductor(float x)
 	{
-		Checkpoint(1, x, AI.Type.CONDUCTOR);
-		Enemy conductor = roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint1/SpawnCheckpoint/SpawnPoint").GetComponent<SpawnPoint>().enemy_prefab.GetComponentInChildren<Enemy>();
+		Enemy conductor = Checkpoint(1, x, AI.Type.CONDUCTOR).enemy_prefab.GetComponentInChildren<Enemy>();
 		conductor.gas_duration = 2f; conductor.gas_range = new Vector2(2f, 0.5f); conductor.can_dash = false; // his gas instead of a charge
 	}
 
@@ -220,14 +228,11 @@ public static partial class Scenes
 	// inject (his Life hint), as one who joins then may
 	static void Dialog(float x)
 	{
-		GameObject talk = Obj("FirstWords", null, typeof(CinematicDialog));
-		Obj("Text", talk.transform, typeof(Text));
-		talk.GetComponent<CinematicDialog>().key = "LOADING";
-		talk.GetComponent<CinematicDialog>().launch_on_start = true;
-		talk.GetComponent<CinematicDialog>().speaker = Piece("Radio", x + 3f, -1f, typeof(SpriteRenderer), typeof(Animator), typeof(Speaker));
-		Fill(talk.GetComponent<CinematicDialog>().speaker.GetComponent<Speaker>());
-		Hidden(talk);
-		Zone("FirstWordsZone", x, talk);
+		CinematicDialog talk = Line("FirstWords");
+		talk.launch_on_start = true;
+		talk.speaker = Piece("Radio", x + 3f, -1f, typeof(SpriteRenderer), typeof(Animator), typeof(Speaker));
+		Fill(talk.speaker.GetComponent<Speaker>());
+		Zone("FirstWordsZone", x, talk.gameObject);
 	}
 
 	// The street's atmosphere: a blinking neon, a danger light, a fading fog, a background in parallax with a building, and the
@@ -274,16 +279,8 @@ public static partial class Scenes
 		GameObject prefab = Character("Victim", typeof(global::Victim), global::Character.Name.IA_DEFAULT, "Neutral");
 		global::Victim victim = Placed(prefab, null, new Vector3(x, -2.8f, 0f)).GetComponentInChildren<global::Victim>(true);
 		victim.ai_type = AI.Type.THUG; victim.ai_behavior_type = AI.BehaviorState.PASSIVE; victim.life = 3;
-		victim.dialogs = new CinematicDialog[2];
-		for (int i = 0; i < 2; i++)
-		{
-			GameObject line = Obj("VictimLine" + i, null, typeof(CinematicDialog));
-			Obj("Text", line.transform, typeof(Text));
-			line.GetComponent<CinematicDialog>().key = "LOADING";
-			line.GetComponent<CinematicDialog>().wait_players = false;
-			Hidden(line);
-			victim.dialogs[i] = line.GetComponent<CinematicDialog>();
-		}
+		victim.dialogs = new[] { Line("VictimLine0"), Line("VictimLine1") };
+		foreach (CinematicDialog line in victim.dialogs) line.wait_players = false;
 	}
 
 	// The sprites of the decor, shown only as the camera comes near (SpriteManager): one by the start, one far on
@@ -320,10 +317,6 @@ public static partial class Scenes
 	// The words spoken as the players reach the first checkpoint: they wait them out, then its wave comes
 	static void Words()
 	{
-		GameObject talk = Obj("CheckpointWords", null, typeof(CinematicDialog));
-		Obj("Text", talk.transform, typeof(Text));
-		talk.GetComponent<CinematicDialog>().key = "LOADING";
-		Hidden(talk);
-		roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0").GetComponent<CameraCheckpoint>().cinematic = talk;
+		roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0").GetComponent<CameraCheckpoint>().cinematic = Line("CheckpointWords").gameObject;
 	}
 }

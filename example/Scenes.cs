@@ -260,8 +260,8 @@ public static partial class Scenes
 	static GameObject Thug() { return Character("Thug", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Enemy"); }
 
 	// "CameraCheckpoint{n}" under "Checkpoints" at x: a player reaching it saves it, it locks the camera there and its wave brings
-	// a thug (or the enemy of this type) from 6 ahead
-	static void Checkpoint(int n, float x, AI.Type type = AI.Type.THUG)
+	// a thug (or the enemy of this type) from 6 ahead; its spawn point
+	static SpawnPoint Checkpoint(int n, float x, AI.Type type = AI.Type.THUG)
 	{
 		Transform parent = roots.FirstOrDefault(r => r.name == "Checkpoints")?.transform ?? Obj("Checkpoints", null).transform;
 		GameObject checkpoint = Obj("CameraCheckpoint" + n, parent, typeof(CameraCheckpoint));
@@ -276,6 +276,7 @@ public static partial class Scenes
 		spawn.ai_type = type;
 		spawn.ai_behavior = AI.BehaviorState.OFFENSIVE;
 		spawn.life = 5;
+		return spawn;
 	}
 
 	// A zone across the level at x that activates these objects when a player walks in
