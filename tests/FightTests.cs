@@ -50,25 +50,13 @@ public class FightTests : InOwnFolder
 		Assert.True(e.current_life < life && !e.punched && e.controls_activated && p.anim_info.IsName("Idle"));
 	}
 
-	// the player's buttons toward the living enemy (walking, facing him, punching), else on to the right, until done
-	static void WalkOn(Player p, System.Func<bool> done, int max = 3000)
-	{
-		for (int i = 0; i < max && !done(); i++)
-		{
-			Enemy e = GameManager.GetEnemies().FirstOrDefault(x => x.GetLife() > 0f);
-			Vector3 d = e == null ? new Vector3(9f, 0f, 0f) : e.ground_box.transform.position - p.ground_box.transform.position;
-			string move = (Mathf.Abs(d.x) > 1.2f || Mathf.Sign(d.x) != p.dir_x ? (d.x > 0f ? " Player1:Right" : " Player1:Left") : "") + (Mathf.Abs(d.y) > 0.2f ? (d.y > 0f ? " Player1:Up" : " Player1:Down") : "");
-			Scenes.Step(move != "" ? move.Trim() : i % 8 == 0 ? "Player1:Punch" : "");
-		}
-	}
-
 	// "Level 1-2" walked on from "Level 1-1": its camera starts at its start, the player standing there doesn't end it, its
 	// checkpoint's thug comes from ahead of him, and it ends when he walks to its end
 	[Fact]
 	public void LaterSceneStartsItsCameraAtItsStartAndEndsAtItsEnd()
 	{
 		Player p = LevelFlowTests.Level("Level 1-1");
-		WalkOn(p, () => GameObject.Find("_Loader") != null);
+		BossTests.WalkOn(p, () => GameObject.Find("_Loader") != null);
 		for (int i = 0; i < 600 && GameObject.Find("_Loader") != null; i++) Scenes.Step(i % 2 == 0 ? "Player1:Start" : "");
 		for (int i = 0; i < 600 && !(p.HasStarted() && GameManager.scene_time > 2.1f); i++) Scenes.Step("");
 		Assert.InRange(Camera.main.transform.position.x, -1f, 1f);
@@ -77,7 +65,7 @@ public class FightTests : InOwnFolder
 		Enemy thug = null;
 		for (int i = 0; i < 600 && (thug = GameManager.GetEnemies().FirstOrDefault()) == null; i++) Run(1, "Player1:Right");
 		Assert.True(thug.ground_box.transform.position.x > p.ground_box.transform.position.x);
-		WalkOn(p, () => GameObject.Find("_Loader") != null);
+		BossTests.WalkOn(p, () => GameObject.Find("_Loader") != null);
 		Assert.Equal("Level 1-3", GameLoader.next_level);
 		Assert.True(thug.GetLife() == 0f && p.ground_box.transform.position.x > 40f);
 	}
@@ -99,7 +87,7 @@ public class FightTests : InOwnFolder
 	{
 		Player p = LevelFlowTests.Level("Level 4-2");
 		System.Func<Enemy> conductor = () => GameManager.GetEnemies().FirstOrDefault(e => e.ai_type == AI.Type.CONDUCTOR);
-		WalkOn(p, () => conductor() != null);
+		BossTests.WalkOn(p, () => conductor() != null);
 		float life = p.current_life;
 		bool gas = false;
 		for (int i = 0; i < 900 && p.sprite_renderer.color != Global.poison_color; i++) { gas |= conductor().anim_info.IsName("Gas"); Scenes.Step(BossTests.Fight(p, conductor().ground_box.transform.position, 1, 2.2f)); }
