@@ -74,7 +74,7 @@ public static partial class Scenes
 		revolver.shoot_range = 6f;
 		revolver.damage_shot = 1f;
 		shells.AddComponent<SpriteRenderer>();
-		Boss<Boss2>(30f, AI.Type.BOSS2, 1, b => { b.end_cinematic = LevelEnd(); b.sniper_prefab = sniper; b.weapon_object = gun; b.bullets_falling_prefab = shells; b.speed = new Vector2(2.5f, 2f); });
+		Boss<Boss2>(30f, AI.Type.BOSS2, 8, b => { b.end_cinematic = LevelEnd(); b.sniper_prefab = sniper; b.weapon_object = gun; b.bullets_falling_prefab = shells; b.speed = new Vector2(2.5f, 2f); });
 	}
 
 	// Boss3 and the machine that comes behind the players at the fight's start, its saws over each lane of the ground, and grinds him
@@ -188,7 +188,7 @@ public static partial class Scenes
 			Obj("Body", ground.transform.parent, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(Corpse)).GetComponent<Rigidbody2D>().isKinematic = true;
 			ground.transform.parent.position = new Vector3(26f, -2f - 0.9f * i, 0f); // across the lanes
 		}
-		Boss<Boss7>(32f, AI.Type.BOSS7, 1, b => b.end_cinematic = LevelEnd());
+		Boss<Boss7>(32f, AI.Type.BOSS7, 10, b => { b.end_cinematic = LevelEnd(); b.stun_range = 2f; }); // his roar fears who stands at his back
 	}
 
 	// Boss8 at his table above the arena: he calls on the phone, comes down to the ladder his helicopter hangs, and is struck only
@@ -238,7 +238,7 @@ public static partial class Scenes
 		GameObject bad = Hidden(Obj("BadEnd", null));
 		GameObject good = roots.Single(r => r.name == "CinematicEnd"); // the game's end, in the scene (his death launches it): the credits roll
 		good.GetComponent<CinematicEnd>().credits = Credits(null);
-		Boss<BossNekro>(30f, AI.Type.BOSS_FINAL, 1, b =>
+		Boss<BossNekro>(30f, AI.Type.BOSS_FINAL, 6, b =>
 		{
 			b.wait_before_teleport = true;
 			b.attacks_random = new Vector3(0f, 0f, -1f); // the force field first
@@ -268,7 +268,7 @@ public static partial class Scenes
 		mouth.suction_appearance_speed = mouth.suction_disappearance_speed = 20f;
 		mouth.suction_center_distance_stop = 6f;
 		mouth.characters_max_speed = 10f;
-		mouth.characters_acceleration_speed = mouth.characters_ground_friction = 1f;
+		mouth.characters_acceleration_speed = mouth.characters_deceleration_speed = mouth.characters_ground_friction = 1f;
 		mouth.npc_sergei_prefab = mouth.npc_ivan_prefab = mouth.npc_natasha_prefab = mouth.npc_boris_prefab = Character("Npc", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Enemy");
 	}
 

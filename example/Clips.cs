@@ -448,7 +448,7 @@ public static class Clips
 		// that throws a corpse (Punch 2); stunned against a wall (Special 1)
 		[typeof(Boss7)] = new Controller {
 			transitions = new[] {
-				(AnyBut("Roar " + Dead), "Charge=1", "Roar"),
+				(AnyBut(Dead), "Charge=1", "Roar"), // the roar holds against the hit that set it off
 				("Roar", "Charge=0 Punch=1", "Combo1"), ("Roar", "Charge=0 Punch=2", "ChargeSlash"), ("Roar", "Charge=0", "Idle"),
 				(AnyBut("Special " + Dead), "Special=1", "Special"),
 				(Rest, "Punch=2", "Kick"),

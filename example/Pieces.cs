@@ -27,6 +27,7 @@ public static partial class Scenes
 			case "Level 6-1": Motorbike(1f); break; // KING_OF_THE_ROAD: no player hit by the motorbike in 6-1
 			case "Level 6-2": Riot(2f); break; // THE_CLEANER: the CRS wall broken through in 6-2
 			case "Level 7-2": Door(-3f, 1f); Trap(2f); Words(); break;
+			case "Level 7-4": DeliriumEnd(); break;
 			case "Level 8-3": roots.First(r => r.name == "_Game").GetComponent<GameManager>().level_poison_delay = 60; break; // the poison hurts the players after a minute
 		}
 	}
@@ -312,6 +313,14 @@ public static partial class Scenes
 	static void Trap(float x)
 	{
 		Across(Piece("Trap", x, 0f, typeof(TriggerDamageCollider)), 0.5f);
+	}
+
+	// Level 7-4's end, launched by the camera checkpoint where the players start in their delirium: out of it, they walk off
+	static void DeliriumEnd()
+	{
+		GameObject checkpoint = Piece("CameraCheckpointDelirium", 0f, 0f, typeof(CameraCheckpoint));
+		Across(checkpoint, 20f); // the screen they start on
+		Fill(checkpoint.GetComponent<CameraCheckpoint>(), 0, false).cinematic = LevelEnd();
 	}
 
 	// The words spoken as the players reach the first checkpoint: they wait them out, then its wave comes

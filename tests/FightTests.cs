@@ -70,15 +70,16 @@ public class FightTests : InOwnFolder
 		Assert.True(thug.GetLife() == 0f && p.ground_box.transform.position.x > 40f);
 	}
 
-	// "Level 7-4": the player starts in his delirium; it ends, he vomits it, and he is out of it
+	// "Level 7-4": the player starts in his delirium; it ends, he vomits it, and out of it he walks off the chapter
 	[Fact]
-	public void DeliriumOfLevel74EndsInAVomit()
+	public void DeliriumOfLevel74EndsInAVomitAndTheChapterEnds()
 	{
 		Player p = LevelFlowTests.Level("Level 7-4");
 		bool vomited = false;
 		System.Func<bool> delirium = () => p.anim_info.IsName("Delirium") || p.anim_info.IsName("DeliriumLoop") || p.anim_info.IsName("VomitDelirium");
 		for (int i = 0; i < 600 && !(vomited && !delirium()); i++) { vomited |= p.anim_info.IsName("VomitDelirium"); Scenes.Step(""); }
 		Assert.True(vomited && !delirium());
+		BossTests.ChapterEnds("Level 8-1");
 	}
 
 	// "Level 4-2": the conductor, brought by the second checkpoint's wave, gasses the player who keeps 2 before him: it takes his life

@@ -31,7 +31,7 @@ public class FinalBossTests : InOwnFolder
 	}
 
 	[Fact]
-	public void BossMouthSucksInItsNpcDiesAndTheEnemiesDieWhenItLeaves()
+	public void BossMouthSucksInItsNpcDiesAndTheEnemiesDieWhenItLeavesThenThePlayerWalksOff()
 	{
 		Player first = LevelFlowTests.Level("Level 8-5");
 		BossMouth mouth = Object.FindObjectsOfType<BossMouth>().Single();
@@ -47,6 +47,8 @@ public class FinalBossTests : InOwnFolder
 		Assert.True(mouth.GetLife() == 0f && npc.GetLife() == 0f, "the npc sucked in hurts the mouth");
 		for (int i = 0; i < 600 && standing.Any(e => e.GetLife() > 0); i++) Run(1);
 		Assert.True(standing.Length > 0 && standing.All(e => e.GetLife() == 0f) && !mouth.GetComponent<SpriteRenderer>().isVisible);
+		for (int i = 0; i < 600 && GameObject.Find("CinematicEnd") != null; i++) Run(1, "Player1:Right"); // the pull stopped, on to the level's end
+		BossTests.ChapterEnds("Level 8-6");
 	}
 
 	[Fact]
@@ -85,7 +87,7 @@ public class FinalBossTests : InOwnFolder
 		Assert.True(first.ground_box.transform.position.x < at.x - 1f, "blown away");
 		for (int i = 0; i < 120 && !BossNekro.is_breathless; i++) Run(1);
 		Assert.True(BossNekro.is_breathless);
-		for (int i = 0; i < 300 && boss.GetLife() > 0f; i++) Run(1, BossTests.Fight(first, boss, i));
+		for (int i = 0; i < 900 && boss.GetLife() > 0f; i++) Run(1, BossTests.Fight(first, boss, i));
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) Run(1);
 		Assert.Equal(new Vector2(0f, -2f), GameManager.level_ended);
 		Run(10);

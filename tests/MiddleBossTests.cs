@@ -50,9 +50,10 @@ public class MiddleBossTests : InOwnFolder
 		BossTests.ChapterEnds("Level 7-1");
 	}
 
-	// he kicks a corpse lying before him at the player standing off; then his dash punch is dodged and his back struck
+	// he kicks a corpse lying before him at the player standing off; then his dash punch is dodged and his back struck, until he roars
+	// (the player feared), and on to his death
 	[Fact]
-	public void ArmouredBossKicksACorpseIsHurtOnlyFromBehindAndItsDeathEndsTheLevel()
+	public void ArmouredBossKicksACorpseIsHurtOnlyFromBehindRoarsAndItsDeathEndsTheLevel()
 	{
 		Player p = LevelFlowTests.Level("Level 7-3");
 		Boss7 boss = BossTests.Meet<Boss7>(p);
@@ -66,7 +67,8 @@ public class MiddleBossTests : InOwnFolder
 		for (int i = 0; i < 120 && corpse.ejected; i++) LevelFlowTests.Run(1);
 		Assert.True(!corpse.ejected && (x - corpse.transform.position.x) > 2f, "thrown towards the player and landed");
 		Animator anim = boss.GetComponent<Animator>();
-		for (int i = 0; i < 900 && boss.GetLife() > 0f; i++)
+		bool feared = false;
+		for (int i = 0; i < 4800 && boss.GetLife() > 0f; i++, feared |= p.feared)
 		{
 			// close before him, off his lane, until his dash punch holds him turned one way (out of its reach if it caught him
 			// farther); then past him off his lane, and behind him, facing his back, his blows
@@ -79,6 +81,7 @@ public class MiddleBossTests : InOwnFolder
 			LevelFlowTests.Run(1, line);
 			if (boss.GetLife() == 0f) Assert.Equal(boss.dir_x, p.dir_x); // struck from behind: the helmet stops the others
 		}
+		Assert.True(feared, "his roar, when his back has taken enough blows");
 		for (int i = 0; i < 400 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.True(Toolbox.GetStat(GameStats.StatType.BOSS_7_DEAD_TIME) > 0 && end.activeSelf);
 		Assert.Equal(new Vector2(10f, 0f), GameManager.level_ended);
