@@ -124,10 +124,12 @@ public static partial class Scenes
 		Zone("VanZone", x - 2f, van);
 	}
 
-	// A girder swinging across the players' lane: it knocks down who walks into it
+	// A girder swinging across the players' lane: it knocks down who walks into it, past it and short of the checkpoint at 6
 	static void Girder(float x)
 	{
-		Piece("Girder", x, -2.8f, typeof(BoxCollider2D), typeof(StrikerDecor)).GetComponent<BoxCollider2D>().isTrigger = true;
+		GameObject girder = Piece("Girder", x, -2.8f, typeof(BoxCollider2D), typeof(StrikerDecor));
+		girder.GetComponent<BoxCollider2D>().isTrigger = true;
+		girder.GetComponent<StrikerDecor>().ejection = new Vector2(2f, 3f);
 	}
 
 	// The dealer at x shooting from behind his barricade at the players in his sights, once they walk in 5 before him
@@ -172,7 +174,7 @@ public static partial class Scenes
 		conductor.gas_duration = 2f; conductor.gas_range = new Vector2(2f, 0.5f); conductor.can_dash = false; // his gas instead of a charge
 	}
 
-	// A train passing behind the platform when the players walk in at x, then coming back with its grenadier throwing, and leaving
+	// A train passing behind the platform when the players walk in at x, then coming back with its grenadier throwing grenades, and leaving
 	static void BackgroundTrain(float x)
 	{
 		GameObject train = Piece("BackgroundTrain", -12f, 0f);
@@ -180,7 +182,8 @@ public static partial class Scenes
 		tb.train = Obj("Wagon", train.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
 		tb.left_to_right_speed = 20f; tb.right_to_left_speed = 6f; tb.time_before_coming_back = 1f;
 		Grenadier g = Obj("Grenadier", train.transform, typeof(SpriteRenderer), typeof(Animator), typeof(Grenadier)).GetComponent<Grenadier>();
-		g.grenade_prefab = Weapon("Grenade"); g.throw_delay = 0.5f; g.throw_force = new Vector2(-2f, 6f);
+		g.grenade_prefab = Explosive("Grenade", global::Weapon.Type.EXPLOSIVE, global::Soundbank.Category.GRENADE, 2f);
+		g.throw_delay = 0.5f; g.throw_force = new Vector2(-2f, 6f); g.fall_y_position = -2.8f; // falling on the players' lane
 		Zone("BackgroundTrainZone", x, train);
 	}
 

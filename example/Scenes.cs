@@ -480,6 +480,29 @@ public static partial class Scenes
 		return root;
 	}
 
+	// A weapon that goes off once thrown, as its type does (Weapon.DoBreak): EXPLOSIVE (a grenade) blows up, hurting who is within range
+	// (damage at 1 and nearer, less further) and pushing him off; SMOKE (teargas) lets out its gas over range, poisoning who breathes it;
+	// FLASHBANG stuns the enemies; MOLOTOV breaks. Lit as it is thrown, it goes off as its fuse ("ExplosionAnimation", fuse seconds, played
+	// once) ends; with no fuse, as it breaks where it lands (life 1)
+	public static GameObject Explosive(string name, global::Weapon.Type type, global::Soundbank.Category sounds, float fuse, float range = 2f, float damage = 5f)
+	{
+		GameObject root = Weapon(name, sounds);
+		global::Weapon w = root.GetComponentInChildren<global::Weapon>();
+		w.type = type;
+		w.shoot_range = range; w.damage_charge = damage; w.eject_break = new Vector2(3f, 3f);
+		if (fuse <= 0f) w.life = 1f;
+		else
+		{
+			AnimatedSprite lit = Obj("ExplosionAnimation", w.transform, typeof(SpriteRenderer), typeof(AnimatedSprite)).GetComponent<AnimatedSprite>();
+			lit.sprites.Add(Resources.Load<Sprite>("Blank/" + name + "Lit"));
+			lit.animation_time = fuse; lit.play_once = true; lit.keep = 4; // its last sprite kept, "ended"
+		}
+		if (type != global::Weapon.Type.SMOKE) return root;
+		w.particle_system = Obj("Gas", w.transform, typeof(ParticleSystem), typeof(SpriteRenderer)).GetComponent<ParticleSystem>(); // a renderer its gas sorts by
+		w.gas_range = new Vector2(range, 0.5f); w.damage_poison = damage; w.poison_duration = 1f;
+		return root;
+	}
+
 	static GameObject GlobalObject()
 	{
 		GameObject g = Prefab("GlobalObject");

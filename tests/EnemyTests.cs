@@ -208,14 +208,22 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(x >= 12f && train.GetComponents<AudioSource>()[1].isPlaying);
 	}
 
-	// Level 5-1: the girder across the lane knocks down the player walking into it
+	// Level 5-1: the girder across the lane knocks down the player walking into it, once, short of the checkpoint; he beats its thug,
+	// the camera unlocked follows him on, and the level's end loads the next scene
 	[Fact]
-	public void StrikerDecorKnocksDownWhoWalksIntoIt()
+	public void StrikerDecorKnocksDownWhoWalksIntoItOnceAndTheLevelPlaysOn()
 	{
 		Player p = LevelFlowTests.Level("Level 5-1");
 		float life = p.current_life;
-		for (int i = 0; i < 300 && !p.punched; i++) Scenes.Step("Player1:Right");
-		Assert.True(p.punched && p.current_life < life);
+		int knocks = 0;
+		for (int i = 0; i < 600 && GameManager.current_checkpoint != 0; i++) { bool down = p.punched; Scenes.Step("Player1:Right"); if (p.punched && !down) knocks++; }
+		Assert.True(knocks == 1 && p.current_life < life);
+		Enemy thug = null;
+		BossTests.WalkOn(p, () => (thug = GameManager.GetEnemies().FirstOrDefault() ?? thug) != null && thug.GetLife() <= 0f);
+		BossTests.WalkOn(p, () => Camera.main.transform.position.x > 10f);
+		Assert.True(thug.GetLife() <= 0f && Camera.main.transform.position.x > 10f);
+		BossTests.WalkOn(p, () => GameManager.current_scene != "Level 5-1");
+		Assert.Equal("Level 5-2", GameManager.current_scene);
 	}
 
 	// Level 4-1: the van drives to its point as the player walks in, and back
@@ -232,7 +240,8 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.Equal(at, van.transform.position);
 	}
 
-	// Level 4-3: the train behind the platform passes as the player walks in, then comes back with its grenadier throwing, and leaves
+	// Level 4-3: the train behind the platform passes as the player walks in, then comes back with its grenadier throwing grenades onto
+	// the players' lane, which blow up, hurting him, and leaves
 	[Fact]
 	public void BackgroundTrainPassesThenComesBackWithItsGrenadierThrowingAndLeaves()
 	{
@@ -245,7 +254,9 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.Equal(-1, tb.moving);
 		Weapon grenade = Object.FindObjectsOfType<Weapon>().Single(); // thrown by the "Throw" clip
 		Assert.True(grenade.ejected && grenade.GetVelocity().y > 0f);
+		float life = p.current_life;
 		LevelFlowTests.Run(300);
+		Assert.True(GameAchievements.player_hited_by_grenade && p.current_life < life); // a grenade blew up by him
 		Assert.True(tb == null);
 	}
 
