@@ -201,8 +201,10 @@ public static partial class Scenes
 		Zone("MotoZone", x, bike);
 	}
 
-	// The riot: a wall of CRS in two columns ahead of the zone at x, pushing the scrolling camera back until the players break
-	// through one of them
+	// The riot: a wall of CRS in two columns ahead of the zone at x, pushing the scrolling camera back and throwing their grenades,
+	// teargas, flashbangs and molotovs until the players break through one of them; at its end (a camera checkpoint) the wall stops and
+	// fights in the smoke; the first checkpoint's wave beaten, the allies charge and the smoke clears, and the charge's end (a camera
+	// checkpoint across the screen) sends the riot on
 	static void Riot(float x)
 	{
 		RiotManager riot = Piece("RiotManager", 0f, 0f, typeof(RiotManager)).GetComponent<RiotManager>();
@@ -210,11 +212,25 @@ public static partial class Scenes
 		Enemy cop = crs.GetComponentInChildren<Enemy>();
 		cop.ai_type = AI.Type.THUG; cop.ai_behavior_type = AI.BehaviorState.PASSIVE; cop.life = 5;
 		riot.crs_prefab = crs;
+		riot.ally_prefab = Character("Ally", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Ally");
+		riot.ally_materials = new[] { Resources.Load<Material>("Blank/Ally") };
+		riot.gray_character_material = Resources.Load<Material>("Blank/Gray"); riot.default_mat = Resources.Load<Material>("Blank/Default"); // in the smoke
 		riot.camera_following = roots.First(r => r.name == "CameraRig").GetComponent<CameraFollowing>();
-		riot.crs_min_x = -20f; riot.crs_to_kill = 1; riot.crs_wall_speed = -1f; riot.weapon_throw_delay = 100f;
-		riot.camera_checkpoint_end_crs_wall = Obj("EndWall", null);
-		Hidden(riot.camera_checkpoint_end_crs_wall);
-		riot.camera_checkpoint_end_crs_charge = Obj("EndCharge", null);
+		riot.crs_min_x = -20f; riot.crs_to_kill = 3; riot.crs_wall_speed = -1f; riot.weapon_throw_delay = 2f; riot.weapon_throw_security = 2f;
+		riot.grenade_prefab = Explosive("RiotGrenade", global::Weapon.Type.EXPLOSIVE, global::Soundbank.Category.GRENADE, 2f);
+		riot.teargas_prefab = Explosive("Teargas", global::Weapon.Type.SMOKE, global::Soundbank.Category.TEAR_GAS, 2f);
+		riot.smoke_prefab = Explosive("Smoke", global::Weapon.Type.SMOKE, global::Soundbank.Category.SMOKE, 1f, 4f, 0f);
+		riot.flashbang_prefab = Explosive("Flashbang", global::Weapon.Type.FLASHBANG, global::Soundbank.Category.FLASHBANG, 0f);
+		riot.molotov_prefab = Explosive("Molotov", global::Weapon.Type.MOLOTOV, global::Soundbank.Category.MOLOTOV, 0f);
+		global::Weapon molotov = riot.molotov_prefab.GetComponentInChildren<global::Weapon>();
+		molotov.fire_duration = 3f; molotov.damage_fire = 1f; // who it falls on burns
+		riot.smoke_effect = Hidden(Obj("SmokeEffect", null, typeof(ParticleSystem)));
+		riot.camera_checkpoint_end_crs_wall = RiotCheckpoint("EndWall", riot);
+		riot.camera_checkpoint_end_crs_charge = RiotCheckpoint("EndCharge", riot, riot);
+		CameraCheckpoint first = roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0").GetComponent<CameraCheckpoint>();
+		first.wait_death = true;
+		first.active_objects = new[] { riot.gameObject, riot.gameObject };
+		riot.second_forced_scrolling_speed = 2f; riot.second_forced_scrolling_max_x = 20f; riot.army_checkpoints = new GameObject[0];
 		riot.leader_mid = Obj("Leader", null).transform;
 		riot.smoke_background = Obj("Smoke", null, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
 		GameObject[] columns = new GameObject[2];
@@ -226,6 +242,16 @@ public static partial class Scenes
 		riot.first_column_start = columns[0];
 		riot.second_column_start = columns[1];
 		Zone("RiotZone", x, riot.gameObject);
+	}
+
+	// A camera checkpoint of the riot across the screen, hidden until its code places and shows it where the camera is: it sends the
+	// riot "Activate" once for each time listed
+	static GameObject RiotCheckpoint(string name, params RiotManager[] activate)
+	{
+		GameObject checkpoint = Hidden(Obj(name, null, typeof(CameraCheckpoint)));
+		Across(checkpoint, 19.2f);
+		Fill(checkpoint.GetComponent<CameraCheckpoint>(), 0, false).active_objects = activate.Select(r => r.gameObject).ToArray();
+		return checkpoint;
 	}
 
 	// Level 1-1's first words, spoken by a radio, at x where the camera has moved on: the players wait them out; at their end a lone player may
