@@ -16,7 +16,7 @@ public static partial class Scenes
 			case "Level 1-1": Dialog(4f); break;
 			case "Level 1-2": Leeches(10f); break; // AINT_NO_CHEESE: no player bitten in 1-2
 			case "Level 2-1": Atmosphere(1f); break;
-			case "Level 2-2": Crate(3f); Safe(4.5f); break;
+			case "Level 2-2": Crate(3f); Safe(4.5f); Camp(); break;
 			case "Level 3-2": Dealer(7f); break;
 			case "Level 3-3": Floor(1f); Victim(4f); Decors(); break;
 			case "Level 4-1": TrainSlowing(); Van(3f); break;
@@ -95,6 +95,12 @@ public static partial class Scenes
 		Destructible crate = Prop("Crate", x);
 		crate.life = 2f;
 		crate.collectibles = new[] { bottle };
+	}
+
+	// The thug of the first checkpoint's wave keeps his post ahead: he camps there, coming back to it when driven off
+	static void Camp()
+	{
+		roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0/SpawnCheckpoint/SpawnPoint").GetComponent<SpawnPoint>().ai_behavior = AI.BehaviorState.CAMP;
 	}
 
 	// A safe that only a weapon's blows break

@@ -333,4 +333,19 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.Equal(1, Toolbox.GetStat(GameStats.StatType.CRS_WALL_DESTROYED));
 		BossTests.ChapterEnds("Level 6-3");
 	}
+
+	// Level 2-2: the checkpoint's thug camps at his post: he holds it while the player stands off, and is beaten there
+	[Fact]
+	public void CampingThugHoldsHisPostUntilBeaten()
+	{
+		Player p = LevelFlowTests.Level("Level 2-2");
+		Enemy thug = null;
+		for (int i = 0; i < 600 && (thug = GameManager.GetEnemies().FirstOrDefault()) == null; i++) Scenes.Step("Player1:Right");
+		LevelFlowTests.Run(60);
+		Vector3 post = thug.ground_box.transform.position;
+		LevelFlowTests.Run(120);
+		Assert.True(Vector2.Distance(post, thug.ground_box.transform.position) < 0.6f && Vector2.Distance(post, p.ground_box.transform.position) > 2f, "held his post");
+		BossTests.WalkOn(p, () => thug.GetLife() == 0f);
+		Assert.Equal(0f, thug.GetLife());
+	}
 }
