@@ -60,19 +60,18 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(holds >= 2, "grabs again after a hold");
 	}
 
-	// a player held by a thug mashes his buttons: he breaks free and knocks the thug back
+	// a player held by a thug (who throws him as soon as he holds him) mashes his buttons: he breaks free, not thrown, and knocks the thug back
 	[Fact]
 	public void CaughtPlayerStrugglesFreeByHisButtons()
 	{
 		Player p = Level();
-		Enemy e = Spawn(p, 2f, AI.BehaviorState.OFFENSIVE, 3);
-		bool free = false;
-		for (int i = 0; i < 2400 && !free; i++)
-		{
-			Scenes.Step(p.catched && i % 2 == 0 ? "Player1:Punch" : "");
-			free = !p.catched && !p.punched && e.punched && p.controls_activated;
-		}
-		Assert.True(free);
+		Enemy e = Spawn(p, 2f, AI.BehaviorState.OFFENSIVE);
+		for (int i = 0; i < 1200 && !p.catched; i++) Scenes.Step("");
+		for (int i = 0; i < 120 && p.catched; i++) Scenes.Step(i % 2 == 0 ? "Player1:Punch" : "");
+		bool thrown = false;
+		for (int i = 0; i < 30; i++) { Scenes.Step(""); thrown |= p.punched; }
+		Assert.False(thrown);
+		Assert.True(e.punched && p.controls_activated);
 	}
 
 	[Fact]

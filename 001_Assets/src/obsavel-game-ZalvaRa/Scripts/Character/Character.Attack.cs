@@ -75,6 +75,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 			EndCatched();
 		} else {
 			// Reception
+			catcher.ResetGrab(false); // his hold (and a throw he started) let go before he is hurt
 			ManagePunchSound(catcher);
 			Vector2 ej_force = ejection_combo_force*0.8f;
 			ej_force.x *= dir_x;
@@ -93,6 +94,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 			invulnerability = false;
 			//Hurting ?
 			struck = false;
+			punched = ejected = false; // nor thrown
 			// Ground ?
 			hited = false;
 			LockControls();
