@@ -373,12 +373,13 @@ public static class Clips
 				("VomitDelirium", "LaunchVomit@0.3 EndHurtBalls@1", "Idle"),
 			},
 		},
-		// the enemies' own: the gas (LaunchGas: Punch 2 out of a combo, a kick's being past it); the dash of a charge ends the
-		// charge's slash; the mock
+		// the enemies' own: the gas (LaunchGas: Punch 2 out of a combo, a kick's being past it); a body dying (its drug to sample)
+		// until CheckDeath finds it spent (Special -1); the dash of a charge ends the charge's slash; the mock
 		[typeof(Enemy)] = new Controller {
-			transitions = new[] { (Act, "Punch=2 Combo=0 Grounded", "Gas") },
+			transitions = new[] { (Act, "Punch=2 Combo=0 Grounded", "Gas"), ("Dying", "Special=-1", "Dead") },
 			clips = new[] {
 				("Gas", "Gas@0.3 EndGas@1", "Idle"),
+				("Dying", "CheckDeath@1", "Dying"),
 				("DashForward", "DashTarget@0.1 EndDashEnemy@1 EndFocus@1", "Idle"),
 				("Mock", "Mock@0.5", "Idle"),
 			},

@@ -169,16 +169,17 @@ public class PlayerActionTests : InOwnFolder
 		Assert.True(p.syringue.drug_quantity < drug);
 	}
 
-	// Level 1-1: the players' syringes start one slot full
+	// Level 1-1: the players' syringes start one slot full; one body in 2 to 4 holds drug, and lies dying until it is spent
 	[Fact]
 	public void SamplingADeadEnemyRefillsTheSyringe()
 	{
 		var (p, e) = Level("Level 1-1", 3f);
-		e.force_vomit = true; // a body that always gives drug (else one dead in 2 to 4)
-		Assert.True(Beat(e));
-		Assert.True(Until(() => e.ground_box.tag == Global.Tags.corpse && p.IsInputAvailable(true), 300), "a body on the ground");
+		Enemy[] thugs = { e, EnemyTests.Spawn(p, 4f, AI.BehaviorState.PASSIVE), EnemyTests.Spawn(p, 5f, AI.BehaviorState.PASSIVE), EnemyTests.Spawn(p, 6f, AI.BehaviorState.PASSIVE) };
+		Enemy body = thugs.FirstOrDefault(x => Beat(x) && Until(x.SampleActivated, 120));
+		Run(300); // longer than an empty body lies
+		Assert.True(body != null && Until(() => p.IsInputAvailable(true)), "a body with drug on the ground");
 		float drug = p.syringue.drug_quantity;
-		Face(p, e);
+		Face(p, body);
 		Run(40, "Player1:Sample");
 		Assert.True(p.syringue.drug_quantity > drug);
 		Run(10);
