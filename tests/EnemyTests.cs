@@ -312,23 +312,23 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	}
 
 	// Level 6-2: the wall of CRS ahead pushes the scrolling back and throws its weapons until the player breaks through it; its end
-	// stops it, and the smoke falls; the player walks on through the riot to the next level
+	// stops it, and the smoke falls; its CRS beaten, the allies charge and the smoke clears, and the player walks on to the next level
 	[Fact]
 	public void RiotWallOfCrsThrowsItsWeaponsIsBrokenThroughAndThePlayerWalksOnThroughTheRiot()
 	{
 		Player p = LevelFlowTests.Level("Level 6-2");
 		RiotManager riot = GameObject.Find("RiotManager").GetComponent<RiotManager>();
-		for (int i = 0; i < 120 && riot.camera_following.forced_scrolling_speed == 0f; i++) Scenes.Step(BossTests.Toward(p, new Vector3(3f, -2.8f)));
-		Assert.Equal(-1f, riot.camera_following.forced_scrolling_speed);
-		bool thrown = false, smoke = false;
+		bool pushed = false, thrown = false, smoke = false, allies = false;
 		for (int i = 0; i < 3000 && GameManager.current_scene == "Level 6-2"; i++) // on, fighting the nearest
 		{
 			Enemy foe = GameManager.GetEnemies().Where(e => e.GetLife() > 0f).OrderBy(e => Vector2.Distance(e.ground_box.transform.position, p.ground_box.transform.position)).FirstOrDefault();
 			Scenes.Step(foe != null ? BossTests.Fight(p, foe, i) : "Player1:Right");
 			thrown |= Object.FindObjectsOfType<Weapon>().Any(w => new[] { "RiotGrenade", "Teargas", "Flashbang", "Molotov" }.Contains(w.transform.parent.name.Replace("(Clone)", "")));
+			pushed |= riot.camera_following.forced_scrolling_speed == -1f;
 			smoke |= RiotManager.gray_material != null;
+			allies |= GameObject.FindGameObjectsWithTag("Ally").Length > 0;
 		}
-		Assert.True(thrown && smoke, "its weapons thrown, then the smoke");
+		Assert.Equal((true, true, true, true), (pushed, thrown, smoke, allies)); // the wall's push and its weapons, the smoke, the allies' charge
 		Assert.Equal(1, Toolbox.GetStat(GameStats.StatType.CRS_WALL_DESTROYED));
 		BossTests.ChapterEnds("Level 6-3");
 	}
