@@ -40,6 +40,9 @@ public static partial class Scenes
 		return g;
 	}
 
+	// The level's first camera checkpoint (Scenes.Level's), whose wave brings its thug
+	static CameraCheckpoint FirstCheckpoint() { return roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0").GetComponent<CameraCheckpoint>(); }
+
 	// A root of the scene left inactive when it is built: the game's code activates it
 	static GameObject Hidden(GameObject root) { roots.Remove(root); return root; }
 
@@ -100,7 +103,7 @@ public static partial class Scenes
 	// The thug of the first checkpoint's wave keeps his post ahead: he camps there, coming back to it when driven off
 	static void Camp()
 	{
-		roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0/SpawnCheckpoint/SpawnPoint").GetComponent<SpawnPoint>().ai_behavior = AI.BehaviorState.CAMP;
+		FirstCheckpoint().GetComponentInChildren<SpawnPoint>(true).ai_behavior = AI.BehaviorState.CAMP;
 	}
 
 	// A safe that only a weapon's blows break
@@ -167,7 +170,7 @@ public static partial class Scenes
 	// The soldiers' talkie lying at x: the wave's soldier, who can take a weapon, fetches it and calls reinforcements, whose call the players wait out
 	static void Talkie(float x)
 	{
-		roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0/SpawnCheckpoint/SpawnPoint").GetComponent<SpawnPoint>().can_take_weapon = true;
+		FirstCheckpoint().GetComponentInChildren<SpawnPoint>(true).can_take_weapon = true;
 		MissionTalkie mission = Piece("MissionTalkie", x, -2.8f, typeof(MissionTalkie)).GetComponent<MissionTalkie>();
 		mission.talkie_script = Placed(Weapon("Talkie"), null, new Vector3(x, -2.8f, 0f)).GetComponentInChildren<Weapon>(true);
 		mission.cinematic = Obj("ReinforcementsCall", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>();
@@ -233,7 +236,7 @@ public static partial class Scenes
 		riot.smoke_effect = Hidden(Obj("SmokeEffect", null, typeof(ParticleSystem)));
 		riot.camera_checkpoint_end_crs_wall = RiotCheckpoint("EndWall", riot);
 		riot.camera_checkpoint_end_crs_charge = RiotCheckpoint("EndCharge", riot, riot);
-		CameraCheckpoint first = roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0").GetComponent<CameraCheckpoint>();
+		CameraCheckpoint first = FirstCheckpoint();
 		first.wait_death = true;
 		first.active_objects = new[] { riot.gameObject, riot.gameObject };
 		riot.second_forced_scrolling_speed = 2f; riot.second_forced_scrolling_max_x = 20f; riot.army_checkpoints = new GameObject[0];
@@ -361,6 +364,6 @@ public static partial class Scenes
 	// The words spoken as the players reach the first checkpoint: they wait them out, then its wave comes
 	static void Words()
 	{
-		roots.First(r => r.name == "Checkpoints").transform.Find("CameraCheckpoint0").GetComponent<CameraCheckpoint>().cinematic = Line("CheckpointWords").gameObject;
+		FirstCheckpoint().cinematic = Line("CheckpointWords").gameObject;
 	}
 }
