@@ -197,10 +197,14 @@ public static partial class Scenes
 	{
 		Vector3 at = new Vector3(26f, -3f, 0f); // before his table
 		GameObject ladder = Piece("Ladder", at.x + 4f, at.y + 2f, typeof(SpriteRenderer), typeof(AnimatedSprite)), helicopter = Obj("Helicopter", null, typeof(SpriteRenderer), typeof(AudioManager), typeof(AnimatedSprite));
-		CinematicDialog call = Obj("Call", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>();
-		call.duration = 10f;
-		call.wait_players = false;
-		Boss8 boss = Boss<Boss8>(30f, AI.Type.BOSS8, 3, b =>
+		CinematicDialog[] calls = new CinematicDialog[3]; // a call before each descent: his life is one more than his calls
+		for (int i = 0; i < calls.Length; i++)
+		{
+			calls[i] = Obj("Call", null, typeof(CinematicDialog)).GetComponent<CinematicDialog>();
+			calls[i].duration = 10f;
+			calls[i].wait_players = false;
+		}
+		Boss8 boss = Boss<Boss8>(30f, AI.Type.BOSS8, calls.Length + 1, b =>
 		{
 			b.ladder_sprite = ladder.GetComponent<AnimatedSprite>();
 			b.helicopter = helicopter.GetComponent<AnimatedSprite>();
@@ -208,7 +212,7 @@ public static partial class Scenes
 			b.wait_before_call = b.wait_before_ladder = b.wait_before_move = new Vector2(0.1f, 0.1f);
 			b.table_position = at + new Vector3(4f, 3f, 0f);
 			b.table_front_position = at + new Vector3(4f, 0f, 0f);
-			b.dialogs = new[] { call };
+			b.dialogs = calls;
 			b.end_cinematic = LevelEnd();
 		});
 		boss.transform.parent.position = boss.table_position;

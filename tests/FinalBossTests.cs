@@ -52,20 +52,23 @@ public class FinalBossTests : InOwnFolder
 	}
 
 	[Fact]
-	public void Boss8CallsComesDownToHisLadderAndKickedInTheAirTheLastTimeEndsTheLevel()
+	public void Boss8CallsComesDownToHisLadderAndKickedInTheAirEachTimeTheLastEndsTheLevel()
 	{
 		Player first = LevelFlowTests.Level("Level 8-4");
 		Boss8 boss = BossTests.Meet<Boss8>(first);
-		for (int i = 0; i < 300 && boss.special != 4; i++) Run(1);
-		Assert.True(boss.special == 4 && boss.dialogs[0].IsActive(), "called on the phone, then came down to his ladder");
-		Assert.False(boss.CanTakeDamage(first), "hit only from the air");
-		for (int i = 0; i < 300 && boss.GetLife() == boss.life; i++) // to him, a jump and a blow in the air
+		for (int k = 0; k < boss.dialogs.Length; k++) // each kick sends him crawling back to his table, to call and come down again
 		{
-			Vector3 b = boss.ground_box.transform.position;
-			string line = BossTests.Toward(first, b - new Vector3(b.x > first.ground_box.transform.position.x ? 1f : -1f, 0f, 0f), 0.2f);
-			Run(1, line != "" ? line : first.grounded ? (i % 20 == 0 ? "Player1:Jump" : "") : (i % 4 == 0 ? "Player1:Punch" : ""));
+			for (int i = 0; i < 600 && boss.special != 4; i++) Run(1);
+			Assert.True(boss.special == 4 && boss.dialogs[k].IsActive(), "called on the phone, then came down to his ladder");
+			Assert.False(boss.CanTakeDamage(first), "hit only from the air");
+			for (int i = 0; i < 400 && boss.GetLife() == boss.life - k; i++) // to him, a jump and a blow in the air
+			{
+				Vector3 b = boss.ground_box.transform.position;
+				string line = BossTests.Toward(first, b - new Vector3(b.x > first.ground_box.transform.position.x ? 1f : -1f, 0f, 0f), 0.2f);
+				Run(1, line != "" ? line : first.grounded ? (i % 20 == 0 ? "Player1:Jump" : "") : (i % 4 == 0 ? "Player1:Punch" : ""));
+			}
+			Assert.Equal(boss.life - k - 1f, boss.GetLife());
 		}
-		Assert.Equal(boss.life - 1f, boss.GetLife());
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) Run(1);
 		Assert.Equal(new Vector2(boss.mid_pos, -2f), GameManager.level_ended);
 		Assert.True(Toolbox.GetAchievement(GameAchievements.AchievementType.IM_CLEAN));

@@ -63,6 +63,8 @@ public partial class Character : MonoBehaviour, HasAudioManager
 				}
 				else
 				{
+					if(air_combo == 1)
+						EndPunchAir();
 					ResetCombo();
 					if(spawn_attack)
 					{
