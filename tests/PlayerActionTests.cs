@@ -169,17 +169,27 @@ public class PlayerActionTests : InOwnFolder
 		Assert.True(p.syringue.drug_quantity < drug);
 	}
 
-	// Level 1-1: the players' syringes start one slot full; one body in 2 to 4 holds drug, and lies dying until it is spent
+	// Survival: the player's syringe starts full, so he spends a slot on berserk; one body in 2 to 4 holds drug, and lies dying
+	// until it is spent
 	[Fact]
 	public void SamplingADeadEnemyRefillsTheSyringe()
 	{
-		var (p, e) = Level("Level 1-1", 3f);
-		Enemy[] thugs = { e, EnemyTests.Spawn(p, 4f, AI.BehaviorState.PASSIVE), EnemyTests.Spawn(p, 5f, AI.BehaviorState.PASSIVE), EnemyTests.Spawn(p, 6f, AI.BehaviorState.PASSIVE) };
-		Enemy body = thugs.FirstOrDefault(x => Beat(x) && Until(x.SampleActivated, 120));
-		Run(300); // longer than an empty body lies
+		Player p = LevelFlowTests.Level("Survival 1");
+		Enemy body = null;
+		for (int i = 0; i < 3000 && body == null; i++) // he beats the waves' thugs until a body holds drug
+		{
+			body = Object.FindObjectsOfType<Enemy>().FirstOrDefault(x => x.GetLife() <= 0f && x.SampleActivated());
+			Enemy foe = GameManager.GetEnemies().FirstOrDefault(x => x.GetLife() > 0f);
+			if (body == null && foe != null) Beat(foe, 1); else if (body == null) Run(1);
+		}
 		Assert.True(body != null && Until(() => p.IsInputAvailable(true)), "a body with drug on the ground");
+		Scenes.Step("Player1:Berserk");
+		Assert.True(Until(() => p.controls_activated && !p.syringue.IsFull()), "a slot spent");
 		float drug = p.syringue.drug_quantity;
-		Face(p, body);
+		Vector3 at = body.ground_box.transform.position;
+		int side = at.x > X(p) ? 1 : -1;
+		for (int i = 0; i < 300 && BossTests.Toward(p, at - new Vector3(0.7f * side, 0f, 0f), 0.15f) != ""; i++) Run(1, BossTests.Toward(p, at - new Vector3(0.7f * side, 0f, 0f), 0.15f));
+		if (p.dir_x != side) Run(1, side > 0 ? "Player1:Right" : "Player1:Left");
 		Run(40, "Player1:Sample");
 		Assert.True(p.syringue.drug_quantity > drug);
 		Run(10);
