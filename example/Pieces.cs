@@ -225,6 +225,7 @@ public static partial class Scenes
 		riot.ally_materials = new[] { Resources.Load<Material>("Blank/Ally") };
 		riot.gray_character_material = Resources.Load<Material>("Blank/Gray"); riot.default_mat = Resources.Load<Material>("Blank/Default"); // in the smoke
 		riot.camera_following = roots.First(r => r.name == "CameraRig").GetComponent<CameraFollowing>();
+		riot.weapon_probabilities = new Vector3(0.75f, 0.5f, 0.25f); // each of the four as likely
 		riot.crs_min_x = -20f; riot.crs_to_kill = 3; riot.crs_wall_speed = -1f; riot.weapon_throw_delay = 2f; riot.weapon_throw_security = 2f;
 		riot.grenade_prefab = Explosive("RiotGrenade", global::Weapon.Type.EXPLOSIVE, global::Soundbank.Category.GRENADE, 2f);
 		riot.teargas_prefab = Explosive("Teargas", global::Weapon.Type.SMOKE, global::Soundbank.Category.TEAR_GAS, 2f);
@@ -233,6 +234,8 @@ public static partial class Scenes
 		riot.molotov_prefab = Explosive("Molotov", global::Weapon.Type.MOLOTOV, global::Soundbank.Category.MOLOTOV, 0f);
 		global::Weapon molotov = riot.molotov_prefab.GetComponentInChildren<global::Weapon>();
 		molotov.fire_duration = 3f; molotov.damage_fire = 1f; // who it falls on burns
+		foreach (GameObject thrown in new[] { riot.grenade_prefab, riot.teargas_prefab, riot.flashbang_prefab, riot.molotov_prefab })
+			thrown.transform.Find("Body").GetComponent<Rigidbody2D>().gravityScale = 5f; // thrown over the wall, they fall on the screen
 		riot.smoke_effect = Hidden(Obj("SmokeEffect", null, typeof(ParticleSystem)));
 		riot.camera_checkpoint_end_crs_wall = RiotCheckpoint("EndWall", riot);
 		riot.camera_checkpoint_end_crs_charge = RiotCheckpoint("EndCharge", riot, riot);

@@ -333,6 +333,24 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		BossTests.ChapterEnds("Level 6-3");
 	}
 
+	// Level 6-2: the wall's weapons fall over it on the players' side: the player who steps into where a flashbang falls is flashed
+	// and knocked, and one a molotov falls on burns
+	[Fact]
+	public void RiotFlashbangKnocksAndMolotovBurnsThePlayerWhoStandsWhereTheyFall()
+	{
+		Player p = LevelFlowTests.Level("Level 6-2");
+		RiotManager riot = GameObject.Find("RiotManager").GetComponent<RiotManager>();
+		bool flashed = false, burnt = false;
+		for (int i = 0; i < 3000 && !(flashed && burnt); i++)
+		{
+			Weapon falling = Object.FindObjectsOfType<Weapon>().FirstOrDefault(w => w.ejected && (w.type == Weapon.Type.FLASHBANG || w.type == Weapon.Type.MOLOTOV));
+			Scenes.Step(BossTests.Toward(p, falling != null ? new Vector3(p.ground_box.transform.position.x, falling.ground_box.transform.position.y) : new Vector3(6f, -3.9f), 0.2f)); // into its lane
+			flashed |= p.hited && Camera.main.GetComponent<Colorful.Levels>().enabled;
+			burnt |= p.GetComponents<AudioSource>().Any(s => s.isPlaying && s.clip != null && s.clip.name == Soundbank.on_fire_sound);
+		}
+		Assert.True(riot.camera_following.forced_scrolling_speed == -1f && flashed && burnt, "before the wall, flashed and knocked, then burnt");
+	}
+
 	// Level 2-2: the checkpoint's thug camps at his post: he holds it while the player stands off, and is beaten there
 	[Fact]
 	public void CampingThugHoldsHisPostUntilBeaten()
