@@ -176,11 +176,11 @@ public class PlayerActionTests : InOwnFolder
 	{
 		Player p = LevelFlowTests.Level("Survival 1");
 		Enemy body = null;
-		for (int i = 0; i < 3000 && body == null; i++) // he beats the waves' thugs until a body holds drug
+		for (int i = 0; i < 3000 && body == null; i++) // he walks to the waves' thugs and beats them until a body holds drug
 		{
 			body = Object.FindObjectsOfType<Enemy>().FirstOrDefault(x => x.GetLife() <= 0f && x.SampleActivated());
-			Enemy foe = GameManager.GetEnemies().FirstOrDefault(x => x.GetLife() > 0f);
-			if (body == null && foe != null) Beat(foe, 1); else if (body == null) Run(1);
+			Enemy foe = GameManager.GetEnemies().Where(x => x.GetLife() > 0f).OrderBy(x => Vector2.Distance(x.ground_box.transform.position, p.ground_box.transform.position)).FirstOrDefault();
+			if (body == null) Run(1, foe != null && p.IsInputAvailable(true) && p.punch == 0 ? BossTests.Fight(p, foe.ground_box.transform.position, 0, 0.9f) : "");
 		}
 		Assert.True(body != null && Until(() => p.IsInputAvailable(true)), "a body with drug on the ground");
 		Scenes.Step("Player1:Berserk");
