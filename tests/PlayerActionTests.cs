@@ -188,7 +188,8 @@ public class PlayerActionTests : InOwnFolder
 		float drug = p.syringue.drug_quantity;
 		Vector3 at = body.ground_box.transform.position;
 		int side = at.x > X(p) ? 1 : -1;
-		for (int i = 0; i < 300 && BossTests.Toward(p, at - new Vector3(0.7f * side, 0f, 0f), 0.15f) != ""; i++) Run(1, BossTests.Toward(p, at - new Vector3(0.7f * side, 0f, 0f), 0.15f));
+		Vector3 front = at - new Vector3(0.7f * side, 0f, 0f);
+		for (int i = 0; i < 300 && BossTests.Toward(p, front, 0.15f) is string line && line != ""; i++) Run(1, line);
 		if (p.dir_x != side) Run(1, side > 0 ? "Player1:Right" : "Player1:Left");
 		Run(40, "Player1:Sample");
 		Assert.True(p.syringue.drug_quantity > drug);
