@@ -50,6 +50,8 @@ public class BossTests : InOwnFolder
 		return line != "" ? line : frame % 8 == 0 ? "Player1:Punch" : "";
 	}
 	internal static string Fight(Player p, Character boss, int frame) => Fight(p, boss.ground_box.transform.position, frame);
+	// the living enemy nearest the player, or null
+	internal static Enemy Nearest(Player p) => GameManager.GetEnemies().Where(e => e.GetLife() > 0f).OrderBy(e => Vector2.Distance(e.ground_box.transform.position, p.ground_box.transform.position)).FirstOrDefault();
 
 	[Fact]
 	public void Boss2SnipersShootThePlayerWhoBeatsTheGunmanAndHisDeathEndsTheLevel()

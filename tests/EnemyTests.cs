@@ -321,7 +321,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		bool pushed = false, thrown = false, smoke = false, allies = false;
 		for (int i = 0; i < 3000 && GameManager.current_scene == "Level 6-2"; i++) // on, fighting the nearest
 		{
-			Enemy foe = GameManager.GetEnemies().Where(e => e.GetLife() > 0f).OrderBy(e => Vector2.Distance(e.ground_box.transform.position, p.ground_box.transform.position)).FirstOrDefault();
+			Enemy foe = BossTests.Nearest(p);
 			Scenes.Step(foe != null ? BossTests.Fight(p, foe, i) : "Player1:Right");
 			thrown |= Object.FindObjectsOfType<Weapon>().Any(w => new[] { "RiotGrenade", "Teargas", "Flashbang", "Molotov" }.Contains(w.transform.parent.name.Replace("(Clone)", "")));
 			pushed |= riot.camera_following.forced_scrolling_speed == -1f;

@@ -179,7 +179,7 @@ public class PlayerActionTests : InOwnFolder
 		for (int i = 0; i < 3000 && body == null; i++) // he walks to the waves' thugs and beats them until a body holds drug
 		{
 			body = Object.FindObjectsOfType<Enemy>().FirstOrDefault(x => x.GetLife() <= 0f && x.SampleActivated());
-			Enemy foe = GameManager.GetEnemies().Where(x => x.GetLife() > 0f).OrderBy(x => Vector2.Distance(x.ground_box.transform.position, p.ground_box.transform.position)).FirstOrDefault();
+			Enemy foe = BossTests.Nearest(p);
 			if (body == null) Run(1, foe != null && p.IsInputAvailable(true) && p.punch == 0 ? BossTests.Fight(p, foe.ground_box.transform.position, 0, 0.9f) : "");
 		}
 		Assert.True(body != null && Until(() => p.IsInputAvailable(true)), "a body with drug on the ground");
