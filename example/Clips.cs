@@ -297,8 +297,9 @@ public static class Clips
 				(Act, "Grab !Pick Dash=0", "Grab"),
 				(Act, "Throw<0", "ThrowWeapon"),
 				(Act, "Pick Special=0 !Grab", "Pick"),
-				// moves: dash, jump, charge; blows: in the air, on the ground, with a weapon, the combo's punches and kicks
-				(Act + " Hit LayDown GrabHold", "Dash=1", "DashForward"), (Act, "Dash=-1", "DashForward"),
+				// moves: dash (out of a hit only once the dash has ended it, as the player's does), jump, charge; blows: in the air, on the
+				// ground, with a weapon, the combo's punches and kicks
+				(Act + " Hit LayDown GrabHold", "Dash=1 !Hited", "DashForward"), (Act, "Dash=-1", "DashForward"),
 				(Act, "Jump", "Jump"),
 				(Act, "Charge=1", "Charge"),
 				("Jump", "Punch=1 !Grounded", "AirCombo"),

@@ -351,9 +351,10 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Assert.True(riot.camera_following.forced_scrolling_speed == -1f && flashed && burnt, "before the wall, flashed and knocked, then burnt");
 	}
 
-	// Level 2-2: the checkpoint's thug camps at his post: he holds it while the player stands off, and is beaten there
+	// Level 2-2: the checkpoint's thug camps at his post: he holds it while the player stands off; the player walks up to him and
+	// punches as his charge sets off its dash: he goes into Hit, fights on, is beaten, and the level plays on to the next
 	[Fact]
-	public void CampingThugHoldsHisPostUntilBeaten()
+	public void CampingThugHoldsHisPostAndHitAsHisChargeDashesIsBeaten()
 	{
 		Player p = LevelFlowTests.Level("Level 2-2");
 		Enemy thug = null;
@@ -362,7 +363,19 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		Vector3 post = thug.ground_box.transform.position;
 		LevelFlowTests.Run(120);
 		Assert.True(Vector2.Distance(post, thug.ground_box.transform.position) < 0.6f && Vector2.Distance(post, p.ground_box.transform.position) > 2f, "held his post");
-		BossTests.WalkOn(p, () => thug.GetLife() == 0f);
+		Animator anim = thug.GetComponent<Animator>();
+		bool hit_in_dash = false;
+		for (int i = 0, charging = 0; i < 600 && !hit_in_dash; i++) // the punch lands as his charge's dash sets off
+		{
+			charging = Host.State(anim) == "Charge" ? charging + 1 : 0;
+			Scenes.Step(charging == 26 ? "Player1:Punch" : BossTests.Toward(p, post - new Vector3(1.3f, 0f, 0f), 0.2f));
+			hit_in_dash = thug.hited && Host.Parameter(anim, "Dash") == 1f;
+		}
+		Assert.True(hit_in_dash, "hit in his dash");
+		LevelFlowTests.Run(2);
+		Assert.Equal("Hit", Host.State(anim));
+		BossTests.WalkOn(p, () => GameManager.current_scene == "Level 2-3");
 		Assert.Equal(0f, thug.GetLife());
+		Assert.Equal("Level 2-3", GameManager.current_scene);
 	}
 }
