@@ -375,10 +375,12 @@ public static class Clips
 			},
 		},
 		// the enemies' own: the gas (LaunchGas: Punch 2 out of a combo, a kick's being past it); a body dying (its drug to sample)
-		// until CheckDeath finds it spent (Special -1); the dash of a charge ends the charge's slash; the mock
+		// until CheckDeath finds it spent (Special -1); the dash of a charge ends the charge's slash; the mock; the special (DoSpecial:
+		// Special 1) whose clip creates the weapon he throws (the riot hands its CRS theirs), OnCreateWeapon ending it
 		[typeof(Enemy)] = new Controller {
-			transitions = new[] { (Act, "Punch=2 Combo=0 Grounded", "Gas"), ("Dying", "Special=-1", "Dead") },
+			transitions = new[] { (Act, "Punch=2 Combo=0 Grounded", "Gas"), ("Dying", "Special=-1", "Dead"), (Act, "Special=1", "Special") },
 			clips = new[] {
+				("Special", "CreateWeapon@0.3", "Idle"),
 				("Gas", "Gas@0.3 EndGas@1", "Idle"),
 				("Dying", "CheckDeath@1", "Dying"),
 				("DashForward", "DashTarget@0.1 EndDashEnemy@1 EndFocus@1", "Idle"),
@@ -469,7 +471,7 @@ public static class Clips
 		[typeof(Boss8)] = new Controller {
 			transitions = new[] {
 				("*", "Special=-1", "Crouch"), (AnyBut("JumpDown"), "Special=2", "JumpDown"), (AnyBut("Run"), "Special=3", "Run"),
-				(AnyBut("JumpLadder"), "Special=4", "JumpLadder"), ("JumpLadder Climb FallLadder", "Punched", "FallLadder"), ("Crawl", "Special=1", "Idle"),
+				(AnyBut("JumpLadder"), "Special=4", "JumpLadder"), ("JumpLadder Climb FallLadder", "Punched", "FallLadder"), ("Crawl Idle", "Special=1", "Idle"), // back at his table, he stays
 			},
 			clips = new[] {
 				("Crouch", "EndCrouch@1", "Idle"), ("JumpDown", "StartMove@1", "Run"),

@@ -220,6 +220,8 @@ public static partial class Scenes
 		GameObject crs = Character("CRS", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Enemy");
 		Enemy cop = crs.GetComponentInChildren<Enemy>();
 		cop.ai_type = AI.Type.THUG; cop.ai_behavior_type = AI.BehaviorState.PASSIVE; cop.life = 5;
+		cop.dir_x = -1; cop.transform.localScale = new Vector3(-1f, 1f, 1f); // the wall faces the players
+		cop.weapon_object = Weapon("Truncheon"); // his own; what the riot hands him (DoSpecial) he throws in its stead
 		riot.crs_prefab = crs;
 		riot.ally_prefab = Character("Ally", typeof(Enemy), global::Character.Name.IA_DEFAULT, "Ally");
 		riot.ally_materials = new[] { Resources.Load<Material>("Blank/Ally") };

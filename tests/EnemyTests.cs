@@ -318,17 +318,23 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 	{
 		Player p = LevelFlowTests.Level("Level 6-2");
 		RiotManager riot = GameObject.Find("RiotManager").GetComponent<RiotManager>();
-		bool pushed = false, thrown = false, smoke = false, allies = false;
+		bool pushed = false, thrown = false, smoke = false, allies = false, over = false, back = false;
+		Enemy cop = null;
+		Weapon handed = null; // a weapon the riot hands a CRS of its second column, which he throws over the wall
 		for (int i = 0; i < 3000 && GameManager.current_scene == "Level 6-2"; i++) // on, fighting the nearest
 		{
 			Enemy foe = BossTests.Nearest(p);
 			Scenes.Step(foe != null ? BossTests.Fight(p, foe, i) : "Player1:Right");
 			thrown |= Object.FindObjectsOfType<Weapon>().Any(w => new[] { "RiotGrenade", "Teargas", "Flashbang", "Molotov" }.Contains(w.transform.parent.name.Replace("(Clone)", "")));
+			if (cop == null && (cop = GameManager.GetEnemies().FirstOrDefault(e => e.next_weapon_object != null && e.weapon != null && e.throwing != 0)) != null) handed = cop.weapon;
+			over |= cop != null && handed != null && cop.weapon == null && handed.ground_box.transform.position.x < cop.ground_box.transform.position.x - 1f;
+			back |= over && cop != null && cop.controls_activated;
 			pushed |= riot.camera_following.forced_scrolling_speed == -1f;
 			smoke |= RiotManager.gray_material != null;
 			allies |= GameObject.FindGameObjectsWithTag("Ally").Length > 0;
 		}
 		Assert.Equal((true, true, true, true), (pushed, thrown, smoke, allies)); // the wall's push and its weapons, the smoke, the allies' charge
+		Assert.True(over && back, "a CRS threw the weapon handed to him over the wall, and got his controls back");
 		Assert.Equal(1, Toolbox.GetStat(GameStats.StatType.CRS_WALL_DESTROYED));
 		BossTests.ChapterEnds("Level 6-3");
 	}
@@ -344,7 +350,7 @@ public class EnemyTests : InOwnFolder // the save file (stats) of its own
 		for (int i = 0; i < 3000 && !(flashed && burnt); i++)
 		{
 			Weapon falling = Object.FindObjectsOfType<Weapon>().FirstOrDefault(w => w.ejected && (w.type == Weapon.Type.FLASHBANG || w.type == Weapon.Type.MOLOTOV));
-			Scenes.Step(BossTests.Toward(p, falling != null ? new Vector3(p.ground_box.transform.position.x, falling.ground_box.transform.position.y) : new Vector3(6f, -3.9f), 0.2f)); // into its lane
+			Scenes.Step(BossTests.Toward(p, falling != null ? falling.ground_box.transform.position : new Vector3(5f, -3.9f), 0.2f)); // to where it falls
 			flashed |= p.hited && Camera.main.GetComponent<Colorful.Levels>().enabled;
 			burnt |= p.GetComponents<AudioSource>().Any(s => s.isPlaying && s.clip != null && s.clip.name == Soundbank.on_fire_sound);
 		}
