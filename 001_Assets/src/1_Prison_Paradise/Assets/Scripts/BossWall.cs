@@ -69,7 +69,7 @@ public class BossWall : MonoBehaviour {
 	}
 
 	void Start () {
-		current_life = life;
+		current_life += life;
 		current_speed = speed;
 		animated_sprites = GetComponentsInChildren <AnimatedSprite> ();
 		spawn_timer = start_spawn_timer;
@@ -77,8 +77,8 @@ public class BossWall : MonoBehaviour {
 
 	void Update () {
 		if (Toolbox.debug) if (Input.GetKeyDown (KeyCode.F9)) for (int i = 0; i < life; i ++) TakeDamage (true);
-		if (GameManager.scene_transition) return;
 		if (audio_source == null) audio_source = GameManager.GetMusicSource ();
+		if (GameManager.scene_transition) return;
 		float delta = GameManager.delta;
 		if (current_life <= 0) {
 			if (transform.position.x < -15f || transform.position.x > 15f) {
@@ -196,7 +196,7 @@ public class BossWall : MonoBehaviour {
 				if (other_wall != null && other_wall.current_life > 0) {
 					if (dir == 1) {
 						spawn_x = Random.Range (transform.position.x + spawn_decal_from_wall, other_wall.transform.position.x - spawn_decal_from_wall);
-					} else spawn_x = Random.Range (other_wall.transform.position.x - spawn_decal_from_wall, transform.position.x + spawn_decal_from_wall);
+					} else spawn_x = Random.Range (other_wall.transform.position.x + spawn_decal_from_wall, transform.position.x - spawn_decal_from_wall);
 				} else if (dir == 1) {
 					spawn_x = Random.Range (transform.position.x + spawn_decal_from_wall, 10f);
 				} else spawn_x = Random.Range (- 10f, transform.position.x - spawn_decal_from_wall);
