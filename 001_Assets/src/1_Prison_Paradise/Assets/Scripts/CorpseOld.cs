@@ -103,6 +103,8 @@ public class CorpseOld : MonoBehaviour {
 		ground_y = catcher_script.ground_box.transform.position.y;
 		sprite_renderer.sprite = ejected_sprite;
 		collision_dir = 0;
+		ejection_time = 1;
+		ejected = true;
 		catcher_script = null;
 	}
 
@@ -134,7 +136,7 @@ public class CorpseOld : MonoBehaviour {
 	void CheckWalls () {
 		Vector2 orientation = ground_body.velocity;
 		Vector2 corpse_position = transform.position;
-		Vector2 comparison = new Vector2 (transform.position.x - corpse_position.x, transform.position.y - corpse_position.y).normalized;
+		Vector2 comparison = orientation.normalized;
 		int hits_amount = Physics2D.LinecastNonAlloc (new Vector2 (corpse_position.x - comparison.x - curve.Evaluate (ejection_time) * 2, corpse_position.y - comparison.y - curve.Evaluate (ejection_time) * 2), new Vector2 (corpse_position.x + comparison.x - curve.Evaluate (ejection_time) * 2, corpse_position.y + comparison.y - curve.Evaluate (ejection_time) * 2), global_hits, 1 << LayerMask.NameToLayer ("WallTop") | 1 << LayerMask.NameToLayer ("WallBottom"));
 		for (int i = 0; i < hits_amount; i ++) {
 			RaycastHit2D hit = global_hits [i];
