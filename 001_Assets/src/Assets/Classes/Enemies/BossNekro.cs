@@ -408,7 +408,7 @@ public class BossNekro : Enemy
 		}
 		Vector2 position = ground_box.transform.position;
 		// Pour chaque boite qui colisionne
-		RaycastHit2D[] hits = Physics2D.BoxCastAll(new Vector2((position.x + arm_range * dir_x)/2, position.y), new Vector2(arm_range, arm_collider_size), 0, Vector2.right, 0, 1 << LayerMask.NameToLayer("GroundHitbox"));
+		RaycastHit2D[] hits = Physics2D.BoxCastAll(new Vector2(position.x + arm_range * dir_x / 2, position.y), new Vector2(arm_range, arm_collider_size), 0, Vector2.right, 0, 1 << LayerMask.NameToLayer("GroundHitbox"));
 		foreach(RaycastHit2D hit in hits)
 		{
 			Collider2D col = hit.collider;
