@@ -460,7 +460,9 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 
                 Vector2 new_force = ejection_combo_force;
                 new_force.x *= dir_x;
-                char_script.HurtReal(last_combo ? new_force : Vector2.zero);
+                if (char_script != null) {
+                    char_script.HurtReal(last_combo ? new_force : Vector2.zero);
+                }
             }
         }
 
