@@ -29,7 +29,7 @@ public class DistanceLight : MonoBehaviour {
 				current_light.intensity = max_value;
 			}
 			else {
-				current_light.intensity = ((player_pos.x / (max_distance - min_distance)) * (max_value - min_value));
+				current_light.intensity = min_value + (((player_pos.x - min_distance) / (max_distance - min_distance)) * (max_value - min_value));
 			}
 		} else {
 			if (player_pos.x <= min_distance) {
@@ -39,7 +39,7 @@ public class DistanceLight : MonoBehaviour {
 				current_light.intensity = min_value;
 			}
 			else {
-				current_light.intensity = min_value + (((max_distance + min_distance - player_pos.x)/(max_distance + min_distance)) * (max_value - min_value));
+				current_light.intensity = min_value + (((max_distance - player_pos.x)/(max_distance - min_distance)) * (max_value - min_value));
 			}
 		}
 	}
