@@ -79,8 +79,8 @@ public class ParticleCheck : MonoBehaviour
             }
 
             // Check bottom wall
-            nb_hits = Physics2D.LinecastNonAlloc(p.position, new Vector2(p.position.x, p.position.y + 10f), wall_hit, 1 << LayerMask.NameToLayer("WallBottom"));
-            if (nb_hits > 0)
+            int particle_hits = Physics2D.LinecastNonAlloc(p.position, new Vector2(p.position.x, p.position.y + 10f), wall_hit, 1 << LayerMask.NameToLayer("WallBottom"));
+            if (particle_hits > 0)
             {
                 p.lifetime = 0;
                 particles[i] = p;
@@ -89,8 +89,8 @@ public class ParticleCheck : MonoBehaviour
             }
 
             // Check top wall
-            nb_hits = Physics2D.LinecastNonAlloc(p.position, new Vector2(p.position.x, p.position.y - 10f), wall_hit, 1 << LayerMask.NameToLayer("WallTop"));
-            if (nb_hits > 0)
+            particle_hits = Physics2D.LinecastNonAlloc(p.position, new Vector2(p.position.x, p.position.y - 10f), wall_hit, 1 << LayerMask.NameToLayer("WallTop"));
+            if (particle_hits > 0)
             {
                 p.lifetime = 0;
                 particles[i] = p;
