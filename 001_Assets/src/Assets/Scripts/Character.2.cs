@@ -262,7 +262,7 @@ public partial class Character : MonoBehaviour, HasAudioManager
 
 			CheckWeapon();
 
-			range = combo >= nb_combos ? kick_range : punch_range;
+			range = combo >= nb_combos ? (punch == 2 ? combo2_range : punch == 3 ? combo3_range : punch == 4 ? combo4_range : kick_range) : punch_range;
 			if(combo < nb_combos || nb_combos == -1)
 			{
 				if(weapon != null)
@@ -425,7 +425,7 @@ public partial class Character : MonoBehaviour, HasAudioManager
 							enemy_ground_pos.x = Camera.main.ViewportToWorldPoint(new Vector3(0.95f, view_position.y, view_position.z)).x;
 					}
 					else
-						enemy_ground_pos = new Vector2(position.x + (combo3_range - 1), position.y);
+						enemy_ground_pos = new Vector2(position.x + dir_x * (combo3_range - 1), position.y);
 				}
 				else if(punch == 4)
 				{
