@@ -802,6 +802,7 @@ public partial class Character : MonoBehaviour, HasAudioManager
 
 		if (coroutine_ejection_ground_rotation != null)
 			StopCoroutine(coroutine_ejection_ground_rotation);
+		coroutine_ejection_ground_rotation = null;
 
 		transform.rotation = Quaternion.Euler(Vector3.zero);
 		ResetCombo();

@@ -78,6 +78,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 		yield return new WaitForSeconds(0.15f);
 
 		if(this.grounded || this.punched == false) {
+			this.coroutine_ejection_ground_rotation = null;
 			yield break;
 		}
 
@@ -88,6 +89,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 		yield return new WaitForSeconds(0.15f);
 
 		if(this.grounded || this.punched == false) {
+			this.coroutine_ejection_ground_rotation = null;
 			yield break;
 		}
 

@@ -486,6 +486,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 		end_punch_ground = false;
 		if (coroutine_ejection_ground_rotation != null) {
 			StopCoroutine(coroutine_ejection_ground_rotation);
+			coroutine_ejection_ground_rotation = null;
 		}
 
 		CheckWeapon();
