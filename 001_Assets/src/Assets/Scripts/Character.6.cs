@@ -4,14 +4,15 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 
 public partial class Character : MonoBehaviour, HasAudioManager {
+	private Coroutine talk_coroutine;
 	public virtual void Talk(Vector2 talk_position, int talk_dir = 1, Humor humor = Humor.NORMAL) {
         EndPoison();
         EndFire();
 		if(talk_position != Vector2.zero) {
-			StartCoroutine(TalkAtPosition(talk_position, talk_dir, humor));
+			talk_coroutine = StartCoroutine(TalkAtPosition(talk_position, talk_dir, humor));
 		}
 		else {
-			StartCoroutine(DoTalk(talk_position, talk_dir, humor));
+			talk_coroutine = StartCoroutine(DoTalk(talk_position, talk_dir, humor));
 		}
 	}
 	IEnumerator DoTalk(Vector2 talk_position, int talk_dir = 1, Humor humor = Humor.NORMAL) {
@@ -104,6 +105,10 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 	}
 	public virtual void StopTalk() {
 		StopCoroutine("DoTalk");
+		if(talk_coroutine != null) {
+			StopCoroutine(talk_coroutine);
+			talk_coroutine = null;
+		}
 		if(anim != null) {
 			anim = GetComponent<Animator>();
 		}
@@ -596,7 +601,6 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 	}
 	protected void EndFreeze() {
 		freeze_cooldown = 0;
-		freeze_position = Vector2.zero;
 		if(freeze_horizontal) {
 			if(grounded) {
 				Transform t = ground_box.transform;
@@ -604,6 +608,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 			}
 			freeze_horizontal = false;
 		}
+		freeze_position = Vector2.zero;
 		anim.speed = berserk ? berserk_speed_coeff : 1;
 		body_rigidbody2D.isKinematic = false;
 		if(store_ejection_force != Vector2.zero) {
