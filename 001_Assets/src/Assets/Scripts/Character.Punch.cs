@@ -148,7 +148,8 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 
 					Vector2 ejection = ejection_combo_force;
 					ejection.x *= dir_x;
-					enemy_script.HurtReal(final ? ejection : Vector2.zero);
+					if (enemy_script != null)
+						enemy_script.HurtReal(final ? ejection : Vector2.zero);
 				}
 			}
 		}
