@@ -252,7 +252,7 @@ public class Boss5 : Enemy
 					else
 					{
 						int hits_size = Physics2D.LinecastNonAlloc(
-							new Vector2(obj_weapon_pos.x - 1.5f, pos.y),
+							new Vector2(obj_weapon_pos.x - (float)dir_x * 1.5f, pos.y),
 							new Vector2(obj_weapon_pos.x + (float)dir_x * 1.5f, pos.y),
 							global_weapon_hits,
 							1 << LayerMask.NameToLayer("GroundHitbox")
