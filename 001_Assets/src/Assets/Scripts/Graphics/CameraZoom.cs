@@ -618,6 +618,8 @@ public class CameraZoom : MonoBehaviour {
 		player_death_timer = 0;
 		zoom_time = 0;
 		Time.timeScale = 1;
+		grayscale.Amount = 0;
+		grayscale.enabled = false;
 	}
 
 	public void ActivatePlayerSpecialMove(Character p) {
