@@ -163,7 +163,7 @@ public class FallDetectionZone : MonoBehaviour
 						el_other.attackers.Add (char_script);
 
 
-						if (launcher.ground_box.tag == Global.Tags.player) {
+						if (launcher != null && launcher.ground_box.tag == Global.Tags.player) {
 							launcher.ManageScore (PlayerScore.ScoreType.FALL_COLLISION);
 						}
 
