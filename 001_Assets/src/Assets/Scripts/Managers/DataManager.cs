@@ -407,9 +407,15 @@ public class SaveData : ISerializable
 
             Toolbox.LoadData(data);
         }
-        catch (SerializationException)
+        catch (SerializationException se)
         {
-
+            // Keep an existing save file untouched when it cannot be read
+            if (new FileInfo("Savegame.nekro").Length > 0)
+            {
+                Debug.LogWarning(se.ToString());
+                Toolbox.LoadData(data);
+                return data;
+            }
         }
 
         if (data.version != current_version)
