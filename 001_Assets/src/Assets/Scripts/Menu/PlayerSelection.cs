@@ -40,11 +40,12 @@ public class PlayerSelection : MonoBehaviour
 	public void Init(int num, int index, GameObject player_prefab)
 	{
 		controller = num;
-		player_selected = false; ready = false; cancelled = false;
+		player_selected = false; syringue_selected = false; ready = false; cancelled = false;
 
 		player_selection.gameObject.SetActive(true);
 		syringue_selection.gameObject.SetActive(false);
 		syringue_text.gameObject.SetActive(false);
+		confirm.SetActive(false);
 
 		SetPlayerIndex(index); SetSyringueIndex(0);
 
