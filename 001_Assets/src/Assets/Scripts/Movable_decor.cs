@@ -113,7 +113,7 @@ public class MovableDecor : MonoBehaviour {
 		else if (move_pause != 0f && movement == -1) {
 			current_pause -= GameManager.delta;
 			if (current_pause <= 0f) {
-				current_pause = 0f;
+				current_pause = move_pause;
 				StartMovement();
 			}
 		}
