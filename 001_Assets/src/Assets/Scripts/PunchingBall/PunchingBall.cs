@@ -29,6 +29,6 @@ public class PunchingBall : MonoBehaviour {
     }
 
     protected void Hurt(Vector2 ejection_force) {
-        GetComponent<Rigidbody2D>().AddForce(new Vector2(20, 0));
+        GetComponent<Rigidbody2D>().AddForce(ejection_force);
     }
 }
