@@ -465,6 +465,7 @@ public class PlayerScore : MonoBehaviour
 
 	public void ForceCount ()
     {
+		score += current_score_temp;
 		CheckCombo ();
 		score += current_score_temp;
 
