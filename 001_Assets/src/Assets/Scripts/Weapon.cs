@@ -1317,7 +1317,7 @@ public class Weapon : MonoBehaviour, HasAudioManager {
                     continue;
                 }
                 Character char_script = collider.transform.parent.GetComponentInChildren<Character>();
-                if (char_script.GetLife() > 0) {
+                if (char_script != null && char_script.GetLife() > 0) {
                     char_script.DamagePoison(new Vector2(poison_duration, damage_poison));
 				}
             }
