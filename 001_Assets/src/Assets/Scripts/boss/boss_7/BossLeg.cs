@@ -160,8 +160,8 @@ public class BossLeg : Destructible
 
         GameManager.camera_shake.Shake(CameraShake.ShakeType.BOSS_LEG_SMASH);
 
-        Collider2D[] hits = Physics2D.OverlapAreaAll(new Vector2(transform.position.x - smash_collider.x * 0.5f, transform.position.y - smash_collider.y * 0.5f),
-                                                     new Vector2(transform.position.x + smash_collider.x * 0.5f, transform.position.y + smash_collider.y * 0.5f),
+        Collider2D[] hits = Physics2D.OverlapAreaAll(new Vector2(transform.position.x - smash_stun_collider.x * 0.5f, transform.position.y - smash_stun_collider.y * 0.5f),
+                                                     new Vector2(transform.position.x + smash_stun_collider.x * 0.5f, transform.position.y + smash_stun_collider.y * 0.5f),
                                                      1 << LayerMask.NameToLayer("GroundHitbox") | 1 << LayerMask.NameToLayer("Collectible") | 1 << LayerMask.NameToLayer("Leech"));
         foreach (Collider2D touch in hits)
         {
