@@ -199,6 +199,12 @@ public class Train : MonoBehaviour
                     vibrating_rail = null;
                     vibrating_end = false;
                 }
+            } else if (vibrating_end) {
+                if (vibrating_rail) {
+                    vibrating_rail.position = vibrating_rail_position;
+                    vibrating_rail = null;
+                }
+                vibrating_end = false;
             }
         } else {
             if (rail_audio_source.volume < 1f) {
