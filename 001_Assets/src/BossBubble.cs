@@ -45,7 +45,7 @@ public class BossBubble : MonoBehaviour {
 	}
 
 	void OnTriggerEnter2D(Collider2D other) {
-		if ((other.transform.parent != null && other.transform.parent.tag != Global.Tags.player) || other.transform.parent.parent.GetComponentInChildren<Player>().freeze_cooldown>0)
+		if (other.transform.parent == null || other.transform.parent.tag != Global.Tags.player || other.transform.parent.parent == null || other.transform.parent.parent.GetComponentInChildren<Player>().freeze_cooldown>0)
 			return;
 		Player player_hit = other.transform.parent.parent.GetComponentInChildren<Player>();
 		if (check_air && !player_hit.grounded)
