@@ -1050,8 +1050,8 @@ public class Menu : MonoBehaviour {
 				DoGameModeTransition();
 
 				game_level_versus_index = current_level_index;
-				game_levels_survival[0].GetComponent<Animator>().Play("Hidden", 0, 1f);
-				game_levels_survival[(game_level_versus_index)].GetComponent<Animator>().SetTrigger("Appear");
+				game_levels_versus[0].GetComponent<Animator>().Play("Hidden", 0, 1f);
+				game_levels_versus[(game_level_versus_index)].GetComponent<Animator>().SetTrigger("Appear");
 				text_level_name.text = Toolbox.language.GetData("MENU_LEVEL_" + game_level_versus_index).ToUpper();
 				break;
 
@@ -2070,6 +2070,7 @@ public class Menu : MonoBehaviour {
 			break;
 		case Mode.CHALLENGES:
 			current_mode = Mode.CHALLENGES;
+			current_level_index = this.game_level_challenge_index;
 			LaunchLevel("Challenge" + (this.game_level_challenge_index + 1));
 			break;
 		}
