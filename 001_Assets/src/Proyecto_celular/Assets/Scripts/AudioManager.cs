@@ -189,6 +189,7 @@ public class AudioManager : MonoBehaviour
                 source.ignoreListenerPause = true;
 
             source.clip.name = type;
+            source.volume = 1f;
             source.Play();
 
             
@@ -257,6 +258,7 @@ public class AudioManager : MonoBehaviour
                 source_loop.spatialBlend = 0;
 
             source_loop.clip.name = type;
+            source_loop.volume = 1f;
             source_loop.Play();
 
             return true;
@@ -269,7 +271,7 @@ public class AudioManager : MonoBehaviour
                                 Soundbank.Category forced_category = Soundbank.Category.CHARACTER,
                                 Character.Name char_name = Character.Name.NONE, bool hit_group = false)
     {
-        StartCoroutine(StartFadeInSound(PlaySound(sound, Soundbank.Category.CHARACTER, Character.Name.NONE, false, false), duration));
+        StartCoroutine(StartFadeInSound(PlaySound(sound, forced_category, char_name, hit_group, false), duration));
     }
 
     IEnumerator StartFadeInSound(AudioSource audio_source, float duration)
@@ -305,7 +307,13 @@ public class AudioManager : MonoBehaviour
                                 float duration, Soundbank.Category forced_category = Soundbank.Category.CHARACTER,
                                 Character.Name char_name = Character.Name.NONE, bool hit_group = false)
     {
-        StartCoroutine(StartFadeOutSound(PlaySound(sound, Soundbank.Category.CHARACTER, Character.Name.NONE, false, false), duration));
+        AudioSource playing_source = null;
+        foreach (AudioSource audio_source in audio_sources)
+        {
+            if (audio_source != null && audio_source.isPlaying && audio_source.clip != null && audio_source.clip.name == sound)
+                playing_source = audio_source;
+        }
+        StartCoroutine(StartFadeOutSound(playing_source, duration));
     }
 
     IEnumerator StartFadeOutSound(AudioSource audio_source, float duration)
