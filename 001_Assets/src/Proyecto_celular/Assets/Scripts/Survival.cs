@@ -80,7 +80,7 @@ public class Survival : MonoBehaviour {
         {
             nb_players = GameManager.GetNbPlayers();
             players = GameManager.GetPlayers();
-            current_wave_nb_enemies = (int)Mathf.Ceil(nb_enemies_per_stage[0] * GameManager.GetNbPlayers());
+            current_wave_nb_enemies = (int)Mathf.Ceil(nb_enemies_per_stage[Mathf.Min(current_stage, nb_enemies_per_stage.Length) - 1] * GameManager.GetNbPlayers());
         }
 
         if (nb_players == 0)
@@ -107,7 +107,7 @@ public class Survival : MonoBehaviour {
 
         //WE HAVE ALREADY SPAWNED ALL THE ENEMIES AND THEY ARE ALL DEAD
         //OR THERE ARENT ANY LEFT
-        if (nb_enemies_spawned == current_wave_nb_enemies)
+        if (nb_enemies_spawned >= current_wave_nb_enemies)
         {
             if (nb_enemies_spawned == nb_enemies_dead
                 || GameManager.enemies.Count == 0
