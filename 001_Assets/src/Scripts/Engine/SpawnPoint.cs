@@ -47,9 +47,11 @@ public class SpawnPoint : MonoBehaviour {
 					break;
 				}
 			}
-			start_position = animated_spawn.transform.position;
+			if (animated_spawn != null) {
+				start_position = animated_spawn.transform.position;
 
-			animated_spawn.SetActive(false);
+				animated_spawn.SetActive(false);
+			}
 		}
 
 		sprite_renderer = GetComponent<SpriteRenderer>();
