@@ -609,7 +609,7 @@ public class Player : Character {
 					if (grounded) {
 						int type = 1;
 						if (punch_given >= punch_min_counter) {
-							if (local_horizontal > Global.joystick_cap ) {
+							if (local_horizontal > Global.joystick_cap || local_horizontal < -Global.joystick_cap) {
 								type = 2;
 							} else if (local_vertical > Global.joystick_cap) {
 								type = 3;
@@ -3494,7 +3494,7 @@ public class Player : Character {
 				_enemy_action = AI.Action.BYPASS;
 			} else if (target_script != null && target_script.IsBoss7() && target_script.dir_x != dir_x) {
 				_enemy_action = AI.Action.BYPASS;
-			} else if (target_script.punch == -1 || target_script.grab || target_script.special > 0 || can_punchground && target_script.punched && target_script.hited && target_script.attackers.Count == 0) {
+			} else if (target_script != null && (target_script.punch == -1 || target_script.grab || target_script.special > 0 || can_punchground && target_script.punched && target_script.hited && target_script.attackers.Count == 0)) {
 				// Sample, se fait attraper, se fait frapper au sol
 				if (ai.GetState() == AI.BehaviorState.DEFENSIVE || ai.GetState() == AI.BehaviorState.NORMAL) {
 					_enemy_action = AI.Action.SEEK;
