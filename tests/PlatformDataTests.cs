@@ -143,7 +143,7 @@ public class PlatformDataTests : InOwnFolder
 	}
 
 	// the level's music fades in at its start; a blow that lands is heard through the mixer of the one who hits; berserk raises
-	// the music's pitch
+	// the music's pitch, and its end leaves the music unmuffled
 	[Fact]
 	public void LevelMusicFadesInBlowsAreHeardThroughTheSoundbankAndBerserkRaisesThePitch()
 	{
@@ -161,6 +161,9 @@ public class PlatformDataTests : InOwnFolder
 		Scenes.Step("Player1:Berserk");
 		Assert.True(Until(() => p.berserk && source.pitch == Global.max_pitch, 120));
 		Assert.Equal(1f, source.volume);
+		AudioLowPassFilter filter = Toolbox.Instance.GetComponent<AudioLowPassFilter>();
+		Assert.True(Until(() => !p.berserk, 1800));
+		Assert.False(filter.enabled); // its end clears the music's filter
 	}
 
 	// Level 2-1's atmosphere: a blinking neon, a danger light, a fading fog and a background in parallax, which scrolls against

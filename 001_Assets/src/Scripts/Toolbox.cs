@@ -154,6 +154,7 @@ public class Toolbox : MonoBehaviour {
             Instance = this;
         } else if (Instance != this) {
             Destroy(gameObject);
+            return;
         }
 
         audio_source = GetComponent<AudioSource>();
@@ -886,6 +887,7 @@ public class Toolbox : MonoBehaviour {
 
             if (filter.cutoffFrequency == 5000) {
                 filter.enabled = true;
+                saved_frequency = 0;
             } else {
                 saved_frequency = filter.cutoffFrequency;
             }
