@@ -98,7 +98,7 @@ public class ShadowMaker : MonoBehaviour {
 		if( alpha < 0.0f ) alpha = 0.0f;
 		Color color = sprite_renderer.color;
 		if( lock_down ) {
-			if( color.a > alpha ) {
+			if( color.a > alpha*0.5f ) {
 				sprite_renderer.color = new Color(color.r, color.g, color.b, alpha*0.5f);
 			}
 		} else sprite_renderer.color = new Color(color.r, color.g, color.b, alpha*0.5f);
