@@ -68,7 +68,7 @@ public class Versus : MonoBehaviour {
 		{
 			Player p = players[i];
 			if(p == null) continue;
-			if(p.GetLife() > 0)
+			if(p.GetLife() > 0 || nb_alive == 0)
 			{
 				if (nb_alive > 0)
 					wins[i]++;
