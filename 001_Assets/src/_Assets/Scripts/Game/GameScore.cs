@@ -47,6 +47,7 @@ public class GameScore : MonoBehaviour
 	public static bool ready = false;
 	private bool can_skip = false;
 	private bool skip = false;
+	private bool final_started = false;
 
 	private int state = -1;
 	private bool ended = false;
@@ -256,7 +257,7 @@ public class GameScore : MonoBehaviour
 					skip = true;
 					score_ready = new bool[] { true, true, true, true };
 				
-					if (state < 1) {
+					if (state < 1 || !final_started) {
 						int s = state;
 						for (int i = 0; i < 4; i++) {
 							if (players[i] == null) {
@@ -423,6 +424,7 @@ public class GameScore : MonoBehaviour
 					} 
 
 					if (state == 1) {
+						final_started = true;
 						sfx_audio_source.Play();
 						for (int i = 0; i < 4; i++) {
 							if (players[i] == null) {
