@@ -115,6 +115,7 @@ public class Credits : MonoBehaviour {
 		text_title.text = string.Empty;
 		anim.enabled = true;
 		current_index = 0;
+		next_screen_timer = screen_duration + 2;
 		anim.SetBool ("Playing", true);
 		anim.Play ("Start", -1, 0);
 		has_ended = false;
