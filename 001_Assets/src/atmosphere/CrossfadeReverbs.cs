@@ -39,5 +39,6 @@ public class CrossfadeReverbs : MonoBehaviour
 	{
 		activated = true;
 		current_zone_index++;
+		timer = 0.0f;
 	}
 }
