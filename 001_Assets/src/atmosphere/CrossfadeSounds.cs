@@ -80,6 +80,7 @@ public class CrossfadeSounds : MonoBehaviour
 	protected IEnumerator Activate()
 	{
 		yield return new WaitForSeconds (delays [++index_music]);
+		timer = 0.0f;
 		activated = true;
 		audio_sources [index_source_muted].clip = clips [index_music];
 		audio_sources [index_source_muted].volume = 0.0f;
