@@ -77,6 +77,7 @@ public class PlatformInterfaceSteam : PlatformInterface
 	private CallResult<LeaderboardScoresDownloaded_t> LeaderboardScoreDownloaded;
 	private CallResult<LeaderboardScoreUploaded_t>LeaderboardScoreUploaded;
 	private static Dictionary<ulong, SteamLeaderboard_t> loaded_leaderboards = new Dictionary<ulong, SteamLeaderboard_t>();
+	private string finding_leaderboard_id;
 
 	public static CGameID game_id;
 	public static CSteamID user_id;
@@ -253,13 +254,19 @@ public class PlatformInterfaceSteam : PlatformInterface
 			yield return new WaitForEndOfFrame ();
 		}
 
+		finding_leaderboard_id = id;
 		SteamAPICall_t handle = SteamUserStats.FindLeaderboard (id);
 		LeaderboardFindResult.Set (handle, null);
 	}
 
 	void OnLeaderboardFindResult(LeaderboardFindResult_t pCallback, bool bIOFailure)
 	{
-		if (pCallback.m_bLeaderboardFound != 0)
+		if (bIOFailure || pCallback.m_bLeaderboardFound == 0)
+		{
+			if (finding_leaderboard_id != null)
+				pending_requests.Remove (finding_leaderboard_id);
+		}
+		else
 		{
 			SteamLeaderboard_t leaderboard = pCallback.m_hSteamLeaderboard;
 			if(loaded_leaderboards.ContainsKey(leaderboard.m_SteamLeaderboard))
