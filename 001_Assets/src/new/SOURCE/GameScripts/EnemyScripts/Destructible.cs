@@ -183,7 +183,7 @@ public class Destructible : MonoBehaviour, HasAudioManager {
 
     // Make some damage to the destructible.
     public virtual void TakeDamage(float damage, bool with_weapon = false, bool by_ejection = false) {
-        if (this.shake > 0.0f) {
+        if (this.shake > 0.0f || current_life == 0.0f) {
             return;
         }
 
@@ -335,8 +335,10 @@ public class Destructible : MonoBehaviour, HasAudioManager {
         ejection_point_position.y -= 0.01f;
 
         Weapon weapon = new_collectible.GetComponentInChildren<Weapon>();
-        weapon.SpawnEject(ejection_point_position);
-        if (this.ejection_force_min != Vector2.zero && ejection_force_max != Vector2.zero) {
+        if (weapon != null) {
+            weapon.SpawnEject(ejection_point_position);
+        }
+        if (weapon != null && this.ejection_force_min != Vector2.zero && ejection_force_max != Vector2.zero) {
             Vector2 ejection_force = new Vector2(Random.Range(this.ejection_force_min.x, this.ejection_force_max.x), Random.Range(this.ejection_force_min.y, this.ejection_force_max.y));
             if (this.use_punch_dir) {
                 ejection_force.x *= init_dir;
