@@ -780,7 +780,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
     		char_fatality.PlaySound(Soundbank.fatality_boris_sound, Soundbank.Category.CHARACTER);
     	}
 
-    	if(player_script!=null && player_script.syringue.type == Syringue.Type.MOSCOW_MULE) {
+    	if(player_script!=null && player_script.syringue!=null && player_script.syringue.type == Syringue.Type.MOSCOW_MULE) {
     		player_script.berserk_time += Global.fatality_drug_bonus;
     	}
     }
