@@ -82,7 +82,7 @@ public static partial class Scenes
 	{
 		Machine machine = Fill(Piece("Machine", 27.5f, 0f, typeof(PolygonCollider2D), typeof(Animator), typeof(Machine)).GetComponent<Machine>(), 6);
 		machine.GetComponent<PolygonCollider2D>().isTrigger = true;
-		machine.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -5f), new Vector2(1f, 5f) };
+		machine.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1f, -5f), new Vector2(1f, -5f), new Vector2(1f, 5f), new Vector2(-1f, 5f) };
 		for (int i = 0; i < 6; i++)
 		{
 			machine.helix_list[i].transform.position = new Vector3(30f, -2f + 0.25f + 0.5f * i, 0f);
