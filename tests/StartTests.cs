@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The start (issue 8): through the example's scene builders, from the menu into the level, as example/walk.txt does
+// The start: through the example's scene builders, from the menu into the level, as example/walk.txt does
 public class StartTests : InOwnFolder
 {
 	// runs frames holding the line until done, at most max of them
