@@ -121,15 +121,15 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 									ShakeAndVibrate (type_weapon == Weapon.Type.GUN_BIG ? CameraShake.ShakeType.WEAPON_GUN_BIG : CameraShake.ShakeType.WEAPON_GUN, Vibration.Type.GUN);
 									break;
 								} else if (Weapon.IsBig (type_weapon)) {
-									ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 12 : 11), Vibration.Type.WEAPON_BIG);
+									ShakeAndVibrate ((berserk ? CameraShake.ShakeType.WEAPON_BIG_BERSERK : CameraShake.ShakeType.WEAPON_BIG), Vibration.Type.WEAPON_BIG);
 								} else if (Weapon.IsSmall (type_weapon)) {
-									ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 6 : 0), Vibration.Type.WEAPON_SMALL);
+									ShakeAndVibrate ((berserk ? CameraShake.ShakeType.BERSERK_PUNCH : CameraShake.ShakeType.PUNCH), Vibration.Type.WEAPON_SMALL);
 								} else if (killed) {
-									ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 23 : 22), Vibration.Type.KILL);
+									ShakeAndVibrate ((berserk ? CameraShake.ShakeType.KILL_BERSERK : CameraShake.ShakeType.KILL), Vibration.Type.KILL);
 								} else if (final) {
-									ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 7 : 1), Vibration.Type.KICK);
+									ShakeAndVibrate ((berserk ? CameraShake.ShakeType.BERSERK_KICK : CameraShake.ShakeType.KICK), Vibration.Type.KICK);
 								} else {
-									ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 6 : 0), Vibration.Type.PUNCH);
+									ShakeAndVibrate ((berserk ? CameraShake.ShakeType.BERSERK_PUNCH : CameraShake.ShakeType.PUNCH), Vibration.Type.PUNCH);
 								}
 
 								if (weapon != null)
@@ -144,7 +144,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 						}
 					}	
 				} else {
-					ShakeAndVibrate((CameraShake.ShakeType)(berserk ? 6 : 0), Vibration.Type.PUNCH);
+					ShakeAndVibrate((berserk ? CameraShake.ShakeType.BERSERK_PUNCH : CameraShake.ShakeType.PUNCH), Vibration.Type.PUNCH);
 
 					Vector2 ejection = ejection_combo_force;
 					ejection.x *= dir_x;
@@ -261,9 +261,9 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 									}
 
 									if (killed) {
-										ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 23 : 22), Vibration.Type.KILL);
+										ShakeAndVibrate ((berserk ? CameraShake.ShakeType.KILL_BERSERK : CameraShake.ShakeType.KILL), Vibration.Type.KILL);
 									} else {
-										ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 6 : 0), Vibration.Type.KICK_AIR);
+										ShakeAndVibrate ((berserk ? CameraShake.ShakeType.BERSERK_PUNCH : CameraShake.ShakeType.PUNCH), Vibration.Type.KICK_AIR);
 									}
 								
 									enemy_script.LaunchEmitBlood (BloodEmitter.EmissionType.COMBO);
@@ -285,7 +285,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 		}
 
 		if (nearest_destructible != null) {
-			ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 6 : 0), Vibration.Type.KICK);
+			ShakeAndVibrate ((berserk ? CameraShake.ShakeType.BERSERK_PUNCH : CameraShake.ShakeType.PUNCH), Vibration.Type.KICK);
 			
 			nearest_destructible.SetDir(dir_x);
 			nearest_destructible.TakeDamage(damage, false, false);
@@ -493,7 +493,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 						ShakeAndVibrate(weapon.type == Weapon.Type.GUN_BIG ? CameraShake.ShakeType.WEAPON_GUN_BIG : CameraShake.ShakeType.WEAPON_GUN, Vibration.Type.GUN);
 					}
 					else {
-						Shake ((CameraShake.ShakeType)(berserk ? 8 : 2));
+						Shake ((berserk ? CameraShake.ShakeType.PUNCH_GROUND_BERSERK : CameraShake.ShakeType.PUNCH_GROUND));
 					}
 				}
 
@@ -716,9 +716,9 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 			FreezeAttack(Global.punch_freeze_cooldown_max);
 
 			if (enemy_killed) {
-				ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 23 : 22), Vibration.Type.KILL);
+				ShakeAndVibrate ((berserk ? CameraShake.ShakeType.KILL_BERSERK : CameraShake.ShakeType.KILL), Vibration.Type.KILL);
 			} else {
-				ShakeAndVibrate ((CameraShake.ShakeType)(berserk ? 6 : 0), Vibration.Type.PUNCH);
+				ShakeAndVibrate ((berserk ? CameraShake.ShakeType.BERSERK_PUNCH : CameraShake.ShakeType.PUNCH), Vibration.Type.PUNCH);
 			}
 		}
 		else if (punch == 2){
@@ -729,9 +729,9 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 				ManagePunchSound(grab_char_script, true, enemy_killed);
 				
 				if (enemy_killed) {
-					Shake ((CameraShake.ShakeType)(berserk ? 23 : 22));
+					Shake ((berserk ? CameraShake.ShakeType.KILL_BERSERK : CameraShake.ShakeType.KILL));
 				} else {
-					Shake ((CameraShake.ShakeType)(berserk ? 6 : 0));
+					Shake ((berserk ? CameraShake.ShakeType.BERSERK_PUNCH : CameraShake.ShakeType.PUNCH));
 				}
 				
 				grab_char_script.HurtBalls(false);
@@ -748,9 +748,9 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 
 				grab_char_script.PlaySound(Soundbank.focus_sound, Soundbank.Category.CHARACTER, char_name, true);
 				if (enemy_killed) {
-					Shake ((CameraShake.ShakeType)(berserk ? 23 : 22));
+					Shake ((berserk ? CameraShake.ShakeType.KILL_BERSERK : CameraShake.ShakeType.KILL));
 				} else {
-					Shake ((CameraShake.ShakeType)(berserk ? 9 : 4));
+					Shake ((berserk ? CameraShake.ShakeType.FOCUS_BERSERK : CameraShake.ShakeType.FOCUS));
 				}
 
 				grab_char_script.LaunchEmitBlood(BloodEmitter.EmissionType.FOCUS);
