@@ -93,7 +93,8 @@ public class BossTests : InOwnFolder
 		ChapterEnds("Level 4-1");
 	}
 
-	// the leader on the roof throws weapons to the players while the boss fights on the rails, until a train runs him over
+	// the leader on the roof throws weapons to the players while the boss fights on the rails (one every ten seconds while one
+	// he threw lies there), until a train runs him over
 	[Fact]
 	public void Boss4IsRunOverByTheTrainWhileTheLeaderThrowsWeaponsAndItsDeathEndsTheLevel()
 	{
@@ -107,6 +108,8 @@ public class BossTests : InOwnFolder
 		LevelFlowTests.Run(100);
 		Assert.True(!pipe.ejected && pipe.GetOwner() == null, "landed");
 		Assert.InRange(pipe.ground_box.transform.position.x, first.ground_box.transform.position.x, leader.transform.position.x); // on the players' side of him
+		for (int i = 0; i < 600 && Object.FindObjectsOfType<Weapon>().Length < 2; i++) LevelFlowTests.Run(1);
+		Assert.Equal(2, Object.FindObjectsOfType<Weapon>().Length); // the pipe still lies there: his ten-second check throws anyway
 		for (int i = 0; i < 900 && GameManager.level_ended == Vector2.zero; i++) LevelFlowTests.Run(1);
 		Assert.True(boss.GetLife() <= 0f);
 		Assert.Equal(new Vector2(boss.mid_pos, -2f), GameManager.level_ended);

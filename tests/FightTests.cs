@@ -2,8 +2,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Fights as the start plays them: a combo's blows, a thrown pipe, a ground punch to its end, the camera of a chapter's later
-// scene, the delirium of "Level 7-4", the conductor's gas in "Level 4-2", the victim of "Level 3-3"
+// Fights as the start plays them: a combo's blows, a thrown pipe, a ground punch to its end, two players' team work, the camera
+// of a chapter's later scene, the delirium of "Level 7-4", the conductor's gas in "Level 4-2", the victim of "Level 3-3"
 public class FightTests : InOwnFolder
 {
 	static void Run(int n, string line = "") => PlayerActionTests.Run(n, line);
@@ -48,6 +48,20 @@ public class FightTests : InOwnFolder
 		Scenes.Step("Player1:Punch");
 		for (int i = 0; i < 300 && !(e.current_life < life && !e.punched && e.controls_activated && p.anim_info.IsName("Idle")); i++) Scenes.Step("");
 		Assert.True(e.current_life < life && !e.punched && e.controls_activated && p.anim_info.IsName("Idle"));
+	}
+
+	// two players in "Level 2-1": the second one's punch on the thug that the first one's punch lifted scores him "TEAM WORK"
+	[Fact]
+	public void SecondPlayersPunchOnTheThugTheFirstOneLiftedScoresTeamWork()
+	{
+		Player p1 = LevelFlowTests.Level("Level 2-1", -1, ("Player1", 1), ("Player2", 2));
+		for (int i = 0; i < 300 && !(GameManager.GetPlayers()[1] != null && GameManager.GetPlayers()[1].HasStarted()); i++) Scenes.Step("");
+		Player p2 = GameManager.GetPlayers()[1];
+		Enemy e = EnemyTests.Spawn(p1, 1f, AI.BehaviorState.PASSIVE);
+		Scenes.Step("Player1:Punch");
+		UnityEngine.UI.Text bonus = p2.player_score.transform.Find("Background/Score/ScoreReal").GetComponent<UnityEngine.UI.Text>();
+		for (int i = 0; i < 60 && bonus.text != "TEAM WORK"; i++) Scenes.Step(e.grounded ? "" : "Player2:Punch");
+		Assert.Equal("TEAM WORK", bonus.text);
 	}
 
 	// "Level 1-2" walked on from "Level 1-1": its camera starts at its start, the player standing there doesn't end it, its

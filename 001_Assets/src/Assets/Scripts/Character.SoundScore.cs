@@ -234,7 +234,6 @@ public partial class Character : MonoBehaviour, HasAudioManager
         {  //Dead Character
             return;
         }
-        c.last_attacker = this;
         if (player_script != null)
         {
             player_script.AddScore(type);
@@ -251,6 +250,7 @@ public partial class Character : MonoBehaviour, HasAudioManager
                 player_script.AddBonus(PlayerScore.BonusType.OTHER_COMBO_AIR);
             }
         }
+        c.last_attacker = this;
     }
 
     protected bool HasPermaBoost()

@@ -613,7 +613,7 @@ public partial class Character : MonoBehaviour, HasAudioManager {
 	}
 
 	public bool IsBoss1() {
-		return this.char_name == Character.Name.BOSS && this.enemy_script != null && this.enemy_script.ai_type == AI.Type.BOSS2;
+		return this.char_name == Character.Name.BOSS && this.enemy_script != null && this.enemy_script.ai_type == AI.Type.BOSS1;
 	}
 
 	public bool IsBoss2() {

@@ -44,8 +44,8 @@ public class LeaderBoss : MonoBehaviour {
 
 		if (check_timer <= 0) {
 			check_timer = check_timer_max;
-			force_check_timer = force_check_timer_max;
 			if (current_weapons.Count < GameManager.GetNbPlayers()) {				
+				force_check_timer = force_check_timer_max;
 				animator.SetTrigger("Throw");
 			}
 		}
