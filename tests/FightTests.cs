@@ -55,7 +55,7 @@ public class FightTests : InOwnFolder
 	public void SecondPlayersPunchOnTheThugTheFirstOneLiftedScoresTeamWork()
 	{
 		Player p1 = LevelFlowTests.Level("Level 2-1", -1, ("Player1", 1), ("Player2", 2));
-		for (int i = 0; i < 300 && !(GameManager.GetPlayers()[1] != null && GameManager.GetPlayers()[1].HasStarted()); i++) Scenes.Step("");
+		Assert.True(PlayerActionTests.Until(() => GameManager.GetPlayers()[1] != null && GameManager.GetPlayers()[1].HasStarted()));
 		Player p2 = GameManager.GetPlayers()[1];
 		Enemy e = EnemyTests.Spawn(p1, 1f, AI.BehaviorState.PASSIVE);
 		Scenes.Step("Player1:Punch");

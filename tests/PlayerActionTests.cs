@@ -28,7 +28,7 @@ public class PlayerActionTests : InOwnFolder
 		}
 		return e.GetLife() <= 0f;
 	}
-	static bool Until(System.Func<bool> done, int frames = 300, string line = "") { for (int i = 0; i < frames && !done(); i++) Scenes.Step(line); return done(); }
+	internal static bool Until(System.Func<bool> done, int frames = 300, string line = "") { for (int i = 0; i < frames && !done(); i++) Scenes.Step(line); return done(); }
 	static float X(Character c) => c.ground_box.transform.position.x;
 	static float Height(Character c) => c.transform.position.y - c.ground_box.transform.position.y;
 
